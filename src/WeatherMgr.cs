@@ -1,0 +1,21 @@
+using UnityEngine;
+using DG.Tweening;
+
+/// <summary>
+/// Empty component with no behaviour.
+/// </summary>
+public class WeatherMgr : MonoBehaviour
+{
+
+	// Use this for initialization
+	void Start()
+    {
+		
+	}
+	
+	// Update is called once per frame
+	void Update()
+    {
+		
+	}
+}
