@@ -4,7 +4,6 @@ using FairyGUI.Utils;
 using UnityEngine;
 using CreativeSpore.SuperTilemapEditor;
 using ObnoVo;
-using UnityEngine.Networking;
 
 public class GMyLoader : GLoader
 {

@@ -7,7 +7,6 @@ using System.Linq;
 using UnityEngine;
 using ObnoVo;
 using ObnoVo.Fight;
-using ObnoVo.NpcAnimations;
 
 
 

@@ -4,7 +4,6 @@ using ObnoVo.UI.InGame;
 using FairyGUI;
 using ObnoVo.Fight;
 using UnityEngine;
-using ObnoVo.UI;
 using ObnoVo;
 
 public class Panel_NpcPractice : Panel_Base

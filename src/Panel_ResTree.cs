@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using ObnoVo;
-using ObnoVo.UI;
 using ObnoVo.UI.InGame;
 
 public class Panel_ResTree : Panel_Base

@@ -1,14 +1,12 @@
-using EventEye;
 using FairyGUI;
 using System;
 using System.Collections.Generic;
-using UClient.Utility;
 using UnityEngine;
 using ObnoVo;
 using ObnoVo.Fight;
-using ObnoVo.Fight.FightNeed;
 using ObnoVo.Modifier;
 using ObnoVo.UI.InGame;
+using ObnoVo.SaveLoad;
 
 /// <summary>
 /// Details panel for the current selection: one Thing, one AreaBase, or a multi-NPC list in

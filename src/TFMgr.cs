@@ -1,7 +1,6 @@
 using System.Text;
 using System.Collections.Generic;
 using System;
-using Tab;
 using UnityEngine;
 public class TFMgr
 {

@@ -1,7 +1,6 @@
 using FairyGUI;
 using UnityEngine;
 using ObnoVo;
-using ObnoVo.UI;
 using ObnoVo.UI.InGame;
 
 /// <summary>

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using ObnoVo;
+using ObnoVo.SaveLoad;
 
 
 /// <summary>

@@ -3,7 +3,6 @@ using ObnoVo;
 using FairyGUI;
 using UnityEngine.EventSystems;
 using DG.Tweening;
-using UnityEngine.UI;
 using CreativeSpore.SuperTilemapEditor;
 
 public class UI_WorldLayer : UIWnd

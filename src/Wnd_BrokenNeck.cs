@@ -2,6 +2,7 @@ using FairyGUI;
 using UnityEngine;
 using ObnoVo;
 using ObnoVo.UI.InGame;
+using ObnoVo.SaveLoad;
 
 /// <summary>
 /// Window for one npc's current bottleneck. It is rebuilt by UpdateCancelBnt whenever the command

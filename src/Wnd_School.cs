@@ -5,7 +5,6 @@ using System.Linq;
 using UnityEngine;
 using ObnoVo;
 using ObnoVo.UI.InGame;
-using XWLib.Base;
 
 	public class Wnd_School : Window
 	{

@@ -1,5 +1,4 @@
 using FairyGUI;
-using HedgehogTeam.EasyTouch;
 using System;
 using UnityEngine;
 using ObnoVo;

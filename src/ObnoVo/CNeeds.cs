@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using VeltaNia.Fight;
 using UnityEngine;
 using DG.Tweening;
 using System.Xml.Serialization;

@@ -1,7 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using ObnoVo.UI;
-using ObnoVo.Effect;
 
 namespace ObnoVo
 {

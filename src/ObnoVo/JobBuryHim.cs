@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using Snowlight;
 using System.Collections.Generic;
 using UnityEngine;
 using ObnoVo;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using ObnoVo;
 using UnityEngine;
-using GameCore.Utils;
 using Newtonsoft.Json;
 
 namespace ObnoVo

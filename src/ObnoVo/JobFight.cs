@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using GameData;
 using Newtonsoft.Json;
 using ObnoVo.Fight;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using GameData;
 using Newtonsoft.Json;
 using UnityEngine;
 using ObnoVo.Fight;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using ObnoVo;
-using GameData;
 
 namespace ObnoVo
 {

@@ -1,5 +1,3 @@
-using cmd;
-using gfNet.Core;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using UnityEngine;
-using gfNet.Core;
-using cmd;
 
 namespace ObnoVo
 {

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using UnityEngine;
 using ObnoVo.SaveLoad;
-using gfNet.Core;
-using cmd;
 
 namespace ObnoVo
 {

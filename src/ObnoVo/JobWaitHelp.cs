@@ -1,9 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
-using ObnoVo.UI;
 using ObnoVo.Modifier;
 using ObnoVo.Fight;
-using ObnoVo.Effect;
 
 namespace ObnoVo
 {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using ObnoVo.Modifier;
-using ObnoVo.UI;
 using ObnoVo.Fight;
 
 namespace ObnoVo

@@ -2,9 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using ObnoVo.Fight;
-using ObnoVo.LT;
 using ObnoVo.Modifier;
-using ObnoVo.PlayerInfo;
 using Object = UnityEngine.Object;
 
 

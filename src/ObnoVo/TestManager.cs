@@ -4,7 +4,6 @@ using System.Linq;
 using UnityEngine;
 using ObnoVo;
 using ObnoVo.Fight;
-using _HotFix_Project.HotFix_Config;
 namespace ObnoVo
 {
 	public class TestManager : IManagerModule

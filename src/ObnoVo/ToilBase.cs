@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using ObnoVo.Nav;
 using ObnoVo.SaveLoad;
 
 namespace ObnoVo

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using UnityEngine;
 using ObnoVo;
-using ObnoVo.Testing;
 using Newtonsoft.Json;
+using ObnoVo.SaveLoad;
 
 namespace ObnoVo
 {

@@ -2,7 +2,7 @@ using System;
 using System.Reflection;
 using Newtonsoft.Json;
 using UnityEngine;
-using ObnoVo.Nav;
+using ObnoVo.SaveLoad;
 
 namespace ObnoVo
 {

@@ -1,7 +1,7 @@
 using UnityEngine;
 using ObnoVo;
-using ObnoVo.Testing;
 using Newtonsoft.Json;
+using ObnoVo.SaveLoad;
 
 namespace ObnoVo
 {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using ObnoVo;
 using ObnoVo.SaveLoad;
-using ObnoVo.Testing;
 using Newtonsoft.Json;
 
 namespace ObnoVo

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using ObnoVo;
-using ObnoVo.Testing;
 using Newtonsoft.Json;
-using KMath;
 
 namespace ObnoVo
 {

@@ -1,11 +1,7 @@
 using UnityEngine;
 
 using defConst = ObnoVo.GameDefine.GameConst;
-using GameBase;
 using ObnoVo.Fight;
-using ObnoVo.UI_Animator;
-using ObnoVo.Fight.AI;
-using ObnoVo.LockStep;
 
 
 

@@ -2,11 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using defConst = ObnoVo.GameDefine.GameConst;
-using GameBase;
 using ObnoVo.Fight;
-using ObnoVo.UI_Animator;
-using ObnoVo.Fight.AI;
-using ObnoVo.LockStep;
 
 
 

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ObnoVo.Fight;
-using ObnoVo.UI.Common;
 using ObnoVo.UI.InGame;
 using UnityEngine;
 using Debug = UnityEngine.Debug;

@@ -2,8 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using ObnoVo;
-using ObnoVo.Magic;
-using TableConfig;
 
 namespace ObnoVo
 {

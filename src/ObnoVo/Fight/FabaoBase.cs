@@ -1,4 +1,3 @@
-using DOTA;
 using DG.Tweening;
 using System;
 using System.Collections.Generic;
