@@ -280,7 +280,7 @@ public class NpcViewTestBH : MonoBehaviour
     /// 纹理合并
     /// </summary>
     /// <param name="transforms"></param>
-    public void Combine(Transform[] transforms, bool mask = false)
+    public void Combine(Transform[] transforms, bool useMask = false)
     {
         //计时
         float f = Time.realtimeSinceStartup;

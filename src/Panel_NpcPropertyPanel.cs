@@ -168,7 +168,7 @@ public class Panel_NpcPropertyPanel : Panel_Base
 		}
 	}
 
-	public void PlayDoorAni(bool reverse = false)
+	public void PlayDoorAni(bool play = false)
 	{
 	}
 

@@ -1056,7 +1056,7 @@ public class Panel_ThingInfo : Panel_Base
                 p.m_shift.visible = act.Shift ? isShift : false;
 
                 string desc = act.Desc;
-                if (act.WorkKind != g_emWorkKind.None)
+                if (act.WorkKind != g_emBehaviourWorkKind.None)
                 {
                     desc += string.Format(TFMgr.Get("\n[color=#0000FF]所属工作:{0}[/color]"),GameDefine.GetWorkName(act.WorkKind,false));
                 }
@@ -1412,7 +1412,7 @@ public class Panel_ThingInfo : Panel_Base
 
         AreaRoom room = area as AreaRoom;
 
-        if (room.FengShui == g_emBuildingFengShui.None)
+        if (room.FengShui == g_emFengshuiRank.None)
         {
             return null;
         }

@@ -164,7 +164,7 @@ public class ThingHUD
                         return true;
                     // Npcs show when zoomed in to 10 or closer, selected, or an enemy that is not
                     // an animal.
-                    if (c.orthographicSize<=10|| thing.IsSelected ||  thing.Camp==ObnoVo.Fight.g_emFightCamp.Enemy && ((Npc)thing).Race.RaceType!=g_emRaceType.Animal)
+                    if (c.orthographicSize<=10|| thing.IsSelected ||  thing.Camp==ObnoVo.Fight.g_emFightCamp.Enemy && ((Npc)thing).Race.RaceType!=g_emNpcRaceType.Animal)
                     {
                         return true;
                     }

@@ -934,7 +934,7 @@ public class ThingUICommandDefine
                                 }
                                 // A message is shown when the npc has no free matching slot, and
                                 // no command is queued.
-                                if (npc.CheckEquipCell(item) == g_emEquipCell.None)
+                                if (npc.CheckEquipCell(item) == g_emEquipType.None)
                                 {
                                     Wnd_Message.Show(string.Format(TFMgr.Get("{0}没有对应的装备槽位了"), npc.GetName()), 1);
                                     return;
@@ -1944,7 +1944,7 @@ public class ThingUICommandDefine
                             if (onpc == t) return false;
                             // Masters must be JinDan or higher, not a god, not this npc's own
                             // apprentice, and have fewer than 8 apprentices.
-                            return !onpc.IsGod&& (onpc.PropertyMgr.Practice.GongStateLevel >= g_emNpcGongStateLevel.JinDan) && onpc.PropertyMgr.Practice.MasterID != npc.ID&& (onpc.PropertyMgr.Practice.ApprenticeList==null || onpc.PropertyMgr.Practice.ApprenticeList.Count < 8);
+                            return !onpc.IsGod&& (onpc.PropertyMgr.Practice.GongStateLevel >= g_emGongStageLevel.Dan1) && onpc.PropertyMgr.Practice.MasterID != npc.ID&& (onpc.PropertyMgr.Practice.ApprenticeList==null || onpc.PropertyMgr.Practice.ApprenticeList.Count < 8);
                         }, TFMgr.Get("请选择合适的内门弟子"));
                     },
                     IsActed = (Thing t, AreaBase a) =>

@@ -174,11 +174,11 @@ public class NpcMagicBnt : ThingUIActionBntBase
                         }
                     }
                 }
-                if (itemDef.SelectMode != g_emSelectThingSort.Null)
+                if (itemDef.SelectMode != g_emMagicSelectMode.None)
                 {
                     var menudef = new UIMainMenuListDef_Data
                     {
-                        Icon = itemDef.SelectMode <= g_emSelectThingSort.GridArea ? "res/Sprs/ui/icon_sousuo01" : "res/Sprs/ui/icon_storagearea"
+                        Icon = itemDef.SelectMode <= g_emMagicSelectMode.Click ? "res/Sprs/ui/icon_sousuo01" : "res/Sprs/ui/icon_storagearea"
                     };
                     UILogicMgr.Instance.ChangeMode(g_emUILogicMode.MagicCommand, menudef, false, magic, t);
                 }
@@ -191,7 +191,7 @@ public class NpcMagicBnt : ThingUIActionBntBase
             }
             else
             {
-                if (itemDef.SelectType != g_emSelectThingSort.Null)
+                if (itemDef.SelectType != g_emIndividualCommandType.Null)
                 {
                     var menudef = new UIMainMenuListDef_Data
                     {
@@ -274,7 +274,7 @@ public class NpcMagicBnt : ThingUIActionBntBase
         }
         info.OnCheckEnable = (t, a) =>
         {
-            if (itemDef.EnableFlag != SpecialFlagType.Null)
+            if (itemDef.EnableFlag != g_emNpcSpecailFlag.None)
             {
                 Npc n = t as Npc;
                 if (n != null)

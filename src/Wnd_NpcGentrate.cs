@@ -550,7 +550,7 @@ public class Wnd_NpcGentrate : Window
 			ModView.SetLayer(10);
 		}
 		// The model stays hidden until OnRenderFinished, which also clears the loading mark.
-		ModView.SetVisable(visable: false);
+		ModView.SetVisable(false);
 		ModView.transform.localScale = Vector3.one * npc.Scale;
 		ModView.npc = npc;
 		ModView.needUpdateMod = true;
@@ -559,7 +559,7 @@ public class Wnd_NpcGentrate : Window
 
 	private void OnRenderFinished()
 	{
-		ModView.SetVisable(visable: true);
+		ModView.SetVisable(true);
 		int isFemale = ((ModView.npc.GetLogicSex() != g_emNpcSex.Female) ? 0 : 1);
 		ModView.DoPlayAnimation("Idle", 0f);
 		ModView.SetAniFloat("IsF", isFemale);

@@ -89,7 +89,7 @@ public class Wnd_ThingHUD : Window
         if (thing != null)
         {
             // Only things rated B or higher get their name wrapped in the rating colour.
-            if(thing.Rate >= emRate.B)
+            if(thing.Rate >= (int)emRate.B)
             {
                 Color c = GameDefine.GetRateColor(thing.Rate);
                 name = string.Format("[color=#{0}]{1}[/color]", c.Color2HtmlString(), thing.GetName());

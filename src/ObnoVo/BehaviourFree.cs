@@ -3,7 +3,7 @@ namespace ObnoVo
     //自由行动
     public class BehaviourFree : BehaviourBase
     {
-        public BehaviourFree(g_emBehaviourKind kind, g_emBehaviourWorkKind workkind, int MPriority) : base(kind, workkind, MPriority)
+        public BehaviourFree(g_emBehaviourKind kind, g_emBehaviourWorkKind workkind, int MPriority = 3) : base(kind, workkind, MPriority)
         {
         }
 
@@ -16,12 +16,12 @@ namespace ObnoVo
             JobBase result = null;
 
             //如果玩家是有德 会主动取伞
-            if (npc.IsPlayerThing && npc.Race.RaceType == g_emNpcRaceType.Wisdom && npc.world.Weather.CurWeather != g_emWeatherType.None && npc.Equip.FindTool("Item_Umbrella") == null)
+            if (npc.IsPlayerThing && npc.Race.RaceType == g_emNpcRaceType.Wisdom && npc.world.Weather.CurWeather != g_emWeatherKind.None && npc.Equip.FindTool("Item_Umbrella") == null)
             {
                 // Only umbrellas within a search range of 50 are considered, and none is fetched
                 // while the hands are busy.
                 var item = npc.map.Things.FindItem(npc, 50, "Item_Umbrella");
-                if (item != null && npc.CheckEquipCell(item) != g_emEquipError.HandBusy)
+                if (item != null && npc.CheckEquipCell(item) != g_emEquipType.None)
                 {
                     Command cmd = npc.AddCommand("EquipItem", item);
                     return JobMgr.Instance.CreateJob("JobEquipItem", cmd);

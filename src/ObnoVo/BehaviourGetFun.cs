@@ -24,7 +24,7 @@ namespace ObnoVo
             int level = (int)cmd.WorkParam0;
             // Any health state other than Default forces level 3, so the flag passed to GetFun is
             // true.
-            if (npc.HealthState != g_emHealthState.Default) level = 3;
+            if (npc.HealthState != g_emNpcHealthState.Normal) level = 3;
             result = npc.Fun.GetFun(out fun, level >= 3 ? true : false);
             if (result != null)
             {

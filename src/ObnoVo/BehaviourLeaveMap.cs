@@ -5,7 +5,7 @@ namespace ObnoVo
     //离开地图退场
     public class BehaviourLeaveMap : BehaviourBase
     {
-        public BehaviourLeaveMap(g_emBehaviourKind kind, g_emBehaviourWorkKind workkind, int MPriority) : base(kind, workkind, MPriority)
+        public BehaviourLeaveMap(g_emBehaviourKind kind, g_emBehaviourWorkKind workkind, int MPriority = 3) : base(kind, workkind, MPriority)
         {
         }
 

@@ -24,7 +24,7 @@ namespace ObnoVo
             {
                 // A search range of 9999 covers effectively the whole map.
                 var item = npc.map.Things.FindItem(npc, 9999, "Item_SysPickaxe");
-                if (item != null && npc.CheckEquipCell(item) != g_emEquipError.HandBusy)
+                if (item != null && npc.CheckEquipCell(item) != g_emEquipType.None)
                 {
                     Command cmd1 = npc.AddCommand("EquipItem", item);
                     result = JobMgr.Instance.CreateJob("JobEquipItem", cmd1);

@@ -62,7 +62,7 @@ namespace ObnoVo
                 if (tool == null)
                 {
                     var item = npc.map.Things.FindItem(npc, 9999, "Item_SysAxe");
-                    if (item != null && npc.CheckEquipCell(item) != g_emEquipError.HandBusy)
+                    if (item != null && npc.CheckEquipCell(item) != g_emEquipType.None)
                     {
                         Command cmd1 = npc.AddCommand("EquipItem", item);
                         result = JobMgr.Instance.CreateJob("JobEquipItem", cmd1);

@@ -3,7 +3,7 @@ namespace ObnoVo
     //真传或点拨
     public class BehaviourZhenAction : BehaviourBase
     {
-        public BehaviourZhenAction(g_emBehaviourKind kind, g_emBehaviourWorkKind workkind, int MPriority) : base(kind, workkind, MPriority)
+        public BehaviourZhenAction(g_emBehaviourKind kind, g_emBehaviourWorkKind workkind, int MPriority = 3) : base(kind, workkind, MPriority)
         {
 
         }

@@ -66,7 +66,7 @@ namespace ObnoVo
                     var b = World.Instance.map.Things.FindBuilding(null, 9999, "Sleep", 0, false, false, 1, 9999, (bd) => {
                         if (bd.AtRoom == null)
                             return false;
-                        if (bd.FengShui < EmFengShui.Fine)
+                        if (bd.FengShui < g_emFengshuiRank.Funny)
                             return true;
                         return false;
                     });
@@ -82,7 +82,7 @@ namespace ObnoVo
                         // area type would make the "as" cast return null.
                         if (a.def.Name != "Room")
                             return false;
-                        if ((a as AreaRoom).FengShui > EmFengShui.Fine)
+                        if ((a as AreaRoom).FengShui > g_emFengshuiRank.Funny)
                             return false;
                         return true;
                     });

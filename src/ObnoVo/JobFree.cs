@@ -89,12 +89,12 @@ namespace ObnoVo
 		protected override void OnEnterJob(KStateQUnit unit)
 		{
 			this.idle = false;
-			this.Worker.RemoveSpecialFlag(g_emNpcSpecailFlag.FLAG_CANNOT_UNEQUPT, -1);
-			this.Worker.SetSpecialFlag(g_emNpcSpecailFlag.FLAG_ISFREE, 1, -1);
+			this.Worker.RemoveSpecialFlag(g_emNpcSpecailFlag.FLAG_CANNOT_UNEQUPT);
+			this.Worker.SetSpecialFlag(g_emNpcSpecailFlag.FLAG_ISFREE, 1);
 			this.Worker.PropertyMgr.Practice.SetBehavourKind(g_emPracticeBehaviourKind.Quiet);
 			if (this.Worker.BodyPuppet || this.Worker.IsZombie)
 			{
-				this.Worker.SetSpecialFlag(g_emNpcSpecailFlag.CarryKind, 5, -1);
+				this.Worker.SetSpecialFlag(g_emNpcSpecailFlag.CarryKind, 5);
 			}
 			if (!this.Worker.IsPuppet && !this.Worker.IsZombie)
 			{
@@ -112,7 +112,7 @@ namespace ObnoVo
 				{
 					// Runaways keep their own speed and carry the runaway flag instead. OnLeaveJob
 					// subtracts the same amount, so the two calls stay balanced.
-					this.Worker.AddSpecialFlag(g_emNpcSpecailFlag.FLAG_RUNAWAY, 1, -1);
+					this.Worker.AddSpecialFlag(g_emNpcSpecailFlag.FLAG_RUNAWAY, 1);
 				}
 			}
 			if (this.puppetwalk > 0)
@@ -322,7 +322,7 @@ namespace ObnoVo
 			}
 			// Needs the lantern feature on, light at 40 or below, an outdoor grid and normal
 			// weather.
-			if (this.Worker.world.KongMing && this.Worker.world.Weather.GetLight() <= 40f && AreaMgr.Instance.CheckArea(key, "Room") == null && this.Worker.world.Weather.CurWeather == g_emWeather.Normal)
+			if (this.Worker.world.KongMing && this.Worker.world.Weather.GetLight() <= 40f && AreaMgr.Instance.CheckArea(key, "Room") == null && this.Worker.world.Weather.CurWeather == g_emWeatherKind.None)
 			{
 				toils.Add(new ToilIdle(10f, false, TFMgr.Get("放灯"), "gain", true, 0f).SetFlag("Kongming"));
 				return true;
@@ -379,9 +379,9 @@ namespace ObnoVo
 		{
 			if (this.Worker.BodyPuppet)
 			{
-				this.Worker.SetSpecialFlag(g_emNpcSpecailFlag.CarryKind, 0, -1);
+				this.Worker.SetSpecialFlag(g_emNpcSpecailFlag.CarryKind, 0);
 			}
-			this.Worker.SubSpecialFlag(g_emNpcSpecailFlag.FLAG_ISFREE, 1, -1);
+			this.Worker.SubSpecialFlag(g_emNpcSpecailFlag.FLAG_ISFREE, 1);
 			this.Worker.PropertyMgr.Practice.SetBehavourKind(g_emPracticeBehaviourKind.None);
 			if (!this.Worker.IsPuppet)
 			{
@@ -391,7 +391,7 @@ namespace ObnoVo
 				}
 				else
 				{
-					this.Worker.SubSpecialFlag(g_emNpcSpecailFlag.FLAG_RUNAWAY, 1, -1);
+					this.Worker.SubSpecialFlag(g_emNpcSpecailFlag.FLAG_RUNAWAY, 1);
 				}
 			}
 			else if (this.puppetwalk > 0)

@@ -94,8 +94,8 @@ namespace ObnoVo
 
 		protected override void OnLeaveJob(KStateQUnit unit)
 		{
-			this.Worker.RemoveSpecialFlag(g_emNpcSpecailFlag.MapExploring, -1);
-			this.Worker.RemoveSpecialFlag(g_emNpcSpecailFlag.FLAG_CANNOT_UNEQUPT, -1);
+			this.Worker.RemoveSpecialFlag(g_emNpcSpecailFlag.MapExploring);
+			this.Worker.RemoveSpecialFlag(g_emNpcSpecailFlag.FLAG_CANNOT_UNEQUPT);
 			if (this.Worker.DropAllAwardItem())
 			{
 				if (MessageMgr.UseOldMessage)
@@ -114,8 +114,8 @@ namespace ObnoVo
 
 		protected override void OnEnterJob(KStateQUnit unit)
 		{
-			this.Worker.SetSpecialFlag(g_emNpcSpecailFlag.MapExploring, 1, -1);
-			this.Worker.AddSpecialFlag(g_emNpcSpecailFlag.FLAG_CANNOT_UNEQUPT, 1, -1);
+			this.Worker.SetSpecialFlag(g_emNpcSpecailFlag.MapExploring, 1);
+			this.Worker.AddSpecialFlag(g_emNpcSpecailFlag.FLAG_CANNOT_UNEQUPT, 1);
 		}
 
 		protected override void OnStepJob(float dt, KStateQUnit unit)

@@ -47,7 +47,7 @@ namespace ObnoVo
 
             // Only a fully healthy worker wanders first, to a random activity cell within distance
             // 20 (squared 400) that it can reach; otherwise it stays where it is.
-            if (Worker.HealthState == g_emNpcBodyPartHealthState.Health)
+            if (Worker.HealthState == g_emNpcHealthState.Normal)
             {
                 var activity_scope = Worker.map.GetActivityScope();
                 var goto_dest = activity_scope[World.RandomRange(0, activity_scope.Count)];

@@ -66,7 +66,7 @@ namespace ObnoVo
             var cmd = CMD as CommandMagicNormal;
             List<ToilBase> toilList = new List<ToilBase>();
             // Select modes up to Area are cast from touch distance; the rest from up to 10 grids.
-            if (magic.SelectMode <= MagicData.SelectMode.Area && cmd.keys != null)
+            if (magic.SelectMode <= g_emMagicSelectMode.Area && cmd.keys != null)
             {
                 if (cmd.isthing)
                 {

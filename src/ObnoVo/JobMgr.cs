@@ -54,7 +54,7 @@ namespace ObnoVo
 			return o;
         }
 
-        public JobBase CreateJob(string name, Command cmd, params object[] param)
+        public JobBase CreateJob(string name, Command cmd = null, params object[] param)
         {
             var def = JobDefs[name];
             JobBase job = null;

@@ -49,7 +49,7 @@ namespace ObnoVo
         {
             // Messages move to the target before the body changes hands.
             MsgMgr.Instance.ChangeMsgOwner(Worker, target);
-            if (target.Race.RaceType == g_emRaceType.Man)
+            if (target.Race.RaceType == g_emNpcRaceType.Human)
                 GameWatch.Instance.Achievement.UnLockAchievement(2022);
             target.BeRobBody(Worker, level);
 

@@ -27,7 +27,7 @@ namespace ObnoVo
             // cases rest in place.
             if ((int)CMD.WorkParam0 < 3)
             {
-                if(Worker.HealthState == g_emNPCHealthState.Ill)
+                if(Worker.HealthState != g_emNpcHealthState.Normal)
                 {
                     Thing bed = null;
                     // The worker's own valid bed is preferred; only player npcs of the Wisdom race

@@ -542,7 +542,7 @@ namespace ObnoVo
                 }               
                 this.Mgr.me.AddMood("Health1", string.Empty);
             }
-            if (fight && this.Mgr.me.Race.RaceType == g_emNpcRaceType.Wisdom && part.Root != null && part.Root.def.EquipType != g_emItemFashionType.Any)
+            if (fight && this.Mgr.me.Race.RaceType == g_emNpcRaceType.Wisdom && part.Root != null && part.Root.def.EquipType != g_emEquipType.None)
             {
                 // Wear on equipment scales with the part's weight times the severity p.
                 this.Mgr.me.Equip.DamageBroken(part.Root.def.EquipType, part.GetWeight() * p);

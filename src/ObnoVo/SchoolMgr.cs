@@ -529,7 +529,7 @@ namespace ObnoVo
 			}
 		}
 		//门派数据统计
-		public void AddSchoolData(g_emSchoolData kind,int add)
+		public void AddSchoolData(g_emSchoolData kind,int add = 1)
 		{
 			int id = (int)kind;
 			if (!SchoolData.ContainsKey(id))
@@ -897,7 +897,7 @@ namespace ObnoVo
 			}
 		}
 		//CD
-		public void BingTangArea(int id, AreaTang area)
+		public void BingTangArea(int id, AreaTang area = null)
         {
 			Tang tang = this.GetTang(id);
 			if (area == null || tang.Area != area.ID)

@@ -241,7 +241,7 @@ namespace ObnoVo
                         SetProgress(param / magic.Param1);
                         if (param >= magic.Param1)
                         {
-                            if (target.IsDeath || target.HealthState != g_emHealthState.Normal)
+                            if (target.IsDeath || target.HealthState != g_emNpcHealthState.Normal)
                             {
                                 bend = true;
                                 break;

@@ -106,7 +106,7 @@ namespace ObnoVo
 			}
 			else
 			{
-				global::ItemThing itd = this.npc.PutDownItem(0);
+				ItemThing itd = this.npc.PutDownItem(0);
 				this.npc.map.DropItem(itd, this.npc.Key, true, true, false, false, 0f);
 			}
 			// Leftover units are moved back into the bag, and the NPC then leaves any building it

@@ -88,7 +88,7 @@ namespace ObnoVo
             follow = f;
             desc = des;
         }
-        public static ToilGoto GotoGrid(int gridkey, g_emPathEndMode peMode, string des = null)
+        public static ToilGoto GotoGrid(int gridkey, g_emPathEndMode peMode = g_emPathEndMode.OnPos, string des = null)
         {
             ToilGoto toil = new ToilGoto(gridkey, peMode, des);
             return toil;
@@ -98,7 +98,7 @@ namespace ObnoVo
             ToilGoto toil = new ToilGoto(pos, peMode, des);
             return toil;
         }
-        public static ToilGoto GotoThing(Thing thing, g_emPathEndMode peMode, int workkey = 0, bool follow = false, string des = null)
+        public static ToilGoto GotoThing(Thing thing, g_emPathEndMode peMode = g_emPathEndMode.Touch, int workkey = 0, bool follow = false, string des = null)
         {
             ToilGoto toil = new ToilGoto(thing, peMode, workkey, follow, des);
             return toil;
@@ -174,7 +174,7 @@ namespace ObnoVo
             FogFind = b;
             return this;
         }
-        public ToilGoto SetMoveLock(bool b)
+        public ToilGoto SetMoveLock(bool b = true)
         {
             movelock = b;
             return this;
@@ -402,7 +402,7 @@ namespace ObnoVo
                 FindPath();
             }
             int next = GetNextPathGrid();
-            if (path == null || next == 0 || npc.HealthState != g_emHealthState.Health)
+            if (path == null || next == 0 || npc.HealthState != g_emNpcHealthState.Normal)
             {
                 m_bDid = false;
                 unit.IsFinished = true;

@@ -25,7 +25,7 @@ namespace ObnoVo
         {
         }
 
-        public ToilLockThing(Thing item, int count, bool unlock = false, object param = null)
+        public ToilLockThing(Thing item, int count = 0, bool unlock = false, object param = null)
         {
             thingID = item.ID;
             Count = count;

@@ -81,7 +81,7 @@ namespace ObnoVo
             base.OnModeEnter(objs);
             SelectThing = true;
             flag = g_emNpcSpecailFlag.None;
-            SelectMode = g_emSelectMode.Single;
+            SelectMode = g_emMagicSelectMode.Click;
             CheckFog = true;
             CheckMapVaild = true;
             Type = (g_emIndividualCommandType)objs[1];

@@ -268,7 +268,7 @@ namespace ObnoVo
                 row.m_n144.foldInvisibleItems = false;
                 // Rows are ordered by realm. Row k (from 0) is grayed until GongStateLevel exceeds
                 // k.
-                row.grayed = npc.PropertyMgr.Practice.GongStateLevel <= level;
+                row.grayed = (int)npc.PropertyMgr.Practice.GongStateLevel <= level;
                 // Every node is first hidden and unbound, so a node that is not part of the
                 // current technique's tree shows nothing and its click is ignored.
                 foreach (GObject gs in row.m_n144.GetChildren())

@@ -286,7 +286,7 @@ namespace ObnoVo.EventDriver
             for (int i = 0; i < plants.Count; i++)
             {
                 var plant = en.Current as PlantThing;
-                if (plant != null&&plant.AtG && !plant.IsHide && plant.PlantState < EmPlantState.Dead)
+                if (plant != null&&plant.AtG && !plant.IsHide && plant.PlantState < g_emPlantState.Dead)
                 {
                     //仅限未死亡的
                     if (!plant.GlowPlant && !string.IsNullOrEmpty(plant.def.Plant.GlowTexPath))

@@ -379,7 +379,7 @@ namespace ObnoVo.Fight
                     {
                         // Animals are skipped unless they are attackers. Zhen-mode treasures only
                         // target disciples who are currently fighting.
-                        if (!CheckEnemyVaild(fb.Npc) || (fb.Npc.Race.RaceType == g_emRaceType.Animal && !fb.Npc.FightBody.IsAttacker) || (Mode == g_emFaBaoMode.Zhen && (!fb.Npc.IsDisciple || !fb.Npc.FightBody.IsFighting)))
+                        if (!CheckEnemyVaild(fb.Npc) || (fb.Npc.Race.RaceType == g_emNpcRaceType.Animal && !fb.Npc.FightBody.IsAttacker) || (Mode == g_emFaBaoMode.Zhen && (!fb.Npc.IsDisciple || !fb.Npc.FightBody.IsFighting)))
                         {
                             continue;
                         }

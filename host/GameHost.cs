@@ -1,0 +1,162 @@
+// The engine's part: creates the boot scene's object, runs frames, and turns typed commands into input.
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using FairyGUI;
+using UnityEngine;
+
+public class GameHost
+{
+    /// <summary>Finds the game's folder (data/) from the working directory up.</summary>
+    public static string FindGameFolder()
+    {
+        for (DirectoryInfo d = new DirectoryInfo(Directory.GetCurrentDirectory()); d != null; d = d.Parent)
+        {
+            string p = Path.Combine(d.FullName, "data");
+            if (Directory.Exists(Path.Combine(p, "Settings")))
+                return p;
+        }
+        return Path.Combine(Directory.GetCurrentDirectory(), "data");
+    }
+
+    /// <summary>Starts the boot scene: an object holding TestMainMenu, or the MonoBehaviour named instead.</summary>
+    public void Start(string behaviour = "TestMainMenu")
+    {
+        Engine.Reset();
+        Engine.GameFolder = FindGameFolder();
+        Type t = typeof(DES).Assembly.GetTypes().FirstOrDefault(x => x.Name == behaviour && typeof(MonoBehaviour).IsAssignableFrom(x));
+        if (t == null)
+            throw new ArgumentException("no MonoBehaviour named " + behaviour);
+        Engine.CreateSceneObject(behaviour, t);
+        Engine.Frame();
+    }
+
+    public void Frames(int n)
+    {
+        for (int i = 0; i < n; i++)
+            Engine.Frame();
+    }
+
+    static GObject Find(string path)
+    {
+        string[] parts = path.Split('/');
+        GObject cur = null;
+        for (int i = 0; i < GRoot.inst.numChildren && cur == null; i++)
+        {
+            GObject w = GRoot.inst.GetChildAt(i);
+            if (w.name == parts[0] && w.visible)
+                cur = w is Window win && win.contentPane != null ? win.contentPane : w;
+        }
+        for (int i = 1; i < parts.Length && cur != null; i++)
+            cur = cur is GComponent c ? c.GetChild(parts[i]) : null;
+        return cur;
+    }
+
+    /// <summary>Clicks the FairyGUI object at PATH, or else the OnGUI button with that label; runs one frame.</summary>
+    public bool Click(string path)
+    {
+        GObject o = Find(path);
+        if (o != null)
+        {
+            if (o is GButton b && b.mode != ButtonMode.Common)
+                b.selected = b.mode == ButtonMode.Radio || !b.selected;
+            o.onClick.Call();
+        }
+        else
+            Engine.ClickGUI(path);
+        Engine.Frame();
+        return o != null;
+    }
+
+    public bool Text(string path, string value)
+    {
+        GObject o = Find(path);
+        if (o == null)
+            return false;
+        o.text = value;
+        o.onChanged.Call();
+        Engine.Frame();
+        return true;
+    }
+
+    public void Key(KeyCode k)
+    {
+        Engine.KeyPress(k);
+        Engine.Frame();
+    }
+
+    public void Mouse(float x, float y)
+    {
+        Engine.SetMouse(x, y);
+        Engine.Frame();
+    }
+
+    public void Press()
+    {
+        Engine.MouseDown();
+        Engine.Frame();
+    }
+
+    public void Release()
+    {
+        Engine.MouseUp();
+        Engine.Frame();
+    }
+
+    /// <summary>The shown windows as a tree of names with their text and state, then the OnGUI labels.</summary>
+    public string Screen()
+    {
+        StringBuilder sb = new StringBuilder();
+        for (int i = 0; i < GRoot.inst.numChildren; i++)
+            Dump(GRoot.inst.GetChildAt(i), 0, sb);
+        foreach (string l in Engine.GUILabels)
+            sb.Append("gui: ").Append(l).Append('\n');
+        return sb.ToString();
+    }
+
+    static void Dump(GObject o, int depth, StringBuilder sb)
+    {
+        if (!o.visible)
+            return;
+        sb.Append(' ', depth * 2).Append(o.name);
+        if (!string.IsNullOrEmpty(o.text))
+            sb.Append(" \"").Append(o.text.Replace("\n", "\\n")).Append('"');
+        if (o is GButton b && b.selected)
+            sb.Append(" [selected]");
+        if (o is GProgressBar p)
+            sb.Append(" [").Append(p.value).Append('/').Append(p.max).Append(']');
+        if (o is GComponent c)
+        {
+            foreach (Controller ctl in c.Controllers)
+                sb.Append(" {").Append(ctl.name).Append('=').Append(ctl.selectedIndex).Append('}');
+        }
+        sb.Append('\n');
+        GComponent parent = o is Window w && w.contentPane != null ? w.contentPane : o as GComponent;
+        if (parent != null)
+            for (int i = 0; i < parent.numChildren; i++)
+                Dump(parent.GetChildAt(i), depth + 1, sb);
+    }
+
+    /// <summary>Runs one typed command; false on quit.</summary>
+    public bool Command(string line, TextWriter output)
+    {
+        string[] a = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+        if (a.Length == 0)
+            return true;
+        switch (a[0])
+        {
+            case "frames": Frames(int.Parse(a[1])); break;
+            case "click": if (!Click(line.Trim().Substring(6))) output.WriteLine("no object " + line.Trim().Substring(6)); break;
+            case "text": if (!Text(a[1], a.Length > 2 ? a[2] : "")) output.WriteLine("no object " + a[1]); break;
+            case "key": Key((KeyCode)Enum.Parse(typeof(KeyCode), a[1], true)); break;
+            case "mouse": Mouse(float.Parse(a[1]), float.Parse(a[2])); break;
+            case "press": Press(); break;
+            case "release": Release(); break;
+            case "screen": output.Write(Screen()); break;
+            case "quit": return false;
+            default: output.WriteLine("unknown command " + a[0]); break;
+        }
+        return true;
+    }
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// A Bezier curve helper; TestLine only creates one.
+/// </summary>
+public class Bezier
+{
+}

@@ -1,0 +1,146 @@
+using System.Collections;
+using UnityEngine;
+using ObnoVo;
+
+/// <summary>
+/// Host of one running game: creates the game's scene objects and MainManager, builds a new world
+/// or loads a save, then steps the modules every frame.
+/// </summary>
+public class GameMain : MonoBehaviour
+{
+    public static GameMain Instance { get; private set; }
+
+    public bool LoadGame;
+    public string LoadName;
+    public int MapSize = 128;
+    public int NpcCount = 3;
+    public bool QuickBuild;
+    public bool QuickWork;
+    public bool TeachMode;
+    public bool TestMap;
+    public bool TestItem;
+    public bool NoNeed;
+    public bool NoEvent;
+    public bool NoMonster;
+    public bool NoDayNight;
+    public bool AllGod;
+    public bool GodFabao;
+    public bool ShowDebug;
+    public bool ShowAllBuff;
+    public bool Paint;
+    public bool CloseAutoSave;
+    public string EventDriver;
+    public bool Ready { get; private set; }
+
+    private int lastDay = -1;
+    private float fps;
+
+    private void Awake()
+    {
+        Instance = this;
+    }
+
+    private void Start()
+    {
+        StartCoroutine(GameStart());
+    }
+
+    private IEnumerator GameStart()
+    {
+        if (ResourceLoader.Inst == null)
+        {
+            new GameObject("ResourceLoader").AddComponent<ResourceLoader>();
+        }
+        if (MapCamera.Instance == null)
+        {
+            // The map camera of the game scene, with the references the scene would give it.
+            GameObject obj = new GameObject("MapCamera");
+            obj.transform.SetParent(transform);
+            Camera camera = obj.AddComponent<Camera>();
+            camera.orthographic = true;
+            MapCamera cam = obj.AddComponent<MapCamera>();
+            cam.MainCamera = camera;
+            cam.Listener = obj.transform;
+            cam.gridmask = new GameObject("gridmask");
+            cam.gridmask.transform.SetParent(obj.transform);
+            cam.gridmask.SetActive(false);
+        }
+        new MainManager().Init();
+        GameWatch.Instance.TipTitle = null;
+        GameWatch.Instance.CoroutineTip = null;
+        if (LoadGame)
+        {
+            yield return MainManager.Instance.Load(LoadName);
+            if (GameWatch.Instance.Error != g_emGameError.None)
+            {
+                Wnd_Message.Show(TFMgr.Get("读取存档失败") + "\n" + GameWatch.Instance.FaildMsg, 1, delegate (string rs)
+                {
+                    GameWatch.Instance.Back2Menu();
+                });
+                yield break;
+            }
+        }
+        else
+        {
+            yield return WorldMgr.Instance.Create();
+            MainManager.GetManager<TestManager>().GameStart();
+        }
+        Wnd_MainMenu.Instance.Hide();
+        MapCamera.Instance.OpenCameras();
+        Wnd_GameMain.Instance.Show();
+        UILogicMgr.Instance.ChangeMode(g_emUILogicMode.Select);
+        lastDay = World.Instance.DayCount;
+        Ready = true;
+        if (LoadGame)
+        {
+            MainManager.Instance.Play(1f);
+        }
+        else
+        {
+            new NpcRandomMechine(NpcCount, true);
+        }
+    }
+
+    private void Update()
+    {
+        if (!Ready || MainManager.Instance == null)
+        {
+            return;
+        }
+        float dt = Time.deltaTime;
+        fps = dt > 0f ? 1f / dt : 0f;
+        MainManager.Instance.Step(dt);
+        WorldMgr.Instance.Render(dt);
+        UILogicMgr.Instance.OnUpdate(dt);
+        // One autosave per new day; replaying a challenge turns it off.
+        if (World.Instance.DayCount != lastDay)
+        {
+            lastDay = World.Instance.DayCount;
+            if (!CloseAutoSave)
+            {
+                MainManager.Instance.DoSave("AutoSave");
+            }
+        }
+    }
+
+    private void OnGUI()
+    {
+        if (Ready && MainManager.Instance != null)
+        {
+            MainManager.GetManager<TestManager>().OnGUI();
+        }
+    }
+
+    public float GetFPS()
+    {
+        return fps;
+    }
+
+    private void OnDestroy()
+    {
+        if (Instance == this)
+        {
+            Instance = null;
+        }
+    }
+}

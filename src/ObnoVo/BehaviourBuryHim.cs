@@ -1,0 +1,20 @@
+namespace ObnoVo
+{
+    //埋葬
+    public class BehaviourBuryHim : BehaviourBase
+    {
+        public BehaviourBuryHim(g_emBehaviourKind kind, g_emBehaviourWorkKind workkind, int MPriority = 3) : base(kind, workkind, MPriority)
+        {
+        }
+
+        public override JobBase Check(Npc npc, int seachr = 10000, bool tryfind = false)
+        {
+            Command cmd = CommandMgr.Instance.FindCommand("BuryMe", npc.Key, seachr, npc);
+            if (cmd == null)
+            {
+                return null;
+            }
+            return JobMgr.Instance.CreateJob("JobBuryHim", cmd);
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace ObnoVo
+{
+	public class BiomeSeasonData
+	{
+		/// <summary>
+		/// Days.
+		/// </summary>
+		public int Length;
+		public string DaySound;
+		public string NightSound;
+	}
+}

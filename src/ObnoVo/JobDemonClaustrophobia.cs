@@ -1,0 +1,57 @@
+using Newtonsoft.Json;
+using System.Collections.Generic;
+
+namespace ObnoVo
+{
+    /// <summary>
+    /// 心魔·幽闭: runs far out into the open again and again.
+    /// </summary>
+    [JsonObject(MemberSerialization.OptIn)]
+    public class JobDemonClaustrophobia : JobBase
+    {
+        public JobDemonClaustrophobia() : base()
+        {
+        }
+
+        /// <summary>
+        /// The demon command's step, 1 to 3: the deeper, the longer the fit lasts.
+        /// </summary>
+        private int Step
+        {
+            get { return CMD != null && CMD.WorkParam0 != null ? (int)CMD.WorkParam0 : 1; }
+        }
+
+        protected override List<ToilBase> GetToilList()
+        {
+            List<ToilBase> toils = new List<ToilBase>();
+            for (int i = 0; i < Step + 1; i++)
+            {
+                int key = Worker.map.GetWalkableAround(Worker.map.GetRandomWalkAbleKeyinLifeArea(), 10, false, 0, (int k) =>
+                {
+                    return Worker.map.Things.GetThingAtGrid(k, g_emThingType.Building) == null;
+                });
+                if (key != 0)
+                {
+                    toils.Add(ToilGoto.GotoGrid(key, g_emPathEndMode.OnPos, TFMgr.Get("惊慌")));
+                }
+                toils.Add(new ToilIdle(3f, false, TFMgr.Get("喘息")));
+            }
+            return toils;
+        }
+
+        protected override void OnEnterJob(KStateQUnit unit)
+        {
+            Worker.AddHealthState(g_emNpcHealthState.Demon);
+        }
+
+        protected override void OnLeaveJob(KStateQUnit unit)
+        {
+            Worker.RemoveHealthState(g_emNpcHealthState.Demon);
+            // The fit is over either way; DemonNeed raises a new command when it strikes again.
+            if (CMD != null)
+            {
+                CMD.FinishCommand(!Did);
+            }
+        }
+    }
+}

@@ -1,0 +1,189 @@
+using System;
+using System.Collections.Generic;
+using System.Xml.Serialization;
+
+namespace ObnoVo
+{
+	/// <summary>
+	/// Map stories (Settings/MapStory) and the secrets of the world map (Settings/MapStory/Secrets.xml):
+	/// picks and runs a story, whose selections are Lua scripts run with a StoryLuaHelper as "story".
+	/// </summary>
+	public class MapStoryMgr
+	{
+		[XmlRoot("Secrets")]
+		public class SecretDefs
+		{
+			[XmlArray("List")]
+			[XmlArrayItem("Secret")]
+			public List<SecretDef> Secrets = new List<SecretDef>();
+		}
+
+		private static MapStoryMgr s_Instance;
+
+		public static MapStoryMgr Instance
+		{
+			get
+			{
+				if (s_Instance == null)
+				{
+					s_Instance = new MapStoryMgr();
+					s_Instance.Load();
+				}
+				return s_Instance;
+			}
+		}
+
+		/// <summary>
+		/// The open secrets, kept with the world so they are saved with it.
+		/// </summary>
+		public List<SecretData> lisSecrets
+		{
+			get { return World.Instance.Secrets; }
+		}
+
+		private Dictionary<string, MapStoryDef> m_mapStories = new Dictionary<string, MapStoryDef>();
+		private Dictionary<int, SecretDef> m_mapSecrets = new Dictionary<int, SecretDef>();
+
+		private void Load()
+		{
+			ModsMgr.Instance.LoadXmlDefs<MapStoryDefs>("Settings/MapStory", delegate(MapStoryDefs defs, int flag)
+			{
+				foreach (MapStoryDef def in defs.Stories)
+				{
+					m_mapStories[def.Name] = def;
+				}
+			}, "Stories*.xml");
+			ModsMgr.Instance.LoadXmlDefs<SecretDefs>("Settings/MapStory", delegate(SecretDefs defs, int flag)
+			{
+				foreach (SecretDef def in defs.Secrets)
+				{
+					m_mapSecrets[def.ID] = def;
+				}
+			}, "Secrets*.xml");
+		}
+
+		public MapStoryDef GetStoryDef(string name)
+		{
+			MapStoryDef def;
+			m_mapStories.TryGetValue(name, out def);
+			return def;
+		}
+
+		public SecretDef GetSecretDef(int id)
+		{
+			SecretDef def;
+			m_mapSecrets.TryGetValue(id, out def);
+			return def;
+		}
+
+		public void AddSecret(int id)
+		{
+			SecretDef def = GetSecretDef(id);
+			if (def == null || lisSecrets.Exists(s => s.ID == id))
+			{
+				return;
+			}
+			lisSecrets.Add(new SecretData { ID = id, Place = def.Place, End = def.Duration > 0 ? World.Instance.TolSecond + def.Duration * World.DaySecond : 0 });
+			EventMgr.Instance.EventTrigger(g_emEvent.SecretUpdate, null);
+		}
+
+		public void RemoveSecret(SecretData data)
+		{
+			if (lisSecrets.Remove(data))
+			{
+				EventMgr.Instance.EventTrigger(g_emEvent.SecretUpdate, null);
+			}
+		}
+
+		public SecretData GetSecretByPlace(string place)
+		{
+			return lisSecrets.Find(s => s.Place == place);
+		}
+
+		public SecretDef GetRandomSecretExist()
+		{
+			if (lisSecrets.Count == 0)
+			{
+				return null;
+			}
+			return GetSecretDef(lisSecrets[World.RandomRange(0, lisSecrets.Count)].ID);
+		}
+
+		/// <summary>
+		/// A random story of the kind, or null if there is none.
+		/// </summary>
+		public string RandomStory(g_emExploreKind kind)
+		{
+			List<string> names = new List<string>();
+			foreach (MapStoryDef def in m_mapStories.Values)
+			{
+				if (def.Kind == kind)
+				{
+					names.Add(def.Name);
+				}
+			}
+			return names.Count == 0 ? null : names[World.RandomRange(0, names.Count)];
+		}
+
+		/// <summary>
+		/// Runs the story as a test; false when it does not exist.
+		/// </summary>
+		public bool TestStory(string story, Npc npc, string place = null)
+		{
+			if (GetStoryDef(story) == null)
+			{
+				return false;
+			}
+			TriggerStorySelection(story, npc, place);
+			return true;
+		}
+
+		/// <summary>
+		/// Shows the story and runs its first selection whose condition holds (its OK result, then the
+		/// story's global OK result); cb(false) follows.
+		/// </summary>
+		public void TriggerStorySelection(string story, Npc npc, string place = null, SecretData secret = null, Action<bool> cb = null)
+		{
+			MapStoryDef def = GetStoryDef(story);
+			if (def == null)
+			{
+				KLog.Warn("MapStory not found: " + story);
+				if (cb != null)
+				{
+					cb(true);
+				}
+				return;
+			}
+			StoryLuaHelper helper = new StoryLuaHelper { Place = place, Secret = secret, DamageCache = def.DamageCache, ItemCache = def.ItemCache, ItemCache2 = def.ItemCache2, ItemCache3 = def.ItemCache3, ItemCache4 = def.ItemCache4, ItemCache5 = def.ItemCache5 };
+			Dictionary<string, object> env = new Dictionary<string, object> { { "story", helper } };
+			Wnd_StorySelect.Select(def.DisplayName, def.Desc);
+			if (def.Selections != null)
+			{
+				foreach (MapStoryDef.MapStorySelection sel in def.Selections)
+				{
+					if (!string.IsNullOrEmpty(sel.Condition))
+					{
+						object[] rs = LuaMgr.Instance.NpcDoLua(npc, "return " + sel.Condition, env);
+						if (rs == null || rs.Length == 0 || !(rs[0] is bool) || !(bool)rs[0])
+						{
+							continue;
+						}
+					}
+					if (!string.IsNullOrEmpty(sel.OKResult))
+					{
+						LuaMgr.Instance.NpcDoLua(npc, sel.OKResult, env);
+					}
+					break;
+				}
+			}
+			if (!string.IsNullOrEmpty(def.GlobleOKResult))
+			{
+				LuaMgr.Instance.NpcDoLua(npc, def.GlobleOKResult, env);
+			}
+			if (cb != null)
+			{
+				cb(false);
+			}
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace ObnoVo.SaveLoad
+{
+	public class SL_Building
+	{
+		public SL_BuildingProduce Produce;
+	}
+}

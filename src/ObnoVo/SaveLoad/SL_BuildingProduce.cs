@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace ObnoVo.SaveLoad
+{
+	public class SL_BuildingProduce
+	{
+		public float Free;
+		public List<BuildingProduce.BuildingProduceData> Produce;
+		public int ProduceMID;
+	}
+}

@@ -1,0 +1,6 @@
+namespace ObnoVo.SaveLoad
+{
+	public class SL_CMD
+	{
+	}
+}

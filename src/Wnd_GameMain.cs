@@ -1,0 +1,189 @@
+using System.Collections.Generic;
+using FairyGUI;
+using ObnoVo;
+using ObnoVo.UI.InGame;
+
+/// <summary>
+/// The main window of a running game: the date and hour, the heads of the disciples, the speed
+/// buttons, the head message of the current mode and the info panel of the selection.
+/// </summary>
+public class Wnd_GameMain : Window
+{
+    /// <summary>
+    /// The NPCs that have a mark on the mini map.
+    /// </summary>
+    public class MiniMapData
+    {
+        public HashSet<int> Npcs = new HashSet<int>();
+
+        public void AddNpc(int id)
+        {
+            Npcs.Add(id);
+        }
+
+        public void RemoveNpc(int id)
+        {
+            Npcs.Remove(id);
+        }
+    }
+
+    public UI_Wnd_GameMain UIInfo;
+    public MiniMapData MiniMap;
+    private Panel_ThingInfo ThingInfo;
+    private string[] MainBntMsg = new string[2];
+
+    public static Wnd_GameMain Instance { get { return UILogicMgr.GetWindow<Wnd_GameMain>(); } }
+
+    protected override void OnInit()
+    {
+        UIInfo = UI_Wnd_GameMain.CreateInstance();
+        contentPane = UIInfo;
+        UIInfo.opaque = false;
+        MiniMap = new MiniMapData();
+        ThingInfo = new Panel_ThingInfo(UIInfo.m_ThingInfo);
+        UIInfo.m_pause.onClick.Add(delegate ()
+        {
+            if (MainManager.Instance.Runing)
+                MainManager.Instance.Pause();
+            else
+                MainManager.Instance.Play();
+        });
+        UIInfo.m_speed1.onClick.Add(delegate () { MainManager.Instance.Play(1f); });
+        UIInfo.m_speed2.onClick.Add(delegate () { MainManager.Instance.Play(2f); });
+        UIInfo.m_speed3.onClick.Add(delegate () { MainManager.Instance.Play(3f); });
+        UIInfo.m_save.onClick.Add(delegate () { Wnd_Save.Instance.Show(new object[0]); });
+        UIInfo.m_menu.onClick.Add(delegate ()
+        {
+            Wnd_Message.Show(TFMgr.Get("确定要回到主菜单吗？"), 2, delegate (string rs)
+            {
+                if (rs == "1")
+                {
+                    GameWatch.Instance.Back2Menu();
+                }
+            }, true);
+        });
+        UIInfo.m_npcs.onClickItem.Add(delegate (EventContext context)
+        {
+            Npc npc = (context.data as GObject).data as Npc;
+            if (npc != null && UILogicMode_Select.Instance != null)
+            {
+                UILogicMgr.Instance.ChangeMode(g_emUILogicMode.Select);
+                UILogicMode_Select.Instance.SelectThing(npc);
+            }
+        });
+    }
+
+    protected override void OnShowUpdate(params object[] objs)
+    {
+        MakeFullScreen();
+        EndHeadMsg();
+        UpdateTime();
+        UpdateNpcs();
+        ThingInfo.OnShow();
+    }
+
+    protected override void OnHide()
+    {
+        ThingInfo.OnHide();
+    }
+
+    protected override void OnUpdate()
+    {
+        if (World.Instance == null)
+        {
+            return;
+        }
+        UpdateTime();
+        UpdateNpcs();
+        ThingInfo.OnUpdate(UnityEngine.Time.deltaTime);
+    }
+
+    private void UpdateTime()
+    {
+        World w = World.Instance;
+        if (w == null)
+        {
+            return;
+        }
+        string state = MainManager.Instance != null && MainManager.Instance.Runing ? "x" + MainManager.Instance.Speed : TFMgr.Get("暂停");
+        UIInfo.m_time.text = string.Format(TFMgr.Get("第{0}年 第{1}天 {2:00}时") + " {3}", w.YearCount + 1, w.YearDayCount + 1, (int)w.DayHour, state);
+    }
+
+    private void UpdateNpcs()
+    {
+        List<Npc> npcs = World.Instance.map.Things.GetPlayerActiveNpcs();
+        UIInfo.m_npcs.RemoveChildrenToPool();
+        MiniMap.Npcs.Clear();
+        foreach (Npc npc in npcs)
+        {
+            UI_Bnt_NpcHead head = UIInfo.m_npcs.AddItemFromPool() as UI_Bnt_NpcHead;
+            UpdateNpcHead(head, npc);
+            head.name = npc.GetName();
+            MiniMap.AddNpc(npc.ID);
+        }
+    }
+
+    public static void UpdateNpcHead(UI_Bnt_NpcHead bnt, Npc npc)
+    {
+        bnt.title = npc.GetName();
+        bnt.data = npc;
+        bnt.tooltips = npc.GetName();
+    }
+
+    public void ShowThingInfo(Thing t, AreaBase a = null)
+    {
+        ThingInfo.ShowThing(t, a);
+    }
+
+    public void ShowThings(List<Thing> ts)
+    {
+        ThingInfo.ShowThings(ts);
+    }
+
+    public void UpdateCMDS()
+    {
+        ThingInfo.UpdateBnts();
+    }
+
+    /// <summary>
+    /// Closes what belongs to the selection: the npc info window and the info panel.
+    /// </summary>
+    public void CancelSelect()
+    {
+        if (Wnd_NpcInfo.Instance.isShowing)
+        {
+            Wnd_NpcInfo.Instance.Hide();
+        }
+        ThingInfo.ShowThing();
+    }
+
+    /// <summary>
+    /// Sets the note of main button index (0 people, 1 sect); null clears it.
+    /// </summary>
+    public void SetMainBntMsg(int index, string msg)
+    {
+        MainBntMsg[index] = msg;
+        if (UIInfo != null)
+        {
+            UIInfo.m_bntmsg0.text = MainBntMsg[0];
+            UIInfo.m_bntmsg1.text = MainBntMsg[1];
+        }
+    }
+
+    public void BeginHeadMsg(string msg)
+    {
+        UIInfo.m_headmsg.visible = true;
+        UIInfo.m_headmsg.text = msg;
+    }
+
+    public void ChangeHeadMsg(string msg)
+    {
+        UIInfo.m_headmsg.text = msg;
+    }
+
+    public void EndHeadMsg()
+    {
+        UIInfo.m_headmsg.text = null;
+        UIInfo.m_headmsg.visible = false;
+    }
+}

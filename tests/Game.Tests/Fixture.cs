@@ -1,0 +1,37 @@
+using System;
+using System.IO;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Starts the game the way the host does, capturing what it prints.</summary>
+public class Game : IDisposable
+{
+    public readonly GameHost Host = new GameHost();
+    readonly StringWriter log = new StringWriter();
+    readonly TextWriter stdout = Console.Out;
+
+    public Game(string behaviour = "TestMainMenu")
+    {
+        Console.SetOut(log);
+        Host.Start(behaviour);
+    }
+
+    public string Log
+    {
+        get { return log.ToString(); }
+    }
+
+    public string Run(params string[] commands)
+    {
+        StringWriter output = new StringWriter();
+        foreach (string c in commands)
+            Host.Command(c, output);
+        return output.ToString();
+    }
+
+    public void Dispose()
+    {
+        Console.SetOut(stdout);
+    }
+}
