@@ -28,6 +28,8 @@ public class GameHost
         Type t = typeof(DES).Assembly.GetTypes().FirstOrDefault(x => x.Name == behaviour && typeof(MonoBehaviour).IsAssignableFrom(x));
         if (t == null)
             throw new ArgumentException("no MonoBehaviour named " + behaviour);
+        // every scene holds the loader that the game's views and the test scenes draw on
+        Engine.CreateSceneObject("ResourceLoader", typeof(ResourceLoader));
         Engine.CreateSceneObject(behaviour, t);
         Engine.Frame();
     }
@@ -58,11 +60,7 @@ public class GameHost
     {
         GObject o = Find(path);
         if (o != null)
-        {
-            if (o is GButton b && b.mode != ButtonMode.Common)
-                b.selected = b.mode == ButtonMode.Radio || !b.selected;
             o.onClick.Call();
-        }
         else
             Engine.ClickGUI(path);
         Engine.Frame();

@@ -60,7 +60,8 @@ public class GameMain : MonoBehaviour
             camera.orthographic = true;
             MapCamera cam = obj.AddComponent<MapCamera>();
             cam.MainCamera = camera;
-            cam.Listener = obj.transform;
+            cam.Listener = new GameObject("Listener").transform;
+            cam.Listener.SetParent(obj.transform);
             cam.gridmask = new GameObject("gridmask");
             cam.gridmask.transform.SetParent(obj.transform);
             cam.gridmask.SetActive(false);

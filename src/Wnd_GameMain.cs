@@ -62,6 +62,9 @@ public class Wnd_GameMain : Window
                 }
             }, true);
         });
+        UIInfo.m_npcwork.onClick.Add(delegate () { Wnd_NpcWork.Instance.ShowOrUpdate(); });
+        UIInfo.m_school.onClick.Add(delegate () { Wnd_School.Instance.ShowOrUpdate(); });
+        UIInfo.m_world.onClick.Add(delegate () { Wnd_World.Instance.ShowOrUpdate(); });
         UIInfo.m_npcs.onClickItem.Add(delegate (EventContext context)
         {
             Npc npc = (context.data as GObject).data as Npc;

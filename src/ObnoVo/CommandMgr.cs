@@ -142,9 +142,13 @@ namespace ObnoVo
 		/// </summary>
 		public Command FindCommandAtThing(string name, Thing owner, Npc npc)
 		{
-			foreach (var c in GetList(name))
+			if (owner == null)
 			{
-				if (c.OwnerThing == owner && c.CheckCouldBeFind(npc))
+				return null;
+			}
+			foreach (var c in owner.Commands)
+			{
+				if (c.CommandType == name && c.CheckCouldBeFind(npc))
 				{
 					return c;
 				}
@@ -152,7 +156,11 @@ namespace ObnoVo
 			return null;
 		}
 
-		private List<KeyValuePair<float, Command>> Collect(string name, int key, int seachr, Npc npc, Func<Command, bool> check, Func<Command, int> cost, bool notself)
+		/// <summary>
+		/// The commands of a name within seachr grids of key that npc may take, nearest first: the
+		/// squared distance plus cost, a higher Priority first.
+		/// </summary>
+		private List<Command> Collect(string name, int key, int seachr, Npc npc, Func<Command, int> cost, bool notself)
 		{
 			var rs = new List<KeyValuePair<float, Command>>();
 			float maxd = (float)seachr * seachr;
@@ -168,18 +176,14 @@ namespace ObnoVo
 					continue;
 				}
 				float d = GridMgr.Inst.sqrDistance(key, ck);
-				if (d > maxd)
-				{
-					continue;
-				}
-				if (!c.CheckCouldBeFind(npc) || (check != null && !check(c)))
+				if (d > maxd || !c.CheckCouldBeFind(npc))
 				{
 					continue;
 				}
 				rs.Add(new KeyValuePair<float, Command>(d + (cost == null ? 0 : cost(c)) - c.Priority * 10000f, c));
 			}
 			rs.Sort((a, b) => a.Key.CompareTo(b.Key));
-			return rs;
+			return rs.ConvertAll(p => p.Value);
 		}
 
 		private bool Reach(Npc npc, Command c, bool fogfind)
@@ -188,16 +192,16 @@ namespace ObnoVo
 		}
 
 		/// <summary>
-		/// The nearest command of that name within seachr grids of key that npc may take and reach.
-		/// cost is added to the squared distance; a higher Priority comes first.
+		/// The first command, nearest first, that passes check and that npc can reach. check runs
+		/// in that order and stops at the one returned.
 		/// </summary>
 		public Command FindCommand(string name, int key, int seachr, Npc npc, Func<Command, bool> check = null, Func<Command, int> cost = null, bool notself = false, bool checkpath = true, bool fogfind = true)
 		{
-			foreach (var p in Collect(name, key, seachr, npc, check, cost, notself))
+			foreach (var c in Collect(name, key, seachr, npc, cost, notself))
 			{
-				if (!checkpath || Reach(npc, p.Value, fogfind))
+				if ((check == null || check(c)) && (!checkpath || Reach(npc, c, fogfind)))
 				{
-					return p.Value;
+					return c;
 				}
 			}
 			return null;
@@ -206,15 +210,15 @@ namespace ObnoVo
 		public List<Command> FindCommandList(string name, int key, int seachr, Npc npc, int maxcount, Func<Command, bool> check = null)
 		{
 			var rs = new List<Command>();
-			foreach (var p in Collect(name, key, seachr, npc, check, null, false))
+			foreach (var c in Collect(name, key, seachr, npc, null, false))
 			{
 				if (rs.Count >= maxcount)
 				{
 					break;
 				}
-				if (Reach(npc, p.Value, true))
+				if ((check == null || check(c)) && Reach(npc, c, true))
 				{
-					rs.Add(p.Value);
+					rs.Add(c);
 				}
 			}
 			return rs;

@@ -13,10 +13,6 @@ namespace ObnoVo
         [XmlAttribute]
         public float Weight = 0;              //权重
 
-        /// <summary>
-        /// The attribute has no effect on a plain int, which still serialises as an element.
-        /// </summary>
-        [XmlArrayItem]
         public int UnLockLevel = 0;           // 宗门等级限制
 
         public float ProtectTime;           //保护时间

@@ -82,7 +82,7 @@ namespace ObnoVo
 		public g_emGameMode Mode;
 		public bool NewbeeMode;
 		public bool RealMode;
-		public string DriverName;
+		public string DriverName = "Normal";
 		public float LoadVersion;
 		public string TempMods;
 		public string FaildMsg;

@@ -181,7 +181,7 @@ namespace ObnoVo
             SpellDef def = GetSpellDef(name);
             if (def == null)
                 return null;
-            ItemThing item = ThingMgr.Instance.AddItemThing(0, string.IsNullOrEmpty(itemname) ? def.Item : itemname, null);
+            ItemThing item = ThingMgr.Instance.AddItemThing(0, string.IsNullOrEmpty(itemname) ? def.Item : itemname, World.Instance.map);
             if (item == null)
                 return null;
             if (rate <= 0)

@@ -3,12 +3,6 @@ using System.Xml.Serialization;
 
 namespace ObnoVo
 {
-    public class RacePropertyData
-    {
-        [XmlAttribute] public string Name;
-        [XmlAttribute] public string Value;
-    }
-
     /// <summary>
     /// 种族定义，Parent链上的空值从父类继承
     /// </summary>

@@ -154,6 +154,10 @@ namespace ObnoVo
 				{
 					m_cSpaceThing = ThingMgr.Instance.FindThingByID(m_nSpaceThingID) as SpaceThing;
 				}
+				if (m_cSpaceThing != null && !m_cSpaceThing.IsValid)
+				{
+					SpaceThing = null;
+				}
 				return m_cSpaceThing;
 			}
 			set
@@ -499,6 +503,11 @@ namespace ObnoVo
 					map = World.Instance.map;
 				}
 				OnPutToGround();
+				var item = this as ItemThing;
+				if (item != null)
+				{
+					item.FixItem();
+				}
 			}
 			if (old != key)
 			{
@@ -623,9 +632,22 @@ namespace ObnoVo
 		{
 		}
 
+		/// <summary>
+		/// A selected thing shows the selection marker at its position.
+		/// </summary>
 		public void Selected(bool select)
 		{
 			IsSelected = select;
+			if (select && SelectObj == null)
+			{
+				SelectObj = UnityEngine.Object.Instantiate(Resources.Load("SelectObj")) as GameObject;
+				SelectObj.transform.position = ViewPos;
+			}
+			else if (!select && SelectObj != null)
+			{
+				UnityEngine.Object.Destroy(SelectObj);
+				SelectObj = null;
+			}
 			OnSelected(select);
 		}
 

@@ -25,6 +25,8 @@ namespace ObnoVo
 		private Dictionary<int, Thing> m_mapThings = new Dictionary<int, Thing>();
 		private List<Thing>[] m_lisThings;
 		private int m_nThingID;
+		private int m_nJobTurn;
+		public const int JobSearchPerStep = 5;
 
 		public override void Init()
 		{
@@ -267,7 +269,6 @@ namespace ObnoVo
 			var def = GetDef(g_emThingType.Item, defname);
 			if (def == null)
 			{
-				KLog.Err("No item def:" + defname);
 				return null;
 			}
 			var item = NewThing(new ItemThing(map, Mathf.Max(1, count)), def);
@@ -343,7 +344,6 @@ namespace ObnoVo
 			var def = GetDef(g_emThingType.Plant, defname);
 			if (def == null)
 			{
-				KLog.Err("No plant def:" + defname);
 				return null;
 			}
 			var plant = NewThing(new PlantThing(map), def);
@@ -359,7 +359,6 @@ namespace ObnoVo
 			var def = GetDef(g_emThingType.Building, defname);
 			if (def == null)
 			{
-				KLog.Err("No building def:" + defname);
 				return null;
 			}
 			var b = new BuildingThing(map, dir);
@@ -509,7 +508,8 @@ namespace ObnoVo
 		}
 
 		/// <summary>
-		/// Called from World.Step: every thing steps once.
+		/// Called from World.Step: every thing steps once, then idle npcs look for jobs, at most
+		/// JobSearchPerStep of them a step, taking turns.
 		/// </summary>
 		public new void Step(float dt)
 		{
@@ -525,6 +525,24 @@ namespace ObnoVo
 					{
 						KLog.Err(e.ToString());
 					}
+				}
+			}
+			var npcs = m_lisThings[(int)g_emThingType.Npc].ToArray();
+			int searched = 0;
+			for (int i = 0; i < npcs.Length && searched < JobSearchPerStep; i++)
+			{
+				m_nJobTurn = (m_nJobTurn + 1) % npcs.Length;
+				var npc = (Npc)npcs[m_nJobTurn];
+				try
+				{
+					if (npc.IsValid && npc.JobStep(dt))
+					{
+						searched++;
+					}
+				}
+				catch (Exception e)
+				{
+					KLog.Err(e.ToString());
 				}
 			}
 		}

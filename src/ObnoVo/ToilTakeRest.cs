@@ -5,7 +5,8 @@ using ObnoVo.SaveLoad;
 namespace ObnoVo
 {
 	/// <summary>
-	/// Sleeps until rested; the injured (hurt) sleep until they can get up again as well.
+	/// Sleeps until rested. The injured (hurt) lie in bed awake instead, so their MoveToBed order
+	/// stays until they are well again; its removal ends their job.
 	/// </summary>
 	[JsonObject(MemberSerialization = MemberSerialization.OptIn)]
 	public class ToilTakeRest : ToilBase
@@ -39,7 +40,7 @@ namespace ObnoVo
 
 		protected override void OnStepToil(float dt, KStateQUnit unit)
 		{
-			npc.IsSleeping = true;
+			npc.IsSleeping = !hurt;
 			// A full night (about a third of a 600 second day) restores rest from empty.
 			float rest = npc.Needs.AddNeedValue(g_emNeedType.Rest, 0.5f * dt);
 			SetProgress(rest / 100f);

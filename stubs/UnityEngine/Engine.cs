@@ -178,7 +178,11 @@ namespace UnityEngine
                 {
                     if (f.IsInitOnly || (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) || f.GetValue(c) != null) continue;
                     Type ft = f.FieldType;
-                    if (typeof(Object).IsAssignableFrom(ft))
+                    if (ft == typeof(string))
+                    {
+                        f.SetValue(c, "");
+                    }
+                    else if (typeof(Object).IsAssignableFrom(ft))
                     {
                         f.SetValue(c, Placeholder(ft, f.Name, go, chain));
                     }

@@ -263,8 +263,19 @@ namespace UnityEngine
 
         public Vector3 ScreenToWorldPoint(Vector3 position) { return position; }
         public Vector3 WorldToScreenPoint(Vector3 position) { return position; }
-        public Vector3 ViewportToWorldPoint(Vector3 position) { return new Vector3(position.x * Screen.width, position.y * Screen.height, position.z); }
-        public Vector3 WorldToViewportPoint(Vector3 position) { return new Vector3(position.x / Screen.width, position.y / Screen.height, position.z); }
+        /// <summary>The viewport is the orthographic view around the camera: orthographicSize high, the screen's aspect wide.</summary>
+        public Vector3 ViewportToWorldPoint(Vector3 position)
+        {
+            float h = orthographicSize * 2f, w = h * Screen.width / Screen.height;
+            Vector3 c = transform.position;
+            return new Vector3(c.x + (position.x - 0.5f) * w, c.y + (position.y - 0.5f) * h, position.z);
+        }
+        public Vector3 WorldToViewportPoint(Vector3 position)
+        {
+            float h = orthographicSize * 2f, w = h * Screen.width / Screen.height;
+            Vector3 c = transform.position;
+            return new Vector3((position.x - c.x) / w + 0.5f, (position.y - c.y) / h + 0.5f, position.z);
+        }
         public Ray ScreenPointToRay(Vector3 position) { return new Ray(new Vector3(position.x, position.y, -100000f), Vector3.forward); }
         public void RenderWithShader(Shader shader, string replacementTag) { }
     }

@@ -15,6 +15,9 @@ namespace ObnoVo.UI.InGame
         public GButton m_speed3;
         public GButton m_save;
         public GButton m_menu;
+        public GButton m_npcwork;
+        public GButton m_school;
+        public GButton m_world;
         public UI_Panel_ThingInfo m_ThingInfo;
 
         public static UI_Wnd_GameMain CreateInstance()
@@ -35,6 +38,9 @@ namespace ObnoVo.UI.InGame
             AddChild(m_speed3 = new GButton()).name = "speed3";
             AddChild(m_save = new GButton()).name = "save";
             AddChild(m_menu = new GButton()).name = "menu";
+            AddChild(m_npcwork = new GButton()).name = "npcwork";
+            AddChild(m_school = new GButton()).name = "school";
+            AddChild(m_world = new GButton()).name = "world";
             AddChild(m_ThingInfo = UI_Panel_ThingInfo.CreateInstance()).name = "ThingInfo";
         }
     }
