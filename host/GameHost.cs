@@ -21,10 +21,10 @@ public class GameHost
     }
 
     /// <summary>Starts the boot scene: an object holding TestMainMenu, or the MonoBehaviour named instead.</summary>
-    public void Start(string behaviour = "TestMainMenu")
+    public void Start(string behaviour = "TestMainMenu", string gameFolder = null)
     {
         Engine.Reset();
-        Engine.GameFolder = FindGameFolder();
+        Engine.GameFolder = gameFolder ?? FindGameFolder();
         Type t = typeof(DES).Assembly.GetTypes().FirstOrDefault(x => x.Name == behaviour && typeof(MonoBehaviour).IsAssignableFrom(x));
         if (t == null)
             throw new ArgumentException("no MonoBehaviour named " + behaviour);

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -14,7 +15,13 @@ public class Game : IDisposable
     public Game(string behaviour = "TestMainMenu")
     {
         Console.SetOut(log);
-        Host.Start(behaviour);
+        Host.Start(behaviour, DataFolder());
+    }
+
+    /// <summary>The repository's data/ folder, found from this file's place whatever the build's output folder.</summary>
+    static string DataFolder([CallerFilePath] string self = "")
+    {
+        return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(self), "..", "..", "data"));
     }
 
     public string Log
