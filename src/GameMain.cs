@@ -113,6 +113,14 @@ public class GameMain : MonoBehaviour
         MainManager.Instance.Step(dt);
         WorldMgr.Instance.Render(dt);
         UILogicMgr.Instance.OnUpdate(dt);
+        // F1 opens and closes the GM menu.
+        if (Input.GetKeyDown(KeyCode.F1))
+        {
+            if (Wnd_GM.Instance.isShowing)
+                Wnd_GM.Instance.Hide();
+            else
+                Wnd_GM.Instance.Show();
+        }
         // One autosave per new day; replaying a challenge turns it off.
         if (World.Instance.DayCount != lastDay)
         {

@@ -65,6 +65,23 @@ public class Wnd_GameMain : Window
         UIInfo.m_npcwork.onClick.Add(delegate () { Wnd_NpcWork.Instance.ShowOrUpdate(); });
         UIInfo.m_school.onClick.Add(delegate () { Wnd_School.Instance.ShowOrUpdate(); });
         UIInfo.m_world.onClick.Add(delegate () { Wnd_World.Instance.ShowOrUpdate(); });
+        UIInfo.m_build.onClick.Add(delegate ()
+        {
+            Wnd_SelectThing.Instance.Select(new List<string>(ThingMgr.Instance.m_mapThingDefs[(int)g_emThingType.Building].Keys), delegate (string name)
+            {
+                if (name != null)
+                    UILogicMgr.Instance.ChangeMode(g_emUILogicMode.Build, null, false, name);
+            }, TFMgr.Get("建造"), g_emThingType.Building);
+        });
+        UIInfo.m_area.onClick.Add(delegate ()
+        {
+            g_emUICommandType[] areas = { g_emUICommandType.AreaStorage, g_emUICommandType.AreaPlant, g_emUICommandType.AreaTang };
+            Wnd_SelectCommon.Instance.Select(new List<string> { TFMgr.Get("仓库"), TFMgr.Get("种植区"), TFMgr.Get("堂口") }, delegate (List<int> rs)
+            {
+                if (rs != null && rs.Count > 0)
+                    UILogicMgr.Instance.ChangeMode(g_emUILogicMode.Area, null, false, areas[rs[0]]);
+            }, 1, 1, null, null, null, null, TFMgr.Get("区域"));
+        });
         UIInfo.m_npcs.onClickItem.Add(delegate (EventContext context)
         {
             Npc npc = (context.data as GObject).data as Npc;

@@ -27,6 +27,8 @@ public class Wnd_MainMenu : Window
         {
             SetPage(2);
             GameWatch.Instance.LoadVersion = 0f;
+            // A new game is the story mode, with the world's events (Build is the event-less base mode).
+            GameWatch.Instance.Mode = g_emGameMode.HardCore;
             GameWatch.Instance.StartGame();
         });
         UIInfo.m_loadgame.onClick.Add(delegate ()

@@ -91,7 +91,8 @@ public class Wnd_SelectNpc : Window
         }
         foreach (Npc npc in npcs)
         {
-            if (npc.Rank < rank || (filter != null && !filter(npc)))
+            // Worker takes only workers, Disciple and Elder only disciples, Normal everyone.
+            if ((rank == g_emNpcRank.Worker && npc.Rank != g_emNpcRank.Worker) || (rank >= g_emNpcRank.Disciple && !npc.IsDisciple) || (filter != null && !filter(npc)))
             {
                 continue;
             }

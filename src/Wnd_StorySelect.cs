@@ -5,8 +5,9 @@ using ObnoVo;
 using ObnoVo.UI.InGame;
 
 /// <summary>
-/// Shows a story with its title. On OK the callback, if any, gets the choice (0) and may give the
-/// next text to show; null or empty ends the story. Stories shown while one is open wait.
+/// Shows a story with its title, and its selections when it has some (else an OK button). The
+/// callback gets the chosen selection (0 for OK) and may give the next text to show; null or empty
+/// ends the story. Stories shown while one is open wait.
 /// </summary>
 public class Wnd_StorySelect : Window
 {
@@ -14,6 +15,7 @@ public class Wnd_StorySelect : Window
     {
         public string title;
         public string txt;
+        public List<string> sels;
         public Func<int, string> cb;
     }
 
@@ -26,7 +28,12 @@ public class Wnd_StorySelect : Window
 
     public static Wnd_StorySelect Select(string title, string txt, Func<int, string> cb = null)
     {
-        Story s = new Story { title = title, txt = txt, cb = cb };
+        return Select(title, txt, null, cb);
+    }
+
+    public static Wnd_StorySelect Select(string title, string txt, List<string> selections, Func<int, string> cb)
+    {
+        Story s = new Story { title = title, txt = txt, sels = selections != null && selections.Count > 0 ? selections : null, cb = cb };
         Wnd_StorySelect wnd = Instance;
         if (wnd.cur != null)
         {
@@ -57,16 +64,36 @@ public class Wnd_StorySelect : Window
         UIInfo = UI_Wnd_StorySelect.CreateInstance();
         contentPane = UIInfo;
         modal = true;
-        UIInfo.m_ok.onClick.Add(OnOK);
+        UIInfo.m_ok.onClick.Add(delegate () { OnChoose(0); });
+        UIInfo.m_list.onClickItem.Add(delegate (EventContext context)
+        {
+            OnChoose(UIInfo.m_list.GetChildIndex(context.data as GObject));
+        });
     }
 
     protected override void OnShowUpdate(params object[] objs)
     {
         TargetKey = 0;
         UIInfo.m_frame.title = cur.title;
-        UIInfo.m_txt.text = cur.txt;
+        UpdateStory();
         Center();
         BringToFront();
+    }
+
+    private void UpdateStory()
+    {
+        UIInfo.m_txt.text = cur.txt;
+        UIInfo.m_list.RemoveChildrenToPool();
+        if (cur.sels != null)
+        {
+            foreach (string s in cur.sels)
+            {
+                GObject item = UIInfo.m_list.AddItemFromPool();
+                item.name = s;
+                item.text = s;
+            }
+        }
+        UIInfo.m_ok.visible = cur.sels == null;
     }
 
     /// <summary>
@@ -81,14 +108,19 @@ public class Wnd_StorySelect : Window
         }
     }
 
-    private void OnOK()
+    private void OnChoose(int index)
     {
-        string next = cur.cb != null ? cur.cb(0) : null;
+        if (cur == null)
+        {
+            return;
+        }
+        string next = cur.cb != null ? cur.cb(index) : null;
         if (!string.IsNullOrEmpty(next))
         {
             cur.txt = next;
+            cur.sels = null;
             cur.cb = null;
-            UIInfo.m_txt.text = next;
+            UpdateStory();
             return;
         }
         cur = null;

@@ -471,6 +471,36 @@ namespace ObnoVo
 
 		#endregion
 
+		/// <summary>
+		/// A damaged working building asks to be repaired.
+		/// </summary>
+		public override bool ReduceDamage(float v, Npc from = null, g_emElementKind element = g_emElementKind.None, g_emDamageSource source = g_emDamageSource.None, Vector3? hitpos = null)
+		{
+			bool rs = base.ReduceDamage(v, from, element, source, hitpos);
+			if (IsValid && BuildingState == g_emBuildingState.Working && Hp < MaxHp)
+			{
+				AddCommandIfNotExist("FixBuilding");
+			}
+			return rs;
+		}
+
+		/// <summary>
+		/// A building at no Hp stands as a ruin until rebuilt.
+		/// </summary>
+		protected override void OnDeath(g_emDamageSource source)
+		{
+			if (BuildingState == g_emBuildingState.Destroied)
+			{
+				return;
+			}
+			RemoveCommand("FixBuilding");
+			foreach (var n in NpcsInBuilding())
+			{
+				n.JumpOutFromBuilding(true);
+			}
+			ChangeState(g_emBuildingState.Destroied);
+		}
+
 		public override bool CheckWorkingAfterPutdown()
 		{
 			return base.CheckWorkingAfterPutdown() && BuildingState == g_emBuildingState.Working;

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using FairyGUI;
 using UnityEngine;
 using UnityEngine.Audio;
 
@@ -103,6 +104,8 @@ namespace ObnoVo
 		private void Awake()
 		{
 			s_Instance = this;
+			// the windows' loaders show things, thing ids, web pictures and sprites
+			UIObjectFactory.SetLoaderExtension(typeof(GMyLoader));
 		}
 
 		/// <summary>

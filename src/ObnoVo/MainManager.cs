@@ -56,6 +56,8 @@ namespace ObnoVo
 			m_lisModules.Add(new UiSetting());
 			m_lisModules.Add(new TerrainMgr());
 			m_lisModules.Add(new ThingMgr());
+			// The world loads first: the other modules' AfterLoad link to things already on the map.
+			m_lisModules.Add(new WorldMgr());
 			m_lisModules.Add(new JobMgr());
 			m_lisModules.Add(new NpcMgr());
 			m_lisModules.Add(new FightMgr());
@@ -63,7 +65,6 @@ namespace ObnoVo
 			m_lisModules.Add(new EsotericaMgr());
 			m_lisModules.Add(new PlacesMgr());
 			m_lisModules.Add(new SchoolMgr());
-			m_lisModules.Add(new WorldMgr());
 			m_lisModules.Add(new TeachMgr());
 			m_lisModules.Add(new TeachExMgr());
 			m_lisModules.Add(new TestManager());

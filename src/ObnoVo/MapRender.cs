@@ -53,6 +53,10 @@ namespace ObnoVo
 			if (LineView == null)
 			{
 				LineView = new GameObject("LineView").AddComponent<LineView>();
+				LineView.TempLine = new GameObject("TempLine");
+				LineView.TempLine.AddComponent<LineRenderer>();
+				LineView.TempLine.transform.SetParent(LineView.transform);
+				LineView.TempLine.SetActive(false);
 			}
 			if (WeatherMaker == null)
 			{

@@ -62,6 +62,11 @@ namespace ObnoVo
 			}, "Secrets*.xml");
 		}
 
+		public IEnumerable<string> StoryNames
+		{
+			get { return m_mapStories.Keys; }
+		}
+
 		public MapStoryDef GetStoryDef(string name)
 		{
 			MapStoryDef def;
@@ -139,8 +144,9 @@ namespace ObnoVo
 		}
 
 		/// <summary>
-		/// Shows the story and runs its first selection whose condition holds (its OK result, then the
-		/// story's global OK result); cb(false) follows.
+		/// Shows the story with the selections whose DisplayCondition holds. The chosen one runs its
+		/// OKResult when its Condition holds (else NOResult), then the story's global OK or NO result; a
+		/// text that a result returns is shown next. cb(false) follows the choice.
 		/// </summary>
 		public void TriggerStorySelection(string story, Npc npc, string place = null, SecretData secret = null, Action<bool> cb = null)
 		{
@@ -156,34 +162,52 @@ namespace ObnoVo
 			}
 			StoryLuaHelper helper = new StoryLuaHelper { Place = place, Secret = secret, DamageCache = def.DamageCache, ItemCache = def.ItemCache, ItemCache2 = def.ItemCache2, ItemCache3 = def.ItemCache3, ItemCache4 = def.ItemCache4, ItemCache5 = def.ItemCache5 };
 			Dictionary<string, object> env = new Dictionary<string, object> { { "story", helper } };
-			Wnd_StorySelect.Select(def.DisplayName, def.Desc);
+			List<MapStoryDef.MapStorySelection> shown = new List<MapStoryDef.MapStorySelection>();
+			List<string> names = new List<string>();
 			if (def.Selections != null)
 			{
 				foreach (MapStoryDef.MapStorySelection sel in def.Selections)
 				{
-					if (!string.IsNullOrEmpty(sel.Condition))
+					if (string.IsNullOrEmpty(sel.DisplayCondition) || LuaTrue(npc, sel.DisplayCondition, env))
 					{
-						object[] rs = LuaMgr.Instance.NpcDoLua(npc, "return " + sel.Condition, env);
-						if (rs == null || rs.Length == 0 || !(rs[0] is bool) || !(bool)rs[0])
-						{
-							continue;
-						}
+						shown.Add(sel);
+						names.Add(GameDefine.GetFixedStory(npc, sel.Display));
 					}
-					if (!string.IsNullOrEmpty(sel.OKResult))
-					{
-						LuaMgr.Instance.NpcDoLua(npc, sel.OKResult, env);
-					}
-					break;
 				}
 			}
-			if (!string.IsNullOrEmpty(def.GlobleOKResult))
+			Wnd_StorySelect.Select(def.DisplayName, GameDefine.GetFixedStory(npc, def.Desc), names, delegate(int index)
 			{
-				LuaMgr.Instance.NpcDoLua(npc, def.GlobleOKResult, env);
-			}
-			if (cb != null)
+				bool ok = true;
+				string next = null;
+				if (index >= 0 && index < shown.Count)
+				{
+					MapStoryDef.MapStorySelection sel = shown[index];
+					ok = string.IsNullOrEmpty(sel.Condition) || LuaTrue(npc, sel.Condition, env);
+					next = RunResult(npc, ok ? sel.OKResult : sel.NOResult, env);
+				}
+				string global = RunResult(npc, ok ? def.GlobleOKResult : def.GlobleNOResult, env);
+				if (cb != null)
+				{
+					cb(false);
+				}
+				return string.IsNullOrEmpty(next) ? global : next;
+			});
+		}
+
+		private bool LuaTrue(Npc npc, string condition, Dictionary<string, object> env)
+		{
+			object[] rs = LuaMgr.Instance.NpcDoLua(npc, "return " + condition, env);
+			return rs != null && rs.Length > 0 && rs[0] != null && !false.Equals(rs[0]);
+		}
+
+		private string RunResult(Npc npc, string script, Dictionary<string, object> env)
+		{
+			if (string.IsNullOrEmpty(script))
 			{
-				cb(false);
+				return null;
 			}
+			object[] rs = LuaMgr.Instance.NpcDoLua(npc, script, env);
+			return rs != null && rs.Length > 0 ? GameDefine.GetFixedStory(npc, rs[0] as string) : null;
 		}
 	}
 }

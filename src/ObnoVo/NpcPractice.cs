@@ -444,6 +444,8 @@ namespace ObnoVo
             NeckIndex = 0;
             TouchNeck = false;
             Mgr.me.ChangeRank(g_emNpcRank.Disciple);
+            if (Mgr.me.IsPlayerThing && !Mgr.me.IsVistor)
+                SchoolMgr.Instance.AddDiscipleCount(Mgr.me);
         }
 
         public Npc Master

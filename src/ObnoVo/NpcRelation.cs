@@ -182,6 +182,7 @@ namespace ObnoVo
         /// </summary>
         public void AfterLoad(ObnoVo.SaveLoad.SL_NpcPropertyMgr data)
         {
+            lastupdate = World.Instance.TolSecond;
             if (this.Mgr.me.Race.RaceType != g_emNpcRaceType.Wisdom) return;
             var rdata = data.RelationData;
             if (rdata != null)

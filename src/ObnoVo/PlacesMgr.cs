@@ -370,7 +370,7 @@ public class PlacesMgr : IManagerModule
         MapExploreData data = new MapExploreData { NpcID =npc.ID,Place = place };
         // First on-the-way story timer: between 600 and 4800.
         data.Story = World.RandomRange(1f, 8f) * 600;
-        data.NeedTime = 0;
+        data.NeedTime = GetCoat(npc, place);
         data.IsStay = isstay;
         MapExplors.Add(data);
         float cost = GetLingCost(place);

@@ -160,7 +160,7 @@ namespace ObnoVo
 		{
 			if (GameMain.Instance.ShowDebug)
 			{
-				int mouseGridKey = UI_WorldLayer.Instance.MouseGridKey;
+				int mouseGridKey = UILogicMgr.Instance.MouseKey;
 				Map map = WorldMgr.Instance.curWorld.map;
 				GUILayout.BeginArea(new Rect(200f, 0f, 500f, 500f));
 				GUILayout.Label("Days:" + WorldMgr.Instance.curWorld.DayCount + " Hour:" + WorldMgr.Instance.curWorld.DayHour + "Frame:" + WorldMgr.Instance.curWorld.FrameCount, new GUILayoutOption[0]);
@@ -192,7 +192,7 @@ namespace ObnoVo
 						map.Snow.GetSnow(mouseGridKey),
 						map.IsHotPoint(mouseGridKey)
 					}), new GUILayoutOption[0]);
-					byte fogValue = MapRender.Instance.Fog.GetFogValue(UI_WorldLayer.Instance.MousePostion);
+					byte fogValue = MapRender.Instance.Fog.GetFogValue(UILogicMgr.Instance.MousePos);
 					GUILayout.Label(fogValue.ToString(), new GUILayoutOption[0]);
 					string text = string.Empty;
 					// Sized 7 to hold one value per element kind from None through Tu, which the
@@ -243,8 +243,76 @@ namespace ObnoVo
 		{
 			base.Step(dt);
 		}
+		/// <summary>
+		/// GM menu: drop an item, fire an event, begin a weather, run a map story, skip a day, debug overlay.
+		/// </summary>
 		private void InitMenu()
 		{
+			this.Roots.Clear();
+			GM_MenuData items = new GM_MenuData("刷道具", null) { Childs = new List<GM_MenuData>() };
+			foreach (ThingDef def in ThingMgr.Instance.m_mapThingDefs[(int)g_emThingType.Item].Values)
+			{
+				if (!def.Name.EndsWith("Base"))
+				{
+					items.Childs.Add(new GM_MenuData(def.Name, delegate(GM_MenuData md)
+					{
+						Map map = World.Instance.map;
+						map.DropItems(md.name, null, 1, map.RandomBronGrid(), true, true, 0f, -1f, false);
+					}));
+				}
+			}
+			this.Roots.Add(items);
+			GM_MenuData events = new GM_MenuData("事件", null) { Childs = new List<GM_MenuData>() };
+			ModsMgr.Instance.LoadTable("Settings/World/Events/", delegate(KTabObject tab, int index, string filepath)
+			{
+				for (int i = 3; i <= tab.Row; i++)
+				{
+					int id = tab.GetValue<int>(i, "ID", 0);
+					if (id != 0)
+					{
+						events.Childs.Add(new GM_MenuData(id.ToString(), delegate(GM_MenuData md)
+						{
+							GameEventMgr.Instance.TriggerEvent(int.Parse(md.name));
+						}));
+					}
+				}
+			}, "*.txt");
+			this.Roots.Add(events);
+			GM_MenuData weathers = new GM_MenuData("天气", null) { Childs = new List<GM_MenuData>() };
+			weathers.Childs.Add(new GM_MenuData("晴", delegate(GM_MenuData md)
+			{
+				World.Instance.Weather.ClearAllWeather();
+			}));
+			ModsMgr.Instance.LoadXmlDefs("Settings/Weather", delegate(WeatherDefs defs, int flag)
+			{
+				foreach (WeatherDef def in defs.Weathers)
+				{
+					weathers.Childs.Add(new GM_MenuData(def.Name, delegate(GM_MenuData md)
+					{
+						World.Instance.Weather.BeginWeather(md.name, true, 0, true);
+					}));
+				}
+			}, "*.xml");
+			this.Roots.Add(weathers);
+			GM_MenuData stories = new GM_MenuData("剧情", null) { Childs = new List<GM_MenuData>() };
+			foreach (string name in MapStoryMgr.Instance.StoryNames)
+			{
+				stories.Childs.Add(new GM_MenuData(name, delegate(GM_MenuData md)
+				{
+					this.laststory = md.name;
+					List<Npc> npcs = World.Instance.map.Things.GetPlayerActiveNpcs();
+					MapStoryMgr.Instance.TestStory(this.laststory, npcs.Count > 0 ? npcs[0] : null, this.lastplace);
+				}));
+			}
+			this.Roots.Add(stories);
+			this.Roots.Add(new GM_MenuData("跳过一天", delegate(GM_MenuData md)
+			{
+				World.Instance.TolSecond += World.DaySecond;
+			}));
+			this.Roots.Add(new GM_MenuData("调试信息", delegate(GM_MenuData md)
+			{
+				GameMain.Instance.ShowDebug = !GameMain.Instance.ShowDebug;
+			}));
 		}
 	}
 }

@@ -323,11 +323,11 @@ namespace ObnoVo
 			{
 				return m_szEquptMod;
 			}
-			if (def != null && def.Item != null && def.Item.Equip != null)
+			if (def != null && def.Item != null && def.Item.Equip != null && def.Item.Equip.ModPath != null)
 			{
 				return def.Item.Equip.ModPath;
 			}
-			return null;
+			return string.Empty;
 		}
 
 		public void SetEquptMod(string mod)
@@ -374,19 +374,28 @@ namespace ObnoVo
 
 		#region count, ling, hp
 
-		public void ChangeCount(int count, bool changelock = true)
+		/// <summary>
+		/// The locks follow the count; with changecmd a pending Carry follows it too.
+		/// </summary>
+		public void ChangeCount(int count, bool changecmd = true)
 		{
 			int add = count - Count;
 			Count = count;
-			if (changelock)
+			Lock.ChangeTotalCount(count);
+			CMDLock.ChangeTotalCount(count);
+			if (add == 0)
 			{
-				Lock.ChangeTotalCount(count);
-				CMDLock.ChangeTotalCount(count);
+				return;
 			}
-			if (add != 0)
+			if (changecmd)
 			{
-				OnChangeCount(add);
+				var carry = CheckCommandSingle("Carry", false) as CommandCarry;
+				if (carry != null)
+				{
+					carry.AddCount(add);
+				}
 			}
+			OnChangeCount(add);
 		}
 
 		/// <summary>
@@ -732,12 +741,6 @@ namespace ObnoVo
 				}
 				cmd.FinishCommand(true);
 			}
-		}
-
-		public void RemoveCommand(Command cmd)
-		{
-			m_lisCommands.Remove(cmd);
-			cmd.FinishCommand(true);
 		}
 
 		public void RemoveAllCommand()

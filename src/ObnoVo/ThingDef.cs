@@ -190,7 +190,7 @@ namespace ObnoVo
 		/// </summary>
 		public class ColliderData
 		{
-			public string Grids;
+			public string Grids = "0,0";
 			public string Workspaces;
 			public float OffsetX;
 			public float OffsetY;
@@ -266,7 +266,7 @@ namespace ObnoVo
 		public g_emElementKind ElementKind;
 		public g_emColliderKind ColliderKind;
 		public ElementData Element;
-		public ColliderData Collider;
+		public ColliderData Collider = new ColliderData();
 		public FlammabilityData Flammability;
 		public ItemData Item;
 		public BuildingData Building;

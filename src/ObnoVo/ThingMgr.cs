@@ -409,12 +409,12 @@ namespace ObnoVo
 			var map = World.Instance.map;
 			foreach (var t in map.Things.GetThingsAtGrid(key))
 			{
-				if (t.def != null && t.def.Name == "Item_Dust")
+				if (t.def != null && t.def.Name == "Dust")
 				{
 					return;
 				}
 			}
-			var dust = AddItemThing(key, "Item_Dust", map);
+			var dust = AddPlantThing(key, "Dust", map);
 			if (dust != null)
 			{
 				LinkDust(dust, dust.AddCommand("CleanFloor"));

@@ -48,11 +48,16 @@ namespace ObnoVo
 				return;
 			}
 			FightSkillDef def = FightMgr.Instance.GetSkillDef(cast.Skill);
+			npc.FightBody.OnSkillCast(cast.Skill);
 			if (target != null && target.FightBody != null)
 			{
 				if (def.NormalAtk > 0)
 				{
 					FightMgr.Instance.MeleeDamage(target.FightBody, npc, def);
+				}
+				else if (def.Shape == g_emSkillShape.Missile)
+				{
+					FightMgr.Instance.MissileMgr.AddMissile(def, npc, target.FightBody);
 				}
 				else
 				{

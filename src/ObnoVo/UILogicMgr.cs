@@ -66,6 +66,14 @@ namespace ObnoVo
 		private bool m_bDrag;
 		private int m_nPressKey;
 		private int m_nPressBnt;
+		private Vector3 m_vPressPos;
+
+		/// <summary>
+		/// The map point and cell under the mouse at the last OnUpdate.
+		/// </summary>
+		public Vector3 MousePos { get; private set; }
+
+		public int MouseKey { get; private set; }
 
 		public UILogicMgr()
 		{
@@ -160,9 +168,15 @@ namespace ObnoVo
 				key = GridMgr.Inst.Postion2Key(pos, true);
 				UpdatePointer(pos, key);
 			}
+			MousePos = pos;
+			MouseKey = key;
 			if (m_cCurMode != null)
 			{
 				m_cCurMode.OnModeStep(key, dt);
+			}
+			if (Input.GetKeyDown(KeyCode.Escape) && m_cCurMode != null && m_cCurMode.Mode != g_emUILogicMode.Select)
+			{
+				ChangeMode(g_emUILogicMode.Select);
 			}
 		}
 
@@ -177,6 +191,7 @@ namespace ObnoVo
 					m_bDrag = false;
 					m_nPressKey = key;
 					m_nPressBnt = bnt;
+					m_vPressPos = pos;
 				}
 			}
 			if (!m_bPress)
@@ -186,7 +201,7 @@ namespace ObnoVo
 			if (!m_bDrag && key != m_nPressKey)
 			{
 				m_bDrag = true;
-				OnMapDragBegin(pos, m_nPressKey, m_nPressBnt);
+				OnMapDragBegin(m_vPressPos, m_nPressKey, m_nPressBnt);
 			}
 			if (m_bDrag)
 			{

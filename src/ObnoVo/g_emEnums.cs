@@ -166,11 +166,11 @@ namespace ObnoVo
 	public enum g_emNpcHealthState
 	{
 		None = 0,
-		Normal = 1,
-		Demon = 2,
-		Dying = 3,
+		Normal = 0,
+		Demon = 1,
+		Dying = 2,
 		Downed = 4,
-		Coma = 5
+		Coma = 8
 	}
 
 	public enum g_emNpcBodyType

@@ -36,14 +36,21 @@ namespace FairyGUI
             _owner = owner;
         }
 
-        public void Add(EventCallback0 callback) { _callbacks.Add(callback); }
+        /// <summary>As FairyGUI's bridge does, adding a handler already there moves it to the end instead of doubling it.</summary>
+        public void Add(EventCallback0 callback) { _callbacks.Remove(callback); _callbacks.Add(callback); }
         /// <summary>The capture flag (never passed by the game) also makes a parameterless anonymous method pick the EventCallback0 overload, as Unity's compiler did.</summary>
         public void Add(EventCallback1 callback, bool capture = false)
         {
             if (capture)
+            {
+                _captures.Remove(callback);
                 _captures.Add(callback);
+            }
             else
+            {
+                _callbacks.Remove(callback);
                 _callbacks.Add(callback);
+            }
         }
 
         public void Remove(EventCallback0 callback) { _callbacks.Remove(callback); }

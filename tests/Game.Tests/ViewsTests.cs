@@ -1,4 +1,5 @@
-using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using ObnoVo;
 using UnityEngine;
 using Xunit;
@@ -6,22 +7,109 @@ using Xunit;
 public class ViewsTests
 {
     [Fact]
-    public void ADisciplesViewFollowsHimAndTheCameraFollowsTheSelectedOne()
+    public void ADisciplesViewFollowsHisMovesAndTheCameraFollowsHimOnceSelected()
     {
         using (Game g = new Game())
         {
             g.Run("click Wnd_MainMenu/newgame", "frames 30", "click Wnd_NpcGentrate/entergame", "click Wnd_Message/ok", "frames 10");
-            List<Npc> npcs = World.Instance.map.Things.GetPlayerActiveNpcs();
-            Npc npc = npcs[0];
-            g.Run("click Wnd_GameMain/npcs/" + npc.GetName(), "click Wnd_GameMain/ThingInfo/n24", "click Wnd_GameMain/speed3");
+            Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
+            Assert.NotNull(npc.view.skinrender);
+            Assert.Equal(npc.ID, npc.view.ID);
+            g.Run("click Wnd_GameMain/npcs/" + npc.GetName(), "click Wnd_GameMain/ThingInfo/n24", "frames 60");
+            Assert.True(Vector2.Distance(MapCamera.Instance.transform.position, npc.Pos) < 1f);
+
+            // he walks off on his own; the view and the camera go with him
             Vector3 start = npc.Pos;
-            string log = "";
-            for (int i = 0; i < 40; i++)
+            for (int i = 0; i < 60 && Vector2.Distance(npc.Pos, start) < 3f; i++)
+                g.Run("frames 10");
+            Assert.True(Vector2.Distance(npc.Pos, start) >= 3f);
+            Assert.Equal((Vector2)npc.Pos, (Vector2)npc.view.transform.position);
+            g.Run("frames 1");
+            Assert.True(Vector2.Distance(MapCamera.Instance.transform.position, npc.Pos) < 1f);
+            Assert.DoesNotContain(Engine.Errors, e => e.Contains("View") || e.Contains("MapCamera"));
+        }
+    }
+
+    [Theory]
+    [InlineData("NpcViewTest2", "base_zhuangshi")]
+    [InlineData("NpcViewTest3", "")]
+    [InlineData("NpcViewTestBH", "base_Rhands,base_zhuangshi")]
+    public void TheBodyTestScenesPutEachPartInItsSlotOfTheBase(string scene, string left)
+    {
+        using (Game g = new Game(scene))
+        {
+            g.Run("frames 60");
+            Transform body = Object.FindObjectsOfType(typeof(SkinnedMeshRenderer)).Cast<SkinnedMeshRenderer>().First(r => r.gameObject.name == "man001_body(Clone)" || r.gameObject.name == "Base(Clone)").transform;
+            Transform root = body.name == "Base(Clone)" ? body : body.parent;
+            Assert.Equal(17, root.childCount);
+            Assert.Equal(left, string.Join(",", Enumerable.Range(0, root.childCount).Select(i => root.GetChild(i).name).Where(n => n.StartsWith("base_"))));
+            // only the one that merges the parts draws them with one renderer on the root
+            Assert.Equal(scene == "NpcViewTestBH", root.GetComponent<SkinnedMeshRenderer>() != null);
+            Assert.Empty(Engine.Errors);
+        }
+    }
+
+    [Fact]
+    public void PathTest2FindsBothPathsRoundTheBlockedCells()
+    {
+        using (Game g = new Game("PathTest2"))
+        {
+            Assert.Equal(2, g.Log.Split('\n').Count(l => l.Contains("List`1[AStarUtils+AStarNode]")));
+        }
+        AStarUtils astar = new AStarUtils(5, 5);
+        AStarUnit wall = new AStarUnit();
+        wall.SetCost(0);
+        for (int y = 0; y < 4; y++)
+            astar.GetNode(2, y).AddUnit(wall, true);
+        var path = astar.FindPath(astar.GetNode(0, 0), astar.GetNode(4, 0));
+        Assert.Equal(13, path.Count);
+        Assert.Contains(astar.GetNode(2, 4), path);
+        Assert.Equal(astar.GetNode(4, 0), path[12]);
+        astar.GetNode(2, 4).AddUnit(wall, true);
+        Assert.Null(astar.FindPath(astar.GetNode(0, 0), astar.GetNode(4, 0), true));
+    }
+
+    [Fact]
+    public void XMLTestZipsAndUnzipsItsFile()
+    {
+        string cwd = Directory.GetCurrentDirectory();
+        string dir = Path.Combine(Path.GetTempPath(), "xmltest-" + System.Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(Path.Combine(dir, "d:"));
+        File.WriteAllText(Path.Combine(dir, "d:", "a.txt"), "七 seven seven seven seven");
+        try
+        {
+            Directory.SetCurrentDirectory(dir);
+            using (Game g = new Game("XMLTest"))
             {
-                g.Run("frames 30");
-                foreach (Npc n in npcs) log += n.Pos + " " + n.view.transform.position + (n.JobEngine.CurJob == null ? "-" : n.JobEngine.CurJob.GetType().Name) + " | "; log += World.Instance.TolSecond + " " + (npc.JobEngine.CurJob == null ? "-" : npc.JobEngine.CurJob.GetType().Name) + " " + npc.Pos + " " + npc.view.transform.position + " " + MapCamera.Instance.transform.position + "\n";
+                Assert.Empty(Engine.Errors);
             }
-            Assert.True(false, log + Engine.Errors.Count + "\n" + string.Join("\n", Engine.Errors));
+            Assert.Equal("七 seven seven seven seven", File.ReadAllText(Path.Combine(dir, "d:", "aa2.txt")));
+            Assert.NotEqual(File.ReadAllBytes(Path.Combine(dir, "d:", "a.txt")), File.ReadAllBytes(Path.Combine(dir, "d:", "aa.txt")));
+        }
+        finally
+        {
+            Directory.SetCurrentDirectory(cwd);
+            Directory.Delete(dir, true);
+        }
+    }
+
+    [Theory]
+    [InlineData("NpcViewTest", null)]
+    [InlineData("PhyTest", "11")]
+    [InlineData("StuffColorTest", "New")]
+    [InlineData("TestLine", null)]
+    [InlineData("WegameTest", null)]
+    [InlineData("meshmake", null)]
+    [InlineData("uiTest", null)]
+    [InlineData("WeatherMgr", null)]
+    public void TheDrawingTestScenesRunTheirFrames(string scene, string button)
+    {
+        using (Game g = new Game(scene))
+        {
+            g.Run("frames 3");
+            if (button != null)
+                g.Run("click " + button, "frames 3");
+            Assert.Empty(Engine.Errors);
         }
     }
 }

@@ -19,7 +19,7 @@ namespace ObnoVo.UI.InGame
         public UI_BntPlace()
         {
             m_PlaceKind = AddController("PlaceKind", 12);
-            AddChild(m_icon = new GLoader()).name = "icon";
+            AddChild(m_icon = (GLoader)UIObjectFactory.NewObject(ObjectType.Loader)).name = "icon";
             AddChild(m_school = new GTextField()).name = "school";
             AddChild(m_title = new GTextField()).name = "title";
         }

@@ -37,7 +37,7 @@ namespace ObnoVo.UI.InGame
             AddChild(m_S1 = UI_TreeLine.CreateInstance()).name = "S1";
             AddChild(m_S2 = UI_TreeLine.CreateInstance()).name = "S2";
             AddChild(m_S3 = UI_TreeLine.CreateInstance()).name = "S3";
-            AddChild(m_icon = new GLoader()).name = "icon";
+            AddChild(m_icon = (GLoader)UIObjectFactory.NewObject(ObjectType.Loader)).name = "icon";
         }
     }
 }

@@ -19,7 +19,7 @@ namespace ObnoVo.UI.InGame
         {
             m_Enough = AddController("Enough", 12);
             m_Mode = AddController("Mode", 12);
-            AddChild(m_icon = new GLoader()).name = "icon";
+            AddChild(m_icon = (GLoader)UIObjectFactory.NewObject(ObjectType.Loader)).name = "icon";
         }
     }
 }

@@ -17,7 +17,7 @@ namespace ObnoVo.UI.InGame
         public UI_Lable_icon_text()
         {
             m_Mode = AddController("Mode", 12);
-            AddChild(m_icon = new GLoader()).name = "icon";
+            AddChild(m_icon = (GLoader)UIObjectFactory.NewObject(ObjectType.Loader)).name = "icon";
         }
     }
 }

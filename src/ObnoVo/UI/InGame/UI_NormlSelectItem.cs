@@ -18,7 +18,7 @@ namespace ObnoVo.UI.InGame
         {
             mode = ButtonMode.Check;
             AddChild(m_element = UI_Element.CreateInstance()).name = "element";
-            AddChild(m_icon = new GLoader()).name = "icon";
+            AddChild(m_icon = (GLoader)UIObjectFactory.NewObject(ObjectType.Loader)).name = "icon";
         }
     }
 }

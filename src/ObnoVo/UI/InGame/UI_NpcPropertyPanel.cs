@@ -42,7 +42,7 @@ namespace ObnoVo.UI.InGame
             AddChild(m_Gl0 = UI_LevelIcon.CreateInstance()).name = "Gl0";
             AddChild(m_Gl1 = UI_LevelIcon.CreateInstance()).name = "Gl1";
             AddChild(m_Gl2 = UI_LevelIcon.CreateInstance()).name = "Gl2";
-            AddChild(m_mod = new GLoader()).name = "mod";
+            AddChild(m_mod = (GLoader)UIObjectFactory.NewObject(ObjectType.Loader)).name = "mod";
             AddChild(m_n11 = new GList { defaultItem = UI_SkillProgressBarDouble.URL }).name = "n11";
             AddChild(m_n143 = UI_ExperiencePanel.CreateInstance()).name = "n143";
             AddChild(m_n152 = new GImage()).name = "n152";

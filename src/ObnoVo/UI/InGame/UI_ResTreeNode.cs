@@ -15,7 +15,7 @@ namespace ObnoVo.UI.InGame
 
         public UI_ResTreeNode()
         {
-            AddChild(m_icon = new GLoader()).name = "icon";
+            AddChild(m_icon = (GLoader)UIObjectFactory.NewObject(ObjectType.Loader)).name = "icon";
         }
     }
 }

@@ -27,7 +27,7 @@ namespace ObnoVo.UI.InGame
             m_Love = AddController("Love", 12);
             AddChild(m_bar2 = new GImage()).name = "bar2";
             AddChild(m_globle = new GProgressBar()).name = "globle";
-            AddChild(m_icon = new GLoader()).name = "icon";
+            AddChild(m_icon = (GLoader)UIObjectFactory.NewObject(ObjectType.Loader)).name = "icon";
             AddChild(m_level = new GTextField()).name = "level";
             AddChild(m_text = new GTextField()).name = "text";
         }

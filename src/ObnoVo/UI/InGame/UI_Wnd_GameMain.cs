@@ -18,6 +18,8 @@ namespace ObnoVo.UI.InGame
         public GButton m_npcwork;
         public GButton m_school;
         public GButton m_world;
+        public GButton m_build;
+        public GButton m_area;
         public UI_Panel_ThingInfo m_ThingInfo;
 
         public static UI_Wnd_GameMain CreateInstance()
@@ -41,6 +43,8 @@ namespace ObnoVo.UI.InGame
             AddChild(m_npcwork = new GButton()).name = "npcwork";
             AddChild(m_school = new GButton()).name = "school";
             AddChild(m_world = new GButton()).name = "world";
+            AddChild(m_build = new GButton()).name = "build";
+            AddChild(m_area = new GButton()).name = "area";
             AddChild(m_ThingInfo = UI_Panel_ThingInfo.CreateInstance()).name = "ThingInfo";
         }
     }

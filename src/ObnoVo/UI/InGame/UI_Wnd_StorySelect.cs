@@ -7,6 +7,7 @@ namespace ObnoVo.UI.InGame
         public UI_WindowFrame m_frame;
         public GTextField m_txt;
         public GButton m_ok;
+        public GList m_list;
 
         public static UI_Wnd_StorySelect CreateInstance()
         {
@@ -18,6 +19,7 @@ namespace ObnoVo.UI.InGame
             AddChild(m_frame = UI_WindowFrame.CreateInstance()).name = "frame";
             AddChild(m_txt = new GTextField()).name = "txt";
             AddChild(m_ok = new GButton()).name = "ok";
+            AddChild(m_list = new GList { defaultItem = "ui://InGame/NormlSelectItem" }).name = "list";
         }
     }
 }

@@ -16,7 +16,7 @@ namespace ObnoVo.UI.InGame
         public UI_Wnd_Teach()
         {
             AddChild(m_txt = new GTextField()).name = "txt";
-            AddChild(m_pic = new GLoader()).name = "pic";
+            AddChild(m_pic = (GLoader)UIObjectFactory.NewObject(ObjectType.Loader)).name = "pic";
             AddChild(m_ok = new GButton()).name = "ok";
         }
     }

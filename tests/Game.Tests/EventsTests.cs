@@ -1,0 +1,168 @@
+using System.Collections.Generic;
+using System.Linq;
+using ObnoVo;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The world's events, weather and seasons, map stories and Lua, the story feed and the GM tools.</summary>
+public class EventsTests
+{
+    static Game Start()
+    {
+        Game g = new Game();
+        g.Run("frames 2", "click Wnd_MainMenu/newgame", "frames 40", "click Wnd_NpcGentrate/entergame", "frames 2", "click Wnd_Message/ok", "frames 3", "key F1");
+        return g;
+    }
+
+    /// <summary>The GM menu's "skip a day", then two frames of the running game.</summary>
+    static void SkipDay(Game g)
+    {
+        g.Run("click Wnd_GM/roots/跳过一天", "frames 2");
+    }
+
+    static bool HasMood(Npc npc, string name)
+    {
+        return npc.PropertyMgr.MoodData.MoodList.Values.Any(l => l.Any(m => m.def.Name == name));
+    }
+
+    [Fact]
+    public void AWeatherEventFiresDaysAfterItsRollAndBeginsTheWeather()
+    {
+        using (Game g = Start())
+        {
+            int firedDay = 0;
+            for (int i = 0; i < 10 && firedDay == 0; i++)
+            {
+                SkipDay(g);
+                if (g.Run("screen").Contains("Wnd_StorySelect"))
+                    firedDay = World.Instance.DayCount;
+            }
+            string screen = g.Run("screen");
+            // the Weather type is protected for 2 days and rolls from day 3; the event comes 2.1-2.9 days after its roll
+            Assert.True(firedDay >= 5, "fired on day " + firedDay + "\n" + screen);
+            Assert.Contains("Weather happen", g.Log);
+            Assert.Matches("frame \"(春雨|雷雨)\"", screen);
+            Assert.Single(World.Instance.Weather.Weathers);
+            Assert.Equal(g_emWeatherKind.Rain, World.Instance.Weather.CurWeather);
+            Assert.Equal(-0.3f, World.Instance.map.GetWorldProperty(g_emMapProperty.LightAddP), 3);
+            g.Run("click Wnd_StorySelect/ok");
+            Assert.DoesNotContain("Wnd_StorySelect", g.Run("screen"));
+            // the weather lasts 1-2 days, then its effect is taken back
+            g.Run("click Wnd_GM/roots/事件");
+            for (int i = 0; i < 3 && World.Instance.Weather.Weathers.Count > 0; i++)
+            {
+                World.Instance.TolSecond += World.DaySecond;
+                g.Run("frames 2");
+            }
+            Assert.Empty(World.Instance.Weather.Weathers);
+            Assert.Equal(0f, World.Instance.map.GetWorldProperty(g_emMapProperty.LightAddP), 3);
+            Assert.Empty(Engine.Errors);
+        }
+    }
+
+    [Fact]
+    public void TheWeatherFollowsTheSeason()
+    {
+        using (Game g = Start())
+        {
+            WeatherMapData weather = World.Instance.Weather;
+            Assert.Equal(g_emSeason.Spring, weather.GetSeason());
+            while (weather.GetSeason() != g_emSeason.Summer)
+                SkipDay(g);
+            float summer = World.Instance.map.GetGlobleTemperature();
+            g.Run("click Wnd_GM/roots/天气", "click Wnd_GM/childs/晴", "frames 2", "click Wnd_GM/roots/事件");
+            Assert.False(GameEventMgr.Instance.TriggerEvent(1002));
+            Assert.Empty(weather.Weathers);
+            while (weather.GetSeason() != g_emSeason.Winter)
+                SkipDay(g);
+            float winter = World.Instance.map.GetGlobleTemperature();
+            Assert.True(winter < summer - 10f, summer + " " + winter);
+            g.Run("click Wnd_GM/roots/天气", "click Wnd_GM/childs/晴", "frames 2", "click Wnd_GM/roots/事件", "click Wnd_GM/childs/1001", "frames 1");
+            Assert.Empty(weather.Weathers);
+            g.Run("click Wnd_GM/childs/1002", "frames 1");
+            Assert.Equal("Weather_Snow", weather.Weathers.Single().Name);
+            Assert.Equal(g_emWeatherKind.Snow, weather.CurWeather);
+            Assert.Contains("frame \"大雪\"", g.Run("screen"));
+        }
+    }
+
+    [Fact]
+    public void AnElixirsScriptChangesTheDiscipleWhoEatsIt()
+    {
+        using (Game g = Start())
+        {
+            g.Run("click Wnd_GM/roots/刷道具", "click Wnd_GM/childs/Item_Dan_XinYue", "frames 1");
+            ItemThing dan = ThingMgr.Instance.GetThingList(g_emThingType.Item).OfType<ItemThing>().Single(t => t.def.Name == "Item_Dan_XinYue");
+            Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
+            Assert.False(HasMood(npc, "Entertainment1"));
+            npc.AddCommand("EatItem", dan);
+            g.Run("click Wnd_GameMain/speed3");
+            for (int i = 0; i < 60 && !HasMood(npc, "Entertainment1"); i++)
+                g.Run("frames 30");
+            Assert.True(HasMood(npc, "Entertainment1"));
+        }
+    }
+
+    [Fact]
+    public void AMapStorysChoiceRunsItsLuaAndFinishesTheSecret()
+    {
+        using (Game g = Start())
+        {
+            Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
+            g.Run("click Wnd_GM/roots/剧情", "click Wnd_GM/childs/Story_Spring", "frames 1");
+            string screen = g.Run("screen");
+            Assert.Contains("frame \"灵泉\"", screen);
+            Assert.True(screen.Contains(npc.GetName() + "在山间发现一眼灵泉"), screen);
+            Assert.Contains("饮用泉水", screen);
+            Assert.Contains("离去", screen);
+            Assert.DoesNotContain("取走灵石", screen);
+            g.Run("click Wnd_StorySelect/list/饮用泉水");
+            Assert.Contains(npc.GetName() + "饮下泉水，神清气爽。", g.Run("screen"));
+            Assert.True(HasMood(npc, "Eat1"));
+            g.Run("click Wnd_StorySelect/ok");
+            Assert.DoesNotContain("Wnd_StorySelect", g.Run("screen"));
+
+            // a secret found by an event is finished by its story's choice
+            g.Run("click Wnd_GM/childs/3001", "click Wnd_GM/roots/事件", "click Wnd_GM/childs/3001", "frames 1", "click Wnd_StorySelect/ok");
+            SecretData secret = MapStoryMgr.Instance.GetSecretByPlace("Place_Mountain");
+            Assert.NotNull(secret);
+            MapStoryMgr.Instance.TriggerStorySelection("Story_Cave", npc, "Place_Mountain", secret);
+            g.Run("frames 1", "click Wnd_StorySelect/list/离开");
+            Assert.Null(MapStoryMgr.Instance.GetSecretByPlace("Place_Mountain"));
+            Assert.Empty(Engine.Errors);
+        }
+    }
+
+    [Fact]
+    public void DisciplesWorkFillsTheirMemoriesWithParsedStories()
+    {
+        using (Game g = Start())
+        {
+            List<Npc> npcs = World.Instance.map.Things.GetPlayerActiveNpcs();
+            g.Run("click Wnd_GameMain/speed3");
+            for (int i = 0; i < 40 && !npcs.Any(n => n.MemeriesList.Count > 0); i++)
+                g.Run("frames 30");
+            string txt = npcs.SelectMany(n => n.MemeriesList).Select(m => m.Txt).FirstOrDefault();
+            Assert.True(txt != null, g.Log);
+            Assert.DoesNotContain("[", txt);
+        }
+    }
+
+    [Fact]
+    public void TheGMMenuTurnsOnTheDebugOverlayForTheCellUnderTheMouse()
+    {
+        using (Game g = Start())
+        {
+            string screen = g.Run("screen");
+            Assert.Contains("Wnd_GM", screen);
+            Assert.DoesNotContain("gui: 季节", screen);
+            g.Run("click Wnd_GM/roots/调试信息", "mouse 60 60", "frames 1");
+            screen = g.Run("screen");
+            Assert.Contains("gui: Days:1", screen);
+            Assert.Contains("gui: 季节:Spring 温度:", screen);
+            g.Run("key F1");
+            Assert.DoesNotContain("Wnd_GM", g.Run("screen"));
+            Assert.Empty(Engine.Errors);
+        }
+    }
+}
