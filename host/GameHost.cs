@@ -51,8 +51,19 @@ public class GameHost
                 cur = w is Window win && win.contentPane != null ? win.contentPane : w;
         }
         for (int i = 1; i < parts.Length && cur != null; i++)
-            cur = cur is GComponent c ? c.GetChild(parts[i]) : null;
+            cur = cur is GComponent c ? c.GetChild(parts[i]) ?? ByText(c, parts[i]) : null;
         return cur;
+    }
+
+    /// <summary>An unnamed child (a list item) found by its shown text, or "#N" for the child at index N.</summary>
+    static GObject ByText(GComponent c, string text)
+    {
+        if (text.StartsWith("#") && int.TryParse(text.Substring(1), out int n))
+            return n < c.numChildren ? c.GetChildAt(n) : null;
+        for (int i = 0; i < c.numChildren; i++)
+            if (c.GetChildAt(i).name == "" && c.GetChildAt(i).text == text)
+                return c.GetChildAt(i);
+        return null;
     }
 
     /// <summary>Clicks the FairyGUI object at PATH, or else the OnGUI button with that label; runs one frame.</summary>
@@ -67,11 +78,21 @@ public class GameHost
         return o != null;
     }
 
+    /// <summary>Types VALUE into the input at PATH; a character that the input's restrict pattern refuses is not taken.</summary>
     public bool Text(string path, string value)
     {
         GObject o = Find(path);
         if (o == null)
             return false;
+        GTextInput input = o as GTextInput ?? (o is GComponent c ? c.GetChild("title") as GTextInput : null);
+        if (input != null && !string.IsNullOrEmpty(input.restrict))
+        {
+            string typed = "";
+            foreach (char ch in value)
+                if (System.Text.RegularExpressions.Regex.IsMatch(typed + ch, input.restrict))
+                    typed += ch;
+            value = typed;
+        }
         o.text = value;
         o.onChanged.Call();
         Engine.Frame();
@@ -134,6 +155,11 @@ public class GameHost
         if (parent != null)
             for (int i = 0; i < parent.numChildren; i++)
                 Dump(parent.GetChildAt(i), depth + 1, sb);
+        // what is added on a window beside its content (name tags on the main window)
+        if (o is Window win && win.contentPane != null)
+            for (int i = 0; i < win.numChildren; i++)
+                if (win.GetChildAt(i) != win.contentPane)
+                    Dump(win.GetChildAt(i), depth + 1, sb);
     }
 
     /// <summary>Runs one typed command; false on quit.</summary>

@@ -31,6 +31,7 @@ public class GameMain : MonoBehaviour
     public bool CloseAutoSave;
     public string EventDriver;
     public bool Ready { get; private set; }
+    public ChallengeHelper Challenge { get; private set; }
 
     private int lastDay = -1;
     private float fps;
@@ -60,6 +61,7 @@ public class GameMain : MonoBehaviour
             camera.orthographic = true;
             MapCamera cam = obj.AddComponent<MapCamera>();
             cam.MainCamera = camera;
+            cam.Lutify = obj.AddComponent<Lutify>();
             cam.Listener = new GameObject("Listener").transform;
             cam.Listener.SetParent(obj.transform);
             cam.gridmask = new GameObject("gridmask");
@@ -99,6 +101,11 @@ public class GameMain : MonoBehaviour
         else
         {
             new NpcRandomMechine(NpcCount, true);
+            // A beginner can only go on: the mask points at the enter button.
+            if (World.Instance.NewBee)
+            {
+                Wnd_TeachMash.Instance.LockObject(Wnd_NpcGentrate.Instance.contentPane.GetChild("entergame"));
+            }
         }
     }
 
@@ -113,6 +120,16 @@ public class GameMain : MonoBehaviour
         MainManager.Instance.Step(dt);
         WorldMgr.Instance.Render(dt);
         UILogicMgr.Instance.OnUpdate(dt);
+        // A challenge begins once the player has placed his people.
+        if (Challenge == null && !LoadGame && GameWatch.Instance.Challenge > 0 && World.Instance.IsStart)
+        {
+            Challenge = new ChallengeHelper(GameWatch.Instance.Challenge);
+            Challenge.Enter();
+        }
+        if (Challenge != null)
+        {
+            Challenge.Step(dt);
+        }
         // F1 opens and closes the GM menu.
         if (Input.GetKeyDown(KeyCode.F1))
         {

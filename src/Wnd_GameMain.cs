@@ -30,7 +30,9 @@ public class Wnd_GameMain : Window
     public UI_Wnd_GameMain UIInfo;
     public MiniMapData MiniMap;
     private Panel_ThingInfo ThingInfo;
+    private Panel_ResTree ResTree;
     private string[] MainBntMsg = new string[2];
+    private Dictionary<object, ThingHUD> Huds = new Dictionary<object, ThingHUD>();
 
     public static Wnd_GameMain Instance { get { return UILogicMgr.GetWindow<Wnd_GameMain>(); } }
 
@@ -41,6 +43,7 @@ public class Wnd_GameMain : Window
         UIInfo.opaque = false;
         MiniMap = new MiniMapData();
         ThingInfo = new Panel_ThingInfo(UIInfo.m_ThingInfo);
+        ResTree = new Panel_ResTree(UIInfo.m_Res);
         UIInfo.m_pause.onClick.Add(delegate ()
         {
             if (MainManager.Instance.Runing)
@@ -52,6 +55,7 @@ public class Wnd_GameMain : Window
         UIInfo.m_speed2.onClick.Add(delegate () { MainManager.Instance.Play(2f); });
         UIInfo.m_speed3.onClick.Add(delegate () { MainManager.Instance.Play(3f); });
         UIInfo.m_save.onClick.Add(delegate () { Wnd_Save.Instance.Show(new object[0]); });
+        UIInfo.m_bug.onClick.Add(delegate () { Wnd_Bug.Instance.Show(new object[0]); });
         UIInfo.m_menu.onClick.Add(delegate ()
         {
             Wnd_Message.Show(TFMgr.Get("确定要回到主菜单吗？"), 2, delegate (string rs)
@@ -100,11 +104,14 @@ public class Wnd_GameMain : Window
         UpdateTime();
         UpdateNpcs();
         ThingInfo.OnShow();
+        ResTree.Init();
+        ResTree.OnShow();
     }
 
     protected override void OnHide()
     {
         ThingInfo.OnHide();
+        ResTree.OnHide();
     }
 
     protected override void OnUpdate()
@@ -115,7 +122,61 @@ public class Wnd_GameMain : Window
         }
         UpdateTime();
         UpdateNpcs();
+        UpdateHuds();
         ThingInfo.OnUpdate(UnityEngine.Time.deltaTime);
+        ResTree.OnUpdate(UnityEngine.Time.deltaTime);
+    }
+
+    /// <summary>
+    /// Keeps one name tag for each npc, item, building and zone of the map, shown while its
+    /// CheckShow says so.
+    /// </summary>
+    private void UpdateHuds()
+    {
+        HashSet<object> live = new HashSet<object>();
+        foreach (g_emThingType type in new g_emThingType[] { g_emThingType.Npc, g_emThingType.Item, g_emThingType.Building })
+        {
+            foreach (Thing t in ThingMgr.Instance.GetThingList(type))
+            {
+                StepHud(t, t, null, live);
+            }
+        }
+        foreach (AreaBase a in AreaMgr.Instance.GetAllArea())
+        {
+            StepHud(a, null, a, live);
+        }
+        foreach (object k in new List<object>(Huds.Keys))
+        {
+            if (!live.Contains(k))
+            {
+                Huds[k].Dispose();
+                Huds.Remove(k);
+            }
+        }
+    }
+
+    private void StepHud(object key, Thing t, AreaBase a, HashSet<object> live)
+    {
+        if (t != null && !t.IsValid)
+        {
+            return;
+        }
+        live.Add(key);
+        ThingHUD hud;
+        if (!Huds.TryGetValue(key, out hud))
+        {
+            hud = Huds[key] = new ThingHUD(t, a);
+            hud.Show();
+        }
+        if (hud.CheckShow())
+        {
+            hud.Show();
+            hud.Update();
+        }
+        else
+        {
+            hud.Hide();
+        }
     }
 
     private void UpdateTime()

@@ -35,12 +35,13 @@ public class Wnd_StorySelect : Window
     {
         Story s = new Story { title = title, txt = txt, sels = selections != null && selections.Count > 0 ? selections : null, cb = cb };
         Wnd_StorySelect wnd = Instance;
-        if (wnd.cur != null)
+        if (wnd.cur != null && wnd.isShowing)
         {
             wnd.waits.Enqueue(s);
         }
         else
         {
+            wnd.waits.Clear();
             wnd.cur = s;
             wnd.Show(new object[0]);
         }

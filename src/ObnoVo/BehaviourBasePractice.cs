@@ -18,6 +18,12 @@ namespace ObnoVo
                 // Disciples spend their free time in the practice mode they were set to.
                 if (npc.Rank == g_emNpcRank.Disciple && !npc.HardZJ)
                 {
+                    // A breakthrough the player started comes before the practice mode.
+                    Command cmd = CommandMgr.Instance.FindCommandAtThing("BrokenNeck", npc, npc);
+                    if (cmd != null)
+                    {
+                        return JobMgr.Instance.CreateJob("JobBrokenNeck", cmd);
+                    }
                     if (npc.PropertyMgr.Practice.PracticeMode == g_emPracticeBehaviourKind.Skill)
                     {
                         return JobMgr.Instance.CreateJob("JobPracticeSkill", null);

@@ -12,6 +12,13 @@ namespace ObnoVo
             Command cmd = CommandMgr.Instance.FindCommandAtThing("RefiningFabao", npc, npc);
             if (cmd != null)
             {
+                // The job refines at a free building tagged Refining, named by WorkParam.
+                BuildingThing building = npc.map.Things.FindBuilding(npc, seachr, "Refining", 0, true, true, 0, 9999, null, null, true);
+                if (building == null)
+                {
+                    return null;
+                }
+                cmd.WorkParam = building.ID;
                 return JobMgr.Instance.CreateJob("JobRefiningFabao", cmd);
             }
             cmd = CommandMgr.Instance.FindCommandAtThing("PaintCharm", npc, npc);

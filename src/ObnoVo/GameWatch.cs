@@ -82,6 +82,10 @@ namespace ObnoVo
 		public bool NormalBegin;
 		public g_emGameMode Mode;
 		public bool NewbeeMode;
+		/// <summary>
+		/// The feng-shui challenge the next new game plays (1 or 2), 0 for none.
+		/// </summary>
+		public int Challenge;
 		public bool RealMode;
 		public string DriverName = "Normal";
 		public float LoadVersion;
@@ -126,12 +130,18 @@ namespace ObnoVo
 		/// </summary>
 		public void Back2Menu()
 		{
-			// Windows close first, while the managers their OnHide uses still exist.
+			// The selection is dropped and the windows close first, while the managers they use
+			// still exist; the selection mode outlives the game.
+			if (UILogicMode_Select.Instance != null)
+			{
+				UILogicMode_Select.Instance.ClearSelect();
+			}
 			UILogicMgr.HideAllWindow();
 			if (MainManager.Instance != null)
 			{
 				MainManager.Instance.Destroy();
 			}
+			UILogicMgr.DisposeAllWindow();
 			if (GameRoot != null)
 			{
 				UnityEngine.Object.Destroy(GameRoot);

@@ -66,6 +66,9 @@ namespace ObnoVo
 
 		public void SetInt(string key, int value)
 		{
+			int old;
+			if (m_mapInts.TryGetValue(key, out old) && old == value)
+				return;
 			m_mapInts[key] = value;
 			Save();
 		}

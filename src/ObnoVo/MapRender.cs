@@ -73,6 +73,16 @@ namespace ObnoVo
 			if (PaintPanel == null)
 			{
 				PaintPanel = new GameObject("PaintPanel").AddComponent<PaintPanel>();
+				PaintPanel.gameObject.SetActive(false);
+			}
+			if (PainRender == null)
+			{
+				PainRender = PaintPanel.gameObject.AddComponent<MeshRenderer>();
+				PainRender.sharedMaterial = new Material(Shader.Find("Standard"));
+			}
+			if (MousePainter == null)
+			{
+				MousePainter = PaintPanel;
 			}
 		}
 

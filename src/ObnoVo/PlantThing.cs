@@ -149,6 +149,11 @@ namespace ObnoVo
 				Hp = 1;
 				return;
 			}
+			// Worked down by mining or cutting: the toil drops its items and removes it.
+			if (source == g_emDamageSource.Work)
+			{
+				return;
+			}
 			base.OnDeath(source);
 		}
 

@@ -181,7 +181,8 @@ namespace ObnoVo
             SpellDef def = GetSpellDef(name);
             if (def == null)
                 return null;
-            ItemThing item = ThingMgr.Instance.AddItemThing(0, string.IsNullOrEmpty(itemname) ? def.Item : itemname, World.Instance.map);
+            // itemname is the paper the charm is drawn on; the charm is the spell's item
+            ItemThing item = ThingMgr.Instance.AddItemThing(0, def.Item, World.Instance.map);
             if (item == null)
                 return null;
             if (rate <= 0)

@@ -851,6 +851,11 @@ namespace ObnoVo
 			}
 			OnAfterLoad(TempLoadData);
 			TempLoadData = null;
+			if (AtG && this is ItemThing)
+			{
+				// An item is put down again: the stock it counts in is not saved.
+				OnPutToGround();
+			}
 			if (AtG && !Hide)
 			{
 				Draw();

@@ -331,7 +331,7 @@ namespace ObnoVo
 		/// </summary>
 		public ItemThing GetNormalWeapon(string name)
 		{
-			var w = AddItemThing(0, name, World.Instance.map);
+			var w = AddItemThing(0, name, World.Instance.map, 1, false);
 			if (w != null)
 			{
 				w.IsNormalWeapon = true;
@@ -347,6 +347,11 @@ namespace ObnoVo
 				return null;
 			}
 			var plant = NewThing(new PlantThing(map), def);
+			// Rocks and objects do not grow: they stand whole from the start.
+			if (plant.GrowDisable)
+			{
+				plant.GrowProgress = 100;
+			}
 			if (key > 0)
 			{
 				plant.SetPostion(key);

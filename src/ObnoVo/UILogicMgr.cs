@@ -40,13 +40,26 @@ namespace ObnoVo
 
 		public static void HideAllWindow()
 		{
-			foreach (Window wnd in s_mapWindows.Values)
+			// A window's OnHide may open another one, so the list is copied first.
+			foreach (Window wnd in new List<Window>(s_mapWindows.Values))
 			{
 				if (wnd.isShowing)
 				{
 					wnd.Hide();
 				}
 			}
+		}
+
+		/// <summary>
+		/// Drops the windows of an ended game: their handlers hold that game's managers.
+		/// </summary>
+		public static void DisposeAllWindow()
+		{
+			foreach (Window wnd in s_mapWindows.Values)
+			{
+				wnd.Dispose();
+			}
+			s_mapWindows.Clear();
 		}
 
 		/// <summary>

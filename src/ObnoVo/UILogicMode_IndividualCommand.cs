@@ -44,7 +44,7 @@ namespace ObnoVo
         /// </summary>
         string szParam;
         /// <summary>
-        /// Only set for RefiningFabao. It is added to g_emItemLable.Condiment to form the command's
+        /// Only set for RefiningFabao. It is added to g_emItemLable.FightFabao to form the command's
         /// label argument.
         /// </summary>
         int param1;
@@ -876,8 +876,8 @@ namespace ObnoVo
                     break;
                 case g_emIndividualCommandType.RefiningFabao:
                     BindThing.RemoveCommand("RefiningFabao");
-                    // The label argument is Condiment offset by param1.
-                    BindThing.AddCommand("RefiningFabao", g_emItemLable.Condiment + param1, t);
+                    // The label argument is FightFabao offset by param1.
+                    BindThing.AddCommand("RefiningFabao", g_emItemLable.FightFabao + param1, t);
                     break;
                 case g_emIndividualCommandType.PaintCharm:
                     // The command is issued only after the painter window returns. If the player

@@ -340,16 +340,15 @@ namespace ObnoVo
 		Item = 2,
 		Building = 3,
 		Plant = 4,
-		GridArea = 5,
-		Max = 6,
-		VBuilding = 7,
-		Storage = 8,
+		VBuilding = 5,
+		PlantSpace = 6,
+		RoomSpace = 7,
+		TangSpace = 8,
 		StorageSpace = 9,
-		AreaPlant = 10,
-		PlantSpace = 11,
-		AreaTangt = 12,
-		TangSpace = 13,
-		RoomSpace = 14
+		Max = 10,
+		Storage = StorageSpace,
+		AreaPlant = PlantSpace,
+		AreaTangt = TangSpace
 	}
 
 	public enum g_emSelectMode

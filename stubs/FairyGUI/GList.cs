@@ -140,7 +140,8 @@ namespace FairyGUI
         void __clickItem(EventContext context)
         {
             GObject item = (GObject)context.sender;
-            if (item is GButton)
+            // check buttons (a grid of toggles) keep their own state; the list selects the others
+            if (item is GButton b && b.mode != ButtonMode.Check)
                 AddSelection(GetChildIndex(item), false);
             onClickItem.Call(item);
         }

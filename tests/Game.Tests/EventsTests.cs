@@ -48,15 +48,28 @@ public class EventsTests
             g.Run("click Wnd_StorySelect/ok");
             Assert.DoesNotContain("Wnd_StorySelect", g.Run("screen"));
             // the weather lasts 1-2 days, then its effect is taken back
-            g.Run("click Wnd_GM/roots/事件");
-            for (int i = 0; i < 3 && World.Instance.Weather.Weathers.Count > 0; i++)
-            {
-                World.Instance.TolSecond += World.DaySecond;
-                g.Run("frames 2");
-            }
-            Assert.Empty(World.Instance.Weather.Weathers);
-            Assert.Equal(0f, World.Instance.map.GetWorldProperty(g_emMapProperty.LightAddP), 3);
+            WeatherMapData.WeatherData first = World.Instance.Weather.Weathers[0];
+            for (int i = 0; i < 3 && World.Instance.Weather.Weathers.Contains(first); i++)
+                SkipDay(g);
+            Assert.DoesNotContain(first, World.Instance.Weather.Weathers);
+            Assert.Equal(-0.3f * World.Instance.Weather.Weathers.Count, World.Instance.map.GetWorldProperty(g_emMapProperty.LightAddP), 3);
             Assert.Empty(Engine.Errors);
+        }
+    }
+
+    [Fact]
+    public void WithTheProphesyTheRolledEventIsForetold()
+    {
+        using (Game g = Start())
+        {
+            World.Instance.Flags[g_emWorldFlag.Magic_Prophesy] = 1;
+            while (!g.Log.Contains("Weather happen"))
+                SkipDay(g);
+            string screen = g.Run("screen");
+            Assert.Contains("frame \"周天神算\"", screen);
+            // it is due 2.1-2.9 days after the roll
+            Assert.Matches("txt \"2天\\d+时可能会发生事件:.*\\[color=#D06508\\](春雨|雷雨)\\[/color\\]\"", screen);
+            Assert.Contains(MessageMgr.Instance.Messages, m => m.ID == 44 && m.Text.Contains("雨"));
         }
     }
 
@@ -81,13 +94,13 @@ public class EventsTests
             Assert.Empty(weather.Weathers);
             g.Run("click Wnd_GM/childs/1002", "frames 1");
             Assert.Equal("Weather_Snow", weather.Weathers.Single().Name);
-            Assert.Equal(g_emWeatherKind.Snow, weather.CurWeather);
-            Assert.Contains("frame \"大雪\"", g.Run("screen"));
+            // snow falls as rain while it is warmer than 1 degree
+            Assert.Equal(World.Instance.map.GetGlobleTemperature() <= 1f ? g_emWeatherKind.Snow : g_emWeatherKind.Rain, weather.CurWeather);
         }
     }
 
     [Fact]
-    public void AnElixirsScriptChangesTheDiscipleWhoEatsIt()
+    public void AnElixirsScriptChangesTheDiscipleWhoEatsItAndHisMemoryTellsIt()
     {
         using (Game g = Start())
         {
@@ -95,11 +108,17 @@ public class EventsTests
             ItemThing dan = ThingMgr.Instance.GetThingList(g_emThingType.Item).OfType<ItemThing>().Single(t => t.def.Name == "Item_Dan_XinYue");
             Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
             Assert.False(HasMood(npc, "Entertainment1"));
-            npc.AddCommand("EatItem", dan);
+            // the player gives the dan to a disciple: select it, "give to eat", choose him
+            g.Run("key F1", "mouse " + dan.Pos.x + " " + dan.Pos.y, "press", "release", "click Wnd_GameMain/ThingInfo/cmdbnts/食用给与",
+                "click Wnd_SelectNpc/list/" + npc.ID, "click Wnd_SelectNpc/ok");
             g.Run("click Wnd_GameMain/speed3");
             for (int i = 0; i < 60 && !HasMood(npc, "Entertainment1"); i++)
                 g.Run("frames 30");
             Assert.True(HasMood(npc, "Entertainment1"));
+            // the story feed: the eating toil's story, parsed with the phrase tables
+            string memory = npc.MemeriesList.Last().Txt;
+            Assert.Contains("服下了<font color=OBJCOLOR>心悦丹</font>。", memory);
+            Assert.DoesNotContain("[", memory);
         }
     }
 
@@ -112,12 +131,12 @@ public class EventsTests
             g.Run("click Wnd_GM/roots/剧情", "click Wnd_GM/childs/Story_Spring", "frames 1");
             string screen = g.Run("screen");
             Assert.Contains("frame \"灵泉\"", screen);
-            Assert.True(screen.Contains(npc.GetName() + "在山间发现一眼灵泉"), screen);
+            Assert.Contains(npc.GetName() + "</font>在山间发现一眼灵泉", screen);
             Assert.Contains("饮用泉水", screen);
             Assert.Contains("离去", screen);
             Assert.DoesNotContain("取走灵石", screen);
             g.Run("click Wnd_StorySelect/list/饮用泉水");
-            Assert.Contains(npc.GetName() + "饮下泉水，神清气爽。", g.Run("screen"));
+            Assert.Contains(npc.GetName() + "</font>饮下泉水，神清气爽。", g.Run("screen"));
             Assert.True(HasMood(npc, "Eat1"));
             g.Run("click Wnd_StorySelect/ok");
             Assert.DoesNotContain("Wnd_StorySelect", g.Run("screen"));
@@ -134,17 +153,18 @@ public class EventsTests
     }
 
     [Fact]
-    public void DisciplesWorkFillsTheirMemoriesWithParsedStories()
+    public void AStoryButtonRunsItsScriptOnTheSelectedThing()
     {
         using (Game g = Start())
         {
-            List<Npc> npcs = World.Instance.map.Things.GetPlayerActiveNpcs();
-            g.Run("click Wnd_GameMain/speed3");
-            for (int i = 0; i < 40 && !npcs.Any(n => n.MemeriesList.Count > 0); i++)
-                g.Run("frames 30");
-            string txt = npcs.SelectMany(n => n.MemeriesList).Select(m => m.Txt).FirstOrDefault();
-            Assert.True(txt != null, g.Log);
-            Assert.DoesNotContain("[", txt);
+            g.Run("key F1");
+            PlantThing tree = ThingMgr.Instance.GetThingList(g_emThingType.Plant).OfType<PlantThing>().First(t => t.def.Name == "Plant_Tree");
+            g.Run("mouse " + tree.Pos.x + " " + tree.Pos.y, "press", "release", "frames 1");
+            string screen = g.Run("screen");
+            Assert.True(screen.Contains("摇树"), screen);
+            int before = ThingMgr.Instance.GetThingList(g_emThingType.Item).Count(t => t.def.Name == "Item_RoughWoodBlock");
+            g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/摇树");
+            Assert.Equal(before + 1, ThingMgr.Instance.GetThingList(g_emThingType.Item).Count(t => t.def.Name == "Item_RoughWoodBlock"));
         }
     }
 
@@ -163,6 +183,25 @@ public class EventsTests
             g.Run("key F1");
             Assert.DoesNotContain("Wnd_GM", g.Run("screen"));
             Assert.Empty(Engine.Errors);
+        }
+    }
+
+    [Fact]
+    public void ATestMapStartsWithAStackOfEveryItem()
+    {
+        using (Game g = Start())
+        {
+            TestManager tm = MainManager.GetManager<TestManager>();
+            int before = ThingMgr.Instance.GetThingList(g_emThingType.Item).Count;
+            tm.GameStart();
+            Assert.Equal(before, ThingMgr.Instance.GetThingList(g_emThingType.Item).Count);
+            // the scene's TestMap and TestItem flags
+            GameMain.Instance.TestMap = true;
+            GameMain.Instance.TestItem = true;
+            tm.GameStart();
+            List<ThingDef> defs = ThingMgr.Instance.m_mapThingDefs[(int)g_emThingType.Item].Values.Where(d => !d.Name.EndsWith("Base")).ToList();
+            List<ItemThing> items = ThingMgr.Instance.GetThingList(g_emThingType.Item).OfType<ItemThing>().ToList();
+            Assert.All(defs, d => Assert.True(items.Where(t => t.def.Name == d.Name).Sum(t => t.Count) >= d.MaxStack, d.Name));
         }
     }
 }

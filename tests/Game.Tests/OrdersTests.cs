@@ -5,6 +5,7 @@ using UnityEngine;
 using Xunit;
 using Xunit.Abstractions;
 
+/// <summary>The player's orders through the map and the game's windows, from a new game.</summary>
 public class OrdersTests
 {
     readonly ITestOutputHelper output;
@@ -21,36 +22,284 @@ public class OrdersTests
         return g;
     }
 
+    static string At(int key)
+    {
+        int[] p = GridMgr.Inst.Key2P(key);
+        return "mouse " + (p[0] + 0.5f) + " " + (p[1] + 0.5f);
+    }
+
+    /// <summary>Left click on the map at the grid key.</summary>
+    static string[] Click(int key)
+    {
+        return new[] { At(key), "press", "release", "frames 2" };
+    }
+
+    static string[] Drag(int from, int to)
+    {
+        return new[] { At(from), "press", At(to), "release", "frames 2" };
+    }
+
+    /// <summary>An empty, walkable grid that is dx, dy from the key, searched outwards.</summary>
+    static int FreeNear(int key, int dx, int dy, int w = 1, int h = 1)
+    {
+        Map map = World.Instance.map;
+        int[] p = GridMgr.Inst.Key2P(key);
+        for (int r = 0; r < 20; r++)
+        {
+            int k = GridMgr.Inst.P2Key(p[0] + dx + r, p[1] + dy);
+            bool free = true;
+            for (int x = 0; x < w; x++)
+                for (int y = 0; y < h; y++)
+                {
+                    int kk = GridMgr.Inst.P2Key(p[0] + dx + r + x, p[1] + dy + y);
+                    List<Thing> ts = map.Things.GetThingsAtGrid(kk);
+                    free &= map.CheckGridWalkAble(kk) && (ts == null || ts.Count == 0) && AreaMgr.Instance.CheckArea(kk, null) == null;
+                }
+            if (free)
+                return k;
+        }
+        return 0;
+    }
+
+    static string Errors()
+    {
+        return string.Join("\n", Engine.Errors.Select(e => e.ToString()));
+    }
+
     [Fact]
-    public void Explore()
+    public void SelectOneThenBoxSelectsDisciples()
     {
         using (Game g = Start())
         {
-            Map map = World.Instance.map;
-            List<Npc> npcs = map.Things.GetPlayerActiveNpcs();
+            List<Npc> npcs = World.Instance.map.Things.GetPlayerActiveNpcs();
+            g.Run(Click(npcs[0].Key));
+            string s = g.Run("screen");
+            Assert.Contains("n12 \"" + npcs[0].GetName() + "\"", s);
+            Assert.Same(npcs[0], UILogicMode_Select.Instance.CurSelectThing);
+            int[] a = { 9999, 9999 }, b = { 0, 0 };
             foreach (Npc n in npcs)
-                output.WriteLine(n.GetName() + " key " + n.Key + " " + string.Join(",", GridMgr.Inst.Key2P(n.Key)));
-            int[] p = GridMgr.Inst.Key2P(npcs[0].Key);
-            System.Text.StringBuilder sb = new System.Text.StringBuilder();
-            for (int y = p[1] + 12; y >= p[1] - 12; y--)
             {
-                for (int x = p[0] - 20; x <= p[0] + 20; x++)
-                {
-                    int k = GridMgr.Inst.P2Key(x, y);
-                    List<Thing> ts = map.Things.GetThingsAtGrid(k);
-                    char c = '.';
-                    if (ts != null && ts.Count > 0)
-                        c = ts.Any(t => t is Npc) ? 'N' : ts.Any(t => t is BuildingThing) ? 'B' : ts.Any(t => t is ItemThing) ? 'i' : ts.Any(t => t is PlantThing) ? (((PlantThing)ts.First(t => t is PlantThing)).def.Plant.Kind.ToString()[0]) : 's';
-                    if (map.Things.IsBlock(k) && c == '.') c = '#';
-                    sb.Append(c);
-                }
-                sb.Append('\n');
+                int[] p = GridMgr.Inst.Key2P(n.Key);
+                a = new[] { Mathf.Min(a[0], p[0] - 2), Mathf.Min(a[1], p[1] - 2) };
+                b = new[] { Mathf.Max(b[0], p[0] + 2), Mathf.Max(b[1], p[1] + 2) };
             }
-            output.WriteLine("origin " + (p[0] - 20) + "," + (p[1] + 12));
-            output.WriteLine(sb.ToString());
-            foreach (ItemThing it in ThingMgr.Instance.GetThingList(g_emThingType.Item).Cast<ItemThing>().Take(20))
-                output.WriteLine(it.def.Name + " x" + it.Count + " @" + string.Join(",", GridMgr.Inst.Key2P(it.Key)));
-            output.WriteLine(string.Join("\n", Engine.Errors.Select(e => e.ToString())));
+            g.Run(Drag(GridMgr.Inst.P2Key(a[0], a[1]), GridMgr.Inst.P2Key(b[0], b[1])));
+            s = g.Run("screen");
+            output.WriteLine(s);
+            Assert.Equal(npcs.Count, UILogicMode_Select.Instance.SelectThings.Count);
+            Assert.Contains("{Mode=10}", s);
+            Assert.Equal("", Errors());
+        }
+    }
+
+    [Fact]
+    public void BuildBedIsPlacedBuiltAndShown()
+    {
+        using (Game g = Start())
+        {
+            Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
+            int key = FreeNear(npc.Key, 2, 0);
+            g.Run("click Wnd_GameMain/build", "click Wnd_SelectThing/list/Bed", "frames 1");
+            g.Run(Click(key));
+            g.Run("frames 3", "key Escape", "frames 1");
+            g.Run(Click(key));
+            string s = g.Run("screen");
+            output.WriteLine(s);
+            BuildingThing bed = World.Instance.map.Things.GetThingAtGrid(key, g_emThingType.Building) as BuildingThing;
+            Assert.NotNull(bed);
+            Assert.Contains("n12 \"床\"", s);
+            Assert.Equal(g_emBuildingState.WaitMats, bed.BuildingState);
+            World.Instance.map.DropItems("Item_RoughWoodBlock", null, 20, FreeNear(npc.Key, 0, -2));
+            for (int i = 0; i < 60 && bed.BuildingState != g_emBuildingState.Working; i++)
+                g.Run("frames 50");
+            g.Run("key Escape");
+            g.Run(Click(key));
+            s = g.Run("screen");
+            output.WriteLine(s);
+            output.WriteLine(Errors());
+            Assert.Equal(g_emBuildingState.Working, bed.BuildingState);
+        }
+    }
+
+    [Fact]
+    public void LogButtonOnATreeHasItCut()
+    {
+        using (Game g = Start())
+        {
+            Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
+            PlantThing tree = ThingMgr.Instance.GetThingList(g_emThingType.Plant).Cast<PlantThing>()
+                .Where(p => p.def.Plant.Kind == g_emPlantKind.HighPlant).OrderBy(p => Vector3.Distance(p.Pos, npc.Pos)).First();
+            g.Run(Click(tree.Key));
+            Assert.Contains("\"砍伐\"", g.Run("screen"));
+            g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/砍伐", "frames 1");
+            Assert.NotNull(tree.CheckCommandSingle("Log"));
+            Assert.Contains("\"取消砍伐\"", g.Run("screen"));
+            for (int i = 0; i < 60 && tree.PlantState != g_emPlantState.HarvestedDie; i++)
+                g.Run("frames 50");
+            output.WriteLine(Errors());
+            Assert.Equal(g_emPlantState.HarvestedDie, tree.PlantState);
+            Assert.Null(tree.CheckCommandSingle("Log"));
+            Assert.Contains(ThingMgr.Instance.GetThingList(g_emThingType.Item), t => t.def.Name == "Item_RoughWoodBlock");
+        }
+    }
+
+    [Fact]
+    public void StorageZoneIsPaintedShownAndFilled()
+    {
+        using (Game g = Start())
+        {
+            Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
+            int key = FreeNear(npc.Key, 2, 2, 3, 3);
+            int[] p = GridMgr.Inst.Key2P(key);
+            g.Run("click Wnd_GameMain/area", "click Wnd_SelectCommon/list/0", "click Wnd_SelectCommon/ok", "frames 1");
+            g.Run(Drag(key, GridMgr.Inst.P2Key(p[0] + 2, p[1] + 2)));
+            g.Run("key Escape", "frames 1");
+            AreaBase area = AreaMgr.Instance.CheckArea(key, "Storage");
+            Assert.NotNull(area);
+            Assert.Same(area, AreaMgr.Instance.CheckArea(GridMgr.Inst.P2Key(p[0] + 2, p[1] + 2), "Storage"));
+            g.Run(Click(GridMgr.Inst.P2Key(p[0] + 1, p[1] + 1)));
+            string s = g.Run("screen");
+            output.WriteLine(s);
+            Assert.Equal(g_emSelectThingSort.StorageSpace, UILogicMode_Select.Instance.CurSelectType);
+            g.Run("click Wnd_GameMain/ThingInfo/n12", "text Wnd_Message/input 粮仓", "click Wnd_Message/ok", "frames 1");
+            Assert.Equal("粮仓", area.Name);
+            ItemThing wood = World.Instance.map.DropItems("Item_RoughWoodBlock", null, 5, FreeNear(npc.Key, -6, -2))[0];
+            for (int i = 0; i < 60 && AreaMgr.Instance.CheckArea(wood.Key, "Storage") == null; i++)
+                g.Run("frames 50");
+            output.WriteLine(Errors());
+            Assert.Same(area, AreaMgr.Instance.CheckArea(wood.Key, "Storage"));
+        }
+    }
+
+    [Fact]
+    public void WorkPlanLeavesLoggingToTheOneAllowed()
+    {
+        using (Game g = Start())
+        {
+            List<Npc> npcs = World.Instance.map.Things.GetPlayerActiveNpcs();
+            PlantThing tree = ThingMgr.Instance.GetThingList(g_emThingType.Plant).Cast<PlantThing>()
+                .Where(p => p.def.Plant.Kind == g_emPlantKind.HighPlant).OrderBy(p => Vector3.Distance(p.Pos, npcs[0].Pos)).First();
+            g.Run("click Wnd_GameMain/npcwork", "frames 1");
+            FairyGUI.GList rows = (FairyGUI.GList)Wnd_NpcWork.Instance.contentPane.GetChild("n15");
+            // column 9 of each row is Cutoff (OutFire..Build, less the four hidden kinds)
+            for (int i = 0; i < rows.numChildren; i++)
+                if (((FairyGUI.GButton)((FairyGUI.GComponent)((FairyGUI.GComponent)rows.GetChildAt(i)).GetChild("n13")).GetChildAt(9)).selected)
+                    g.Run("click Wnd_NpcWork/n15/#" + i + "/n13/#9");
+            Assert.All(npcs, n => Assert.True(n.JobEngine.BehaviouSetting[g_emBehaviourWorkKind.Cutoff] < 0));
+            g.Run("click Wnd_NpcWork/frame/n5");
+            g.Run(Click(tree.Key));
+            g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/砍伐", "frames 600");
+            Assert.NotNull(tree.CheckCommandSingle("Log"));
+            Assert.All(npcs, n => Assert.False(n.JobEngine.CurJob is JobCutoff));
+            g.Run("click Wnd_GameMain/npcwork", "frames 1");
+            int row = Enumerable.Range(0, rows.numChildren).First(i => ((FairyGUI.GComponent)rows.GetChildAt(i)).GetChild("n14").text == npcs[1].Name);
+            g.Run("click Wnd_NpcWork/n15/#" + row + "/n13/#9", "click Wnd_NpcWork/frame/n5");
+            Npc cutter = null;
+            for (int i = 0; i < 60 && cutter == null; i++)
+            {
+                g.Run("frames 20");
+                cutter = npcs.FirstOrDefault(n => n.JobEngine.CurJob is JobCutoff);
+            }
+            output.WriteLine(Errors());
+            Assert.Same(npcs[1], cutter);
+        }
+    }
+
+    [Fact]
+    public void StoveQueueMakesFood()
+    {
+        using (Game g = Start())
+        {
+            Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
+            int key = FreeNear(npc.Key, 2, 2, 1, 2);
+            key = GridMgr.Inst.GetGrid(key, g_emGridDir.Up, false);
+            g.Run("click Wnd_GameMain/build", "click Wnd_SelectThing/list/Stove", "frames 1");
+            g.Run(Click(key));
+            g.Run("frames 3", "key Escape", "frames 1");
+            BuildingThing stove = World.Instance.map.Things.GetThingAtGrid(key, g_emThingType.Building) as BuildingThing;
+            Assert.NotNull(stove);
+            World.Instance.map.DropItems("Item_RoughWoodBlock", null, 20, FreeNear(npc.Key, 0, -2));
+            World.Instance.map.DropItems("Item_Healroot", null, 4, FreeNear(npc.Key, 0, -3));
+            for (int i = 0; i < 60 && stove.BuildingState != g_emBuildingState.Working; i++)
+                g.Run("frames 50");
+            Assert.Equal(g_emBuildingState.Working, stove.BuildingState);
+            g.Run(Click(key));
+            g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/生产", "frames 1");
+            string s = g.Run("screen");
+            output.WriteLine(s);
+            g.Run("click Wnd_BuildingProduce/list/家常菜", "frames 1");
+            Assert.Equal(1, stove.ProduceMachine.GetTaskCount());
+            s = g.Run("screen");
+            output.WriteLine(s);
+            int food = 0;
+            for (int i = 0; i < 100 && food == 0; i++)
+            {
+                g.Run("frames 50");
+                food = ThingMgr.Instance.GetThingList(g_emThingType.Item).Count(t => t.def.Name == "Item_HomeFood");
+            }
+            output.WriteLine(Errors());
+            Assert.True(food > 0);
+        }
+    }
+
+    [Fact]
+    public void EatButtonThenClickOnACakeHasItEaten()
+    {
+        using (Game g = Start())
+        {
+            Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
+            g.Run(Click(npc.Key));
+            g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/食用", "frames 1");
+            Assert.Equal(g_emUILogicMode.IndividualCommand, UILogicMgr.Instance.GetCurMode().Mode);
+            ItemThing cake = World.Instance.map.DropItems("Item_Cake", null, 1, FreeNear(npc.Key, 3, 0))[0];
+            g.Run(Click(cake.Key));
+            g.Run("frames 2");
+            Assert.NotNull(npc.CheckCommandSingle("EatItem", false));
+            for (int i = 0; i < 40 && cake.IsValid; i++)
+                g.Run("frames 50");
+            output.WriteLine(Errors());
+            Assert.False(cake.IsValid);
+        }
+    }
+
+    [Fact]
+    public void NpcInfoTabsShowTheDisciple()
+    {
+        using (Game g = Start())
+        {
+            Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
+            g.Run(Click(npc.Key));
+            foreach (string tab in new[] { "Info", "Mood", "Health", "Parctice", "Equpt" })
+            {
+                g.Run("click Wnd_GameMain/ThingInfo/NpcInfoBnts/" + tab, "frames 1");
+                string s = g.Run("screen");
+                output.WriteLine(tab + "\n" + s.Substring(s.IndexOf("Wnd_NpcInfo") < 0 ? 0 : s.IndexOf("Wnd_NpcInfo")));
+                Assert.Contains("Wnd_NpcInfo", s);
+            }
+            output.WriteLine(Errors());
+        }
+    }
+
+    [Fact]
+    public void NameTagsAndStockFollowTheSettingsAndTheGround()
+    {
+        using (Game g = Start())
+        {
+            Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
+            g.Run("frames 1");
+            Assert.Contains("\"" + npc.GetName() + "\" {Mode=", g.Run("screen"));
+            MapCamera.Instance.MainCamera.orthographicSize = 12;
+            g.Run("frames 1");
+            Assert.DoesNotContain("\"" + npc.GetName() + "\" {Mode=", g.Run("screen"));
+            GlobleDataMgr.Instance.SetInt("ShowNpcHud", 1);
+            g.Run("frames 1");
+            Assert.Contains("\"" + npc.GetName() + "\" {Mode=", g.Run("screen"));
+            World.Instance.map.DropItems("Item_RoughWoodBlock", null, 7, npc.Key);
+            g.Run("frames 5");
+            string s = g.Run("screen");
+            output.WriteLine(s);
+            Assert.Contains("\"7\"", s.Substring(s.IndexOf("  Res\n")));
+            Assert.Equal("", Errors());
         }
     }
 }

@@ -1,79 +1,302 @@
-using System.Collections.Generic;
 using System.Linq;
 using ObnoVo;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
+/// <summary>The sect, its halls and time plan, the world map, esoterica, relations and the tutorial.</summary>
 public class SectTests
 {
-    readonly ITestOutputHelper output;
-
-    public SectTests(ITestOutputHelper output)
+    /// <summary>Plays a new game and goes back to the menu at the end, which drops the game's windows.</summary>
+    static void Play(System.Action<Game> body)
     {
-        this.output = output;
+        using (Game g = new Game())
+        {
+            try
+            {
+                g.Run("frames 2", "click Wnd_MainMenu/newgame", "frames 30", "click Wnd_NpcGentrate/entergame", "frames 3", "click Wnd_Message/ok", "frames 5");
+                body(g);
+            }
+            finally
+            {
+                GameWatch.Instance.Back2Menu();
+            }
+        }
     }
 
-    static Game Start()
+    /// <summary>The first disciple, as a worker becomes one once he has chosen his gong.</summary>
+    static Npc MakeDisciple()
     {
-        Game g = new Game();
-        g.Run("frames 2", "click Wnd_MainMenu/newgame", "frames 30", "click Wnd_NpcGentrate/entergame", "frames 3", "click Wnd_Message/ok", "frames 5");
-        return g;
+        Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
+        npc.PropertyMgr.Practice.PreGongName = "Gong_Base";
+        npc.PropertyMgr.Practice.Up2Disciple();
+        return npc;
+    }
+
+    static void CreateSect(Game g)
+    {
+        g.Run("click Wnd_GameMain/school", "click Wnd_School/create", "text Wnd_Message/input 青云", "text Wnd_Message/input2 派", "click Wnd_Message/ok", "frames 2");
     }
 
     [Fact]
-    public void ExploreWorld()
+    public void ASectIsFoundedThroughItsWindowAndAHallGetsAMaster()
     {
-        using (Game g = Start())
+        Play(g =>
         {
-            Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
-            npc.PropertyMgr.Practice.Up2Disciple();
-            g.Run("click Wnd_GameMain/school", "click Wnd_School/create", "text Wnd_Message/input 青云", "text Wnd_Message/input2 派", "click Wnd_Message/ok", "frames 2", "click Wnd_School/frame/n5");
-            float t0 = World.Instance.TolSecond;
-            string s = g.Run("click Wnd_GameMain/world", "frames 1", "click Wnd_World/map/", "frames 1", "screen", "click Wnd_World/exp", "click Wnd_SelectNpc/list/" + npc.ID, "click Wnd_SelectNpc/ok", "frames 1", "screen", "click Wnd_World/close", "frames 10");
-            output.WriteLine(s);
-            output.WriteLine("t " + (World.Instance.TolSecond - t0) + " job " + npc.JobEngine.CurJob + " explors " + PlacesMgr.Instance.MapExplors.Count);
-            g.Run("click Wnd_GameMain/speed3");
-            for (int i = 0; i < 60; i++)
+            g.Run("click Wnd_GameMain/school");
+            Assert.False(((FairyGUI.GButton)Wnd_School.Instance.contentPane.GetChild("create")).enabled);
+            g.Run("click Wnd_School/frame/n5");
+            Npc npc = MakeDisciple();
+            CreateSect(g);
+            Assert.True(SchoolMgr.Instance.Created);
+            Assert.Equal("青云派", SchoolMgr.Instance.Name);
+            Assert.Contains("frame \"青云派\"", g.Run("screen"));
+
+            g.Run("click Wnd_School/n136", "click Wnd_SelectNpc/list/" + npc.ID, "click Wnd_SelectNpc/ok", "frames 2");
+            Assert.Equal(npc.ID, SchoolMgr.Instance.MasterID);
+            Assert.Contains("n136 \"" + npc.GetName() + "\"", g.Run("screen"));
+
+            // a hamlet may not have halls
+            g.Run("click Wnd_School/n133//n155");
+            Assert.Contains("门派规模达到洞天才可以建立分堂。", g.Run("screen"));
+            g.Run("click Wnd_Message/ok");
+            Assert.Empty(SchoolMgr.Instance.Tangs);
+
+            // a famous sect grows to a cave heaven and picks a new suffix
+            SchoolMgr.Instance.BaseScore = 10000;
+            g.Run("frames 1", "click Wnd_SelectCommon/list/1", "click Wnd_SelectCommon/ok", "frames 2");
+            Assert.Equal(g_emSchoolLevel.Dong, SchoolMgr.Instance.Level);
+            Assert.Equal("青云洞", SchoolMgr.Instance.Name);
+
+            g.Run("click Wnd_School/n133//n155", "text Wnd_Message/input 战堂", "click Wnd_Message/ok", "frames 2",
+                "click Wnd_School/n133//n168");
+            Assert.Contains("请先为分堂选择专精。", g.Run("screen"));
+            g.Run("click Wnd_Message/ok", "click Wnd_School/n133//n144", "click Wnd_SelectCommon/list/0", "click Wnd_SelectCommon/ok", "frames 2",
+                "click Wnd_School/n133//n168", "click Wnd_SelectNpc/list/" + npc.ID, "click Wnd_SelectNpc/ok", "frames 2");
+            SchoolMgr.Tang tang = SchoolMgr.Instance.Tangs.Single();
+            Assert.Equal("战堂", tang.Name);
+            Assert.Equal(npc.ID, tang.Master);
+            Assert.True(tang.IsActive());
+            string s = g.Run("screen");
+            Assert.Contains("n170 \"战堂\"", s);
+            Assert.Contains("n177 \"已激活\"", s);
+
+            g.Run("click Wnd_School/n133//n170", "text Wnd_Message/input 剑堂", "click Wnd_Message/ok", "frames 2");
+            Assert.Equal("剑堂", tang.Name);
+            g.Run("click Wnd_School/n133//n159", "click Wnd_Message/ok", "frames 2");
+            Assert.Empty(SchoolMgr.Instance.Tangs);
+            Assert.Empty(Engine.Errors);
+        });
+    }
+
+    [Fact]
+    public void ASectNameWithAForbiddenWordIsRefused()
+    {
+        Play(g =>
+        {
+            MakeDisciple();
+            GameUlt.SensitiveWords.Add("魔头");
+            try
             {
-                s = g.Run("frames 200");
-                var d = PlacesMgr.Instance.MapExplors.FirstOrDefault();
-                output.WriteLine(i + " t " + (World.Instance.TolSecond - t0) + " job " + npc.JobEngine.CurJob + " toil " + (npc.JobEngine.CurJob == null ? null : npc.JobEngine.CurJob.GetCurToil()) + " hide " + npc.IsHide + " pos " + npc.Pos + " " + (d == null ? "-" : d.Stage + " " + d.StageP + "/" + d.NeedTime) + " story " + Wnd_StorySelect.Instance.isShowing);
+                g.Run("click Wnd_GameMain/school", "click Wnd_School/create", "text Wnd_Message/input 魔头", "text Wnd_Message/input2 派", "click Wnd_Message/ok");
+                Assert.Contains("文中含有敏感词汇，请斟酌后重书。", g.Run("screen"));
+                Assert.False(SchoolMgr.Instance.Created);
+            }
+            finally
+            {
+                GameUlt.SensitiveWords.Remove("魔头");
+            }
+        });
+    }
+
+    [Fact]
+    public void AClickOnAnHourOfTheTimePlanMovesItToTheNextPlan()
+    {
+        Play(g =>
+        {
+            Assert.Equal(g_emTimePlanning.None, SchoolMgr.Instance.TimePlanning[10]);
+            g.Run("click Wnd_GameMain/npcwork", "click Wnd_NpcWork/n24/list/10");
+            Assert.Equal(g_emTimePlanning.Sleep, SchoolMgr.Instance.TimePlanning[10]);
+            Assert.Contains("10 \"10 Sleep\"", g.Run("screen"));
+            // practice wraps round to nothing
+            g.Run("click Wnd_NpcWork/n24/list/5");
+            Assert.Equal(g_emTimePlanning.None, SchoolMgr.Instance.TimePlanning[5]);
+        });
+    }
+
+    [Fact]
+    public void ADiscipleSentToExploreMeetsAStoryAndComesBack()
+    {
+        Play(g =>
+        {
+            Npc npc = MakeDisciple();
+            CreateSect(g);
+            g.Run("click Wnd_School/frame/n5", "click Wnd_GameMain/world", "click Wnd_World/map/");
+            Assert.Contains("name \"青云山\"", g.Run("screen"));
+            g.Run("click Wnd_World/exp", "click Wnd_SelectNpc/list/" + npc.ID, "click Wnd_SelectNpc/ok", "click Wnd_World/close", "click Wnd_GameMain/speed3");
+            string story = null;
+            for (int i = 0; i < 60 && npc.JobEngine.CurJob is JobLeave2Explore || i < 3; i++)
+            {
+                g.Run("frames 200");
                 if (Wnd_StorySelect.Instance.isShowing)
                 {
-                    output.WriteLine(g.Run("screen"));
-                    g.Run("click Wnd_StorySelect/ok");
+                    story = g.Run("screen");
+                    g.Run("click Wnd_StorySelect/list/拜谢老者");
                 }
             }
-            output.WriteLine(string.Join("\n", Engine.Errors.Select(e => e.ToString()).Distinct()));
+            Assert.Contains("山中奇遇", story);
+            Assert.Contains(npc.GetName() + "</font>在途中遇到一位老者", story);
+            Assert.Empty(PlacesMgr.Instance.MapExplors);
+            Assert.False(npc.IsHide);
+            Assert.Equal(1, PlacesMgr.Instance.GetPlaceData("Place_Mountain").ArrivedCount);
+            Assert.Equal(1, SchoolMgr.Instance.GetSchoolData(g_emSchoolData.Explore));
+        });
+    }
+
+    [Fact]
+    public void AnExplorerCalledBackOnTheWayOutTurnsRound()
+    {
+        Play(g =>
+        {
+            Npc npc = MakeDisciple();
+            CreateSect(g);
+            g.Run("click Wnd_School/frame/n5", "click Wnd_GameMain/world", "click Wnd_World/map/", "click Wnd_World/exp", "click Wnd_SelectNpc/list/" + npc.ID, "click Wnd_SelectNpc/ok", "click Wnd_World/close", "click Wnd_GameMain/speed3");
+            for (int i = 0; i < 20 && PlacesMgr.Instance.MapExplors.Count == 0; i++)
+                g.Run("frames 50");
+            g.Run("frames 300");
+            PlacesMgr.MapExploreData data = PlacesMgr.Instance.MapExplors.Single();
+            float gone = data.StageP;
+            Assert.Equal(0, data.Stage);
+            Assert.True(PlacesMgr.Instance.CallBackNpc(npc));
+            Assert.Equal(2, data.Stage);
+            Assert.Equal(data.NeedTime - gone, data.StageP, 2);
+            // on the way back he can't be called again
+            Assert.False(PlacesMgr.Instance.CallBackNpc(npc));
+        });
+    }
+
+    [Fact]
+    public void ADiscipleEquipsAnEsotericaAndLearnsItInTheSkillTree()
+    {
+        Play(g =>
+        {
+            Npc npc = MakeDisciple();
+            // a manual found on the map, a few steps from him
+            ItemThing book = ThingMgr.Instance.AddSysEsotericaItem(World.Instance.map.GetWalkableAround(GridMgr.Inst.P2Key((int)npc.Pos.x + 6, (int)npc.Pos.y), 3), "Eso_Base1", World.Instance.map);
+            g.Run("mouse " + book.Pos.x + " " + book.Pos.y, "press", "release", "click Wnd_GameMain/ThingInfo/cmdbnts/装备给与", "click Wnd_SelectNpc/list/" + npc.ID, "click Wnd_SelectNpc/ok", "click Wnd_GameMain/speed3");
+            for (int i = 0; i < 30 && npc.GetEquip(g_emEquipType.Tool1) != book; i++)
+                g.Run("frames 50");
+            Assert.Equal(book, npc.GetEquip(g_emEquipType.Tool1));
+
+            // without enough insight the manual can't be learned yet
+            g.Run("click Wnd_GameMain/npcs/" + npc.GetName(), "click Wnd_GameMain/ThingInfo/NpcInfoBnts/Parctice", "click Wnd_NpcInfo/PracticePanel/n249", "click Wnd_SkillTree/equptskill/");
+            Assert.False(Wnd_Message.Instance.isShowing);
+            npc.PropertyMgr.Practice.AddTreeExp(1500);
+            g.Run("click Wnd_SkillTree/frame/n5", "click Wnd_NpcInfo/PracticePanel/n249", "click Wnd_SkillTree/equptskill/");
+            Assert.Contains("领悟吐纳心得", g.Run("screen"));
+            g.Run("click Wnd_Message/ok", "frames 2");
+            Assert.True(npc.PropertyMgr.Practice.LearnedEsoterical("Eso_Base1"));
+            Assert.Null(npc.GetEquip(g_emEquipType.Tool1));
+            Assert.False(book.IsValid);
+            Assert.Equal(1, npc.PropertyMgr.Practice.GetDaoHang());
+        });
+    }
+
+    [Fact]
+    public void ARandomEsotericaIsNamedFromItsTemplateAndCountsAsFoundOnceLearned()
+    {
+        Play(g =>
+        {
+            Npc npc = MakeDisciple();
+            ItemThing book = ThingMgr.Instance.AddEsotericaItem(npc.Key, 1, World.Instance.map);
+            EsotericaData data = EsotericaMgr.Instance.GetEsoterica(book.EsotericaID);
+            EsoteriacDef tmp = EsotericaMgr.Instance.GetEsotericaTemplate(data.TID);
+            Assert.Contains(((EsotericaTemplateData)tmp).MidNames, m => data.DisplayName.Contains(m));
+            Assert.InRange(data.Difficulty, 1, 3);
+
+            EsotericaMgr.Instance.EsotericaFinish(npc, data.Name);
+            EsotericaMgr.Instance.EsotericaFinish(npc, data.Name, true, false);
+            Assert.True(data.Learned);
+            Assert.Equal(1, SchoolMgr.Instance.GetSchoolData(g_emSchoolData.FoundEsoterica));
+        });
+    }
+
+    [Fact]
+    public void TheMembersFavourTowardsANewSectMasterShowsInHisRelationPanel()
+    {
+        Play(g =>
+        {
+            Npc master = MakeDisciple();
+            Npc other = World.Instance.map.Things.GetPlayerActiveNpcs().First(n => n != master);
+            CreateSect(g);
+            g.Run("click Wnd_School/n136", "click Wnd_SelectNpc/list/" + master.ID, "click Wnd_SelectNpc/ok", "click Wnd_School/frame/n5");
+            g.Run("click Wnd_GameMain/npcs/" + other.GetName(), "click Wnd_GameMain/ThingInfo/NpcInfoBnts/Mood", "click Wnd_NpcInfo/relnpcs/" + master.GetName(), "frames 1");
+            string s = g.Run("screen");
+            System.IO.File.WriteAllText("/tmp/sect/rel.txt", s);
+            Assert.Contains("拥戴掌门 +5", s);
+            NpcRelation.NpcRelationData data = other.PropertyMgr.RelationData.GetRelationData(master);
+            Assert.Contains("\"" + data.Value + "\"", s);
+        });
+    }
+
+    [Fact]
+    public void TheFirstChallengeTurnsAutoSaveOffAndShowsItsHintsOneAfterAnother()
+    {
+        using (Game g = new Game())
+        {
+            try
+            {
+                g.Run("frames 2", "click Wnd_MainMenu/challenge1", "frames 30", "click Wnd_NpcGentrate/entergame", "frames 3", "click Wnd_Message/ok", "frames 40");
+                Assert.True(GameMain.Instance.CloseAutoSave);
+                Assert.Contains("[color=#ff0000]床铺风水[/color]出了问题", g.Run("screen"));
+                g.Run("click Wnd_Teach/ok", "frames 2");
+                Assert.Contains("所谓风水", g.Run("screen"));
+                g.Run("click Wnd_Teach/ok", "frames 2", "click Wnd_Teach/ok", "frames 2", "click Wnd_Teach/ok", "frames 2");
+                Assert.False(Wnd_Teach.Instance.isShowing);
+            }
+            finally
+            {
+                GameWatch.Instance.Back2Menu();
+            }
         }
     }
 
-    [Fact(Skip = "x")]
-    public void Explore()
+    [Fact]
+    public void ABeginnerPlaysTheFixedPeopleAndIsLedToTheEnterButton()
     {
-        using (Game g = Start())
+        using (Game g = new Game())
         {
-            output.WriteLine(g.Log);
-            Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
-            npc.PropertyMgr.Practice.Up2Disciple();
-            string s = g.Run("frames 2", "click Wnd_GameMain/school", "frames 2", "screen", "click Wnd_School/create", "frames 1", "screen",
-                "text Wnd_Message/input 青云", "text Wnd_Message/input2 派", "click Wnd_Message/ok", "frames 5", "screen");
-            output.WriteLine(s);
-            s = g.Run("click Wnd_School/n136", "frames 1", "screen", "click Wnd_SelectNpc/list/" + npc.ID, "click Wnd_SelectNpc/ok", "frames 2", "screen");
-            output.WriteLine(s);
-            SchoolMgr.Instance.BaseScore = 10000;
-            s = g.Run("frames 1", "screen", "click Wnd_SelectCommon/list/0", "click Wnd_SelectCommon/ok", "frames 2", "screen");
-            output.WriteLine(s);
-            foreach (string c in new[] { "click Wnd_School/n133//n155", "text Wnd_Message/input 战堂", "click Wnd_Message/ok", "frames 2",
-                "click Wnd_School/n133//n144", "click Wnd_SelectCommon/list/0", "click Wnd_SelectCommon/ok", "frames 2",
-                "click Wnd_School/n133//n168", "click Wnd_SelectNpc/list/" + npc.ID, "click Wnd_SelectNpc/ok", "frames 2" })
+            try
             {
-                s = g.Run(c);
-                var t = SchoolMgr.Instance.Tangs.FirstOrDefault();
-                output.WriteLine("## " + c + " -> " + s + " tangs " + SchoolMgr.Instance.Tangs.Count + " " + (t == null ? "" : t.Name + " " + t.Mastery + " " + t.Master) + " msg " + (Wnd_Message.Instance.isShowing ? (Wnd_Message.Instance.contentPane.GetChild("msg").text) : ""));
+                g.Run("frames 2", "click Wnd_MainMenu/teach", "frames 30");
+                Assert.True(Wnd_TeachMash.Instance.isShowing);
+                Assert.True(TeachExMgr.Instance.InputLocked);
+                Assert.True(UILogicMgr.Instance.NoClick);
+                g.Run("click Wnd_NpcGentrate/PropertyPanel/n48");
+                Assert.Contains("新人模式下不能改变角色，请直接开始游戏。", g.Run("screen"));
+                g.Run("click Wnd_Message/ok", "click Wnd_NpcGentrate/entergame", "frames 3");
+                Assert.False(Wnd_TeachMash.Instance.isShowing);
+                Assert.False(TeachExMgr.Instance.InputLocked);
+                Assert.False(UILogicMgr.Instance.NoClick);
+                Assert.Contains("张青山", g.Run("screen"));
+
+                // founding the sect is one of the beginner's tasks
+                MakeDisciple();
+                CreateSect(g);
+                Assert.True(TeachMgr.Instance.IsFinished((int)eTeachTask.OpenInfo));
             }
-            output.WriteLine(string.Join("\n", Engine.Errors.Select(e => e.ToString())));
+            finally
+            {
+                GameWatch.Instance.Back2Menu();
+            }
         }
+    }
+
+    [Fact]
+    public void ZProbe()
+    {
+        Play(g =>
+        {
+            Assert.Fail("practice " + SchoolMgr.Instance.Practice + " gongs " + string.Join(",", SchoolMgr.Instance.GongList) + " exps " + string.Join(";", World.Instance.map.Things.GetPlayerActiveNpcs().Select(n => n.GetName() + ":" + string.Join(",", n.PropertyMgr.ExperienceList.Select(e => e.ToString())))));
+        });
     }
 }

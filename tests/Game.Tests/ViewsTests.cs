@@ -13,20 +13,60 @@ public class ViewsTests
         {
             g.Run("click Wnd_MainMenu/newgame", "frames 30", "click Wnd_NpcGentrate/entergame", "click Wnd_Message/ok", "frames 10");
             Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
-            Assert.NotNull(npc.view.skinrender);
+            // his view comes from the "Npc" prefab, with a body built of its parts on a skeleton
             Assert.Equal(npc.ID, npc.view.ID);
+            g.Run("frames 30");
+            Assert.Equal("Mod", npc.view.skinrender.name);
+            Assert.NotNull(npc.view.GetBip("Bip001 Prop1"));
+
+            // a drag round him draws the selection rectangle and selects him
+            g.Run("mouse " + (npc.Pos.x - 3) + " " + (npc.Pos.y - 3), "press", "mouse " + (npc.Pos.x + 3) + " " + (npc.Pos.y + 3));
+            Assert.NotNull(MapCamera.Instance.DrawRectBegin);
+            g.Run("release");
+            Assert.Null(MapCamera.Instance.DrawRectBegin);
+            Assert.True(npc.IsSelected);
+
             g.Run("click Wnd_GameMain/npcs/" + npc.GetName(), "click Wnd_GameMain/ThingInfo/n24", "frames 60");
             Assert.True(Vector2.Distance(MapCamera.Instance.transform.position, npc.Pos) < 1f);
 
             // he walks off on his own; the view and the camera go with him
+            // (his path drawn from where he stands while he goes)
             Vector3 start = npc.Pos;
-            for (int i = 0; i < 60 && Vector2.Distance(npc.Pos, start) < 3f; i++)
-                g.Run("frames 10");
+            int drawn = -1;
+            for (int i = 0; i < 600 && Vector2.Distance(npc.Pos, start) < 3f; i++)
+            {
+                g.Run("frames 1");
+                ToilGoto walk = npc.JobEngine.CurJob == null ? null : npc.JobEngine.CurJob.GetCurToil() as ToilGoto;
+                if (walk != null && walk.GetCurPath() != null)
+                    drawn = npc.view.LineView.lines[0].positionCount - walk.GetCurPath().Count;
+            }
             Assert.True(Vector2.Distance(npc.Pos, start) >= 3f);
+            Assert.Equal(1, drawn);
             Assert.Equal((Vector2)npc.Pos, (Vector2)npc.view.transform.position);
             g.Run("frames 1");
             Assert.True(Vector2.Distance(MapCamera.Instance.transform.position, npc.Pos) < 1f);
             Assert.DoesNotContain(Engine.Errors, e => e.Contains("View") || e.Contains("MapCamera"));
+        }
+    }
+
+    [Fact]
+    public void TheCameraEffectSettingPicksTheLookupTexture()
+    {
+        GlobleDataMgr.Instance.SetInt("CameraEffect", 2);
+        try
+        {
+            using (Game g = new Game())
+            {
+                g.Run("click Wnd_MainMenu/newgame", "frames 30", "click Wnd_NpcGentrate/entergame", "click Wnd_Message/ok", "frames 2");
+                Assert.True(MapCamera.Instance.Lutify.enabled);
+                Assert.Equal("Cold", MapCamera.Instance.Lutify.LookupTexture.name);
+                MapCamera.Instance.ChangeCameraEffect(0);
+                Assert.False(MapCamera.Instance.Lutify.enabled);
+            }
+        }
+        finally
+        {
+            GlobleDataMgr.Instance.SetInt("CameraEffect", 0);
         }
     }
 

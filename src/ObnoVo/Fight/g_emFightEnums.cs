@@ -7,7 +7,8 @@ namespace ObnoVo.Fight
         Friend = 1,
         NPC = 2,
         Free = 3,
-        Enemy = 4
+        // the hostile camp: the UI and events name it Enemy, the fabao's targeting NPC
+        Enemy = NPC
     }
 
     public enum g_emFightBodyType

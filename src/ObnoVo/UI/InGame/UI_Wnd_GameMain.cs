@@ -20,7 +20,9 @@ namespace ObnoVo.UI.InGame
         public GButton m_world;
         public GButton m_build;
         public GButton m_area;
+        public GButton m_bug;
         public UI_Panel_ThingInfo m_ThingInfo;
+        public UI_panel_Res m_Res;
 
         public static UI_Wnd_GameMain CreateInstance()
         {
@@ -45,7 +47,9 @@ namespace ObnoVo.UI.InGame
             AddChild(m_world = new GButton()).name = "world";
             AddChild(m_build = new GButton()).name = "build";
             AddChild(m_area = new GButton()).name = "area";
+            AddChild(m_bug = new GButton()).name = "bug";
             AddChild(m_ThingInfo = UI_Panel_ThingInfo.CreateInstance()).name = "ThingInfo";
+            AddChild(m_Res = UI_panel_Res.CreateInstance()).name = "Res";
         }
     }
 }

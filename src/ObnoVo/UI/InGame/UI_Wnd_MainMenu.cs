@@ -10,6 +10,11 @@ namespace ObnoVo.UI.InGame
         public GButton m_back;
         public GList m_saves;
         public GTextField m_tip;
+        public GButton m_bug;
+        public GButton m_pic;
+        public GButton m_teach;
+        public GButton m_challenge1;
+        public GButton m_challenge2;
 
         public static UI_Wnd_MainMenu CreateInstance()
         {
@@ -24,6 +29,11 @@ namespace ObnoVo.UI.InGame
             AddChild(m_back = new GButton()).name = "back";
             AddChild(m_saves = new GList { defaultItem = "ui://InGame/LoadLable" }).name = "saves";
             AddChild(m_tip = new GTextField()).name = "tip";
+            AddChild(m_bug = new GButton()).name = "bug";
+            AddChild(m_pic = new GButton()).name = "pic";
+            AddChild(m_teach = new GButton()).name = "teach";
+            AddChild(m_challenge1 = new GButton()).name = "challenge1";
+            AddChild(m_challenge2 = new GButton()).name = "challenge2";
         }
     }
 }

@@ -10,6 +10,8 @@ namespace ObnoVo.UI.InGame
         public UI_Panel_NpcMood m_MoodPanel;
         public UI_NpcPropertyPanel m_PropertyPanel;
         public UI_NpcPracticePanel m_PracticePanel;
+        public GList m_relnpcs;
+        public UI_Panel_NpcFavour m_RelationPanel;
 
         public static UI_Wnd_NpcInfo CreateInstance()
         {
@@ -24,6 +26,8 @@ namespace ObnoVo.UI.InGame
             AddChild(m_MoodPanel = UI_Panel_NpcMood.CreateInstance()).name = "MoodPanel";
             AddChild(m_PropertyPanel = UI_NpcPropertyPanel.CreateInstance()).name = "PropertyPanel";
             AddChild(m_PracticePanel = UI_NpcPracticePanel.CreateInstance()).name = "PracticePanel";
+            AddChild(m_relnpcs = new GList { defaultItem = UI_Bnt_NpcHead.URL }).name = "relnpcs";
+            AddChild(m_RelationPanel = UI_Panel_NpcFavour.CreateInstance()).name = "RelationPanel";
         }
     }
 }
