@@ -90,6 +90,8 @@ public class GameMain : MonoBehaviour
         }
         Wnd_MainMenu.Instance.Hide();
         MapCamera.Instance.OpenCameras();
+        // The world layer turns the mouse into map cells and steps the UI logic each frame.
+        UIMgr.OpenUI("UI_WorldLayer");
         Wnd_GameMain.Instance.Show();
         UILogicMgr.Instance.ChangeMode(g_emUILogicMode.Select);
         lastDay = World.Instance.DayCount;
@@ -119,7 +121,6 @@ public class GameMain : MonoBehaviour
         fps = dt > 0f ? 1f / dt : 0f;
         MainManager.Instance.Step(dt);
         WorldMgr.Instance.Render(dt);
-        UILogicMgr.Instance.OnUpdate(dt);
         // A challenge begins once the player has placed his people.
         if (Challenge == null && !LoadGame && GameWatch.Instance.Challenge > 0 && World.Instance.IsStart)
         {
@@ -164,6 +165,7 @@ public class GameMain : MonoBehaviour
 
     private void OnDestroy()
     {
+        UIMgr.CloseUI("UI_WorldLayer");
         if (Instance == this)
         {
             Instance = null;

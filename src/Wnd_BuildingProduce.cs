@@ -26,6 +26,11 @@ public class Wnd_BuildingProduce : Window
             if (Building != null && Building.ProduceMachine != null)
             {
                 Building.ProduceMachine.AddTask(index);
+                // with loop checked the task is made again and again
+                if (UIInfo.m_loop.selected)
+                {
+                    Building.ProduceMachine.LoopTask(Building.ProduceMachine.GetTaskCount() - 1, -1);
+                }
             }
         });
     }

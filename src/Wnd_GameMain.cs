@@ -43,7 +43,6 @@ public class Wnd_GameMain : Window
         UIInfo.opaque = false;
         MiniMap = new MiniMapData();
         ThingInfo = new Panel_ThingInfo(UIInfo.m_ThingInfo);
-        ResTree = new Panel_ResTree(UIInfo.m_Res);
         UIInfo.m_pause.onClick.Add(delegate ()
         {
             if (MainManager.Instance.Runing)
@@ -104,6 +103,10 @@ public class Wnd_GameMain : Window
         UpdateTime();
         UpdateNpcs();
         ThingInfo.OnShow();
+        // the stock tree of this world: a fresh one for each game
+        UIInfo.RemoveChild(UIInfo.m_Res);
+        UIInfo.AddChild(UIInfo.m_Res = UI_panel_Res.CreateInstance()).name = "Res";
+        ResTree = new Panel_ResTree(UIInfo.m_Res);
         ResTree.Init();
         ResTree.OnShow();
     }

@@ -146,7 +146,7 @@ public class Wnd_TeachMash : Window
     {
         UILogicMgr.Instance.NoClick = false;
         GRoot.inst.LockBringTop = false;
-        UILogicMode_Select.Instance.JustThing = -1;
+        UILogicMode_Select.Instance.JustThing = oldselect;
         // The manager instance is checked here because hiding can occur when it no longer exists.
         if (TeachExMgr.Instance != null)
         {

@@ -25,6 +25,18 @@ namespace ObnoVo
             {
                 bed = null;
             }
+            // Without a bed of his own, a free bed he may share, as JobTakeRest looks for one.
+            if (bed == null)
+            {
+                bed = npc.map.Things.FindBuilding(npc, 1000, "Sleep", 0, true, true, 0, 9999, (BuildingThing t) =>
+                {
+                    return t.HaveFreeOwner() && GameDefine.CanShareThisBed(t, target) > 0 && t.CheckWorkSpace(true) > 0;
+                });
+            }
+            if (bed == null)
+            {
+                return null;
+            }
             cmd.WorkParam0 = bed;
             return JobMgr.Instance.CreateJob("JobCarryToBed", cmd);
         }

@@ -132,7 +132,8 @@ namespace ObnoVo
 		{
 			// The selection is dropped and the windows close first, while the managers they use
 			// still exist; the selection mode outlives the game.
-			if (UILogicMode_Select.Instance != null)
+			// A load that failed never showed the game's main window: nothing is selected.
+			if (UILogicMode_Select.Instance != null && Wnd_GameMain.Instance.isShowing)
 			{
 				UILogicMode_Select.Instance.ClearSelect();
 			}

@@ -100,6 +100,17 @@ namespace ObnoVo
 			}
 		}
 
+		/// <summary>
+		/// Secrets with an end time (a Duration in days) vanish once it has passed.
+		/// </summary>
+		public void RemoveEndedSecrets()
+		{
+			if (lisSecrets.RemoveAll(s => s.End > 0 && World.Instance.TolSecond >= s.End) > 0)
+			{
+				EventMgr.Instance.EventTrigger(g_emEvent.SecretUpdate, null);
+			}
+		}
+
 		public SecretData GetSecretByPlace(string place)
 		{
 			return lisSecrets.Find(s => s.Place == place);

@@ -474,6 +474,10 @@ namespace ObnoVo
             BodyData.Step(dt);
             if (me.IsDeath)
                 return;
+            if (BodyData.Dying)
+                me.AddHealthState(g_emNpcHealthState.Dying);
+            else if (me.CheckHealthState(g_emNpcHealthState.Dying))
+                me.RemoveHealthState(g_emNpcHealthState.Dying);
             MoodData.Step(dt);
             if (racedef.RaceType == g_emNpcRaceType.Wisdom)
                 RelationData.Step(dt);

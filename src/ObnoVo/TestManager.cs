@@ -160,7 +160,7 @@ namespace ObnoVo
 		{
 			if (GameMain.Instance.ShowDebug)
 			{
-				int mouseGridKey = UILogicMgr.Instance.MouseKey;
+				int mouseGridKey = UI_WorldLayer.Instance.MouseGridKey;
 				Map map = WorldMgr.Instance.curWorld.map;
 				GUILayout.BeginArea(new Rect(200f, 0f, 500f, 500f));
 				GUILayout.Label("Days:" + WorldMgr.Instance.curWorld.DayCount + " Hour:" + WorldMgr.Instance.curWorld.DayHour + "Frame:" + WorldMgr.Instance.curWorld.FrameCount, new GUILayoutOption[0]);
@@ -192,7 +192,7 @@ namespace ObnoVo
 						map.Snow.GetSnow(mouseGridKey),
 						map.IsHotPoint(mouseGridKey)
 					}), new GUILayoutOption[0]);
-					byte fogValue = MapRender.Instance.Fog.GetFogValue(UILogicMgr.Instance.MousePos);
+					byte fogValue = MapRender.Instance.Fog.GetFogValue(UI_WorldLayer.Instance.MousePostion);
 					GUILayout.Label(fogValue.ToString(), new GUILayoutOption[0]);
 					string text = string.Empty;
 					// Sized 7 to hold one value per element kind from None through Tu, which the

@@ -301,6 +301,7 @@ namespace ObnoVo
 		public void SetName(string name = null)
 		{
 			m_szName = name;
+			EventMgr.Instance.EventTrigger(g_emEvent.ThingUpdate, this);
 		}
 
 		public virtual string GetDesc()

@@ -81,13 +81,6 @@ namespace ObnoVo
 		private int m_nPressBnt;
 		private Vector3 m_vPressPos;
 
-		/// <summary>
-		/// The map point and cell under the mouse at the last OnUpdate.
-		/// </summary>
-		public Vector3 MousePos { get; private set; }
-
-		public int MouseKey { get; private set; }
-
 		public UILogicMgr()
 		{
 			m_mapModes[g_emUILogicMode.Select] = new UILogicMode_Select();
@@ -158,8 +151,9 @@ namespace ObnoVo
 		}
 
 		/// <summary>
-		/// Steps the current mode with the cell under the mouse. Without a world layer the mouse
-		/// buttons are turned into map clicks and drags here.
+		/// Steps the current mode with the cell under the mouse (the world layer's, when it is
+		/// open). No uGUI event system runs headless, so the mouse buttons are turned into map
+		/// clicks and drags here.
 		/// </summary>
 		public void OnUpdate(float dt)
 		{
@@ -179,10 +173,8 @@ namespace ObnoVo
 				pos = MapCamera.Instance.MainCamera.ScreenToWorldPoint(Input.mousePosition);
 				pos.z = 0f;
 				key = GridMgr.Inst.Postion2Key(pos, true);
-				UpdatePointer(pos, key);
 			}
-			MousePos = pos;
-			MouseKey = key;
+			UpdatePointer(pos, key);
 			if (m_cCurMode != null)
 			{
 				m_cCurMode.OnModeStep(key, dt);

@@ -244,6 +244,7 @@ namespace ObnoVo
 			{
 				m_nLastDay = DayCount;
 				Weather.ChangeDay();
+				MapStoryMgr.Instance.RemoveEndedSecrets();
 				EventMgr.Instance.EventTrigger(g_emEvent.DayChange, null);
 			}
 			Weather.Step(dt);

@@ -117,7 +117,7 @@ public class EventsTests
             Assert.True(HasMood(npc, "Entertainment1"));
             // the story feed: the eating toil's story, parsed with the phrase tables
             string memory = npc.MemeriesList.Last().Txt;
-            Assert.Contains("服下了<font color=OBJCOLOR>心悦丹</font>。", memory);
+            Assert.Matches("^[^，\\[]+，<font color=MYCOLOR>" + npc.GetName() + "</font>(正觉得很饿|正大口朵颐|吃东西|正一脸不痛快|快乐的享受|刚刚吃饱).*，服下了<font color=OBJCOLOR>心悦丹</font>。$", memory);
             Assert.DoesNotContain("[", memory);
         }
     }
@@ -142,11 +142,18 @@ public class EventsTests
             Assert.DoesNotContain("Wnd_StorySelect", g.Run("screen"));
 
             // a secret found by an event is finished by its story's choice
-            g.Run("click Wnd_GM/childs/3001", "click Wnd_GM/roots/事件", "click Wnd_GM/childs/3001", "frames 1", "click Wnd_StorySelect/ok");
+            g.Run("click Wnd_GM/roots/事件", "click Wnd_GM/childs/3001", "frames 1", "click Wnd_StorySelect/ok");
             SecretData secret = MapStoryMgr.Instance.GetSecretByPlace("Place_Mountain");
             Assert.NotNull(secret);
             MapStoryMgr.Instance.TriggerStorySelection("Story_Cave", npc, "Place_Mountain", secret);
             g.Run("frames 1", "click Wnd_StorySelect/list/离开");
+            Assert.Null(MapStoryMgr.Instance.GetSecretByPlace("Place_Mountain"));
+            // an unvisited secret vanishes when its 10 days are over
+            g.Run("click Wnd_GM/childs/3001", "frames 1", "click Wnd_StorySelect/ok");
+            for (int i = 0; i < 9; i++)
+                SkipDay(g);
+            Assert.NotNull(MapStoryMgr.Instance.GetSecretByPlace("Place_Mountain"));
+            SkipDay(g);
             Assert.Null(MapStoryMgr.Instance.GetSecretByPlace("Place_Mountain"));
             Assert.Empty(Engine.Errors);
         }

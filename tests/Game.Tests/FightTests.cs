@@ -169,7 +169,7 @@ public class FightTests
     }
 
     [Fact]
-    public void ExploreCharm()
+    public void ACharmDrawnLikeItsTemplateIsPaintedAtFullValue()
     {
         using (Game g = new Game())
         {
@@ -178,21 +178,163 @@ public class FightTests
             ItemThing paper = ThingMgr.Instance.AddItemThing(0, "Item_FuPaper", map);
             map.DropItem(paper, npc.Key - 3, true, true, false);
             npc.AddLing(1000);
-            string log = "";
             g.Run("click Wnd_GameMain/npcs/" + npc.GetName(), "click Wnd_GameMain/ThingInfo/cmdbnts/画符", "mouse " + paper.Pos.x + " " + paper.Pos.y, "press", "release");
-            log += g.Run("screen");
-            log += g.Run("click Wnd_FuPatinter/n25/火符", "mouse 31 0", "press", "mouse 31 20", "mouse 31 40", "mouse 31 63", "release", "mouse 0 31", "press", "mouse 63 31", "release");
-            log += g.Run("screen");
-            log += g.Run("click Wnd_FuPatinter/n51");
-            log += g.Run("screen");
-            for (int i = 0; i < 30; i++)
+            Assert.Contains("Wnd_FuPatinter", g.Run("screen"));
+            // the template of Fu_Fire is a cross through the middle of the canvas
+            g.Run("click Wnd_FuPatinter/n25/火符", "mouse 31 0", "press", "mouse 31 63", "release", "mouse 0 31", "press", "mouse 63 31", "release", "click Wnd_FuPatinter/n51");
+            Assert.DoesNotContain("Wnd_FuPatinter", g.Run("screen"));
+            Assert.Contains("BuryingPoint Fu: Name=Fu_Fire,Value=1", g.Log);
+            bool painting = false;
+            for (int i = 0; i < 30 && npc.CheckCommandSingle("PaintCharm", false) != null; i++)
             {
                 g.Run("frames 60");
-                log += World.Instance.TolSecond + " " + Job(npc) + " cmd " + (npc.CheckCommandSingle("PaintCharm", false) != null) + " fu " + ThingMgr.Instance.GetThingList(g_emThingType.Item).FindAll(x => x.def.Name == "Item_Fu").Count + "\n";
+                painting |= Job(npc) == "JobPaintCharm";
             }
-            log += g.Log.Substring(System.Math.Max(0, g.Log.Length - 2000));
+            Assert.True(painting);
+            Assert.False(paper.IsValid);
+            ItemThing fu = ThingMgr.Instance.GetThingList(g_emThingType.Item).Find(x => x.def.Name == "Item_Fu") as ItemThing;
+            Assert.Equal("火符", fu.GetName());
+            Assert.Equal(0, fu.InWhoseBag);
+        }
+    }
+
+    [Fact]
+    public void AFireBallFromTheTreeIsCastInAFightAndCoolsDown()
+    {
+        using (Game g = new Game())
+        {
+            List<Npc> npcs = Enter(g);
+            Npc npc = Disciple(g, npcs[0]), foe = npcs[1];
+            npc.PropertyMgr.Practice.AddTreeExp(100000);
+            npc.AddLing(1000);
+            g.Run("click Wnd_GameMain/npcs/" + npc.GetName(), "click Wnd_GameMain/ThingInfo/NpcInfoBnts/Parctice", "click Wnd_NpcInfo/PracticePanel/n249");
+            GComponent tree = Wnd_SkillTree.Instance.contentPane.GetChild("tree") as GComponent;
+            for (int index = 0; index < 2; index++)
+            {
+                (((tree.GetChildAt(0) as GComponent).GetChild("n144") as GComponent).GetChildAt(index)).onClick.Call();
+                g.Run("frames 1", "click Wnd_Message/ok", "click Wnd_Message/ok");
+            }
+            g.Run("click Wnd_SkillTree/frame/n5", "click Wnd_NpcInfo/frame/n5");
+            Assert.Contains("T_Base2", npc.PropertyMgr.Practice.LearnedTree);
+            Assert.True(npc.FightBody.Skills.ContainsKey("FireBall"));
+
+            g.Run("click Wnd_GameMain/npcs/" + npc.GetName(), "click Wnd_GameMain/ThingInfo/atk", "mouse " + foe.Pos.x + " " + foe.Pos.y, "press", "release", "click Wnd_Message/ok", "frames 5");
+            Assert.True(npc.FightBody.IsFighting);
+            float ling = npc.LingV;
+            string log = g.Run("screen");
+            g.Run("click Wnd_GameMain/ThingInfo/magicbnts/火球术");
+            Assert.Equal("FireBall", npc.FightBody.WaitCast.Skill);
+            for (int i = 0; i < 40 && npc.FightBody.Skills["FireBall"] < 0; i++)
+                g.Run("frames 10");
+            float cast = npc.FightBody.Skills["FireBall"];
+            Assert.True(cast > 0, log);
+            Assert.True(npc.LingV < ling);
+            Assert.False(npc.FightBody.CheckSkillCast(new ObnoVo.Fight.SkillCastData() { Skill = "FireBall" }));
+            g.Run("frames 20");
+            Assert.Contains(foe.PropertyMgr.BodyData.DamageParts, p => p.Damages.Exists(d => d.From == npc.GetName() + "释放的火球术"));
+        }
+    }
+
+    [Fact]
+    public void ThePracticeModesRaiseTheStageOrTheTreeValue()
+    {
+        using (Game g = new Game())
+        {
+            Npc npc = Disciple(g, Enter(g)[0]);
+            NpcPractice p = npc.PropertyMgr.Practice;
+            g.Run("click Wnd_GameMain/npcs/" + npc.GetName());
+            GList modes = (Wnd_GameMain.Instance.contentPane.GetChild("ThingInfo") as GComponent).GetChild("n47") as GList;
+            modes.GetChildAt((int)g_emPracticeBehaviourKind.Practice).onClick.Call();
+            for (int i = 0; i < 40 && p.StageValue == 0; i++)
+                g.Run("frames 60");
+            Assert.Equal("JobPractice", Job(npc));
+            float stage = p.StageValue, tree = p.TreeExp;
+            Assert.True(stage > 0);
+            modes.GetChildAt((int)g_emPracticeBehaviourKind.Skill).onClick.Call();
+            for (int i = 0; i < 40 && p.TreeExp == tree; i++)
+                g.Run("frames 60");
+            Assert.Equal("JobPracticeSkill", Job(npc));
+            Assert.True(p.TreeExp > tree);
+            Assert.Equal(stage, p.StageValue);
+        }
+    }
+
+    [Fact]
+    public void AWorkerOrderedToAttackADownedNpcKillsIt()
+    {
+        using (Game g = new Game())
+        {
+            List<Npc> npcs = Enter(g);
+            Npc npc = npcs[0], foe = npcs[1];
+            foe.AddHealthState(g_emNpcHealthState.Downed);
+            Assert.False(foe.CanDoAction);
+            g.Run("click Wnd_GameMain/npcs/" + npc.GetName(), "click Wnd_GameMain/ThingInfo/atk", "mouse " + foe.Pos.x + " " + foe.Pos.y, "press", "release", "click Wnd_Message/ok", "frames 5");
+            Assert.Equal("JobKill", Job(npc));
+            Assert.False(npc.FightBody.IsFighting);
+            for (int i = 0; i < 30 && !foe.IsDeath; i++)
+                g.Run("frames 30");
+            Assert.True(foe.IsDeath);
+            Assert.Equal(npc.ID, foe.FightBody.LastHit);
+        }
+    }
+
+    [Fact]
+    public void TwoPrototypeFabaosStrikeAndKnockEachOtherBack()
+    {
+        using (Game g = new Game("FaBao"))
+        {
+            FaBao a = Object.FindObjectOfType<FaBao>();
+            FaBao b = Engine.CreateSceneObject("FaBao2", typeof(FaBao)).GetComponent<FaBao>();
+            b.Owner = a.Owner = new GameObject("Owner");
+            b.transform.position = new Vector3(8, 0, 0);
+            a.Target = b;
+            b.Target = a;
+            a.State = b.State = emFaBaoState.Atk;
+            bool knocked = false;
+            for (int i = 0; i < 120 && !knocked; i++)
+            {
+                g.Run("frames 1");
+                knocked = a.State == emFaBaoState.KnockBack && b.State == emFaBaoState.KnockBack;
+            }
+            Assert.True(knocked);
+            g.Run("frames 60");
+            Assert.Equal(emFaBaoState.WaitAtk, a.State);
+            Assert.True((a.transform.position - b.transform.position).sqrMagnitude > 1);
+        }
+    }
+
+    [Fact]
+    public void ExploreAnimals()
+    {
+        using (Game g = new Game())
+        {
+            List<Npc> npcs = Enter(g);
+            Npc npc = npcs[0];
+            Map map = World.Instance.map;
+            string log = "";
+            GameEventMgr.Instance.AddEvent(5002, World.Instance.TolSecond);
+            GameEventMgr.Instance.AddEvent(5003, World.Instance.TolSecond);
+            g.Run("frames 3");
+            log += g.Run("screen");
+            foreach (Npc n in map.Things.GetActiveNpcs())
+                log += n.GetName() + " " + n.Race.Name + " " + n.Race.RaceType + " " + n.Camp + " " + n.Pos + " " + Job(n) + " att " + n.FightBody.IsAttacker + "\n";
+            g.Run("click Wnd_StorySelect/ok", "click Wnd_StorySelect/ok");
+            Npc beast = map.Things.GetActiveNpcs().Find(n => n.Race.Name == "Wolf" && n.Camp == g_emFightCamp.None);
+            log += "beast " + beast + "\n";
+            if (beast != null)
+            {
+                g.Run("mouse " + beast.Pos.x + " " + beast.Pos.y, "press", "release");
+                log += g.Run("screen");
+                g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/狩猎");
+                log += "cmd " + beast.CheckCommandSingle("Hunting") + "\n";
+                for (int i = 0; i < 40; i++)
+                {
+                    g.Run("frames 60");
+                    log += World.Instance.TolSecond + " " + string.Join(" | ", npcs.ConvertAll(n => Job(n) + " " + n.Pos)) + " beast " + beast.HealthValue + " " + beast.IsDeath + " " + Job(beast) + " " + beast.Pos + "\n";
+                }
+            }
             log += "\nERR " + Engine.Errors.Count + "\n" + string.Join("\n", Engine.Errors);
-            System.IO.File.WriteAllText("/tmp/fight/charm.txt", log);
+            System.IO.File.WriteAllText("/tmp/fight/animals.txt", log);
         }
     }
 }

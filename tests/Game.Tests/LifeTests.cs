@@ -41,6 +41,11 @@ public class LifeTests
             g.Run("frames 100");
     }
 
+    static bool HasMood(Npc npc, string group)
+    {
+        return npc.PropertyMgr.MoodData.MoodList.Values.Any(l => l.Any(m => m.def.Group == group));
+    }
+
     static int Count(string item)
     {
         return ThingMgr.Instance.GetThingList(g_emThingType.Item).Where(i => i.def.Name == item).Sum(i => ((ItemThing)i).Count);
@@ -55,16 +60,18 @@ public class LifeTests
             Order(g, Nearest(npc, p => p.def.Name == "Plant_Berry" && ((PlantThing)p).HarvestProgress >= 100), "收获");
             npc.Needs.AddNeedValue(g_emNeedType.Food, -80);
             Assert.Equal(3, npc.Needs.GetNeedLevel(g_emNeedType.Food));
+            Assert.True(HasMood(npc, "Hungry"));
             Until(g, () => npc.Needs.GetNeedValue(g_emNeedType.Food) > 30, 2000);
             Assert.True(Count("Item_Berry") > 0);
             Assert.True(npc.Needs.GetNeedValue(g_emNeedType.Food) > 30);
             Assert.Equal(1, npc.Needs.GetNeedLevel(g_emNeedType.Food));
+            Assert.False(HasMood(npc, "Hungry"));
             Assert.Empty(UnityEngine.Engine.Errors);
         }
     }
 
     [Fact]
-    public void SatisfiedNeedsWaitWhileTheTiredSleepAndTheThirstyDrink()
+    public void SatisfiedNeedsWaitWhileTheTiredSleepTheThirstyDrinkAndTheBoredPlay()
     {
         using (Game g = Enter())
         {
@@ -76,6 +83,7 @@ public class LifeTests
             }
             ns[1].Needs.AddNeedValue(g_emNeedType.Rest, -80);
             ns[2].Needs.AddNeedValue(g_emNeedType.Water, -80);
+            ns[0].Needs.AddNeedValue(g_emNeedType.Fun, -95);
             Assert.NotNull(CommandMgr.Instance.FindCommandAtThing("TakeRest", ns[1], ns[1]));
             g.Run("frames 600");
             Assert.Equal("JobTakeRest", ns[1].JobEngine.CurJob.jobdef.Name);
@@ -83,7 +91,7 @@ public class LifeTests
             // No clean water near: the ground's dirty water, and its diarrhoea to be treated.
             Assert.True(ns[2].Needs.GetNeedValue(g_emNeedType.Water) > 30);
             Assert.NotNull(ns[2].CheckCommandSingle("TreatHim", false));
-            Assert.NotEqual(ns[1].JobEngine.CurJob.jobdef.Name, ns[0].JobEngine.CurJob.jobdef.Name);
+            Assert.True(ns[0].Needs.GetNeedValue(g_emNeedType.Fun) > 10);
         }
     }
 
@@ -149,30 +157,137 @@ public class LifeTests
             Assert.Null(hurt.CheckCommandSingle("TreatHim", false));
         }
     }
-}
-public class LifeDiag
-{
+
     [Fact]
-    public void Diag()
+    public void APlacedWallGetsItsWoodCarriedAndIsBuilt()
     {
-        using (Game g = new Game())
+        using (Game g = Enter())
         {
-            g.Run("frames 2", "click Wnd_MainMenu/newgame", "frames 35", "click Wnd_NpcGentrate/entergame", "frames 2", "click Wnd_Message/ok", "frames 2");
-            Npc[] ns = ThingMgr.Instance.GetThingList(g_emThingType.Npc).Cast<Npc>().ToArray();
-            Npc hurt = ns[0];
-            var wound = hurt.PropertyMgr.BodyData.AddDamage("TheWholeBody", "Diarrhea", 1);
+            Npc npc = Disciples()[0];
+            npc.map.DropItems("Item_RoughWoodBlock", null, 20, npc.Key);
+            int key = GridMgr.Inst.GetNeighbor(npc.Key).Where(k => npc.CheckKeyStayOK(k)).Skip(2).First();
+            // What the build mode does when the player places a wall.
+            BuildingThing wall = ThingMgr.Instance.AddBuildingThing(key, "Wall", npc.map, "Item_RoughWoodBlock", g_emThingDir.Down, ObnoVo.Fight.g_emFightCamp.Player);
+            Assert.Equal(g_emBuildingState.WaitMats, wall.BuildingState);
+            Until(g, () => wall.BuildingState == g_emBuildingState.Working, 3000);
+            Assert.Equal(g_emBuildingState.Working, wall.BuildingState);
+            Assert.Equal(15, Count("Item_RoughWoodBlock"));
+            Assert.Empty(wall.Commands);
+        }
+    }
+
+    [Fact]
+    public void AMinerTakesUpThePickaxeLyingNearFirst()
+    {
+        using (Game g = Enter())
+        {
+            Npc miner = Disciples().First(n => n.JobEngine.CheckBehaviourEnable(g_emBehaviourWorkKind.Mine));
+            ItemThing pick = miner.map.DropItems("Item_SysPickaxe", null, 1, miner.Key)[0];
+            Thing rock = Nearest(miner, p => p.def.Name == "RockBrown");
+            Order(g, rock, "开采");
+            bool equipped = false;
+            Until(g, () => { equipped |= miner.JobEngine.IsInJob("JobEquipItem"); return miner.JobEngine.IsInJob("JobMine"); }, 2000);
+            Assert.True(equipped);
+            Assert.Same(pick, miner.Equip.FindTool("Item_SysPickaxe"));
+            Assert.False(pick.AtG);
+        }
+    }
+
+    [Fact]
+    public void AWoundedHeartKillsAndLeavesACorpse()
+    {
+        using (Game g = Enter())
+        {
+            Npc npc = Disciples()[0];
+            npc.PropertyMgr.BodyData.AddDamage("Heart", "Fracture", 1);
+            npc.PropertyMgr.BodyData.AddDamage("Heart", "Wound", 1);
             g.Run("frames 30");
-            string s = "";
-            foreach (Npc n in ns)
-            {
-                s += n.Name + " treat=" + n.JobEngine.CheckBehaviourEnable(g_emBehaviourWorkKind.Treat) + " rank=" + n.Rank + " find=" + (CommandMgr.Instance.FindCommand("TreatHim", n.Key, 10000, n) != null) + " job=" + n.JobEngine.CurJob?.jobdef.Name;
-                JobBase j = n.JobEngine.TryFindJob();
-                s += " try=" + (j == null ? "-" : j.jobdef.Name) + "\n";
-            }
-            Command c = hurt.CheckCommandSingle("TreatHim", false);
-            s += "cmd grid=" + c.GridKey + " valid=" + c.m_bValid + " locked=" + c.IsLocked + " could=" + c.CheckCouldBeFind(ns[1]);
-            for (int i = 0; i < 30; i++) { g.Run("frames 50"); s += ns[1].JobEngine.CurJob?.jobdef.Name + ":" + wound.TreatDuration + " "; }
-            System.IO.File.WriteAllText("/tmp/lifediag/treat.txt", s + "\n" + g.Log);
+            Assert.True(npc.IsDeath);
+            Assert.True(npc.IsCorpse);
+            Assert.Null(npc.JobEngine.CurJob);
+        }
+    }
+
+    [Fact]
+    public void AnInnerDisciplePractisesAndHisInnerDemonStrikes()
+    {
+        using (Game g = Enter())
+        {
+            Npc npc = Disciples()[0];
+            npc.ChangeRank(g_emNpcRank.Disciple, true, false, true);
+            Until(g, () => npc.JobEngine.IsInJob("JobPractice"), 600);
+            Assert.True(npc.JobEngine.IsInJob("JobPractice"));
+            npc.Needs.AddNeedValue(g_emNeedType.Demons, 85);
+            Assert.NotNull(npc.CheckCommandSingle("IamDemon", false));
+            g.Run("frames 2");
+            Assert.StartsWith("JobDemon", npc.JobEngine.CurJob.jobdef.Name);
+            Assert.True(npc.CheckHealthState(g_emNpcHealthState.Demon));
+            Until(g, () => !npc.CheckHealthState(g_emNpcHealthState.Demon), 3000);
+            Assert.Null(npc.CheckCommandSingle("IamDemon", false));
+        }
+    }
+
+    [Fact]
+    public void TheDiscipleToldToEatAnItemEatsIt()
+    {
+        using (Game g = Enter())
+        {
+            Npc npc = Disciples()[0];
+            ItemThing cake = npc.map.DropItems("Item_Cake", null, 1, npc.Key)[0];
+            npc.Needs.AddNeedValue(g_emNeedType.Food, -40);
+            float before = npc.Needs.GetNeedValue(g_emNeedType.Food);
+            int x, y;
+            GridMgr.Inst.Key2P(cake.Key, out x, out y);
+            g.Run("click Wnd_GameMain/npcs/" + npc.Name, "click Wnd_GameMain/ThingInfo/cmdbnts/食用", "mouse " + x + ".5 " + y + ".5", "press", "release", "frames 1");
+            Assert.NotNull(npc.CheckCommandSingle("EatItem", false));
+            Until(g, () => !cake.IsValid, 1500);
+            Assert.False(cake.IsValid);
+            Assert.True(npc.Needs.GetNeedValue(g_emNeedType.Food) > before + 30);
+        }
+    }
+
+    [Fact]
+    public void ADyingDiscipleIsCarriedToABed()
+    {
+        using (Game g = Enter())
+        {
+            Npc[] ns = Disciples();
+            int key = GridMgr.Inst.GetNeighbor(ns[1].Key).Where(k => ns[1].CheckKeyStayOK(k)).Skip(1).First();
+            BuildingThing bed = ThingMgr.Instance.AddBuildingThing(key, "Bed", ns[1].map, "Item_RoughWoodBlock", g_emThingDir.Down, ObnoVo.Fight.g_emFightCamp.Player);
+            bed.BuildFinish(false);
+            // A heart broken to 0.9: dying, not dead.
+            ns[0].PropertyMgr.BodyData.AddDamage("Heart", "Fracture", 1);
+            g.Run("frames 30");
+            Assert.True(ns[0].CheckHealthState(g_emNpcHealthState.Dying));
+            Assert.False(ns[0].CanDoAction);
+            Assert.NotNull(ns[0].CheckCommandSingle("MoveToBed", false));
+            Until(g, () => ns[0].InBuilding == bed, 3000);
+            Assert.Same(bed, ns[0].InBuilding);
+            Assert.False(ns[0].IsDeath);
+        }
+    }
+
+    [Fact]
+    public void TheDeadAreBuriedInTheTombTheyAreGiven()
+    {
+        using (Game g = Enter())
+        {
+            Npc[] ns = Disciples();
+            int key = GridMgr.Inst.GetNeighbor(ns[1].Key).Where(k => ns[1].CheckKeyStayOK(k)).Skip(1).First();
+            BuildingThing tomb = ThingMgr.Instance.AddBuildingThing(key, "Tomb", ns[1].map, "Item_GrayRock", g_emThingDir.Down, ObnoVo.Fight.g_emFightCamp.Player);
+            tomb.BuildFinish(false);
+            ns[0].PropertyMgr.BodyData.AddDamage("Heart", "Fracture", 1);
+            ns[0].PropertyMgr.BodyData.AddDamage("Heart", "Wound", 1);
+            g.Run("frames 30");
+            Assert.True(ns[0].IsCorpse);
+            Order(g, ns[0], "埋葬");
+            int x, y;
+            GridMgr.Inst.Key2P(tomb.Key, out x, out y);
+            g.Run("mouse " + x + ".5 " + y + ".5", "press", "release", "frames 1");
+            Assert.NotNull(ns[0].CheckCommandSingle("BuryMe", false));
+            Until(g, () => ns[0].InTomb, 3000);
+            Assert.True(ns[0].InTomb);
+            Assert.Contains(ns[0].GetName(), tomb.GetName());
         }
     }
 }

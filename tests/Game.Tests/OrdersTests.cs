@@ -116,8 +116,45 @@ public class OrdersTests
             g.Run(Click(key));
             s = g.Run("screen");
             output.WriteLine(s);
-            output.WriteLine(Errors());
             Assert.Equal(g_emBuildingState.Working, bed.BuildingState);
+            Assert.Contains("count \"(正常工作)\"", s);
+            // moved: the new place is marked at once, then a disciple packs the bed and sets it up there
+            int to = FreeNear(npc.Key, 2, 3);
+            g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/移动", "frames 1");
+            g.Run(Click(to));
+            g.Run("frames 3");
+            BuildingThing moved = World.Instance.map.Things.GetThingAtGrid(to, g_emThingType.Building) as BuildingThing;
+            Assert.NotNull(moved);
+            Assert.Equal(g_emBuildingState.WaitMove, bed.BuildingState);
+            for (int i = 0; i < 60 && bed.Key != to; i++)
+                g.Run("frames 50");
+            output.WriteLine(Errors());
+            Assert.Equal(to, bed.Key);
+            Assert.Equal(g_emBuildingState.Working, bed.BuildingState);
+            Assert.False(moved.IsValid);
+        }
+    }
+
+    [Fact]
+    public void WallLineIsPlacedAndOneCancelled()
+    {
+        using (Game g = Start())
+        {
+            Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
+            int key = FreeNear(npc.Key, 2, 2, 4, 1);
+            int[] p = GridMgr.Inst.Key2P(key);
+            g.Run("click Wnd_GameMain/build", "click Wnd_SelectThing/list/Wall", "frames 1");
+            g.Run(At(key), "press", At(GridMgr.Inst.P2Key(p[0] + 3, p[1])));
+            Assert.Contains("title \"4x1\"", g.Run("screen"));
+            g.Run("release", "frames 3", "key Escape", "frames 1");
+            Assert.DoesNotContain("4x1", g.Run("screen"));
+            List<Thing> walls = Enumerable.Range(0, 4).Select(i => World.Instance.map.Things.GetThingAtGrid(GridMgr.Inst.P2Key(p[0] + i, p[1]), g_emThingType.Building)).ToList();
+            Assert.All(walls, w => Assert.Equal("Wall", w.def.Name));
+            g.Run(Click(walls[1].Key));
+            g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/取消建造", "frames 1");
+            Assert.False(walls[1].IsValid);
+            Assert.True(walls[0].IsValid && walls[2].IsValid && walls[3].IsValid);
+            Assert.Equal("", Errors());
         }
     }
 
@@ -227,18 +264,21 @@ public class OrdersTests
             g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/生产", "frames 1");
             string s = g.Run("screen");
             output.WriteLine(s);
-            g.Run("click Wnd_BuildingProduce/list/家常菜", "frames 1");
+            g.Run("click Wnd_BuildingProduce/loop", "click Wnd_BuildingProduce/list/家常菜", "frames 1");
             Assert.Equal(1, stove.ProduceMachine.GetTaskCount());
             s = g.Run("screen");
             output.WriteLine(s);
+            Assert.Contains("\"家常菜 x4 0", s);
+            Assert.Contains(stove.Bag.m_lisGetingList, b => b.name == "Item_Healroot");
             int food = 0;
             for (int i = 0; i < 100 && food == 0; i++)
             {
                 g.Run("frames 50");
-                food = ThingMgr.Instance.GetThingList(g_emThingType.Item).Count(t => t.def.Name == "Item_HomeFood");
+                food = ThingMgr.Instance.GetThingList(g_emThingType.Item).Where(t => t.def.Name == "Item_HomeFood").Sum(t => t.Count);
             }
             output.WriteLine(Errors());
-            Assert.True(food > 0);
+            Assert.Equal(4, food);
+            Assert.Equal(1, stove.ProduceMachine.GetTaskCount());
         }
     }
 
@@ -286,6 +326,7 @@ public class OrdersTests
         using (Game g = Start())
         {
             Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
+            GlobleDataMgr.Instance.SetInt("ShowNpcHud", 0);
             g.Run("frames 1");
             Assert.Contains("\"" + npc.GetName() + "\" {Mode=", g.Run("screen"));
             MapCamera.Instance.MainCamera.orthographicSize = 12;
@@ -294,12 +335,78 @@ public class OrdersTests
             GlobleDataMgr.Instance.SetInt("ShowNpcHud", 1);
             g.Run("frames 1");
             Assert.Contains("\"" + npc.GetName() + "\" {Mode=", g.Run("screen"));
+            GlobleDataMgr.Instance.SetInt("ShowNpcHud", 0);
             World.Instance.map.DropItems("Item_RoughWoodBlock", null, 7, npc.Key);
             g.Run("frames 5");
             string s = g.Run("screen");
             output.WriteLine(s);
             Assert.Contains("\"7\"", s.Substring(s.IndexOf("  Res\n")));
             Assert.Equal("", Errors());
+        }
+    }
+
+    [Fact]
+    public void PlantZoneGetsItsChosenPlantSownThenIsDeleted()
+    {
+        using (Game g = Start())
+        {
+            Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
+            int key = FreeNear(npc.Key, 2, 2, 2, 2);
+            int[] p = GridMgr.Inst.Key2P(key);
+            g.Run("click Wnd_GameMain/area", "click Wnd_SelectCommon/list/1", "click Wnd_SelectCommon/ok", "frames 1");
+            g.Run(Drag(key, GridMgr.Inst.P2Key(p[0] + 1, p[1] + 1)));
+            g.Run("key Escape", "frames 1");
+            AreaPlant area = AreaMgr.Instance.CheckArea(key, "Plant") as AreaPlant;
+            Assert.NotNull(area);
+            g.Run(Click(key));
+            g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/种植物", "frames 1", "click Wnd_SelectThing/list/Plant_Healroot", "frames 1");
+            Assert.Equal("Plant_Healroot", area.PlantName);
+            PlantThing sown = null;
+            for (int i = 0; i < 60 && sown == null; i++)
+            {
+                g.Run("frames 50");
+                sown = ThingMgr.Instance.GetThingList(g_emThingType.Plant).Cast<PlantThing>().FirstOrDefault(t => t.def.Name == "Plant_Healroot" && AreaMgr.Instance.CheckArea(t.Key, "Plant") == area);
+            }
+            Assert.NotNull(sown);
+            g.Run("key Escape");
+            g.Run(Click(key));
+            g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/删除区域", "frames 1");
+            output.WriteLine(Errors());
+            Assert.Null(AreaMgr.Instance.CheckArea(key, "Plant"));
+        }
+    }
+
+    [Fact]
+    public void StoryButtonOnAMatEndsInItsStoryAndTheMatIsRenamed()
+    {
+        using (Game g = Start())
+        {
+            Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
+            int key = FreeNear(npc.Key, 2, 0);
+            g.Run("click Wnd_GameMain/build", "click Wnd_SelectThing/list/PracticeMat", "frames 1");
+            g.Run(Click(key));
+            g.Run("frames 3", "key Escape", "frames 1");
+            BuildingThing mat = World.Instance.map.Things.GetThingAtGrid(key, g_emThingType.Building) as BuildingThing;
+            World.Instance.map.DropItems("Item_RoughWoodBlock", null, 10, npc.Key);
+            for (int i = 0; i < 60 && mat.BuildingState != g_emBuildingState.Working; i++)
+                g.Run("frames 50");
+            g.Run(Click(key));
+            g.Run("click Wnd_GameMain/ThingInfo/n12", "text Wnd_Message/input 静心蒲团", "click Wnd_Message/ok", "frames 1");
+            Assert.Equal("静心蒲团", mat.GetName());
+            Assert.Contains("n12 \"静心蒲团\"", g.Run("screen"));
+            g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/静坐", "frames 1");
+            Assert.NotEqual(0, mat.StoryCMD);
+            Assert.Contains("\"取消静坐\"", g.Run("screen"));
+            string s = "";
+            for (int i = 0; i < 60 && !s.Contains("Wnd_StorySelect"); i++)
+            {
+                g.Run("frames 50");
+                s = g.Run("screen");
+            }
+            output.WriteLine(s);
+            output.WriteLine(Errors());
+            Assert.Contains("心神安宁", s);
+            Assert.Equal(0, mat.StoryCMD);
         }
     }
 }

@@ -146,7 +146,7 @@ public class SaveLoadTests
                 NewGame(g);
                 DateTime start = DateTime.Now;
                 g.Run("click Wnd_GameMain/speed3");
-                while (World.Instance.DayCount == 1)
+                for (int i = 0; i < 60 && World.Instance.DayCount == 1; i++)
                     g.Run("frames 100");
                 Assert.True(File.GetLastWriteTime(path) >= start.AddSeconds(-1));
                 string day = Regex.Match(g.Run("screen"), "time \"(\\S+ \\S+)").Groups[1].Value;

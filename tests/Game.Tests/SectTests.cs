@@ -277,6 +277,7 @@ public class SectTests
                 Assert.False(Wnd_TeachMash.Instance.isShowing);
                 Assert.False(TeachExMgr.Instance.InputLocked);
                 Assert.False(UILogicMgr.Instance.NoClick);
+                Assert.Equal(0, UILogicMode_Select.Instance.JustThing);
                 Assert.Contains("张青山", g.Run("screen"));
 
                 // founding the sect is one of the beginner's tasks
@@ -289,14 +290,5 @@ public class SectTests
                 GameWatch.Instance.Back2Menu();
             }
         }
-    }
-
-    [Fact]
-    public void ZProbe()
-    {
-        Play(g =>
-        {
-            Assert.Fail("practice " + SchoolMgr.Instance.Practice + " gongs " + string.Join(",", SchoolMgr.Instance.GongList) + " exps " + string.Join(";", World.Instance.map.Things.GetPlayerActiveNpcs().Select(n => n.GetName() + ":" + string.Join(",", n.PropertyMgr.ExperienceList.Select(e => e.ToString())))));
-        });
     }
 }

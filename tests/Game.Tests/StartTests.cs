@@ -35,7 +35,8 @@ public class StartTests
             string s = g.Run("screen");
             Assert.DoesNotContain("Wnd_MainMenu", s);
             Assert.Contains("Wnd_NpcGentrate", s);
-            Assert.Equal(3, Regex.Matches(s, "\"[^\"]+\" (\\[selected\\] )?\\{Mode=[01]\\}").Count);
+            string slots = Regex.Match(s, "\n  n67\n((    .*\n)*)").Groups[1].Value;
+            Assert.Equal(3, Regex.Matches(slots, "^     \"[^\"]+\"", RegexOptions.Multiline).Count);
         }
     }
 

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using FairyGUI;
 using ObnoVo;
 using UnityEngine;
 using Xunit;
@@ -19,8 +20,10 @@ public class ViewsTests
             Assert.Equal("Mod", npc.view.skinrender.name);
             Assert.NotNull(npc.view.GetBip("Bip001 Prop1"));
 
+            // the world layer under the windows turns the mouse into a map cell;
             // a drag round him draws the selection rectangle and selects him
             g.Run("mouse " + (npc.Pos.x - 3) + " " + (npc.Pos.y - 3), "press", "mouse " + (npc.Pos.x + 3) + " " + (npc.Pos.y + 3));
+            Assert.Equal(World.Instance.Position2GridKey(npc.Pos + new Vector3(3f, 3f, 0f)), UI_WorldLayer.Instance.MouseGridKey);
             Assert.NotNull(MapCamera.Instance.DrawRectBegin);
             g.Run("release");
             Assert.Null(MapCamera.Instance.DrawRectBegin);
@@ -67,6 +70,23 @@ public class ViewsTests
         finally
         {
             GlobleDataMgr.Instance.SetInt("CameraEffect", 0);
+        }
+    }
+
+    [Fact]
+    public void TheWindowsLoadersAreTheGamesPictureLoaders()
+    {
+        using (Game g = new Game())
+        {
+            g.Run("click Wnd_MainMenu/newgame", "frames 5");
+            GComponent panel = (GComponent)((Window)GRoot.inst.GetChild("Wnd_NpcGentrate")).contentPane.GetChild("PropertyPanel");
+            GLoader icon = (GLoader)((GComponent)((GComponent)panel.GetChild("n11")).GetChildAt(0)).GetChild("icon");
+            Assert.IsType<GMyLoader>(icon);
+            Assert.StartsWith("res/Sprs/ui/icon_skill_", icon.url);
+            Assert.NotNull(icon.texture);
+            // a thing that is not defined shows nothing
+            icon.url = "thing://2,NoSuchThing,";
+            Assert.Null(icon.texture);
         }
     }
 

@@ -7,6 +7,7 @@ namespace ObnoVo.UI.InGame
         public UI_WindowFrame m_frame;
         public GList m_list;
         public GComponent m_Producelist;
+        public GButton m_loop;
 
         public static UI_Wnd_BuildingProduce CreateInstance()
         {
@@ -18,6 +19,7 @@ namespace ObnoVo.UI.InGame
             AddChild(m_frame = UI_WindowFrame.CreateInstance()).name = "frame";
             AddChild(m_list = new GList { defaultItem = "ui://InGame/NormlSelectItem" }).name = "list";
             AddChild(m_Producelist = new GComponent()).name = "Producelist";
+            AddChild(m_loop = new GButton { mode = ButtonMode.Check }).name = "loop";
         }
     }
 }
