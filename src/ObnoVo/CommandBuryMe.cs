@@ -23,7 +23,7 @@ namespace ObnoVo
 		{
 			var b = objs[0] as Thing;
 			BuildingID = b == null ? 0 : b.ID;
-			WorkParam0 = b;
+			WorkParam = b;
 		}
 	}
 }

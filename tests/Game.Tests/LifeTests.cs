@@ -290,4 +290,40 @@ public class LifeTests
             Assert.Contains(ns[0].GetName(), tomb.GetName());
         }
     }
+
+    [Fact]
+    public void ADismantledWallGivesBackHalfItsStone()
+    {
+        using (Game g = Enter())
+        {
+            Npc npc = Disciples().First(n => n.JobEngine.CheckBehaviourEnable(g_emBehaviourWorkKind.Build));
+            int key = GridMgr.Inst.GetNeighbor(npc.Key).Where(k => npc.CheckKeyStayOK(k)).Skip(2).First();
+            BuildingThing wall = ThingMgr.Instance.AddBuildingThing(key, "Wall", npc.map, "Item_GrayRock", g_emThingDir.Down, ObnoVo.Fight.g_emFightCamp.Player);
+            wall.BuildFinish(false);
+            Order(g, wall, "拆除");
+            Until(g, () => !wall.IsValid, 3000);
+            Assert.False(wall.IsValid);
+            Assert.Equal(2, Count("Item_GrayRock"));
+        }
+    }
+
+    [Fact]
+    public void AHelplessHungryDiscipleIsFed()
+    {
+        using (Game g = Enter())
+        {
+            Npc[] ns = Disciples();
+            ns[1].map.DropItems("Item_Cake", null, 2, ns[1].Key);
+            ns[0].PropertyMgr.BodyData.AddDamage("Heart", "Fracture", 1);
+            ns[0].Needs.AddNeedValue(g_emNeedType.Food, -80);
+            g.Run("frames 30");
+            Assert.False(ns[0].CanDoAction);
+            float before = ns[0].Needs.GetNeedValue(g_emNeedType.Food);
+            bool fed = false;
+            Until(g, () => { fed |= ns.Any(n => n.JobEngine.IsInJob("JobFeedHim")); return ns[0].Needs.GetNeedValue(g_emNeedType.Food) > before + 30; }, 3000);
+            Assert.True(fed);
+            Assert.True(ns[0].Needs.GetNeedValue(g_emNeedType.Food) > before + 30);
+            Assert.Equal(1, Count("Item_Cake"));
+        }
+    }
 }
