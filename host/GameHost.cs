@@ -66,11 +66,11 @@ public class GameHost
         return null;
     }
 
-    /// <summary>Clicks the FairyGUI object at PATH, or else the OnGUI button with that label; runs one frame.</summary>
+    /// <summary>Clicks the FairyGUI object at PATH (a disabled one takes no click), or else the OnGUI button with that label; runs one frame.</summary>
     public bool Click(string path)
     {
         GObject o = Find(path);
-        if (o != null)
+        if (o != null && o.enabled)
             o.onClick.Call();
         else
             Engine.ClickGUI(path);

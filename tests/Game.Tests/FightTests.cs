@@ -302,39 +302,4 @@ public class FightTests
             Assert.True((a.transform.position - b.transform.position).sqrMagnitude > 1);
         }
     }
-
-    [Fact]
-    public void ExploreAnimals()
-    {
-        using (Game g = new Game())
-        {
-            List<Npc> npcs = Enter(g);
-            Npc npc = npcs[0];
-            Map map = World.Instance.map;
-            string log = "";
-            GameEventMgr.Instance.AddEvent(5002, World.Instance.TolSecond);
-            GameEventMgr.Instance.AddEvent(5003, World.Instance.TolSecond);
-            g.Run("frames 3");
-            log += g.Run("screen");
-            foreach (Npc n in map.Things.GetActiveNpcs())
-                log += n.GetName() + " " + n.Race.Name + " " + n.Race.RaceType + " " + n.Camp + " " + n.Pos + " " + Job(n) + " att " + n.FightBody.IsAttacker + "\n";
-            g.Run("click Wnd_StorySelect/ok", "click Wnd_StorySelect/ok");
-            Npc beast = map.Things.GetActiveNpcs().Find(n => n.Race.Name == "Wolf" && n.Camp == g_emFightCamp.None);
-            log += "beast " + beast + "\n";
-            if (beast != null)
-            {
-                g.Run("mouse " + beast.Pos.x + " " + beast.Pos.y, "press", "release");
-                log += g.Run("screen");
-                g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/狩猎");
-                log += "cmd " + beast.CheckCommandSingle("Hunting") + "\n";
-                for (int i = 0; i < 40; i++)
-                {
-                    g.Run("frames 60");
-                    log += World.Instance.TolSecond + " " + string.Join(" | ", npcs.ConvertAll(n => Job(n) + " " + n.Pos)) + " beast " + beast.HealthValue + " " + beast.IsDeath + " " + Job(beast) + " " + beast.Pos + "\n";
-                }
-            }
-            log += "\nERR " + Engine.Errors.Count + "\n" + string.Join("\n", Engine.Errors);
-            System.IO.File.WriteAllText("/tmp/fight/animals.txt", log);
-        }
-    }
 }

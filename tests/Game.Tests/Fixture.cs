@@ -37,8 +37,11 @@ public class Game : IDisposable
         return output.ToString();
     }
 
+    /// <summary>Goes back to the menu, as a player does between games, so the next game starts from the menu's state.</summary>
     public void Dispose()
     {
+        if (ObnoVo.MainManager.Instance != null)
+            ObnoVo.GameWatch.Instance.Back2Menu();
         Console.SetOut(stdout);
     }
 }

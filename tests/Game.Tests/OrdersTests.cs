@@ -72,7 +72,7 @@ public class OrdersTests
         using (Game g = Start())
         {
             List<Npc> npcs = World.Instance.map.Things.GetPlayerActiveNpcs();
-            g.Run(Click(npcs[0].Key));
+            g.Run("mouse " + npcs[0].view.transform.position.x + " " + npcs[0].view.transform.position.y, "press", "release", "frames 2");
             string s = g.Run("screen");
             Assert.Contains("n12 \"" + npcs[0].GetName() + "\"", s);
             Assert.Same(npcs[0], UILogicMode_Select.Instance.CurSelectThing);
@@ -288,7 +288,7 @@ public class OrdersTests
         using (Game g = Start())
         {
             Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
-            g.Run(Click(npc.Key));
+            g.Run("click Wnd_GameMain/npcs/" + npc.GetName(), "frames 1");
             g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/食用", "frames 1");
             Assert.Equal(g_emUILogicMode.IndividualCommand, UILogicMgr.Instance.GetCurMode().Mode);
             ItemThing cake = World.Instance.map.DropItems("Item_Cake", null, 1, FreeNear(npc.Key, 3, 0))[0];
@@ -308,13 +308,18 @@ public class OrdersTests
         using (Game g = Start())
         {
             Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
-            g.Run(Click(npc.Key));
-            foreach (string tab in new[] { "Info", "Mood", "Health", "Parctice", "Equpt" })
+            g.Run("click Wnd_GameMain/npcs/" + npc.GetName(), "frames 1");
+            string[][] tabs = { new[] { "Info", "InfoPanel" }, new[] { "Mood", "MoodPanel" }, new[] { "Health", "PropertyPanel" }, new[] { "Parctice", "PracticePanel" } };
+            foreach (string[] tab in tabs)
             {
-                g.Run("click Wnd_GameMain/ThingInfo/NpcInfoBnts/" + tab, "frames 1");
+                g.Run("click Wnd_GameMain/ThingInfo/NpcInfoBnts/" + tab[0], "frames 1");
                 string s = g.Run("screen");
-                output.WriteLine(tab + "\n" + s.Substring(s.IndexOf("Wnd_NpcInfo") < 0 ? 0 : s.IndexOf("Wnd_NpcInfo")));
-                Assert.Contains("Wnd_NpcInfo", s);
+                s = s.Substring(s.IndexOf("Wnd_NpcInfo"));
+                Assert.StartsWith("Wnd_NpcInfo\n  frame \"" + npc.GetName() + "\"", s);
+                Assert.Contains("\n  " + tab[1], s);
+                foreach (string[] other in tabs)
+                    if (other[1] != tab[1])
+                        Assert.DoesNotContain("\n  " + other[1], s);
             }
             output.WriteLine(Errors());
         }
