@@ -221,13 +221,12 @@ public class FightTests
             g.Run("click Wnd_GameMain/npcs/" + npc.GetName(), "click Wnd_GameMain/ThingInfo/atk", "mouse " + foe.Pos.x + " " + foe.Pos.y, "press", "release", "click Wnd_Message/ok", "frames 5");
             Assert.True(npc.FightBody.IsFighting);
             float ling = npc.LingV;
-            string log = g.Run("screen");
             g.Run("click Wnd_GameMain/ThingInfo/magicbnts/火球术");
             Assert.Equal("FireBall", npc.FightBody.WaitCast.Skill);
             for (int i = 0; i < 40 && npc.FightBody.Skills["FireBall"] < 0; i++)
                 g.Run("frames 10");
             float cast = npc.FightBody.Skills["FireBall"];
-            Assert.True(cast > 0, log);
+            Assert.True(cast > 0);
             Assert.True(npc.LingV < ling);
             Assert.False(npc.FightBody.CheckSkillCast(new ObnoVo.Fight.SkillCastData() { Skill = "FireBall" }));
             g.Run("frames 20");
