@@ -19,6 +19,17 @@ namespace ObnoVo
             {
                 return null;
             }
+            // Each lesson waits until the apprentice has insight enough for it.
+            float need = him.PropertyMgr.Practice.GetTeachNeed((cmd as CommandTeachHim).Data.Get<string>());
+            if (need < 0)
+            {
+                cmd.FinishCommand(true);
+                return null;
+            }
+            if (him.PropertyMgr.Practice.TreeExp < need)
+            {
+                return null;
+            }
             // The master walks over and teaches face to face; finishing the job finishes the command.
             return JobMgr.Instance.CreateJob("JobFaceIdle", cmd, him, 10f, TFMgr.Get("传授"), 0, "chuangong1");
         }

@@ -31,5 +31,12 @@ namespace ObnoVo
 			NpcID = (int)objs[0];
 			Data = ExParam.Create(objs.Length > 1 ? objs[1] : null);
 		}
+
+		protected override void OnFinished(bool did)
+		{
+			var him = ThingMgr.Instance.FindThingByID(NpcID) as Npc;
+			if (did && him != null)
+				him.PropertyMgr.Practice.LearnByTeach(Data.Get<string>());
+		}
 	}
 }

@@ -42,6 +42,12 @@ namespace ObnoVo
         public virtual void MagicLeave(bool finish)
         {
             Set("finish", finish);
+            List<int> keys = Get<List<int>>("keys");
+            if (!finish || keys == null || !(bool)m_mapVars["isthing"])
+                return;
+            MagicDef def = PracticeMgr.Instance.GetMagicDef(Get<string>("magic"));
+            foreach (int id in keys)
+                PracticeMgr.Instance.AddMagicMood(def, ThingMgr.Instance.FindThingByID(id) as Npc, Get<Thing>("bind") as Npc);
         }
 
         public virtual void Destory()

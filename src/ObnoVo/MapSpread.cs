@@ -29,7 +29,7 @@ namespace ObnoVo
 		{
 			if (power <= 0)
 			{
-				Fire.Remove(key);
+				PutOut(key);
 				return;
 			}
 			if (!force && (map.Terrain.GetTerrain(key).IsWater || map.Things.GetThingsAtGrid(key).Count == 0))
@@ -37,6 +37,18 @@ namespace ObnoVo
 				return;
 			}
 			Fire[key] = Mathf.Max(power * 100f, GetSpreadPower(key, g_emSpreadKind.Fire));
+			CommandMgr.Instance.AddSingleCMD("OutFire", key);
+		}
+
+		/// <summary>
+		/// A fire gone takes its order to put it out with it.
+		/// </summary>
+		private void PutOut(int key)
+		{
+			if (Fire.Remove(key))
+			{
+				CommandMgr.Instance.AddSingleCMD("OutFire", key).FinishCommand();
+			}
 		}
 
 		public float GetSpreadPower(int key, g_emSpreadKind kind)
@@ -67,7 +79,7 @@ namespace ObnoVo
 				float v = Fire[k] - t * (rain ? 20f : 5f);
 				if (v <= 0)
 				{
-					Fire.Remove(k);
+					PutOut(k);
 					continue;
 				}
 				Fire[k] = v;

@@ -591,6 +591,27 @@ namespace ObnoVo
             EsotericaList.Add(id);
         }
 
+        /// <summary>
+        /// 师父传授：参悟经验消耗减半，不足时返回-1
+        /// </summary>
+        public float GetTeachNeed(string id)
+        {
+            EsotericaData data = EsotericaMgr.Instance.GetSysEsoterica(id);
+            if (data == null || !CanBeTeach(id))
+                return -1;
+            return GetTreeExpNeed(data.Difficulty) / 2f;
+        }
+
+        public void LearnByTeach(string id)
+        {
+            float need = GetTeachNeed(id);
+            if (need < 0 || TreeExp < need)
+                return;
+            TreeExp -= need;
+            DaoHang += EsotericaMgr.Instance.GetSysEsoterica(id).Difficulty;
+            LearnEsoterica(id, true);
+        }
+
         public bool LearnedEsoterical(string id)
         {
             return EsotericaList.Contains(id);

@@ -47,4 +47,97 @@ public class BodyTests
             Assert.Empty(UnityEngine.Engine.Errors);
         }
     }
+
+    [Fact]
+    public void AnElixirEatenOnOrderGivesItsModifierWhichRunsItsEffect()
+    {
+        using (Game g = Enter())
+        {
+            Npc npc = Disciples()[0];
+            ItemThing dan = ThingMgr.Instance.AddItemThing(0, "Item_Dan_JingYuan", npc.map);
+            npc.map.DropItem(dan, npc.Key);
+            ItemThing lax = ThingMgr.Instance.AddItemThing(0, "Item_Dan_Laxative", npc.map);
+            npc.map.DropItem(lax, npc.Key);
+            float ling = npc.LingV;
+            npc.AddCommand("EatItem", dan);
+            Until(g, () => !dan.IsValid, 2000);
+            Assert.True(npc.LingV > ling);
+            npc.AddCommand("EatItem", lax);
+            Until(g, () => npc.PropertyMgr.m_lisModifiers.Any(m => m is ObnoVo.Modifier.Modifier_Item_Laxative), 2000);
+            Func<int> shit = () => ThingMgr.Instance.GetThingList(g_emThingType.Item).Count(i => i.def.Name == "Item_Shit" && ((ItemThing)i).Author == npc.GetName());
+            Until(g, () => shit() > 0, 3000);
+            Assert.True(shit() > 0);
+            Until(g, () => !npc.PropertyMgr.m_lisModifiers.Any(m => m is ObnoVo.Modifier.Modifier_Item_Laxative), 20000);
+            Assert.DoesNotContain(npc.PropertyMgr.m_lisModifiers, m => m is ObnoVo.Modifier.Modifier_Item_Laxative);
+            Assert.Empty(UnityEngine.Engine.Errors);
+        }
+    }
+
+    [Fact]
+    public void AHatWornThroughFightWoundsBreaksAndLeavesItsSlot()
+    {
+        using (Game g = Enter())
+        {
+            Npc npc = Disciples()[0];
+            ItemThing hat = ThingMgr.Instance.AddItemThing(0, "Item_Hat", npc.map);
+            npc.Equip.EquipItem(hat, g_emEquipType.Hat);
+            Assert.Same(hat, npc.Equip.GetEquip(g_emEquipType.Hat));
+            float hp = hat.Hp;
+            npc.PropertyMgr.BodyData.AddDamage("Head", "Bruise1", 1, true, true);
+            Assert.True(hat.Hp < hp);
+            for (int i = 0; i < 100 && hat.IsValid; i++)
+                npc.PropertyMgr.BodyData.AddDamage("Head", "Bruise1", 1, true, true);
+            g.Run("frames 2");
+            Assert.False(hat.IsValid);
+            Assert.Null(npc.Equip.GetEquip(g_emEquipType.Hat));
+            Assert.Empty(UnityEngine.Engine.Errors);
+        }
+    }
+
+    [Fact]
+    public void TheDeadLingerTurnToCorpsesRotOrRiseAsPuppetAndZombie()
+    {
+        using (Game g = Enter())
+        {
+            Npc[] ns = Disciples();
+            foreach (Npc n in ns)
+                n.PropertyMgr.BodyData.Kill("x");
+            Assert.All(ns, n => Assert.True(n.IsDeath));
+            Until(g, () => ns.All(n => n.IsCorpse), 3000);
+            Assert.All(ns, n => Assert.True(n.IsCorpse));
+            ns[1].Change2Puppet();
+            ns[2].Change2Zombie();
+            Assert.False(ns[1].IsDeath);
+            Assert.Equal(ObnoVo.Fight.g_emFightCamp.Player, ns[1].Camp);
+            Assert.False(ns[2].IsDeath);
+            Assert.Equal(ObnoVo.Fight.g_emFightCamp.Enemy, ns[2].Camp);
+            g.Run("click Wnd_GameMain/speed3");
+            Assert.Equal(3f, MainManager.Instance.Speed);
+            Until(g, () => ns[0].CorpseTime <= 0, 20000);
+            Assert.True(ns[0].CorpseTime <= 0);
+            Assert.False(ns[0].AtG);
+            Assert.True(ns[1].PropertyMgr.MoodData.MoodList.ContainsKey("NotBury"));
+            Assert.True(UnityEngine.Engine.Errors.Count == 0, string.Join("\n", UnityEngine.Engine.Errors));
+        }
+    }
+
+    [Fact]
+    public void ARebirthElixirGivesAWoundedDiscipleANewBodyAndLife()
+    {
+        using (Game g = Enter())
+        {
+            Npc npc = Disciples()[0];
+            npc.PropertyMgr.BodyData.AddDamage("Torso", "Fracture", 1);
+            npc.AddMood("RelationDeath", "x");
+            ItemThing dan = ThingMgr.Instance.AddItemThing(0, "Item_Dan_Reborn", npc.map);
+            npc.map.DropItem(dan, npc.Key);
+            npc.AddCommand("EatItem", dan);
+            Until(g, () => !dan.IsValid, 2000);
+            Assert.False(dan.IsValid);
+            Assert.Empty(npc.PropertyMgr.BodyData.DamageParts);
+            Assert.False(npc.PropertyMgr.MoodData.MoodList.ContainsKey("RelationDeath") && npc.PropertyMgr.MoodData.MoodList["RelationDeath"].Count > 0);
+            Assert.Equal("JobIdle", npc.JobEngine.CurJob.jobdef.Name);
+            Assert.True(UnityEngine.Engine.Errors.Count == 0, string.Join("\n", UnityEngine.Engine.Errors));
+        }
+    }
 }

@@ -87,4 +87,68 @@ public class CommandsTests
             Assert.Null(dead.CheckCommandSingle("MoveNpc", false));
         }
     }
+    [Fact]
+    public void SpellButtonThenClickOnADiscipleCastsIt()
+    {
+        using (Game g = Start())
+        {
+            List<Npc> ns = World.Instance.map.Things.GetPlayerActiveNpcs();
+            Npc npc = ns[0], other = ns[1];
+            // An inner disciple who follows a gong and has learnt the spell.
+            npc.ChangeRank(g_emNpcRank.Disciple);
+            npc.PropertyMgr.Practice.GongName = "Gong_Base";
+            npc.PropertyMgr.Practice.AddMagic("CalmMind");
+            npc.AddLing(100);
+            float ling = npc.LingV;
+            g.Run("click Wnd_GameMain/npcs/" + npc.GetName(), "frames 1");
+            g.Run("click Wnd_GameMain/ThingInfo/magicbnts/安神", "frames 1");
+            Assert.Equal(g_emUILogicMode.MagicCommand, UILogicMgr.Instance.GetCurMode().Mode);
+            g.Run("mouse " + other.view.transform.position.x + " " + other.view.transform.position.y, "press", "release", "frames 2");
+            Assert.NotNull(npc.CheckCommandSingle("MagicNormal", false));
+            Until(g, () => npc.CheckCommandSingle("MagicNormal", false) == null, 3000);
+            output.WriteLine(Errors());
+            Assert.Null(npc.CheckCommandSingle("MagicNormal", false));
+            Assert.True(npc.LingV < ling);
+            Assert.Contains(other.PropertyMgr.MoodData.MoodList.Values, l => l.Any(m => m.def.Name == "Entertainment1"));
+        }
+    }
+    [Fact]
+    public void PutOnShelfButtonThenClickOnAnItemHasItCarriedThere()
+    {
+        using (Game g = Start())
+        {
+            Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
+            BuildingThing shelf = ThingMgr.Instance.AddBuildingThing(Free(npc, 1), "ItemShelf", npc.map, "Item_RoughWoodBlock", g_emThingDir.Down, ObnoVo.Fight.g_emFightCamp.Player);
+            shelf.BuildFinish(false);
+            ItemThing cake = World.Instance.map.DropItems("Item_Cake", null, 3, Free(npc, 3))[0];
+            Click(g, shelf.Key);
+            g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/放置物品", "frames 1");
+            Assert.Equal(g_emUILogicMode.IndividualCommand, UILogicMgr.Instance.GetCurMode().Mode);
+            Click(g, cake.Key);
+            Assert.NotNull(cake.CheckCommandSingle("PutCarry", false));
+            Until(g, () => shelf.Bag.m_lisItems.Count > 0, 3000);
+            output.WriteLine(Errors());
+            Assert.Equal(1, shelf.Bag.m_lisItems.Sum(i => i.Count));
+            Assert.Equal("Item_Cake", shelf.Bag.m_lisItems[0].def.Name);
+        }
+    }
+    [Fact]
+    public void PlaceButtonOnAnItemThenClickOnAShelfHasOneCarriedThere()
+    {
+        using (Game g = Start())
+        {
+            Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
+            BuildingThing shelf = ThingMgr.Instance.AddBuildingThing(Free(npc, 1), "ItemShelf", npc.map, "Item_RoughWoodBlock", g_emThingDir.Down, ObnoVo.Fight.g_emFightCamp.Player);
+            shelf.BuildFinish(false);
+            ItemThing cake = World.Instance.map.DropItems("Item_Cake", null, 3, Free(npc, 3))[0];
+            Click(g, cake.Key);
+            g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/放置", "frames 1");
+            Assert.Equal(g_emUILogicMode.IndividualCommand, UILogicMgr.Instance.GetCurMode().Mode);
+            Click(g, shelf.Key);
+            Assert.NotNull(cake.CheckCommandSingle("PutCarry", false));
+            Until(g, () => shelf.Bag.m_lisItems.Count > 0, 3000);
+            output.WriteLine(Errors());
+            Assert.Equal(1, shelf.Bag.m_lisItems.Sum(i => i.Count));
+        }
+    }
 }

@@ -88,4 +88,114 @@ public class RelationsTests
             Assert.Equal(need, kitchen.ProduceMachine.m_lisProduceList.Count(d => d.thingDef.Name == "Item_HomeFood"));
         });
     }
+
+    [Fact]
+    public void IncenseAtTheRelicShrineCallsTheMasterDownToLecture()
+    {
+        Play(g =>
+        {
+            Npc master = MakeDisciple();
+            BuildingThing yitui = ThingMgr.Instance.AddBuildingThing(master.Key + 5, "YiTui", master.map, null, g_emThingDir.Down, ObnoVo.Fight.g_emFightCamp.Player, null, false);
+            yitui.BuildFinish(false);
+            // the relic of a master whose spirit has left the world
+            ((BuildingHelperYiTui)yitui.Helper).NpcID = master.ID;
+            master.PickUp();
+            yitui.Incense = 60;
+            int spot = yitui.Key + 2;
+            g.Run("mouse " + yitui.Pos.x + " " + yitui.Pos.y, "press", "release", "click Wnd_GameMain/ThingInfo/cmdbnts/讲道");
+            Vector3 p = GridMgr.Inst.Grid2Postion(spot);
+            g.Run("mouse " + p.x + " " + p.y, "press", "release", "frames 3");
+            Assert.True(master.JobEngine.CurJob is JobJiangdao);
+            Assert.Equal(spot, master.Key);
+            Assert.Equal(11f, yitui.Incense);
+            Assert.NotNull(master.CheckCommandSingle("SimpleAction", false));
+            // a disciple comes to listen and gains insight
+            Npc listener = MakeDisciple(1);
+            g.Run("click Wnd_GameMain/speed3");
+            for (int i = 0; i < 30 && listener.PropertyMgr.Practice.TreeExp < 100; i++)
+                g.Run("frames 50");
+            Assert.True(listener.JobEngine.CurJob is JobSimpleAction);
+            Assert.True(listener.PropertyMgr.Practice.TreeExp >= 100);
+            Assert.Empty(Engine.Errors);
+        });
+    }
+
+    [Fact]
+    public void ADiscipleBowsToAGoldenCoreMasterWhoBecomesHisMaster()
+    {
+        Play(g =>
+        {
+            Npc master = MakeDisciple(0);
+            Npc pupil = MakeDisciple(1);
+            g.Run("click Wnd_GameMain/npcs/" + pupil.GetName(), "click Wnd_GameMain/ThingInfo/cmdbnts/拜师");
+            FairyGUI.GComponent list = (FairyGUI.GComponent)Wnd_SelectNpc.Instance.contentPane.GetChild("list");
+            Assert.Null(list.GetChild(master.ID.ToString()));
+            Wnd_SelectNpc.Instance.Hide();
+            // a golden core takes years of practice
+            master.PropertyMgr.Practice.StageIndex = 2;
+            g.Run("click Wnd_GameMain/npcs/" + pupil.GetName(), "click Wnd_GameMain/ThingInfo/cmdbnts/拜师", "click Wnd_SelectNpc/list/" + master.ID, "click Wnd_SelectNpc/ok", "click Wnd_GameMain/speed3");
+            Assert.True(pupil.PropertyMgr.Practice.IsWaitReceive());
+            for (int i = 0; i < 30 && pupil.PropertyMgr.Practice.MasterID == 0; i++)
+                g.Run("frames 50");
+            Assert.Equal(master.ID, pupil.PropertyMgr.Practice.MasterID);
+            Assert.Contains(pupil.ID, master.PropertyMgr.Practice.ApprenticeList);
+            Assert.True(pupil.PropertyMgr.RelationData.IsRelationShipWith("Master", master));
+            g.Run("click Wnd_GameMain/npcs/" + pupil.GetName(), "click Wnd_GameMain/ThingInfo/NpcInfoBnts/Mood", "click Wnd_NpcInfo/relnpcs/" + master.GetName(), "frames 1");
+            Assert.Contains("敬重 +10", g.Run("screen"));
+            Assert.Empty(Engine.Errors);
+        });
+    }
+
+    [Fact]
+    public void AMasterTeachesHisApprenticeAManualOnceHeHasInsightForIt()
+    {
+        Play(g =>
+        {
+            Npc master = MakeDisciple(0);
+            Npc pupil = MakeDisciple(1);
+            master.PropertyMgr.Practice.StageIndex = 2;
+            pupil.PropertyMgr.Practice.Apprentice(master);
+            master.PropertyMgr.Practice.ReceiveApprentice(pupil);
+            // a manual he learned long ago
+            EsotericaMgr.Instance.GetSysEsoterica("Eso_Base1");
+            master.PropertyMgr.Practice.EsotericaList.Add("Eso_Base1");
+            g.Run("click Wnd_GameMain/npcs/" + master.GetName(), "click Wnd_GameMain/ThingInfo/cmdbnts/传授",
+                "mouse " + pupil.Pos.x + " " + pupil.Pos.y, "press", "release");
+            // without half the insight the manual needs it can't be picked
+            g.Run("click Wnd_SelectCommon/list/0", "click Wnd_SelectCommon/ok");
+            Assert.Null(master.CheckCommandSingle("TeachHim", false));
+            g.Run("click Wnd_SelectCommon/frame/n5");
+            pupil.PropertyMgr.Practice.AddTreeExp(600, false);
+            g.Run("click Wnd_GameMain/npcs/" + master.GetName(), "click Wnd_GameMain/ThingInfo/cmdbnts/传授",
+                "mouse " + pupil.Pos.x + " " + pupil.Pos.y, "press", "release");
+            Assert.Contains("0 \"吐纳心得\"", g.Run("screen"));
+            g.Run("click Wnd_SelectCommon/list/0", "click Wnd_SelectCommon/ok", "click Wnd_Message/ok", "click Wnd_GameMain/speed3");
+            Assert.NotNull(master.CheckCommandSingle("TeachHim", false));
+            for (int i = 0; i < 30 && !pupil.PropertyMgr.Practice.LearnedEsoterical("Eso_Base1"); i++)
+                g.Run("frames 50");
+            Assert.True(pupil.PropertyMgr.Practice.LearnedEsoterical("Eso_Base1"));
+            Assert.Equal(100f, pupil.PropertyMgr.Practice.TreeExp, 1);
+            Assert.Null(master.CheckCommandSingle("TeachHim", false));
+            Assert.Empty(Engine.Errors);
+        });
+    }
+    [Fact]
+    public void AMemberExpelledFromTheSectTreeLeavesAsAJoiner()
+    {
+        Play(g =>
+        {
+            MakeDisciple();
+            Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[1];
+            CreateSect(g);
+            g.Run("click Wnd_School/n46/" + npc.GetName() + "/n11");
+            Assert.Contains("要将" + npc.GetName() + "驱逐出门派么", g.Run("screen"));
+            g.Run("click Wnd_Message/ok", "frames 2");
+            Assert.Equal(g_emNpcRank.Joiner, npc.Rank);
+            Assert.True(npc.JobEngine.CurJob is JobLeaveMap);
+            Assert.DoesNotContain(npc, World.Instance.map.Things.GetPlayerActiveNpcs());
+            FairyGUI.GComponent tree = (FairyGUI.GComponent)Wnd_School.Instance.contentPane.GetChild("n46");
+            Assert.DoesNotContain(Enumerable.Range(0, tree.numChildren), i => tree.GetChildAt(i).text == npc.GetName());
+            Assert.Empty(Engine.Errors);
+        });
+    }
 }

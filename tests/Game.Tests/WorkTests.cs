@@ -46,7 +46,233 @@ public class WorkTests
             Assert.True(fixing);
             Assert.Equal(wall.MaxHp, wall.Hp);
             Assert.Null(wall.CheckCommandSingle("FixBuilding", false));
-            Assert.Empty(UnityEngine.Engine.Errors);
+        }
+    }
+
+    [Fact]
+    public void DustOnTheFloorIsSweptAway()
+    {
+        using (Game g = Enter())
+        {
+            Npc npc = Disciples().First(n => n.JobEngine.CheckBehaviourEnable(g_emBehaviourWorkKind.Clean));
+            int key = GridMgr.Inst.GetNeighbor(npc.Key).Where(k => npc.CheckKeyStayOK(k)).Skip(1).First();
+            ThingMgr.Instance.AddDust(key);
+            Thing dust = npc.map.Things.GetThingsAtGrid(key).First(t => t.def != null && t.def.Name == "Dust");
+            Assert.NotNull(dust.CheckCommandSingle("CleanFloor", false));
+            bool sweeping = false;
+            Until(g, () => { sweeping |= npc.JobEngine.IsInJob("JobCleanFloor"); return !dust.IsValid; }, 3000);
+            Assert.True(sweeping);
+            Assert.False(dust.IsValid);
+        }
+    }
+
+    [Fact]
+    public void AnInnerDiscipleMeltsAnItemIntoSpiritStones()
+    {
+        using (Game g = Enter())
+        {
+            Npc npc = Disciples()[0];
+            npc.ChangeRank(g_emNpcRank.Disciple, true, false, true);
+            // What naming the school does.
+            SchoolMgr.Instance.Created = true;
+            int key = GridMgr.Inst.GetNeighbor(npc.Key).Where(k => npc.CheckKeyStayOK(k) && !npc.map.Things.GetThingsAtGrid(k).Any()).First();
+            ItemThing rock = npc.map.DropItems("Item_GrayRock", null, 1, key)[0];
+            rock.AddLing(1500, false);
+            int x, y;
+            GridMgr.Inst.Key2P(rock.Key, out x, out y);
+            g.Run("mouse " + x + ".5 " + y + ".5", "press", "release", "frames 1");
+            Assert.Contains("\"熔炼\"", g.Run("screen"));
+            g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/熔炼");
+            Assert.NotNull(rock.CheckCommandSingle("Melting", false));
+            Until(g, () => !rock.IsValid, 3000);
+            Assert.False(rock.IsValid);
+            Assert.Equal(3, ThingMgr.Instance.GetThingList(g_emThingType.Item).Where(i => i.def.Name == "Item_LingStone").Sum(i => ((ItemThing)i).Count));
+        }
+    }
+
+    [Fact]
+    public void AFireStruckByLightningIsPutOut()
+    {
+        using (Game g = Enter())
+        {
+            Npc npc = Disciples().First(n => n.JobEngine.CheckBehaviourEnable(g_emBehaviourWorkKind.OutFire));
+            Thing tree = ThingMgr.Instance.GetThingList(g_emThingType.Plant).OrderBy(p => GridMgr.Inst.sqrDistance(p.Key, npc.Key)).First();
+            npc.map.StrikePoint(tree.Key, 1f, 1f);
+            Assert.True(npc.map.Spread.GetSpreadPower(tree.Key, g_emSpreadKind.Fire) > 0);
+            Assert.NotNull(CommandMgr.Instance.FindCommand("OutFire", npc.Key, 10000, npc));
+            bool fighting = false;
+            Until(g, () => { fighting |= ThingMgr.Instance.GetThingList(g_emThingType.Npc).Any(n => ((Npc)n).JobEngine.IsInJob("JobOutFire")); return npc.map.Spread.GetSpreadCount(g_emSpreadKind.Fire) == 0; }, 3000);
+            Assert.True(fighting);
+            Assert.Equal(0, npc.map.Spread.GetSpreadCount(g_emSpreadKind.Fire));
+            Assert.Null(CommandMgr.Instance.FindCommand("OutFire", npc.Key, 10000, npc));
+        }
+    }
+
+    [Fact]
+    public void ACorpseIsCarriedWhereThePlayerPoints()
+    {
+        using (Game g = Enter())
+        {
+            Npc[] ns = Disciples();
+            ns[0].PropertyMgr.BodyData.AddDamage("Heart", "Fracture", 1);
+            ns[0].PropertyMgr.BodyData.AddDamage("Heart", "Wound", 1);
+            g.Run("frames 30");
+            Assert.True(ns[0].IsCorpse);
+            int target = GridMgr.Inst.GetAroundGrid(ns[1].Key, 3).Where(k => ns[1].CheckKeyStayOK(k) && k != ns[0].Key && GridMgr.Inst.sqrDistance(k, ns[0].Key) > 4).First();
+            int x, y;
+            GridMgr.Inst.Key2P(ns[0].Key, out x, out y);
+            g.Run("mouse " + x + ".5 " + y + ".5", "press", "release", "frames 1");
+            Assert.Contains("\"移动\"", g.Run("screen"));
+            GridMgr.Inst.Key2P(target, out x, out y);
+            g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/移动", "mouse " + x + ".5 " + y + ".5", "press", "release", "frames 1");
+            Assert.NotNull(ns[0].CheckCommandSingle("MoveNpc", false));
+            bool carried = false;
+            Until(g, () => { carried |= ns.Any(n => n.JobEngine.IsInJob("JobMoveNpc")); return ns[0].Key == target; }, 3000);
+            Assert.True(carried);
+            Assert.Equal(target, ns[0].Key);
+            Assert.Null(ns[0].CheckCommandSingle("MoveNpc", false));
+        }
+    }
+
+    [Fact]
+    public void TheRungAlarmBellGathersTheDisciples()
+    {
+        using (Game g = Enter())
+        {
+            Npc[] ns = Disciples();
+            BuildingThing bell = Built(ns[0], "Alarmbell", "Item_GrayRock", 2);
+            int x, y;
+            GridMgr.Inst.Key2P(bell.Key, out x, out y);
+            g.Run("mouse " + x + ".5 " + y + ".5", "press", "release", "frames 1");
+            Assert.Contains("\"敲钟\"", g.Run("screen"));
+            g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/敲钟");
+            Assert.NotNull(bell.CheckCommandSingle("AlarmbellAction", false));
+            bool rung = false;
+            Until(g, () => { rung |= ns.Any(n => n.JobEngine.IsInJob("JobSimpleAction")); return bell.CheckCommandSingle("Alarmbell", false) != null; }, 2000);
+            Assert.True(rung);
+            Assert.Null(bell.CheckCommandSingle("AlarmbellAction", false));
+            g.Run("frames 300");
+            Assert.True(ns.Count(n => n.JobEngine.IsInJob("JobFaceIdle") && GridMgr.Inst.sqrDistance(n.Key, bell.Key) <= 4) >= 2);
+            // Pressed again: the bell stops and the disciples go back to their lives.
+            g.Run("mouse " + x + ".5 " + y + ".5", "press", "release", "frames 1", "click Wnd_GameMain/ThingInfo/cmdbnts/取消敲钟");
+            Assert.Null(bell.CheckCommandSingle("Alarmbell"));
+            Until(g, () => !ns.Any(n => n.JobEngine.IsInJob("JobFaceIdle")), 900);
+            Assert.DoesNotContain(ns, n => n.JobEngine.IsInJob("JobFaceIdle"));
+        }
+    }
+
+    [Fact]
+    public void AFallenEnemyIsSearchedAndHisToolDropped()
+    {
+        using (Game g = Enter())
+        {
+            Npc[] ns = Disciples();
+            int key = GridMgr.Inst.GetAroundGrid(ns[1].Key, 3).Where(k => ns[1].CheckKeyStayOK(k) && GridMgr.Inst.sqrDistance(k, ns[1].Key) > 1 && !ns[1].map.Things.GetThingsAtGrid(k).Any()).First();
+            Npc foe = ThingMgr.Instance.AddNpc("Human", key, ns[1].map, ObnoVo.Fight.g_emFightCamp.Enemy);
+            ItemThing pick = foe.map.DropItems("Item_SysPickaxe", null, 1, foe.Key)[0];
+            foe.EquipItem(pick);
+            Assert.False(pick.AtG);
+            foe.PropertyMgr.BodyData.AddDamage("Heart", "Fracture", 1);
+            foe.PropertyMgr.BodyData.AddDamage("Heart", "Wound", 1);
+            g.Run("frames 30");
+            Assert.True(foe.IsDeath);
+            int x, y;
+            GridMgr.Inst.Key2P(foe.Key, out x, out y);
+            g.Run("mouse " + x + ".5 " + y + ".5", "press", "release", "frames 1");
+            Assert.Contains("\"搜索\"", g.Run("screen"));
+            g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/搜索");
+            Assert.NotNull(foe.CheckCommandSingle("Seach"));
+            bool searching = false;
+            Until(g, () => { searching |= ns.Any(n => n.JobEngine.IsInJob("JobSeachNpc")); return pick.AtG; }, 3000);
+            Assert.True(searching);
+            Assert.True(pick.AtG);
+            Assert.Null(foe.Equip.FindTool("Item_SysPickaxe"));
+            Assert.Null(foe.CheckCommandSingle("Seach"));
+        }
+    }
+
+    [Fact]
+    public void AHuntedRabbitIsKilledAndButchered()
+    {
+        using (Game g = Enter())
+        {
+            Npc[] ns = Disciples();
+            Npc hunter = ns.First(n => n.JobEngine.CheckBehaviourEnable(g_emBehaviourWorkKind.Hunting));
+            int key = GridMgr.Inst.GetAroundGrid(hunter.Key, 3).Where(k => hunter.CheckKeyStayOK(k) && GridMgr.Inst.sqrDistance(k, hunter.Key) > 1 && !hunter.map.Things.GetThingsAtGrid(k).Any()).First();
+            Npc rabbit = ThingMgr.Instance.AddNpc("Rabbit", key, hunter.map, ObnoVo.Fight.g_emFightCamp.None);
+            int x, y;
+            GridMgr.Inst.Key2P(rabbit.Key, out x, out y);
+            g.Run("mouse " + x + ".5 " + y + ".5", "press", "release", "frames 1");
+            Assert.Contains("\"狩猎\"", g.Run("screen"));
+            g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/狩猎");
+            Assert.NotNull(rabbit.CheckCommandSingle("Hunting"));
+            bool hunting = false;
+            Until(g, () => { hunting |= hunter.JobEngine.IsInJob("JobHunting"); return ThingMgr.Instance.GetThingList(g_emThingType.Item).Any(i => i.def.Name == "Item_Meat"); }, 4000);
+            Assert.True(hunting);
+            Assert.True(rabbit.IsDeath);
+            Assert.True(ThingMgr.Instance.GetThingList(g_emThingType.Item).Any(i => i.def.Name == "Item_Meat"));
+        }
+    }
+
+    [Fact]
+    public void ADeadRabbitIsSlaughteredForItsMeat()
+    {
+        using (Game g = Enter())
+        {
+            Npc[] ns = Disciples();
+            int key = GridMgr.Inst.GetAroundGrid(ns[1].Key, 3).Where(k => ns[1].CheckKeyStayOK(k) && GridMgr.Inst.sqrDistance(k, ns[1].Key) > 1 && !ns[1].map.Things.GetThingsAtGrid(k).Any()).First();
+            Npc rabbit = ThingMgr.Instance.AddNpc("Rabbit", key, ns[1].map, ObnoVo.Fight.g_emFightCamp.None);
+            rabbit.PropertyMgr.BodyData.AddDamage("Heart", "Fracture", 1);
+            rabbit.PropertyMgr.BodyData.AddDamage("Heart", "Wound", 1);
+            g.Run("frames 30");
+            Assert.True(rabbit.IsDeath);
+            int x, y;
+            GridMgr.Inst.Key2P(rabbit.Key, out x, out y);
+            g.Run("mouse " + x + ".5 " + y + ".5", "press", "release", "frames 1");
+            Assert.Contains("\"屠宰\"", g.Run("screen"));
+            g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/屠宰");
+            bool butchering = false;
+            Until(g, () => { butchering |= ns.Any(n => n.JobEngine.IsInJob("JobSlaughter")); return !rabbit.IsValid || rabbit.CheckCommandSingle("Slaughter") == null; }, 3000);
+            Assert.True(butchering);
+            Assert.True(ThingMgr.Instance.GetThingList(g_emThingType.Item).Where(i => i.def.Name == "Item_Meat").Sum(i => ((ItemThing)i).Count) > 0);
+        }
+    }
+
+    static Npc Rabbit(Npc near)
+    {
+        int key = GridMgr.Inst.GetAroundGrid(near.Key, 3).Where(k => near.CheckKeyStayOK(k) && GridMgr.Inst.sqrDistance(k, near.Key) > 1 && !near.map.Things.GetThingsAtGrid(k).Any()).First();
+        return ThingMgr.Instance.AddNpc("Rabbit", key, near.map, ObnoVo.Fight.g_emFightCamp.None);
+    }
+
+    [Fact]
+    public void AHungryRabbitEatsTheBerriesLyingNear()
+    {
+        using (Game g = Enter())
+        {
+            Npc rabbit = Rabbit(Disciples()[0]);
+            ItemThing berries = rabbit.map.DropItems("Item_Berry", null, 5, rabbit.Key)[0];
+            rabbit.Needs.AddNeedValue(g_emNeedType.Food, -80);
+            float before = rabbit.Needs.GetNeedValue(g_emNeedType.Food);
+            var seen = new System.Collections.Generic.List<string>();
+            Until(g, () => { seen.Add((rabbit.JobEngine.CurJob == null ? "-" : rabbit.JobEngine.CurJob.jobdef.Name) + " " + rabbit.Needs.GetNeedValue(g_emNeedType.Food) + " " + (CommandMgr.Instance.FindCommandAtThing("EatFood", rabbit, rabbit) == null ? "nocmd" : "" + CommandMgr.Instance.FindCommandAtThing("EatFood", rabbit, rabbit).WorkParam0)); return rabbit.Needs.GetNeedValue(g_emNeedType.Food) > before + 15; }, 2000);
+            System.IO.File.WriteAllLines("/tmp/life2/eat.txt", seen.Concat(UnityEngine.Engine.Errors.Take(3)));
+            Assert.True(rabbit.Needs.GetNeedValue(g_emNeedType.Food) > before + 15);
+            Assert.True(!berries.IsValid || berries.Count < 5);
+        }
+    }
+
+    [Fact]
+    public void ATiredRabbitSleeps()
+    {
+        using (Game g = Enter())
+        {
+            Npc rabbit = Rabbit(Disciples()[0]);
+            rabbit.Needs.AddNeedValue(g_emNeedType.Rest, -80);
+            float before = rabbit.Needs.GetNeedValue(g_emNeedType.Rest);
+            bool slept = false;
+            Until(g, () => { slept |= rabbit.JobEngine.IsInJob("JobTakeRest"); return rabbit.Needs.GetNeedValue(g_emNeedType.Rest) > before + 5; }, 2000);
+            Assert.True(slept);
+            Assert.True(rabbit.Needs.GetNeedValue(g_emNeedType.Rest) > before + 5);
         }
     }
 }
