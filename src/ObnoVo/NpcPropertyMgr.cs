@@ -454,6 +454,9 @@ namespace ObnoVo
         }
         #endregion
 
+        private bool m_bComa;
+        private bool m_bDowned;
+
         public void Step(float dt)
         {
             for (int i = 0; i < m_lisModifiers.Count; i++)
@@ -478,6 +481,25 @@ namespace ObnoVo
                 me.AddHealthState(g_emNpcHealthState.Dying);
             else if (me.CheckHealthState(g_emNpcHealthState.Dying))
                 me.RemoveHealthState(g_emNpcHealthState.Dying);
+            // Too little consciousness knocks out, too little movement fells; only on a change, so states set elsewhere stay.
+            bool coma = BaseData.GetValue(g_emNpcBasePropertyType.Consciousness) <= 0.1f;
+            if (coma != m_bComa)
+            {
+                m_bComa = coma;
+                if (coma)
+                    me.AddHealthState(g_emNpcHealthState.Coma);
+                else
+                    me.RemoveHealthState(g_emNpcHealthState.Coma);
+            }
+            bool downed = BaseData.GetValue(g_emNpcBasePropertyType.Movement) <= 0.3f;
+            if (downed != m_bDowned)
+            {
+                m_bDowned = downed;
+                if (downed)
+                    me.AddHealthState(g_emNpcHealthState.Downed);
+                else
+                    me.RemoveHealthState(g_emNpcHealthState.Downed);
+            }
             MoodData.Step(dt);
             if (racedef.RaceType == g_emNpcRaceType.Wisdom)
                 RelationData.Step(dt);

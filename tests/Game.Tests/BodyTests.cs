@@ -39,9 +39,7 @@ public class BodyTests
             Assert.Equal(3, moods.MoodList["RelationDeath"].Count);
             Assert.Equal(-15f - 7.5f - 3.75f, moods.MoodValueTol["RelationDeath"], 3);
             npc.AddMood("NoTool", "x");
-            float t0 = World.Instance.TolSecond;
             Until(g, () => moods.MoodList["NoTool"].Count == 0, 20000);
-            System.Console.Error.WriteLine("timeout after " + (World.Instance.TolSecond - t0));
             Assert.Empty(moods.MoodList["NoTool"]);
             Assert.Equal(3, moods.MoodList["RelationDeath"].Count);
             Assert.Empty(UnityEngine.Engine.Errors);
@@ -137,6 +135,60 @@ public class BodyTests
             Assert.Empty(npc.PropertyMgr.BodyData.DamageParts);
             Assert.False(npc.PropertyMgr.MoodData.MoodList.ContainsKey("RelationDeath") && npc.PropertyMgr.MoodData.MoodList["RelationDeath"].Count > 0);
             Assert.Equal("JobIdle", npc.JobEngine.CurJob.jobdef.Name);
+            Assert.True(UnityEngine.Engine.Errors.Count == 0, string.Join("\n", UnityEngine.Engine.Errors));
+        }
+    }
+
+    [Fact]
+    public void WoundsPainFellADiscipleAndThenKnockHimOut()
+    {
+        using (Game g = Enter())
+        {
+            Npc npc = Disciples()[0];
+            string[] parts = { "LeftLeg", "RightLeg", "Torso", "Head" };
+            int n = 0;
+            for (; n < 12 && !npc.CheckHealthState(g_emNpcHealthState.Downed); n++)
+            {
+                npc.PropertyMgr.BodyData.AddDamage(parts[n % 4], "Fracture", 1);
+                g.Run("frames 2");
+            }
+            Assert.True(npc.CheckHealthState(g_emNpcHealthState.Downed));
+            Assert.False(npc.CheckHealthState(g_emNpcHealthState.Coma));
+            for (; n < 40 && !npc.CheckHealthState(g_emNpcHealthState.Coma); n++)
+            {
+                npc.PropertyMgr.BodyData.AddDamage(parts[n % 4], "Fracture", 1);
+                g.Run("frames 2");
+            }
+            Assert.True(npc.CheckHealthState(g_emNpcHealthState.Coma));
+            Assert.False(npc.IsDeath);
+            Assert.True(UnityEngine.Engine.Errors.Count == 0, string.Join("\n", UnityEngine.Engine.Errors));
+        }
+    }
+
+    [Fact]
+    public void TraitsAndExperiencesChangeTheDisciplesPropertiesSkillsAndWork()
+    {
+        using (Game g = Enter())
+        {
+            Npc npc = Disciples()[0];
+            NpcPropertyMgr pm = npc.PropertyMgr;
+            foreach (string f in new[] { "Strong", "Weak", "Lazy" })
+                pm.RemoveFeature(f);
+            pm.RemoveExperience("Exp_Miner");
+            pm.BaseData.AddAddion(g_emNpcBasePropertyType.Physique, 5 - pm.BaseData.GetValue(g_emNpcBasePropertyType.Physique), 0);
+            pm.AddFeature("Strong");
+            Assert.Equal(6, pm.BaseData.GetValue(g_emNpcBasePropertyType.Physique));
+            pm.AddFeature("Weak");
+            Assert.DoesNotContain(pm.FeatureList, d => d.Name == "Weak");
+            pm.RemoveFeature("Strong");
+            Assert.Equal(5, pm.BaseData.GetValue(g_emNpcBasePropertyType.Physique));
+            pm.AddFeature("Lazy");
+            Assert.True(pm.IsJobBan(g_emBehaviourWorkKind.Carry));
+            int mine = pm.SkillData.GetSkillLevel(g_emNpcSkillType.Mining);
+            pm.AddExperience("Exp_Miner");
+            Assert.Equal(mine + 2, pm.SkillData.GetSkillLevel(g_emNpcSkillType.Mining));
+            Assert.False(pm.CheckExperienceVaild("Exp_Builder"));
+            g.Run("frames 10");
             Assert.True(UnityEngine.Engine.Errors.Count == 0, string.Join("\n", UnityEngine.Engine.Errors));
         }
     }

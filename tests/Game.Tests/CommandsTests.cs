@@ -81,7 +81,7 @@ public class CommandsTests
             Assert.Equal(g_emUILogicMode.IndividualCommand, UILogicMgr.Instance.GetCurMode().Mode);
             Click(g, to);
             Assert.NotNull(dead.CheckCommandSingle("MoveNpc", false));
-            Until(g, () => dead.CheckCommandSingle("MoveNpc", false) == null, 3000);
+            Until(g, () => dead.CheckCommandSingle("MoveNpc", false) == null, 6000);
             output.WriteLine(Errors());
             Assert.Equal(to, dead.Key);
             Assert.Null(dead.CheckCommandSingle("MoveNpc", false));

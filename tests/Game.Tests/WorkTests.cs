@@ -32,6 +32,12 @@ public class WorkTests
         return b;
     }
 
+    static Npc Rabbit(Npc near)
+    {
+        int key = GridMgr.Inst.GetAroundGrid(near.Key, 3).Where(k => near.CheckKeyStayOK(k) && GridMgr.Inst.sqrDistance(k, near.Key) > 1 && !near.map.Things.GetThingsAtGrid(k).Any()).First();
+        return ThingMgr.Instance.AddNpc("Rabbit", key, near.map, ObnoVo.Fight.g_emFightCamp.None);
+    }
+
     [Fact]
     public void ADamagedWallIsRepaired()
     {
@@ -109,32 +115,6 @@ public class WorkTests
     }
 
     [Fact]
-    public void ACorpseIsCarriedWhereThePlayerPoints()
-    {
-        using (Game g = Enter())
-        {
-            Npc[] ns = Disciples();
-            ns[0].PropertyMgr.BodyData.AddDamage("Heart", "Fracture", 1);
-            ns[0].PropertyMgr.BodyData.AddDamage("Heart", "Wound", 1);
-            g.Run("frames 30");
-            Assert.True(ns[0].IsCorpse);
-            int target = GridMgr.Inst.GetAroundGrid(ns[1].Key, 3).Where(k => ns[1].CheckKeyStayOK(k) && k != ns[0].Key && GridMgr.Inst.sqrDistance(k, ns[0].Key) > 4).First();
-            int x, y;
-            GridMgr.Inst.Key2P(ns[0].Key, out x, out y);
-            g.Run("mouse " + x + ".5 " + y + ".5", "press", "release", "frames 1");
-            Assert.Contains("\"移动\"", g.Run("screen"));
-            GridMgr.Inst.Key2P(target, out x, out y);
-            g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/移动", "mouse " + x + ".5 " + y + ".5", "press", "release", "frames 1");
-            Assert.NotNull(ns[0].CheckCommandSingle("MoveNpc", false));
-            bool carried = false;
-            Until(g, () => { carried |= ns.Any(n => n.JobEngine.IsInJob("JobMoveNpc")); return ns[0].Key == target; }, 3000);
-            Assert.True(carried);
-            Assert.Equal(target, ns[0].Key);
-            Assert.Null(ns[0].CheckCommandSingle("MoveNpc", false));
-        }
-    }
-
-    [Fact]
     public void TheRungAlarmBellGathersTheDisciples()
     {
         using (Game g = Enter())
@@ -198,8 +178,7 @@ public class WorkTests
         {
             Npc[] ns = Disciples();
             Npc hunter = ns.First(n => n.JobEngine.CheckBehaviourEnable(g_emBehaviourWorkKind.Hunting));
-            int key = GridMgr.Inst.GetAroundGrid(hunter.Key, 3).Where(k => hunter.CheckKeyStayOK(k) && GridMgr.Inst.sqrDistance(k, hunter.Key) > 1 && !hunter.map.Things.GetThingsAtGrid(k).Any()).First();
-            Npc rabbit = ThingMgr.Instance.AddNpc("Rabbit", key, hunter.map, ObnoVo.Fight.g_emFightCamp.None);
+            Npc rabbit = Rabbit(hunter);
             int x, y;
             GridMgr.Inst.Key2P(rabbit.Key, out x, out y);
             g.Run("mouse " + x + ".5 " + y + ".5", "press", "release", "frames 1");
@@ -220,8 +199,7 @@ public class WorkTests
         using (Game g = Enter())
         {
             Npc[] ns = Disciples();
-            int key = GridMgr.Inst.GetAroundGrid(ns[1].Key, 3).Where(k => ns[1].CheckKeyStayOK(k) && GridMgr.Inst.sqrDistance(k, ns[1].Key) > 1 && !ns[1].map.Things.GetThingsAtGrid(k).Any()).First();
-            Npc rabbit = ThingMgr.Instance.AddNpc("Rabbit", key, ns[1].map, ObnoVo.Fight.g_emFightCamp.None);
+            Npc rabbit = Rabbit(ns[1]);
             rabbit.PropertyMgr.BodyData.AddDamage("Heart", "Fracture", 1);
             rabbit.PropertyMgr.BodyData.AddDamage("Heart", "Wound", 1);
             g.Run("frames 30");
@@ -238,12 +216,6 @@ public class WorkTests
         }
     }
 
-    static Npc Rabbit(Npc near)
-    {
-        int key = GridMgr.Inst.GetAroundGrid(near.Key, 3).Where(k => near.CheckKeyStayOK(k) && GridMgr.Inst.sqrDistance(k, near.Key) > 1 && !near.map.Things.GetThingsAtGrid(k).Any()).First();
-        return ThingMgr.Instance.AddNpc("Rabbit", key, near.map, ObnoVo.Fight.g_emFightCamp.None);
-    }
-
     [Fact]
     public void AHungryRabbitEatsTheBerriesLyingNear()
     {
@@ -253,9 +225,7 @@ public class WorkTests
             ItemThing berries = rabbit.map.DropItems("Item_Berry", null, 5, rabbit.Key)[0];
             rabbit.Needs.AddNeedValue(g_emNeedType.Food, -80);
             float before = rabbit.Needs.GetNeedValue(g_emNeedType.Food);
-            var seen = new System.Collections.Generic.List<string>();
-            Until(g, () => { seen.Add((rabbit.JobEngine.CurJob == null ? "-" : rabbit.JobEngine.CurJob.jobdef.Name) + " " + rabbit.Needs.GetNeedValue(g_emNeedType.Food) + " " + (CommandMgr.Instance.FindCommandAtThing("EatFood", rabbit, rabbit) == null ? "nocmd" : "" + CommandMgr.Instance.FindCommandAtThing("EatFood", rabbit, rabbit).WorkParam0)); return rabbit.Needs.GetNeedValue(g_emNeedType.Food) > before + 15; }, 2000);
-            System.IO.File.WriteAllLines("/tmp/life2/eat.txt", seen.Concat(UnityEngine.Engine.Errors.Take(3)));
+            Until(g, () => rabbit.Needs.GetNeedValue(g_emNeedType.Food) > before + 15, 2000);
             Assert.True(rabbit.Needs.GetNeedValue(g_emNeedType.Food) > before + 15);
             Assert.True(!berries.IsValid || berries.Count < 5);
         }
