@@ -76,7 +76,8 @@ public class CommandsTests
             g.Run("frames 30");
             Assert.True(dead.IsCorpse);
             int to = Free(ns[1], 3);
-            Click(g, dead.Key);
+            // Selected as a click on him does; a living disciple passing over his grid would take the click.
+            UILogicMode_Select.Instance.SelectThing(dead);
             g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/移动", "frames 1");
             Assert.Equal(g_emUILogicMode.IndividualCommand, UILogicMgr.Instance.GetCurMode().Mode);
             Click(g, to);
