@@ -33,6 +33,8 @@ namespace ObnoVo
 		public PaintPanel PaintPanel;
 		public Renderer PainRender;
 		public Behaviour MousePainter;
+		public LingShowHelper LingShow;
+		public TerrainBurshHelper TerrainBursh;
 		public MapFog Fog = new MapFog();
 		public Color MorningColor = new Color(1f, 0.8f, 0.6f);
 		public Color NoonColor = Color.white;
@@ -66,6 +68,10 @@ namespace ObnoVo
 			{
 				SunLight = new GameObject("SunLight").AddComponent<Light>();
 			}
+			if (SunLight.GetComponent<LightHepler>() == null)
+			{
+				SunLight.gameObject.AddComponent<LightHepler>();
+			}
 			if (ShadowLight == null)
 			{
 				ShadowLight = new GameObject("ShadowLight").AddComponent<Light>();
@@ -83,6 +89,16 @@ namespace ObnoVo
 			if (MousePainter == null)
 			{
 				MousePainter = PaintPanel;
+			}
+			if (LingShow == null)
+			{
+				LingShow = new GameObject("LingShow").AddComponent<LingShowHelper>();
+				LingShow.gameObject.AddComponent<Tilemap>();
+			}
+			if (TerrainBursh == null)
+			{
+				TerrainBursh = new GameObject("Terrain").AddComponent<TerrainBurshHelper>();
+				TerrainBursh.gameObject.AddComponent<Tilemap>();
 			}
 		}
 

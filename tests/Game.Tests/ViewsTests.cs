@@ -172,4 +172,31 @@ public class ViewsTests
             Assert.Empty(Engine.Errors);
         }
     }
+
+    [Fact]
+    public void TheMapsViewComponentsHoldWhatTheGameSet()
+    {
+        using (Game g = new Game())
+        {
+            g.Run("click Wnd_MainMenu/newgame", "frames 30", "click Wnd_NpcGentrate/entergame", "click Wnd_Message/ok", "frames 2");
+            int size = World.Instance.map.Size;
+            // the ling layer covers the whole map, filled, and starts hidden
+            CreativeSpore.SuperTilemapEditor.Tilemap ling = MapRender.Instance.LingShow.GetComponent<CreativeSpore.SuperTilemapEditor.Tilemap>();
+            Assert.Equal(size - 1, ling.MaxGridX);
+            Assert.False(ling.IsVisible);
+            CreativeSpore.SuperTilemapEditor.Tilemap.TileData d;
+            Assert.True(ling.TryGetTileData(size - 1, size - 1, out d));
+            Assert.Equal(1, d.TileId);
+            // the terrain layer's control mask holds four mask pixels per cell
+            TerrainBurshHelper terrain = MapRender.Instance.TerrainBursh;
+            Assert.Equal(size - 1, terrain.GetComponent<CreativeSpore.SuperTilemapEditor.Tilemap>().MaxGridY);
+            Assert.Same(terrain.mask, terrain.GetComponent<CreativeSpore.SuperTilemapEditor.Tilemap>().Material.GetTexture("_ControlMask"));
+            Assert.Equal(size * 4, terrain.mask.width);
+            // the sun's light fades as the sunlight rises
+            LightHepler sun = MapRender.Instance.SunLight.GetComponent<LightHepler>();
+            float light = World.Instance.map.GetSunLight(World.Instance.Position2GridKey(sun.transform.position));
+            Assert.True(light > 0);
+            Assert.Equal(Mathf.Lerp(1, 0, light / 45), sun.Color.a, 3);
+        }
+    }
 }
