@@ -37,6 +37,28 @@ public class Game : IDisposable
         return output.ToString();
     }
 
+    /// <summary>A new game from the menu, entered as the player does, then the given commands.</summary>
+    public static Game Enter(params string[] then)
+    {
+        Game g = new Game();
+        g.Run("frames 2", "click Wnd_MainMenu/newgame", "frames 35", "click Wnd_NpcGentrate/entergame", "frames 2", "click Wnd_Message/ok", "frames 3");
+        g.Run(then);
+        return g;
+    }
+
+    /// <summary>Runs frames, step by step, until done or max frames.</summary>
+    public void Until(Func<bool> done, int max, int step = 100)
+    {
+        for (int n = 0; n < max && !done(); n += step)
+            Run("frames " + step);
+    }
+
+    /// <summary>The exceptions caught in frames so far.</summary>
+    public static string Errors()
+    {
+        return string.Join("\n", UnityEngine.Engine.Errors);
+    }
+
     /// <summary>Goes back to the menu, as a player does between games, so the next game starts from the menu's state.</summary>
     public void Dispose()
     {
