@@ -16,7 +16,7 @@ namespace ObnoVo
         /// <summary>
         /// The demon command's step, 1 to 3: the deeper, the longer the fit lasts.
         /// </summary>
-        private int Step
+        protected int Step
         {
             get { return CMD != null && CMD.WorkParam0 != null ? (int)CMD.WorkParam0 : 1; }
         }

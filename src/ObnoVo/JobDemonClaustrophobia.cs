@@ -7,18 +7,10 @@ namespace ObnoVo
     /// 心魔·幽闭: runs far out into the open again and again.
     /// </summary>
     [JsonObject(MemberSerialization.OptIn)]
-    public class JobDemonClaustrophobia : JobBase
+    public class JobDemonClaustrophobia : JobDemonBlank
     {
         public JobDemonClaustrophobia() : base()
         {
-        }
-
-        /// <summary>
-        /// The demon command's step, 1 to 3: the deeper, the longer the fit lasts.
-        /// </summary>
-        private int Step
-        {
-            get { return CMD != null && CMD.WorkParam0 != null ? (int)CMD.WorkParam0 : 1; }
         }
 
         protected override List<ToilBase> GetToilList()
@@ -37,21 +29,6 @@ namespace ObnoVo
                 toils.Add(new ToilIdle(3f, false, TFMgr.Get("喘息")));
             }
             return toils;
-        }
-
-        protected override void OnEnterJob(KStateQUnit unit)
-        {
-            Worker.AddHealthState(g_emNpcHealthState.Demon);
-        }
-
-        protected override void OnLeaveJob(KStateQUnit unit)
-        {
-            Worker.RemoveHealthState(g_emNpcHealthState.Demon);
-            // The fit is over either way; DemonNeed raises a new command when it strikes again.
-            if (CMD != null)
-            {
-                CMD.FinishCommand(!Did);
-            }
         }
     }
 }

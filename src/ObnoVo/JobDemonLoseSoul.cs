@@ -7,18 +7,10 @@ namespace ObnoVo
     /// 心魔·失魂: wanders about aimlessly.
     /// </summary>
     [JsonObject(MemberSerialization.OptIn)]
-    public class JobDemonLoseSoul : JobBase
+    public class JobDemonLoseSoul : JobDemonBlank
     {
         public JobDemonLoseSoul() : base()
         {
-        }
-
-        /// <summary>
-        /// The demon command's step, 1 to 3: the deeper, the longer the fit lasts.
-        /// </summary>
-        private int Step
-        {
-            get { return CMD != null && CMD.WorkParam0 != null ? (int)CMD.WorkParam0 : 1; }
         }
 
         protected override List<ToilBase> GetToilList()
@@ -36,21 +28,6 @@ namespace ObnoVo
                 toils.Add(new ToilIdle(World.RandomRange(2f, 6f), false, TFMgr.Get("失魂")));
             }
             return toils;
-        }
-
-        protected override void OnEnterJob(KStateQUnit unit)
-        {
-            Worker.AddHealthState(g_emNpcHealthState.Demon);
-        }
-
-        protected override void OnLeaveJob(KStateQUnit unit)
-        {
-            Worker.RemoveHealthState(g_emNpcHealthState.Demon);
-            // The fit is over either way; DemonNeed raises a new command when it strikes again.
-            if (CMD != null)
-            {
-                CMD.FinishCommand(!Did);
-            }
         }
     }
 }

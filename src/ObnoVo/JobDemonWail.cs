@@ -4,43 +4,20 @@ using System.Collections.Generic;
 namespace ObnoVo
 {
     /// <summary>
-    /// 心魔·哀嚎: cries out in despair, upsetting everyone around.
+    /// 心魔·哀嚎: cries out in despair.
     /// </summary>
     [JsonObject(MemberSerialization.OptIn)]
-    public class JobDemonWail : JobBase
+    public class JobDemonWail : JobDemonBlank
     {
         public JobDemonWail() : base()
         {
         }
 
-        /// <summary>
-        /// The demon command's step, 1 to 3: the deeper, the longer the fit lasts.
-        /// </summary>
-        private int Step
-        {
-            get { return CMD != null && CMD.WorkParam0 != null ? (int)CMD.WorkParam0 : 1; }
-        }
-
         protected override List<ToilBase> GetToilList()
         {
             List<ToilBase> toils = new List<ToilBase>();
-            toils.Add(new ToilIdle(15f * Step, false, TFMgr.Get("哀嚎")).SetFlag("Wail"));
+            toils.Add(new ToilIdle(15f * Step, false, TFMgr.Get("哀嚎")));
             return toils;
-        }
-
-        protected override void OnEnterJob(KStateQUnit unit)
-        {
-            Worker.AddHealthState(g_emNpcHealthState.Demon);
-        }
-
-        protected override void OnLeaveJob(KStateQUnit unit)
-        {
-            Worker.RemoveHealthState(g_emNpcHealthState.Demon);
-            // The fit is over either way; DemonNeed raises a new command when it strikes again.
-            if (CMD != null)
-            {
-                CMD.FinishCommand(!Did);
-            }
         }
     }
 }
