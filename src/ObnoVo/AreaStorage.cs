@@ -12,10 +12,21 @@ namespace ObnoVo
 		[JsonProperty]
 		public List<string> ExcludeItems = new List<string>();
 
+		/// <summary>
+		/// Items stored here that the zone no longer takes leave their grids, to be carried elsewhere.
+		/// </summary>
 		public void CleanExcludeItems()
 		{
-			ExcludeItems.Clear();
-			EventMgr.Instance.EventTrigger(g_emEvent.AreaUpdate, null, this);
+			foreach (int k in m_lisGrids)
+			{
+				ItemThing item = World.Instance.map.Things.GetThingAtGrid(k, g_emThingType.Item) as ItemThing;
+				if (item != null && item.SpaceThing != null && ExcludeItems.Contains(item.def.Name))
+				{
+					item.SpaceThing.PickOutThing(item.Count);
+					item.SpaceThing = null;
+					item.FixItem();
+				}
+			}
 		}
 	}
 }

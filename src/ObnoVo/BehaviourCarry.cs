@@ -44,7 +44,7 @@ namespace ObnoVo
         }
 
         /// <summary>
-        /// The nearest storage grid with room for the item: empty, or holding the same kind.
+        /// The nearest storage grid with room for the item: empty, or holding the same kind, in a zone that takes it.
         /// </summary>
         private SpaceThing FindStorage(Npc npc, ItemThing item)
         {
@@ -52,7 +52,7 @@ namespace ObnoVo
             int bestdis = int.MaxValue;
             foreach (AreaBase area in AreaMgr.Instance.GetAllArea())
             {
-                if (area.def.IsStorage <= 0)
+                if (area.def.IsStorage <= 0 || ((AreaStorage)area).ExcludeItems.Contains(item.def.Name))
                 {
                     continue;
                 }

@@ -35,6 +35,11 @@ namespace ObnoVo
 				targetkey = (int)objs[0];
 				t = objs.Length > 1 ? objs[1] as Thing : null;
 				age = objs.Length > 2 && objs[2] is int ? (int)objs[2] : 0;
+				if (t == null && age > 0)
+				{
+					// Closed door on open ground: a marker at the place to go to, gone with the command.
+					t = ThingMgr.Instance.AddMarkThing(targetkey, World.Instance.map);
+				}
 			}
 			else
 			{
@@ -42,6 +47,15 @@ namespace ObnoVo
 				targetkey = t == null ? 0 : t.Key;
 			}
 			TargetID = t == null ? 0 : t.ID;
+		}
+
+		protected override void OnFinished(bool did)
+		{
+			Thing t = target;
+			if (t != null && t.ThingType == g_emThingType.None)
+			{
+				ThingMgr.Instance.RemoveThing(t, false, false);
+			}
 		}
 	}
 }

@@ -302,6 +302,13 @@ namespace ObnoVo
         {
             if (CurJob == null && m_nCurJobID > 0)
                 Relink();
+            // 敌人看到目标就打，战斗优先于一切行为
+            if (npc != null && npc.FightBody != null && npc.CanDoAction)
+            {
+                Thing target = npc.FightBody.FindAttackTarget();
+                if (target != null)
+                    npc.FightWith(target);
+            }
             if (CurJob == null) return;
             CurJob.Step(dt);
             while (CurJob != null && CurJob.IsFinished)

@@ -111,6 +111,21 @@ namespace ObnoVo
 			}
 		}
 
+		/// <summary>
+		/// Auto secrets open on their own: on day Begin, then every Interval days unless Once.
+		/// </summary>
+		public void StartAutoSecrets(int day)
+		{
+			foreach (SecretDef def in m_mapSecrets.Values)
+			{
+				int since = day - (int)def.Begin;
+				if (def.Auto && since >= 0 && (since == 0 || (!def.Once && def.Interval > 0 && since % (int)def.Interval == 0)))
+				{
+					AddSecret(def.ID);
+				}
+			}
+		}
+
 		public SecretData GetSecretByPlace(string place)
 		{
 			return lisSecrets.Find(s => s.Place == place);

@@ -221,6 +221,8 @@ namespace ObnoVo
                 Mgr.me.AddMood("BrokenNeckSucceed", neck.DisplayName);
                 if (CurNeck == null && StageValue >= CurStage.Value)
                     NextLevel();
+                if (god)
+                    Ascend();
             }
             else
             {
@@ -230,6 +232,17 @@ namespace ObnoVo
                 TouchNeck = false;
                 Mgr.me.AddMood("BrokenNeckFailed", neck.DisplayName);
             }
+        }
+        /// <summary>
+        /// 飞升：肉身留作遗蜕(可供奉的建筑，记下飞升者)，人离开地图
+        /// </summary>
+        private void Ascend()
+        {
+            Npc me = Mgr.me;
+            BuildingThing yitui = ThingMgr.Instance.AddBuildingThing(me.Key, "YiTui", me.map, null, g_emThingDir.Down, Fight.g_emFightCamp.Player, null, true);
+            ((BuildingHelperYiTui)yitui.Helper).NpcID = me.ID;
+            me.ChangeToCorpse(true);
+            me.PickUp();
         }
         #endregion
 

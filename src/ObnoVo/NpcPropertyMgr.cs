@@ -369,6 +369,8 @@ namespace ObnoVo
             int v;
             BanJobMap.TryGetValue(kind, out v);
             BanJobMap[kind] = Mathf.Max(0, v + add);
+            if (me.JobEngine != null)
+                me.JobEngine.ChangeBehaviourBan(kind, IsJobBan(kind));
         }
         #endregion
 

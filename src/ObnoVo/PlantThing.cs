@@ -157,6 +157,22 @@ namespace ObnoVo
 			base.OnDeath(source);
 		}
 
+		/// <summary>
+		/// Growth pushed on from outside (a spell), as OnStep grows it.
+		/// </summary>
+		public void GrowUp(float add)
+		{
+			if (GrowProgress < 100)
+			{
+				GrowProgress = Mathf.Min(100, GrowProgress + add);
+				PlantState = g_emPlantState.Growing;
+				if (GrowProgress >= 100)
+				{
+					UpdateSize();
+				}
+			}
+		}
+
 		public void UpdateSize(bool anim = true)
 		{
 			if (View != null)

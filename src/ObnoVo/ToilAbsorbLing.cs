@@ -56,6 +56,13 @@ namespace ObnoVo
 				npc.AddLing(-magic.CostLing);
 				npc.PropertyMgr.AddMaxAge(-magic.CostAge);
 				npc.PropertyMgr.Practice.AddPenalty(magic.Penalty);
+				if (Job.CMD.def.Param == 10)
+				{
+					// Closed door: the chosen years of life buy years/Param2 seconds, at twice that in essence.
+					int age = ((CommandAbsorbLing)Job.CMD).age;
+					npc.PropertyMgr.AddMaxAge(-age);
+					npc.Needs.AddNeedValue(g_emNeedType.Practice, -age / magic.Param2 * 2f);
+				}
 			}
 			if (npc.view != null && target != null && target != npc)
 			{
@@ -65,11 +72,30 @@ namespace ObnoVo
 
 		protected override void OnStepToil(float dt, KStateQUnit unit)
 		{
-			// Closed-door meditation (param 6) lasts much longer than a plain draw.
-			float len = Job.CMD.def.Param == 6 ? 300f : 60f;
+			int param = Job.CMD.def.Param;
+			// A draw at a thing's place (param 6) lasts much longer than a plain draw.
+			float len = param == 6 ? 300f : 60f;
+			if (param == 5)
+			{
+				// Growing a plant: the spell's ling makes it grow up over the draw.
+				PlantThing plant = (PlantThing)target;
+				plant.GrowUp(100f * dt / len);
+				SetProgress(unit.keeptime / len);
+				if (plant.GrowProgress >= 100f)
+				{
+					unit.IsFinished = true;
+					m_bDid = true;
+				}
+				return;
+			}
+			if (param == 10)
+			{
+				MagicDef magic = PracticeMgr.Instance.GetMagicDef(Job.CMD.WorkParam3 as string);
+				len = ((CommandAbsorbLing)Job.CMD).age / magic.Param2;
+			}
 			float room = Mathf.Max(0f, npc.MaxLing - npc.LingV);
 			float v;
-			if (target == null || target == npc)
+			if (target == null || target == npc || param == 10)
 			{
 				v = Mathf.Max(0f, npc.map.GetLing(npc.Key)) * 0.02f * npc.GetProperty("LingAbsorbSpeed") * dt;
 			}
@@ -82,8 +108,8 @@ namespace ObnoVo
 			npc.AddLing(v);
 			npc.PropertyMgr.Practice.AddPractice(v * 0.1f);
 			SetProgress(unit.keeptime / len);
-			bool dry = target != null && target != npc && target.LingV <= 0f;
-			if (unit.keeptime >= len || dry || room <= 0f)
+			bool dry = target != null && target != npc && param != 10 && target.LingV <= 0f;
+			if (unit.keeptime >= len || dry || (room <= 0f && param != 10))
 			{
 				unit.IsFinished = true;
 				m_bDid = true;

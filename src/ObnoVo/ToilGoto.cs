@@ -402,7 +402,7 @@ namespace ObnoVo
                 FindPath();
             }
             int next = GetNextPathGrid();
-            if (path == null || next == 0 || npc.HealthState != g_emNpcHealthState.Normal)
+            if (path == null || next == 0 || (npc.HealthState & ~g_emNpcHealthState.Demon) != g_emNpcHealthState.Normal)
             {
                 m_bDid = false;
                 unit.IsFinished = true;

@@ -245,6 +245,7 @@ namespace ObnoVo
 				m_nLastDay = DayCount;
 				Weather.ChangeDay();
 				MapStoryMgr.Instance.RemoveEndedSecrets();
+				MapStoryMgr.Instance.StartAutoSecrets(DayCount);
 				EventMgr.Instance.EventTrigger(g_emEvent.DayChange, null);
 			}
 			Weather.Step(dt);

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using ObnoVo;
@@ -16,13 +15,6 @@ public class CommandsTests
         this.output = output;
     }
 
-    static Game Start()
-    {
-        Game g = new Game();
-        g.Run("frames 2", "click Wnd_MainMenu/newgame", "frames 30", "click Wnd_NpcGentrate/entergame", "click Wnd_Message/ok", "frames 3");
-        return g;
-    }
-
     static void Click(Game g, int key)
     {
         int[] p = GridMgr.Inst.Key2P(key);
@@ -34,21 +26,10 @@ public class CommandsTests
         return GridMgr.Inst.GetNeighbor(npc.Key).Where(k => npc.CheckKeyStayOK(k) && (npc.map.Things.GetThingsAtGrid(k) == null || npc.map.Things.GetThingsAtGrid(k).Count == 0)).Skip(skip).First();
     }
 
-    static void Until(Game g, Func<bool> done, int max)
-    {
-        for (int i = 0; i < max && !done(); i += 50)
-            g.Run("frames 50");
-    }
-
-    static string Errors()
-    {
-        return string.Join("\n", Engine.Errors.Select(e => e.ToString()));
-    }
-
     [Fact]
     public void EquipButtonThenClickOnAnAxeHasItWorn()
     {
-        using (Game g = Start())
+        using (Game g = Game.Enter())
         {
             Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
             ItemThing axe = World.Instance.map.DropItems("Item_SysAxe", null, 1, Free(npc, 1))[0];
@@ -57,8 +38,8 @@ public class CommandsTests
             Assert.Equal(g_emUILogicMode.IndividualCommand, UILogicMgr.Instance.GetCurMode().Mode);
             Click(g, axe.Key);
             Assert.NotNull(npc.CheckCommandSingle("EquipItem", false));
-            Until(g, () => npc.Equip.GetEquip(g_emEquipType.Tool1) == axe, 2000);
-            output.WriteLine(Errors());
+            g.Until(() => npc.Equip.GetEquip(g_emEquipType.Tool1) == axe, 2000, 50);
+            output.WriteLine(Game.Errors());
             Assert.Same(axe, npc.Equip.GetEquip(g_emEquipType.Tool1));
             Assert.Null(npc.CheckCommandSingle("EquipItem", false));
         }
@@ -67,7 +48,7 @@ public class CommandsTests
     [Fact]
     public void MoveButtonOnACorpseThenClickOnAPlaceHasItCarried()
     {
-        using (Game g = Start())
+        using (Game g = Game.Enter())
         {
             List<Npc> ns = World.Instance.map.Things.GetPlayerActiveNpcs();
             Npc dead = ns[0];
@@ -82,8 +63,8 @@ public class CommandsTests
             Assert.Equal(g_emUILogicMode.IndividualCommand, UILogicMgr.Instance.GetCurMode().Mode);
             Click(g, to);
             Assert.NotNull(dead.CheckCommandSingle("MoveNpc", false));
-            Until(g, () => dead.CheckCommandSingle("MoveNpc", false) == null, 6000);
-            output.WriteLine(Errors());
+            g.Until(() => dead.CheckCommandSingle("MoveNpc", false) == null, 6000, 50);
+            output.WriteLine(Game.Errors());
             Assert.Equal(to, dead.Key);
             Assert.Null(dead.CheckCommandSingle("MoveNpc", false));
         }
@@ -91,7 +72,7 @@ public class CommandsTests
     [Fact]
     public void SpellButtonThenClickOnADiscipleCastsIt()
     {
-        using (Game g = Start())
+        using (Game g = Game.Enter())
         {
             List<Npc> ns = World.Instance.map.Things.GetPlayerActiveNpcs();
             Npc npc = ns[0], other = ns[1];
@@ -106,8 +87,8 @@ public class CommandsTests
             Assert.Equal(g_emUILogicMode.MagicCommand, UILogicMgr.Instance.GetCurMode().Mode);
             g.Run("mouse " + other.view.transform.position.x + " " + other.view.transform.position.y, "press", "release", "frames 2");
             Assert.NotNull(npc.CheckCommandSingle("MagicNormal", false));
-            Until(g, () => npc.CheckCommandSingle("MagicNormal", false) == null, 3000);
-            output.WriteLine(Errors());
+            g.Until(() => npc.CheckCommandSingle("MagicNormal", false) == null, 3000, 50);
+            output.WriteLine(Game.Errors());
             Assert.Null(npc.CheckCommandSingle("MagicNormal", false));
             Assert.True(npc.LingV < ling);
             Assert.Contains(other.PropertyMgr.MoodData.MoodList.Values, l => l.Any(m => m.def.Name == "Entertainment1"));
@@ -116,7 +97,7 @@ public class CommandsTests
     [Fact]
     public void PutOnShelfButtonThenClickOnAnItemHasItCarriedThere()
     {
-        using (Game g = Start())
+        using (Game g = Game.Enter())
         {
             Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
             BuildingThing shelf = ThingMgr.Instance.AddBuildingThing(Free(npc, 1), "ItemShelf", npc.map, "Item_RoughWoodBlock", g_emThingDir.Down, ObnoVo.Fight.g_emFightCamp.Player);
@@ -127,8 +108,8 @@ public class CommandsTests
             Assert.Equal(g_emUILogicMode.IndividualCommand, UILogicMgr.Instance.GetCurMode().Mode);
             Click(g, cake.Key);
             Assert.NotNull(cake.CheckCommandSingle("PutCarry", false));
-            Until(g, () => shelf.Bag.m_lisItems.Count > 0, 3000);
-            output.WriteLine(Errors());
+            g.Until(() => shelf.Bag.m_lisItems.Count > 0, 3000, 50);
+            output.WriteLine(Game.Errors());
             Assert.Equal(1, shelf.Bag.m_lisItems.Sum(i => i.Count));
             Assert.Equal("Item_Cake", shelf.Bag.m_lisItems[0].def.Name);
         }
@@ -136,7 +117,7 @@ public class CommandsTests
     [Fact]
     public void PlaceButtonOnAnItemThenClickOnAShelfHasOneCarriedThere()
     {
-        using (Game g = Start())
+        using (Game g = Game.Enter())
         {
             Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
             BuildingThing shelf = ThingMgr.Instance.AddBuildingThing(Free(npc, 1), "ItemShelf", npc.map, "Item_RoughWoodBlock", g_emThingDir.Down, ObnoVo.Fight.g_emFightCamp.Player);
@@ -147,9 +128,136 @@ public class CommandsTests
             Assert.Equal(g_emUILogicMode.IndividualCommand, UILogicMgr.Instance.GetCurMode().Mode);
             Click(g, shelf.Key);
             Assert.NotNull(cake.CheckCommandSingle("PutCarry", false));
-            Until(g, () => shelf.Bag.m_lisItems.Count > 0, 3000);
-            output.WriteLine(Errors());
+            g.Until(() => shelf.Bag.m_lisItems.Count > 0, 3000, 50);
+            output.WriteLine(Game.Errors());
             Assert.Equal(1, shelf.Bag.m_lisItems.Sum(i => i.Count));
+        }
+    }
+
+    [Fact]
+    public void AscensionLeavesARelicWhoseFounderComesDownToLecture()
+    {
+        using (Game g = Game.Enter())
+        {
+            List<Npc> ns = World.Instance.map.Things.GetPlayerActiveNpcs();
+            Npc npc = ns[0];
+            // An inner disciple at the last neck, ascension, who has stayed once already.
+            npc.ChangeRank(g_emNpcRank.Disciple);
+            NpcPractice pr = npc.PropertyMgr.Practice;
+            pr.GongName = "Gong_Base";
+            pr.StageIndex = 4;
+            pr.TouchNeck = true;
+            pr.GodCount = 1;
+            int at = Free(npc, 1);
+            g.Run("click Wnd_GameMain/npcs/" + npc.GetName(), "frames 1");
+            g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/突破", "frames 1", "click Wnd_BrokenNeck/n223", "frames 1");
+            Assert.Equal(g_emUILogicMode.IndividualCommand, UILogicMgr.Instance.GetCurMode().Mode);
+            Click(g, at);
+            g.Run("click Wnd_Message/ok", "frames 1");
+            Assert.IsType<JobBrokenNeck>(npc.JobEngine.CurJob);
+            g.Until(() => npc.IsGod, 6000, 100);
+            Assert.False(npc.AtG);
+            BuildingThing relic = (BuildingThing)World.Instance.map.Things.GetThingAtGrid(at, g_emThingType.Building);
+            Assert.Equal(npc.ID, ((BuildingHelperYiTui)relic.Helper).NpcID);
+            g.Run("key Escape", "frames 1");
+            Click(g, at);
+            g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/祭祀", "frames 1", "click Wnd_BuildingProduce/list/香", "frames 1");
+            World.Instance.map.DropItems("Item_RoughWoodBlock", null, 2, Free(ns[1], 0));
+            g.Until(() => relic.Incense > 0, 3000, 50);
+            Assert.Equal(52.5f, relic.Incense);
+            g.Run("click Wnd_BuildingProduce/frame/n5", "frames 1");
+            g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/讲道", "frames 1");
+            int place = Free(ns[1], 2);
+            Click(g, place);
+            Assert.True(npc.AtG);
+            Assert.Equal(place, npc.Key);
+            Assert.IsType<JobJiangdao>(npc.JobEngine.CurJob);
+            Assert.Equal(3.5f, relic.Incense);
+            Assert.Equal("", Game.Errors());
+        }
+    }
+
+    [Fact]
+    public void RefineDanButtonThenClickOnAFurnaceHasThePillsMade()
+    {
+        using (Game g = Game.Enter())
+        {
+            Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
+            npc.ChangeRank(g_emNpcRank.Disciple);
+            npc.PropertyMgr.Practice.GongName = "Gong_Base";
+            npc.AddLing(500);
+            int at = GridMgr.Inst.GetNeighbor(npc.Key).First(k => Free(npc, 0) != k && npc.CheckKeyStayOK(k) && npc.CheckKeyStayOK(GridMgr.Inst.GetGrid(k, g_emGridDir.Down, false)));
+            BuildingThing furnace = ThingMgr.Instance.AddBuildingThing(at, "DanFurnace", npc.map, "Item_RoughWoodBlock", g_emThingDir.Down, ObnoVo.Fight.g_emFightCamp.Player);
+            furnace.BuildFinish(false);
+            World.Instance.map.DropItems("Item_Healroot", null, 2, Free(npc, 0));
+            g.Run("click Wnd_GameMain/npcs/" + npc.GetName(), "frames 1");
+            g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/炼丹", "frames 1", "click Wnd_SelectCommon/list/0", "click Wnd_SelectCommon/ok", "frames 1");
+            Assert.Equal(g_emUILogicMode.IndividualCommand, UILogicMgr.Instance.GetCurMode().Mode);
+            Click(g, at);
+            BuildingProduce.BuildingProduceData task = furnace.ProduceMachine.GetTask(0);
+            Assert.Equal(npc.ID, task.Maker);
+            Assert.Equal("Item_Dan_XinYue", task.thingDef.Name);
+            int pills = 0;
+            g.Until(() => (pills = ThingMgr.Instance.GetThingList(g_emThingType.Item).Where(t => t.def.Name == "Item_Dan_XinYue").Sum(t => t.Count)) > 0, 4000, 50);
+            Assert.Equal("", Game.Errors());
+            Assert.Equal(2, pills);
+            Assert.Equal(0, furnace.ProduceMachine.GetTaskCount());
+        }
+    }
+
+    static Npc Magician(string magic)
+    {
+        Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
+        npc.ChangeRank(g_emNpcRank.Disciple);
+        npc.PropertyMgr.Practice.GongName = "Gong_Base";
+        npc.PropertyMgr.Practice.AddMagic(magic);
+        npc.AddLing(100);
+        return npc;
+    }
+
+    [Fact]
+    public void GrowSpellThenClickOnASeedlingHasItGrownUp()
+    {
+        using (Game g = Game.Enter())
+        {
+            Npc npc = Magician("PlantGrowUp");
+            int at = GridMgr.Inst.GetNeighbor(npc.Key).First(k => npc.CheckKeyStayOK(k) && npc.map.Things.GetThingAtGrid(k, g_emThingType.Plant) == null);
+            PlantThing plant = ThingMgr.Instance.AddPlantThing(at, "Plant_Healroot", npc.map);
+            plant.GrowProgress = 50;
+            g.Run("click Wnd_GameMain/npcs/" + npc.GetName(), "frames 1", "click Wnd_GameMain/ThingInfo/magicbnts/催生", "frames 1");
+            Click(g, at);
+            Assert.NotNull(npc.CheckCommandSingle("PlantGrowUp", false));
+            g.Until(() => plant.GrowProgress >= 100, 1500, 100);
+            g.Run("frames 5");
+            Assert.Equal("", Game.Errors());
+            Assert.Equal(100, plant.GrowProgress);
+            Assert.Null(npc.CheckCommandSingle("PlantGrowUp", false));
+        }
+    }
+
+    [Fact]
+    public void ClosedDoorSpellTradesTheChosenYearsForAMeditationThere()
+    {
+        using (Game g = Game.Enter())
+        {
+            Npc npc = Magician("ClosedDoor");
+            int at = Free(npc, 0);
+            float maxage = npc.MaxAge, essence = npc.Needs.GetNeedValue(g_emNeedType.Practice);
+            g.Run("click Wnd_GameMain/npcs/" + npc.GetName(), "frames 1", "click Wnd_GameMain/ThingInfo/magicbnts/闭关", "frames 1");
+            Click(g, at);
+            // 2 years at Param2 0.1: 20 seconds of meditation for 40 essence
+            g.Run("text Wnd_Message/input 2", "click Wnd_Message/ok");
+            g.Until(() => npc.JobEngine.CurJob is JobAbsorbLing, 600, 20);
+            Assert.IsType<JobAbsorbLing>(npc.JobEngine.CurJob);
+            float from = World.Instance.TolSecond;
+            Assert.Equal(maxage - 2, npc.MaxAge, 3);
+            Assert.Equal(essence - 40, npc.Needs.GetNeedValue(g_emNeedType.Practice), 3);
+            float ling = npc.LingV;
+            g.Until(() => npc.CheckCommandSingle("ClosedDoor", false) == null, 1500, 100);
+            Assert.Equal("", Game.Errors());
+            Assert.True(npc.LingV > ling);
+            Assert.True(World.Instance.TolSecond - from >= 18);
+            Assert.DoesNotContain(npc.map.Things.GetThingsAtGrid(at) ?? new List<Thing>(), t => t.ThingType == g_emThingType.None);
         }
     }
 }

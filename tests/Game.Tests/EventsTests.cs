@@ -7,13 +7,6 @@ using Xunit;
 /// <summary>The world's events, weather and seasons, map stories and Lua, the story feed and the GM tools.</summary>
 public class EventsTests
 {
-    static Game Start()
-    {
-        Game g = new Game();
-        g.Run("frames 2", "click Wnd_MainMenu/newgame", "frames 40", "click Wnd_NpcGentrate/entergame", "frames 2", "click Wnd_Message/ok", "frames 3", "key F1");
-        return g;
-    }
-
     /// <summary>The GM menu's "skip a day", then two frames of the running game.</summary>
     static void SkipDay(Game g)
     {
@@ -28,7 +21,7 @@ public class EventsTests
     [Fact]
     public void AWeatherEventFiresDaysAfterItsRollAndBeginsTheWeather()
     {
-        using (Game g = Start())
+        using (Game g = Game.Enter("key F1"))
         {
             int firedDay = 0;
             for (int i = 0; i < 10 && firedDay == 0; i++)
@@ -60,7 +53,7 @@ public class EventsTests
     [Fact]
     public void WithTheProphesyTheRolledEventIsForetold()
     {
-        using (Game g = Start())
+        using (Game g = Game.Enter("key F1"))
         {
             World.Instance.Flags[g_emWorldFlag.Magic_Prophesy] = 1;
             while (!g.Log.Contains("Weather happen"))
@@ -76,7 +69,7 @@ public class EventsTests
     [Fact]
     public void TheWeatherFollowsTheSeason()
     {
-        using (Game g = Start())
+        using (Game g = Game.Enter("key F1"))
         {
             WeatherMapData weather = World.Instance.Weather;
             Assert.Equal(g_emSeason.Spring, weather.GetSeason());
@@ -102,7 +95,7 @@ public class EventsTests
     [Fact]
     public void AnElixirsScriptChangesTheDiscipleWhoEatsItAndHisMemoryTellsIt()
     {
-        using (Game g = Start())
+        using (Game g = Game.Enter("key F1"))
         {
             g.Run("click Wnd_GM/roots/刷道具", "click Wnd_GM/childs/Item_Dan_XinYue", "frames 1");
             ItemThing dan = ThingMgr.Instance.GetThingList(g_emThingType.Item).OfType<ItemThing>().Single(t => t.def.Name == "Item_Dan_XinYue");
@@ -125,7 +118,7 @@ public class EventsTests
     [Fact]
     public void AMapStorysChoiceRunsItsLuaAndFinishesTheSecret()
     {
-        using (Game g = Start())
+        using (Game g = Game.Enter("key F1"))
         {
             Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
             g.Run("click Wnd_GM/roots/剧情", "click Wnd_GM/childs/Story_Spring", "frames 1");
@@ -160,9 +153,34 @@ public class EventsTests
     }
 
     [Fact]
+    public void AnAutoSecretOpensOnItsDayAndAgainAfterItsInterval()
+    {
+        using (Game g = Game.Enter("key F1"))
+        {
+            World.Instance.TolSecond = World.DaySecond * 98.5f;
+            g.Run("frames 2");
+            Assert.Null(MapStoryMgr.Instance.GetSecretByPlace("Place_Mountain"));
+            SkipDay(g);
+            Assert.Equal(100, World.Instance.DayCount);
+            Assert.Equal(2, MapStoryMgr.Instance.GetSecretByPlace("Place_Mountain").ID);
+            g.Run("key F1", "click Wnd_GameMain/world");
+            Assert.Contains("\"灵脉涌动\"", g.Run("screen"));
+            g.Run("click Wnd_World/close", "key F1");
+            for (int i = 0; i < 10; i++)
+                SkipDay(g);
+            Assert.Null(MapStoryMgr.Instance.GetSecretByPlace("Place_Mountain"));
+            World.Instance.TolSecond = World.DaySecond * 128.5f;
+            g.Run("frames 2");
+            Assert.Null(MapStoryMgr.Instance.GetSecretByPlace("Place_Mountain"));
+            SkipDay(g);
+            Assert.Equal(2, MapStoryMgr.Instance.GetSecretByPlace("Place_Mountain").ID);
+        }
+    }
+
+    [Fact]
     public void AStoryButtonRunsItsScriptOnTheSelectedThing()
     {
-        using (Game g = Start())
+        using (Game g = Game.Enter("key F1"))
         {
             g.Run("key F1");
             PlantThing tree = ThingMgr.Instance.GetThingList(g_emThingType.Plant).OfType<PlantThing>().First(t => t.def.Name == "Plant_Tree");
@@ -178,7 +196,7 @@ public class EventsTests
     [Fact]
     public void TheGMMenuTurnsOnTheDebugOverlayForTheCellUnderTheMouse()
     {
-        using (Game g = Start())
+        using (Game g = Game.Enter("key F1"))
         {
             string screen = g.Run("screen");
             Assert.Contains("Wnd_GM", screen);
@@ -196,7 +214,7 @@ public class EventsTests
     [Fact]
     public void ATestMapStartsWithAStackOfEveryItem()
     {
-        using (Game g = Start())
+        using (Game g = Game.Enter("key F1"))
         {
             TestManager tm = MainManager.GetManager<TestManager>();
             int before = ThingMgr.Instance.GetThingList(g_emThingType.Item).Count;

@@ -7,9 +7,8 @@ using Xunit;
 
 public class FightTests
 {
-    static List<Npc> Enter(Game g)
+    static List<Npc> Npcs()
     {
-        g.Run("frames 2", "click Wnd_MainMenu/newgame", "frames 30", "click Wnd_NpcGentrate/entergame", "click Wnd_Message/ok", "frames 10");
         return World.Instance.map.Things.GetPlayerActiveNpcs();
     }
 
@@ -31,9 +30,9 @@ public class FightTests
     [Fact]
     public void AnAttackedNpcLosesHealthAndDies()
     {
-        using (Game g = new Game())
+        using (Game g = Game.Enter())
         {
-            List<Npc> npcs = Enter(g);
+            List<Npc> npcs = Npcs();
             Npc npc = npcs[0], foe = npcs[1];
             g.Run("click Wnd_GameMain/npcs/" + npc.GetName(), "click Wnd_GameMain/ThingInfo/atk", "mouse " + foe.Pos.x + " " + foe.Pos.y, "press", "release");
             Assert.Contains("攻击目标为非敌方单位", g.Run("screen"));
@@ -56,9 +55,9 @@ public class FightTests
     [Fact]
     public void TheFleeButtonEndsTheFightAndRunsAway()
     {
-        using (Game g = new Game())
+        using (Game g = Game.Enter())
         {
-            List<Npc> npcs = Enter(g);
+            List<Npc> npcs = Npcs();
             Npc npc = npcs[0], foe = npcs[1];
             g.Run("click Wnd_GameMain/npcs/" + npc.GetName(), "click Wnd_GameMain/ThingInfo/atk", "mouse " + foe.Pos.x + " " + foe.Pos.y, "press", "release", "click Wnd_Message/ok", "frames 10");
             Assert.True(npc.FightBody.IsFighting);
@@ -74,9 +73,9 @@ public class FightTests
     [Fact]
     public void APromotedWorkerBecomesADiscipleAndSpendsATreePoint()
     {
-        using (Game g = new Game())
+        using (Game g = Game.Enter())
         {
-            Npc npc = Disciple(g, Enter(g)[0]);
+            Npc npc = Disciple(g, Npcs()[0]);
             Assert.Equal(g_emNpcRank.Disciple, npc.Rank);
             Assert.Equal("Gong_Base", npc.PropertyMgr.Practice.GongName);
             npc.PropertyMgr.Practice.AddTreeExp(100000);
@@ -97,9 +96,9 @@ public class FightTests
     [Fact]
     public void ABreakthroughEndsBySuccessOrFailure()
     {
-        using (Game g = new Game())
+        using (Game g = Game.Enter())
         {
-            Npc npc = Disciple(g, Enter(g)[0]);
+            Npc npc = Disciple(g, Npcs()[0]);
             NpcPractice p = npc.PropertyMgr.Practice;
             p.AddPractice(p.CurStage.Value);
             Assert.True(p.TouchNeck);
@@ -120,11 +119,11 @@ public class FightTests
     }
 
     [Fact]
-    public void ARefinedFabaoFliesAtTheEnemyAnAttackBrings()
+    public void ARefinedFabaoFliesAtTheEnemyAnAttackBringsAndComesBackFromASave()
     {
-        using (Game g = new Game())
+        using (Game g = Game.Enter())
         {
-            List<Npc> npcs = Enter(g);
+            List<Npc> npcs = Npcs();
             Npc npc = Disciple(g, npcs[0]);
             Map map = World.Instance.map;
             ThingMgr.Instance.AddBuildingThing(npc.Key + 3, "FabaoFurnace", map, null, g_emThingDir.Down, g_emFightCamp.None, null, false).BuildFinish(false);
@@ -165,15 +164,34 @@ public class FightTests
             }
             Assert.True(flew);
             Assert.True(foe.HealthValue < 1);
+
+            // saved while it flies, it comes back from the menu with its owner, item and power
+            int id = npc.FightBody.FabaoID;
+            float power = fa.Fabao.GetProperty(g_emFaBaoP.AttackPower);
+            string name = "FightTests_Fabao";
+            try
+            {
+                g.Run("click Wnd_GameMain/save", "text Wnd_Save/input " + name, "click Wnd_Save/n3", "click Wnd_Save/frame/n5", "click Wnd_GameMain/menu", "click Wnd_Message/ok",
+                    "click Wnd_MainMenu/loadgame", "click Wnd_MainMenu/saves/" + name, "frames 1");
+                FabaoBase fb = FightMgr.Instance.FabaoMgr.GetFaBao(id);
+                Assert.Equal(npc.ID, fb.Owner.ID);
+                Assert.Equal(fa.ID, fb.FromItem.ID);
+                Assert.Equal(power, fb.FromItem.Fabao.GetProperty(g_emFaBaoP.AttackPower));
+                Assert.Equal(id, (ThingMgr.Instance.FindThingByID(npc.ID) as Npc).FightBody.FabaoID);
+            }
+            finally
+            {
+                System.IO.File.Delete(MainManager.SavePath(name));
+            }
         }
     }
 
     [Fact]
     public void ACharmDrawnLikeItsTemplateIsPaintedAtFullValue()
     {
-        using (Game g = new Game())
+        using (Game g = Game.Enter())
         {
-            Npc npc = Disciple(g, Enter(g)[0]);
+            Npc npc = Disciple(g, Npcs()[0]);
             Map map = World.Instance.map;
             ItemThing paper = ThingMgr.Instance.AddItemThing(0, "Item_FuPaper", map);
             map.DropItem(paper, npc.Key - 3, true, true, false);
@@ -201,9 +219,9 @@ public class FightTests
     [Fact]
     public void AFireBallFromTheTreeIsCastInAFightAndCoolsDown()
     {
-        using (Game g = new Game())
+        using (Game g = Game.Enter())
         {
-            List<Npc> npcs = Enter(g);
+            List<Npc> npcs = Npcs();
             Npc npc = Disciple(g, npcs[0]), foe = npcs[1];
             npc.PropertyMgr.Practice.AddTreeExp(100000);
             npc.AddLing(1000);
@@ -237,9 +255,9 @@ public class FightTests
     [Fact]
     public void ThePracticeModesRaiseTheStageOrTheTreeValue()
     {
-        using (Game g = new Game())
+        using (Game g = Game.Enter())
         {
-            Npc npc = Disciple(g, Enter(g)[0]);
+            Npc npc = Disciple(g, Npcs()[0]);
             NpcPractice p = npc.PropertyMgr.Practice;
             g.Run("click Wnd_GameMain/npcs/" + npc.GetName());
             GList modes = (Wnd_GameMain.Instance.contentPane.GetChild("ThingInfo") as GComponent).GetChild("n47") as GList;
@@ -261,9 +279,9 @@ public class FightTests
     [Fact]
     public void AWorkerOrderedToAttackADownedNpcKillsIt()
     {
-        using (Game g = new Game())
+        using (Game g = Game.Enter())
         {
-            List<Npc> npcs = Enter(g);
+            List<Npc> npcs = Npcs();
             Npc npc = npcs[0], foe = npcs[1];
             foe.AddHealthState(g_emNpcHealthState.Downed);
             Assert.False(foe.CanDoAction);
@@ -299,6 +317,92 @@ public class FightTests
             g.Run("frames 60");
             Assert.Equal(emFaBaoState.WaitAtk, a.State);
             Assert.True((a.transform.position - b.transform.position).sqrMagnitude > 1);
+        }
+    }
+
+    /// <summary>Frames until the attacker fights a disciple who fights back; that disciple, or null.</summary>
+    static Npc Attacked(Game g, Npc foe)
+    {
+        Npc npc = null;
+        g.Until(() => (npc = Npcs().Find(n => n.FightBody.Target == foe && foe.FightBody.Target == n && Job(n) == "JobFighting")) != null || foe.IsDeath, 3000, 1);
+        return npc;
+    }
+
+    [Fact]
+    public void RaidersAnAttackBringsStrikeADiscipleWhoFightsBackUntilOneFalls()
+    {
+        using (Game g = Game.Enter())
+        {
+            GameEventMgr.Instance.AddEvent(5001, World.Instance.TolSecond);
+            g.Run("frames 2");
+            Assert.Contains("一伙散修前来进犯", g.Run("screen"));
+            g.Run("click Wnd_StorySelect/ok");
+            Npc foe = World.Instance.map.Things.GetActiveNpcs().Find(n => n.Camp == g_emFightCamp.Enemy);
+            Assert.True(foe.FightBody.IsAttacker);
+            Assert.Equal(g_emEnemyType.Attacker, foe.EnemyType);
+            g.Run("frames 5");
+            Assert.Equal("JobFighting", Job(foe));
+            Npc npc = Attacked(g, foe);
+            Assert.NotNull(npc);
+            g.Until(() => foe.IsDeath || !npc.CanDoAction, 3000);
+            Assert.True(foe.IsDeath || !npc.CanDoAction);
+            Assert.True(UnityEngine.Engine.Errors.Count == 0, Game.Errors());
+        }
+    }
+
+    [Fact]
+    public void AnAttackerWhoseTimeIsOverRobsAndLeavesUnlessADiscipleComesNear()
+    {
+        using (Game g = Game.Enter())
+        {
+            GameEventMgr.Instance.AddEvent(5001, World.Instance.TolSecond);
+            g.Run("frames 1", "click Wnd_StorySelect/ok");
+            Npc foe = World.Instance.map.Things.GetActiveNpcs().Find(n => n.Camp == g_emFightCamp.Enemy);
+            foe.FightBody.AttackTime = 0;
+            foe.FightBody.InterruptFight();
+            g.Run("frames 30");
+            Assert.Equal("JobLeaveMap", Job(foe));
+            Npc npc = Npcs()[0];
+            npc.SetPostion(GridMgr.Inst.GetAroundGrid(foe.Key, 3).Find(k => npc.CheckKeyStayOK(k)));
+            Assert.NotNull(Attacked(g, foe));
+        }
+    }
+
+    [Fact]
+    public void WolvesABeastTideBringsAttackADiscipleWhoFightsBack()
+    {
+        using (Game g = Game.Enter())
+        {
+            GameEventMgr.Instance.AddEvent(9007, World.Instance.TolSecond);
+            g.Run("frames 2");
+            Assert.Contains("野兽来袭", g.Run("screen"));
+            g.Run("click Wnd_StorySelect/ok");
+            List<Npc> wolves = World.Instance.map.Things.GetActiveNpcs().FindAll(n => n.Camp == g_emFightCamp.Enemy);
+            Assert.NotEmpty(wolves);
+            Assert.All(wolves, w => Assert.Equal(g_emNpcRaceType.Animal, w.Race.RaceType));
+            Npc npc = Attacked(g, wolves[0]);
+            Assert.NotNull(npc);
+            g.Until(() => wolves[0].IsDeath || !npc.CanDoAction, 3000);
+            Assert.True(wolves[0].IsDeath || !npc.CanDoAction);
+            Assert.True(UnityEngine.Engine.Errors.Count == 0, Game.Errors());
+        }
+    }
+
+    [Fact]
+    public void ADiscipleLowOnPracticeFoodEatsTheLingFoodNearby()
+    {
+        using (Game g = Game.Enter())
+        {
+            Npc npc = Disciple(g, Npcs()[0]);
+            Map map = World.Instance.map;
+            ItemThing food = map.DropItems("Item_LingFood", null, 1, npc.Key)[0];
+            npc.Needs.AddNeedValue(g_emNeedType.Practice, 5 - npc.Needs.GetNeedValue(g_emNeedType.Practice));
+            Assert.Equal(2, (int)npc.CheckCommandSingle("PracticeFood", false).WorkParam0);
+            bool eating = false;
+            g.Until(() => (eating |= Job(npc) == "JobEatPracticeFood") && !food.IsValid, 3000, 10);
+            Assert.True(eating);
+            Assert.False(food.IsValid);
+            Assert.True(npc.Needs.GetNeedValue(g_emNeedType.Practice) > 50);
         }
     }
 }

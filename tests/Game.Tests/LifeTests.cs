@@ -6,13 +6,6 @@ using Xunit;
 /// <summary>The disciples' life: needs met through their jobs, and the work orders' results.</summary>
 public class LifeTests
 {
-    static Game Enter()
-    {
-        Game g = new Game();
-        g.Run("frames 2", "click Wnd_MainMenu/newgame", "frames 35", "click Wnd_NpcGentrate/entergame", "frames 2", "click Wnd_Message/ok", "frames 2");
-        return g;
-    }
-
     static Npc[] Disciples()
     {
         return ThingMgr.Instance.GetThingList(g_emThingType.Npc).Cast<Npc>().ToArray();
@@ -34,13 +27,6 @@ public class LifeTests
         g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/" + button);
     }
 
-    /// <summary>Runs frames until the condition holds, at most max frames.</summary>
-    static void Until(Game g, Func<bool> done, int max)
-    {
-        for (int n = 0; n < max && !done(); n += 100)
-            g.Run("frames 100");
-    }
-
     static bool HasMood(Npc npc, string group)
     {
         return npc.PropertyMgr.MoodData.MoodList.Values.Any(l => l.Any(m => m.def.Group == group));
@@ -54,26 +40,26 @@ public class LifeTests
     [Fact]
     public void HungryDiscipleEatsTheHarvestedBerries()
     {
-        using (Game g = Enter())
+        using (Game g = Game.Enter())
         {
             Npc npc = Disciples()[0];
             Order(g, Nearest(npc, p => p.def.Name == "Plant_Berry" && ((PlantThing)p).HarvestProgress >= 100), "收获");
             npc.Needs.AddNeedValue(g_emNeedType.Food, -80);
             Assert.Equal(3, npc.Needs.GetNeedLevel(g_emNeedType.Food));
             Assert.True(HasMood(npc, "Hungry"));
-            Until(g, () => npc.Needs.GetNeedValue(g_emNeedType.Food) > 30, 2000);
+            g.Until(() => npc.Needs.GetNeedValue(g_emNeedType.Food) > 30, 2000);
             Assert.True(Count("Item_Berry") > 0);
             Assert.True(npc.Needs.GetNeedValue(g_emNeedType.Food) > 30);
             Assert.Equal(1, npc.Needs.GetNeedLevel(g_emNeedType.Food));
             Assert.False(HasMood(npc, "Hungry"));
-            Assert.Empty(UnityEngine.Engine.Errors);
+            Assert.True(UnityEngine.Engine.Errors.Count == 0, Game.Errors());
         }
     }
 
     [Fact]
     public void SatisfiedNeedsWaitWhileTheTiredSleepTheThirstyDrinkAndTheBoredPlay()
     {
-        using (Game g = Enter())
+        using (Game g = Game.Enter())
         {
             Npc[] ns = Disciples();
             foreach (string need in new[] { "EatFood", "DrinkWater", "TakeRest", "GetFun", "PracticeFood" })
@@ -98,14 +84,15 @@ public class LifeTests
     [Fact]
     public void MinedRockAndFelledTreeGiveTheirItems()
     {
-        using (Game g = Enter())
+        using (Game g = Game.Enter())
         {
             Npc npc = Disciples()[0];
             Thing rock = Nearest(npc, p => p.def.Name == "RockBrown");
             Thing tree = Nearest(npc, p => p.def.Name == "Plant_Tree" && ((PlantThing)p).GrowProgress >= 100);
             Order(g, rock, "开采");
             Order(g, tree, "砍伐");
-            Until(g, () => !rock.IsValid && ((PlantThing)tree).PlantState == g_emPlantState.HarvestedDie, 6000);
+            g.Run("click Wnd_GameMain/speed3");
+            g.Until(() => !rock.IsValid && ((PlantThing)tree).PlantState == g_emPlantState.HarvestedDie, 6000);
             Assert.False(rock.IsValid);
             // A felled tree leaves its stump.
             Assert.Equal(g_emPlantState.HarvestedDie, ((PlantThing)tree).PlantState);
@@ -115,7 +102,7 @@ public class LifeTests
             AreaBase zone = AreaMgr.Instance.CreateArea("Storage", npc.Key, npc.map);
             foreach (int k in new[] { npc.Key }.Concat(GridMgr.Inst.GetNeighbor(npc.Key)).Where(k => npc.CheckKeyStayOK(k)))
                 zone.AddGrid(k);
-            Until(g, () => ThingMgr.Instance.GetThingList(g_emThingType.Item).Any(i => i.def.Name == "Item_GrayRock" && ((ItemThing)i).SpaceThing != null), 4000);
+            g.Until(() => ThingMgr.Instance.GetThingList(g_emThingType.Item).Any(i => i.def.Name == "Item_GrayRock" && ((ItemThing)i).SpaceThing != null), 4000);
             Assert.True(ThingMgr.Instance.GetThingList(g_emThingType.Item).Where(i => i.def.Name == "Item_GrayRock" && ((ItemThing)i).SpaceThing != null).Sum(i => ((ItemThing)i).Count) > 0);
         }
     }
@@ -123,7 +110,7 @@ public class LifeTests
     [Fact]
     public void APlantZoneIsSownAndGrows()
     {
-        using (Game g = Enter())
+        using (Game g = Game.Enter())
         {
             Npc npc = Disciples().First(n => n.JobEngine.CheckBehaviourEnable(g_emBehaviourWorkKind.Plant));
             AreaPlant zone = (AreaPlant)AreaMgr.Instance.CreateArea("Plant", npc.Key, npc.map);
@@ -132,7 +119,7 @@ public class LifeTests
             foreach (int k in keys)
                 zone.AddGrid(k);
             Func<PlantThing[]> sown = () => keys.Select(k => npc.map.Things.GetThingAtGrid(k, g_emThingType.Plant) as PlantThing).Where(p => p != null && p.def.Name == "Plant_Berry").ToArray();
-            Until(g, () => sown().Length == keys.Length, 4000);
+            g.Until(() => sown().Length == keys.Length, 4000);
             Assert.Equal(keys.Length, sown().Length);
             float grown = sown()[0].GrowProgress;
             g.Run("frames 300");
@@ -143,7 +130,7 @@ public class LifeTests
     [Fact]
     public void AnAilingDiscipleIsTreated()
     {
-        using (Game g = Enter())
+        using (Game g = Game.Enter())
         {
             Npc[] ns = Disciples();
             Npc hurt = ns.First(n => !n.JobEngine.CheckBehaviourEnable(g_emBehaviourWorkKind.Treat));
@@ -151,7 +138,7 @@ public class LifeTests
             g.Run("frames 30");
             Assert.NotNull(hurt.CheckCommandSingle("TreatHim", false));
             bool seen = false;
-            Until(g, () => { seen |= ns.Any(n => n != hurt && n.JobEngine.IsInJob("JobTreatHim")); return ill.TreatDuration > 0; }, 4000);
+            g.Until(() => { seen |= ns.Any(n => n != hurt && n.JobEngine.IsInJob("JobTreatHim")); return ill.TreatDuration > 0; }, 4000);
             Assert.True(seen);
             Assert.True(ill.TreatDuration > 0);
             Assert.Null(hurt.CheckCommandSingle("TreatHim", false));
@@ -161,7 +148,7 @@ public class LifeTests
     [Fact]
     public void APlacedWallGetsItsWoodCarriedAndIsBuilt()
     {
-        using (Game g = Enter())
+        using (Game g = Game.Enter())
         {
             Npc npc = Disciples()[0];
             npc.map.DropItems("Item_RoughWoodBlock", null, 20, npc.Key);
@@ -169,7 +156,7 @@ public class LifeTests
             // What the build mode does when the player places a wall.
             BuildingThing wall = ThingMgr.Instance.AddBuildingThing(key, "Wall", npc.map, "Item_RoughWoodBlock", g_emThingDir.Down, ObnoVo.Fight.g_emFightCamp.Player);
             Assert.Equal(g_emBuildingState.WaitMats, wall.BuildingState);
-            Until(g, () => wall.BuildingState == g_emBuildingState.Working, 3000);
+            g.Until(() => wall.BuildingState == g_emBuildingState.Working, 3000);
             Assert.Equal(g_emBuildingState.Working, wall.BuildingState);
             Assert.Equal(15, Count("Item_RoughWoodBlock"));
             Assert.Empty(wall.Commands);
@@ -179,14 +166,14 @@ public class LifeTests
     [Fact]
     public void AMinerTakesUpThePickaxeLyingNearFirst()
     {
-        using (Game g = Enter())
+        using (Game g = Game.Enter())
         {
             Npc miner = Disciples().First(n => n.JobEngine.CheckBehaviourEnable(g_emBehaviourWorkKind.Mine));
             ItemThing pick = miner.map.DropItems("Item_SysPickaxe", null, 1, miner.Key)[0];
             Thing rock = Nearest(miner, p => p.def.Name == "RockBrown");
             Order(g, rock, "开采");
             bool equipped = false;
-            Until(g, () => { equipped |= miner.JobEngine.IsInJob("JobEquipItem"); return miner.JobEngine.IsInJob("JobMine"); }, 2000);
+            g.Until(() => { equipped |= miner.JobEngine.IsInJob("JobEquipItem"); return miner.JobEngine.IsInJob("JobMine"); }, 2000);
             Assert.True(equipped);
             Assert.Same(pick, miner.Equip.FindTool("Item_SysPickaxe"));
             Assert.False(pick.AtG);
@@ -196,7 +183,7 @@ public class LifeTests
     [Fact]
     public void AWoundedHeartKillsAndLeavesACorpse()
     {
-        using (Game g = Enter())
+        using (Game g = Game.Enter())
         {
             Npc npc = Disciples()[0];
             npc.PropertyMgr.BodyData.AddDamage("Heart", "Fracture", 1);
@@ -211,18 +198,18 @@ public class LifeTests
     [Fact]
     public void AnInnerDisciplePractisesAndHisInnerDemonStrikes()
     {
-        using (Game g = Enter())
+        using (Game g = Game.Enter())
         {
             Npc npc = Disciples()[0];
             npc.ChangeRank(g_emNpcRank.Disciple, true, false, true);
-            Until(g, () => npc.JobEngine.IsInJob("JobPractice"), 600);
+            g.Until(() => npc.JobEngine.IsInJob("JobPractice"), 600);
             Assert.True(npc.JobEngine.IsInJob("JobPractice"));
             npc.Needs.AddNeedValue(g_emNeedType.Demons, 85);
             Assert.NotNull(npc.CheckCommandSingle("IamDemon", false));
             g.Run("frames 2");
             Assert.StartsWith("JobDemon", npc.JobEngine.CurJob.jobdef.Name);
             Assert.True(npc.CheckHealthState(g_emNpcHealthState.Demon));
-            Until(g, () => !npc.CheckHealthState(g_emNpcHealthState.Demon), 3000);
+            g.Until(() => !npc.CheckHealthState(g_emNpcHealthState.Demon), 3000);
             Assert.Null(npc.CheckCommandSingle("IamDemon", false));
         }
     }
@@ -230,7 +217,7 @@ public class LifeTests
     [Fact]
     public void TheDiscipleToldToEatAnItemEatsIt()
     {
-        using (Game g = Enter())
+        using (Game g = Game.Enter())
         {
             Npc npc = Disciples()[0];
             ItemThing cake = npc.map.DropItems("Item_Cake", null, 1, npc.Key)[0];
@@ -240,7 +227,7 @@ public class LifeTests
             GridMgr.Inst.Key2P(cake.Key, out x, out y);
             g.Run("click Wnd_GameMain/npcs/" + npc.Name, "click Wnd_GameMain/ThingInfo/cmdbnts/食用", "mouse " + x + ".5 " + y + ".5", "press", "release", "frames 1");
             Assert.NotNull(npc.CheckCommandSingle("EatItem", false));
-            Until(g, () => !cake.IsValid, 1500);
+            g.Until(() => !cake.IsValid, 1500);
             Assert.False(cake.IsValid);
             Assert.True(npc.Needs.GetNeedValue(g_emNeedType.Food) > before + 30);
         }
@@ -249,7 +236,7 @@ public class LifeTests
     [Fact]
     public void ADyingDiscipleIsCarriedToABed()
     {
-        using (Game g = Enter())
+        using (Game g = Game.Enter())
         {
             Npc[] ns = Disciples();
             int key = GridMgr.Inst.GetNeighbor(ns[1].Key).Where(k => ns[1].CheckKeyStayOK(k)).Skip(1).First();
@@ -261,7 +248,7 @@ public class LifeTests
             Assert.True(ns[0].CheckHealthState(g_emNpcHealthState.Dying));
             Assert.False(ns[0].CanDoAction);
             Assert.NotNull(ns[0].CheckCommandSingle("MoveToBed", false));
-            Until(g, () => ns[0].InBuilding == bed, 3000);
+            g.Until(() => ns[0].InBuilding == bed, 3000);
             Assert.Same(bed, ns[0].InBuilding);
             Assert.False(ns[0].IsDeath);
         }
@@ -270,7 +257,7 @@ public class LifeTests
     [Fact]
     public void TheDeadAreBuriedInTheTombTheyAreGiven()
     {
-        using (Game g = Enter())
+        using (Game g = Game.Enter())
         {
             Npc[] ns = Disciples();
             int key = GridMgr.Inst.GetNeighbor(ns[1].Key).Where(k => ns[1].CheckKeyStayOK(k)).Skip(1).First();
@@ -285,7 +272,7 @@ public class LifeTests
             GridMgr.Inst.Key2P(tomb.Key, out x, out y);
             g.Run("mouse " + x + ".5 " + y + ".5", "press", "release", "frames 1");
             Assert.NotNull(ns[0].CheckCommandSingle("BuryMe", false));
-            Until(g, () => ns[0].InTomb, 3000);
+            g.Until(() => ns[0].InTomb, 3000);
             Assert.True(ns[0].InTomb);
             Assert.Contains(ns[0].GetName(), tomb.GetName());
         }
@@ -294,14 +281,14 @@ public class LifeTests
     [Fact]
     public void ADismantledWallGivesBackHalfItsStone()
     {
-        using (Game g = Enter())
+        using (Game g = Game.Enter())
         {
             Npc npc = Disciples().First(n => n.JobEngine.CheckBehaviourEnable(g_emBehaviourWorkKind.Build));
             int key = GridMgr.Inst.GetNeighbor(npc.Key).Where(k => npc.CheckKeyStayOK(k)).Skip(2).First();
             BuildingThing wall = ThingMgr.Instance.AddBuildingThing(key, "Wall", npc.map, "Item_GrayRock", g_emThingDir.Down, ObnoVo.Fight.g_emFightCamp.Player);
             wall.BuildFinish(false);
             Order(g, wall, "拆除");
-            Until(g, () => !wall.IsValid, 3000);
+            g.Until(() => !wall.IsValid, 3000);
             Assert.False(wall.IsValid);
             Assert.Equal(2, Count("Item_GrayRock"));
         }
@@ -310,7 +297,7 @@ public class LifeTests
     [Fact]
     public void AHelplessHungryDiscipleIsFed()
     {
-        using (Game g = Enter())
+        using (Game g = Game.Enter())
         {
             Npc[] ns = Disciples();
             ns[1].map.DropItems("Item_Cake", null, 2, ns[1].Key);
@@ -320,7 +307,7 @@ public class LifeTests
             Assert.False(ns[0].CanDoAction);
             float before = ns[0].Needs.GetNeedValue(g_emNeedType.Food);
             bool fed = false;
-            Until(g, () => { fed |= ns.Any(n => n.JobEngine.IsInJob("JobFeedHim")); return ns[0].Needs.GetNeedValue(g_emNeedType.Food) > before + 30; }, 3000);
+            g.Until(() => { fed |= ns.Any(n => n.JobEngine.IsInJob("JobFeedHim")); return ns[0].Needs.GetNeedValue(g_emNeedType.Food) > before + 30; }, 3000);
             Assert.True(fed);
             Assert.True(ns[0].Needs.GetNeedValue(g_emNeedType.Food) > before + 30);
             Assert.Equal(1, Count("Item_Cake"));

@@ -15,13 +15,6 @@ public class OrdersTests
         this.output = output;
     }
 
-    static Game Start()
-    {
-        Game g = new Game();
-        g.Run("frames 2", "click Wnd_MainMenu/newgame", "frames 30", "click Wnd_NpcGentrate/entergame", "click Wnd_Message/ok", "frames 3");
-        return g;
-    }
-
     static string At(int key)
     {
         int[] p = GridMgr.Inst.Key2P(key);
@@ -61,15 +54,10 @@ public class OrdersTests
         return 0;
     }
 
-    static string Errors()
-    {
-        return string.Join("\n", Engine.Errors.Select(e => e.ToString()));
-    }
-
     [Fact]
     public void SelectOneThenBoxSelectsDisciples()
     {
-        using (Game g = Start())
+        using (Game g = Game.Enter())
         {
             List<Npc> npcs = World.Instance.map.Things.GetPlayerActiveNpcs();
             g.Run("mouse " + npcs[0].view.transform.position.x + " " + npcs[0].view.transform.position.y, "press", "release", "frames 2");
@@ -88,14 +76,14 @@ public class OrdersTests
             output.WriteLine(s);
             Assert.Equal(npcs.Count, UILogicMode_Select.Instance.SelectThings.Count);
             Assert.Contains("{Mode=10}", s);
-            Assert.Equal("", Errors());
+            Assert.Equal("", Game.Errors());
         }
     }
 
     [Fact]
     public void BuildBedIsPlacedBuiltAndShown()
     {
-        using (Game g = Start())
+        using (Game g = Game.Enter())
         {
             Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
             int key = FreeNear(npc.Key, 2, 0);
@@ -110,8 +98,7 @@ public class OrdersTests
             Assert.Contains("n12 \"床\"", s);
             Assert.Equal(g_emBuildingState.WaitMats, bed.BuildingState);
             World.Instance.map.DropItems("Item_RoughWoodBlock", null, 20, FreeNear(npc.Key, 0, -2));
-            for (int i = 0; i < 60 && bed.BuildingState != g_emBuildingState.Working; i++)
-                g.Run("frames 50");
+            g.Until(() => bed.BuildingState == g_emBuildingState.Working, 3000, 50);
             g.Run("key Escape");
             g.Run(Click(key));
             s = g.Run("screen");
@@ -126,9 +113,8 @@ public class OrdersTests
             BuildingThing moved = World.Instance.map.Things.GetThingAtGrid(to, g_emThingType.Building) as BuildingThing;
             Assert.NotNull(moved);
             Assert.Equal(g_emBuildingState.WaitMove, bed.BuildingState);
-            for (int i = 0; i < 60 && bed.Key != to; i++)
-                g.Run("frames 50");
-            output.WriteLine(Errors());
+            g.Until(() => bed.Key == to, 3000, 50);
+            output.WriteLine(Game.Errors());
             Assert.Equal(to, bed.Key);
             Assert.Equal(g_emBuildingState.Working, bed.BuildingState);
             Assert.False(moved.IsValid);
@@ -138,7 +124,7 @@ public class OrdersTests
     [Fact]
     public void WallLineIsPlacedAndOneCancelled()
     {
-        using (Game g = Start())
+        using (Game g = Game.Enter())
         {
             Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
             int key = FreeNear(npc.Key, 2, 2, 4, 1);
@@ -154,14 +140,14 @@ public class OrdersTests
             g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/取消建造", "frames 1");
             Assert.False(walls[1].IsValid);
             Assert.True(walls[0].IsValid && walls[2].IsValid && walls[3].IsValid);
-            Assert.Equal("", Errors());
+            Assert.Equal("", Game.Errors());
         }
     }
 
     [Fact]
     public void LogButtonOnATreeHasItCut()
     {
-        using (Game g = Start())
+        using (Game g = Game.Enter())
         {
             Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
             PlantThing tree = ThingMgr.Instance.GetThingList(g_emThingType.Plant).Cast<PlantThing>()
@@ -171,9 +157,8 @@ public class OrdersTests
             g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/砍伐", "frames 1");
             Assert.NotNull(tree.CheckCommandSingle("Log"));
             Assert.Contains("\"取消砍伐\"", g.Run("screen"));
-            for (int i = 0; i < 60 && tree.PlantState != g_emPlantState.HarvestedDie; i++)
-                g.Run("frames 50");
-            output.WriteLine(Errors());
+            g.Until(() => tree.PlantState == g_emPlantState.HarvestedDie, 3000, 50);
+            output.WriteLine(Game.Errors());
             Assert.Equal(g_emPlantState.HarvestedDie, tree.PlantState);
             Assert.Null(tree.CheckCommandSingle("Log"));
             Assert.Contains(ThingMgr.Instance.GetThingList(g_emThingType.Item), t => t.def.Name == "Item_RoughWoodBlock");
@@ -183,7 +168,7 @@ public class OrdersTests
     [Fact]
     public void StorageZoneIsPaintedShownAndFilled()
     {
-        using (Game g = Start())
+        using (Game g = Game.Enter())
         {
             Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
             int key = FreeNear(npc.Key, 2, 2, 3, 3);
@@ -201,17 +186,88 @@ public class OrdersTests
             g.Run("click Wnd_GameMain/ThingInfo/n12", "text Wnd_Message/input 粮仓", "click Wnd_Message/ok", "frames 1");
             Assert.Equal("粮仓", area.Name);
             ItemThing wood = World.Instance.map.DropItems("Item_RoughWoodBlock", null, 5, FreeNear(npc.Key, -6, -2))[0];
-            for (int i = 0; i < 60 && AreaMgr.Instance.CheckArea(wood.Key, "Storage") == null; i++)
-                g.Run("frames 50");
-            output.WriteLine(Errors());
+            g.Until(() => AreaMgr.Instance.CheckArea(wood.Key, "Storage") != null, 3000, 50);
+            output.WriteLine(Game.Errors());
             Assert.Same(area, AreaMgr.Instance.CheckArea(wood.Key, "Storage"));
+        }
+    }
+
+    [Fact]
+    public void StorageFilterSendsTheExcludedWoodToAnotherStorage()
+    {
+        using (Game g = Game.Enter())
+        {
+            Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
+            int key = FreeNear(npc.Key, 2, 2, 2, 2);
+            int[] p = GridMgr.Inst.Key2P(key);
+            g.Run("click Wnd_GameMain/area", "click Wnd_SelectCommon/list/0", "click Wnd_SelectCommon/ok", "frames 1");
+            g.Run(Drag(key, GridMgr.Inst.P2Key(p[0] + 1, p[1] + 1)));
+            g.Run("key Escape", "frames 1");
+            AreaStorage area = (AreaStorage)AreaMgr.Instance.CheckArea(key, "Storage");
+            ItemThing wood = World.Instance.map.DropItems("Item_RoughWoodBlock", null, 5, FreeNear(npc.Key, -4, -2))[0];
+            g.Until(() => wood.SpaceThing != null, 3000, 50);
+            Assert.Same(area, wood.SpaceThing.ParentArea);
+            g.Run(Click(area.m_lisGrids.First(k => k != wood.Key)));
+            g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/仓库筛选", "frames 1");
+            g.Run("click Wnd_StorageArea/list/Item_RoughWoodBlock", "frames 1");
+            Assert.Equal(new[] { "Item_RoughWoodBlock" }, area.ExcludeItems);
+            g.Run("click Wnd_StorageArea/frame/n5", "click Wnd_GameMain/ThingInfo/cmdbnts/重新整理", "frames 1");
+            Assert.Null(wood.SpaceThing);
+            int other = FreeNear(npc.Key, -6, 3, 2, 1);
+            g.Run("click Wnd_GameMain/area", "click Wnd_SelectCommon/list/0", "click Wnd_SelectCommon/ok", "frames 1");
+            g.Run(Drag(other, GridMgr.Inst.GetGrid(other, g_emGridDir.Right, false)));
+            g.Run("key Escape", "frames 1");
+            AreaBase b = AreaMgr.Instance.CheckArea(other, "Storage");
+            g.Until(() => wood.SpaceThing != null, 3000, 50);
+            output.WriteLine(Game.Errors());
+            Assert.Same(b, wood.SpaceThing.ParentArea);
+            Assert.Same(b, AreaMgr.Instance.CheckArea(wood.Key, "Storage"));
+        }
+    }
+
+    [Fact]
+    public void HallZoneIsBoundToAHallThenHandedOver()
+    {
+        using (Game g = Game.Enter())
+        {
+            Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
+            SchoolMgr.Instance.CreateTang("青木堂");
+            SchoolMgr.Tang tang = SchoolMgr.Instance.Tangs.Last();
+            AreaTang[] zones = new AreaTang[2];
+            for (int i = 0; i < 2; i++)
+            {
+                int key = FreeNear(npc.Key, 2, 2 + 3 * i, 2, 2);
+                int[] p = GridMgr.Inst.Key2P(key);
+                g.Run("click Wnd_GameMain/area", "click Wnd_SelectCommon/list/2", "click Wnd_SelectCommon/ok", "frames 1");
+                g.Run(Drag(key, GridMgr.Inst.P2Key(p[0] + 1, p[1] + 1)));
+                g.Run("key Escape", "frames 1");
+                zones[i] = (AreaTang)AreaMgr.Instance.CheckArea(key, "Tang");
+                Assert.Equal(4, zones[i].m_lisGrids.Count);
+                g.Run(Click(key));
+                Assert.Equal(g_emSelectThingSort.TangSpace, UILogicMode_Select.Instance.CurSelectType);
+                g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/归属分堂", "frames 1");
+                g.Run("click Wnd_SelectCommon/list/" + SchoolMgr.Instance.Tangs.IndexOf(tang), "click Wnd_SelectCommon/ok", "frames 1");
+                if (i == 1)
+                {
+                    Assert.Same(zones[0], AreaMgr.Instance.FindAreaByID(tang.Area));
+                    Assert.Contains("要替换吗", g.Run("screen"));
+                    g.Run("click Wnd_Message/ok", "frames 1");
+                }
+                Assert.Same(zones[i], AreaMgr.Instance.FindAreaByID(tang.Area));
+                Assert.Equal(tang.Id, zones[i].BindTang);
+                g.Run("key Escape", "frames 1");
+            }
+            Assert.Equal(0, zones[0].BindTang);
+            SchoolMgr.Instance.RemoveTang(tang.Id);
+            Assert.Equal(0, zones[1].BindTang);
+            output.WriteLine(Game.Errors());
         }
     }
 
     [Fact]
     public void WorkPlanLeavesLoggingToTheOneAllowed()
     {
-        using (Game g = Start())
+        using (Game g = Game.Enter())
         {
             List<Npc> npcs = World.Instance.map.Things.GetPlayerActiveNpcs();
             PlantThing tree = ThingMgr.Instance.GetThingList(g_emThingType.Plant).Cast<PlantThing>()
@@ -232,20 +288,43 @@ public class OrdersTests
             int row = Enumerable.Range(0, rows.numChildren).First(i => ((FairyGUI.GComponent)rows.GetChildAt(i)).GetChild("n14").text == npcs[1].Name);
             g.Run("click Wnd_NpcWork/n15/#" + row + "/n13/#9", "click Wnd_NpcWork/frame/n5");
             Npc cutter = null;
-            for (int i = 0; i < 60 && cutter == null; i++)
-            {
-                g.Run("frames 20");
-                cutter = npcs.FirstOrDefault(n => n.JobEngine.CurJob is JobCutoff);
-            }
-            output.WriteLine(Errors());
+            g.Until(() => (cutter = npcs.FirstOrDefault(n => n.JobEngine.CurJob is JobCutoff)) != null, 1200, 20);
+            output.WriteLine(Game.Errors());
             Assert.Same(npcs[1], cutter);
+        }
+    }
+
+    [Fact]
+    public void TimePlanSendsWorkersToPracticeThenToSleep()
+    {
+        using (Game g = Game.Enter())
+        {
+            List<Npc> npcs = World.Instance.map.Things.GetPlayerActiveNpcs();
+            int h = (int)World.Instance.DayHour;
+            Assert.Equal(g_emTimePlanning.None, SchoolMgr.Instance.TimePlanning[h]);
+            g.Run("click Wnd_GameMain/npcwork", "frames 1");
+            // None, Sleep, Eat, Practice: three clicks on this hour and the next
+            for (int i = 0; i < 3; i++)
+                g.Run("click Wnd_NpcWork/n24/list/" + h, "click Wnd_NpcWork/n24/list/" + (h + 1));
+            Assert.Contains("\"" + h.ToString("00") + " Practice\" [selected]", g.Run("screen"));
+            g.Run("click Wnd_NpcWork/frame/n5");
+            g.Until(() => npcs.Any(n => n.JobEngine.CurJob is JobBasePractice), 1500, 50);
+            Npc p = npcs.First(n => n.JobEngine.CurJob is JobBasePractice);
+            Assert.Equal(g_emNpcRank.Worker, p.Rank);
+            h = (int)World.Instance.DayHour;
+            g.Run("click Wnd_GameMain/npcwork", "click Wnd_NpcWork/n24/list/" + h, "click Wnd_NpcWork/frame/n5", "frames 20");
+            Assert.Equal(g_emTimePlanning.None, SchoolMgr.Instance.TimePlanning[h]);
+            Assert.IsType<JobBasePractice>(p.JobEngine.CurJob);
+            g.Run("click Wnd_GameMain/npcwork", "click Wnd_NpcWork/n24/list/" + h, "click Wnd_NpcWork/frame/n5", "frames 20");
+            output.WriteLine(Game.Errors());
+            Assert.IsNotType<JobBasePractice>(p.JobEngine.CurJob);
         }
     }
 
     [Fact]
     public void StoveQueueMakesFood()
     {
-        using (Game g = Start())
+        using (Game g = Game.Enter())
         {
             Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
             int key = FreeNear(npc.Key, 2, 2, 1, 2);
@@ -257,8 +336,7 @@ public class OrdersTests
             Assert.NotNull(stove);
             World.Instance.map.DropItems("Item_RoughWoodBlock", null, 20, FreeNear(npc.Key, 0, -2));
             World.Instance.map.DropItems("Item_Healroot", null, 4, FreeNear(npc.Key, 0, -3));
-            for (int i = 0; i < 60 && stove.BuildingState != g_emBuildingState.Working; i++)
-                g.Run("frames 50");
+            g.Until(() => stove.BuildingState == g_emBuildingState.Working, 3000, 50);
             Assert.Equal(g_emBuildingState.Working, stove.BuildingState);
             g.Run(Click(key));
             g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/生产", "frames 1");
@@ -271,12 +349,8 @@ public class OrdersTests
             Assert.Contains("\"家常菜 x4 0", s);
             Assert.Contains(stove.Bag.m_lisGetingList, b => b.name == "Item_Healroot");
             int food = 0;
-            for (int i = 0; i < 100 && food == 0; i++)
-            {
-                g.Run("frames 50");
-                food = ThingMgr.Instance.GetThingList(g_emThingType.Item).Where(t => t.def.Name == "Item_HomeFood").Sum(t => t.Count);
-            }
-            output.WriteLine(Errors());
+            g.Until(() => (food = ThingMgr.Instance.GetThingList(g_emThingType.Item).Where(t => t.def.Name == "Item_HomeFood").Sum(t => t.Count)) > 0, 5000, 50);
+            output.WriteLine(Game.Errors());
             Assert.Equal(4, food);
             Assert.Equal(1, stove.ProduceMachine.GetTaskCount());
         }
@@ -285,7 +359,7 @@ public class OrdersTests
     [Fact]
     public void EatButtonThenClickOnACakeHasItEaten()
     {
-        using (Game g = Start())
+        using (Game g = Game.Enter())
         {
             Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
             g.Run("click Wnd_GameMain/npcs/" + npc.GetName(), "frames 1");
@@ -295,9 +369,8 @@ public class OrdersTests
             g.Run(Click(cake.Key));
             g.Run("frames 2");
             Assert.NotNull(npc.CheckCommandSingle("EatItem", false));
-            for (int i = 0; i < 40 && cake.IsValid; i++)
-                g.Run("frames 50");
-            output.WriteLine(Errors());
+            g.Until(() => !cake.IsValid, 2000, 50);
+            output.WriteLine(Game.Errors());
             Assert.False(cake.IsValid);
         }
     }
@@ -305,7 +378,7 @@ public class OrdersTests
     [Fact]
     public void NpcInfoTabsShowTheDisciple()
     {
-        using (Game g = Start())
+        using (Game g = Game.Enter())
         {
             Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
             g.Run("click Wnd_GameMain/npcs/" + npc.GetName(), "frames 1");
@@ -321,14 +394,14 @@ public class OrdersTests
                     if (other[1] != tab[1])
                         Assert.DoesNotContain("\n  " + other[1], s);
             }
-            output.WriteLine(Errors());
+            output.WriteLine(Game.Errors());
         }
     }
 
     [Fact]
     public void NameTagsAndStockFollowTheSettingsAndTheGround()
     {
-        using (Game g = Start())
+        using (Game g = Game.Enter())
         {
             Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
             GlobleDataMgr.Instance.SetInt("ShowNpcHud", 0);
@@ -346,14 +419,14 @@ public class OrdersTests
             string s = g.Run("screen");
             output.WriteLine(s);
             Assert.Contains("\"7\"", s.Substring(s.IndexOf("  Res\n")));
-            Assert.Equal("", Errors());
+            Assert.Equal("", Game.Errors());
         }
     }
 
     [Fact]
     public void PlantZoneGetsItsChosenPlantSownThenIsDeleted()
     {
-        using (Game g = Start())
+        using (Game g = Game.Enter())
         {
             Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
             int key = FreeNear(npc.Key, 2, 2, 2, 2);
@@ -367,16 +440,12 @@ public class OrdersTests
             g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/种植物", "frames 1", "click Wnd_SelectThing/list/Plant_Healroot", "frames 1");
             Assert.Equal("Plant_Healroot", area.PlantName);
             PlantThing sown = null;
-            for (int i = 0; i < 60 && sown == null; i++)
-            {
-                g.Run("frames 50");
-                sown = ThingMgr.Instance.GetThingList(g_emThingType.Plant).Cast<PlantThing>().FirstOrDefault(t => t.def.Name == "Plant_Healroot" && AreaMgr.Instance.CheckArea(t.Key, "Plant") == area);
-            }
+            g.Until(() => (sown = ThingMgr.Instance.GetThingList(g_emThingType.Plant).Cast<PlantThing>().FirstOrDefault(t => t.def.Name == "Plant_Healroot" && AreaMgr.Instance.CheckArea(t.Key, "Plant") == area)) != null, 3000, 50);
             Assert.NotNull(sown);
             g.Run("key Escape");
             g.Run(Click(key));
             g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/删除区域", "frames 1");
-            output.WriteLine(Errors());
+            output.WriteLine(Game.Errors());
             Assert.Null(AreaMgr.Instance.CheckArea(key, "Plant"));
         }
     }
@@ -384,7 +453,7 @@ public class OrdersTests
     [Fact]
     public void StoryButtonOnAMatEndsInItsStoryAndTheMatIsRenamed()
     {
-        using (Game g = Start())
+        using (Game g = Game.Enter())
         {
             Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
             int key = FreeNear(npc.Key, 2, 0);
@@ -393,8 +462,7 @@ public class OrdersTests
             g.Run("frames 3", "key Escape", "frames 1");
             BuildingThing mat = World.Instance.map.Things.GetThingAtGrid(key, g_emThingType.Building) as BuildingThing;
             World.Instance.map.DropItems("Item_RoughWoodBlock", null, 10, npc.Key);
-            for (int i = 0; i < 60 && mat.BuildingState != g_emBuildingState.Working; i++)
-                g.Run("frames 50");
+            g.Until(() => mat.BuildingState == g_emBuildingState.Working, 3000, 50);
             g.Run(Click(key));
             g.Run("click Wnd_GameMain/ThingInfo/n12", "text Wnd_Message/input 静心蒲团", "click Wnd_Message/ok", "frames 1");
             Assert.Equal("静心蒲团", mat.GetName());
@@ -403,13 +471,9 @@ public class OrdersTests
             Assert.NotEqual(0, mat.StoryCMD);
             Assert.Contains("\"取消静坐\"", g.Run("screen"));
             string s = "";
-            for (int i = 0; i < 60 && !s.Contains("Wnd_StorySelect"); i++)
-            {
-                g.Run("frames 50");
-                s = g.Run("screen");
-            }
+            g.Until(() => (s = g.Run("screen")).Contains("Wnd_StorySelect"), 3000, 50);
             output.WriteLine(s);
-            output.WriteLine(Errors());
+            output.WriteLine(Game.Errors());
             Assert.Contains("心神安宁", s);
             Assert.Equal(0, mat.StoryCMD);
         }

@@ -6,22 +6,6 @@ using Xunit;
 /// <summary>Relations between the people (talks, favour) and the sect's own chores (auto-cooking).</summary>
 public class RelationsTests
 {
-    static void Play(System.Action<Game> body)
-    {
-        using (Game g = new Game())
-        {
-            try
-            {
-                g.Run("frames 2", "click Wnd_MainMenu/newgame", "frames 30", "click Wnd_NpcGentrate/entergame", "frames 3", "click Wnd_Message/ok", "frames 5");
-                body(g);
-            }
-            finally
-            {
-                GameWatch.Instance.Back2Menu();
-            }
-        }
-    }
-
     static Npc MakeDisciple(int i = 0)
     {
         Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[i];
@@ -38,7 +22,7 @@ public class RelationsTests
     [Fact]
     public void TwoIdleMenWhoMeetTalkTogetherAndTheirFavourChanges()
     {
-        Play(g =>
+        using (Game g = Game.Enter())
         {
             var ns = World.Instance.map.Things.GetPlayerActiveNpcs();
             Npc a = ns[0], b = ns[1];
@@ -59,13 +43,116 @@ public class RelationsTests
             g.Run("frames 60");
             Assert.NotEqual(0f, data.Value + data.CurValue);
             Assert.Empty(Engine.Errors);
-        });
+        }
+    }
+
+    /// <summary>The mouse position on the middle of the cell the npc stands on.</summary>
+    static string At(Npc npc)
+    {
+        Vector3 p = GridMgr.Inst.Grid2Postion(npc.Key);
+        return p.x + " " + p.y;
+    }
+
+    static bool Is(Npc a, string relation, Npc b)
+    {
+        return a.PropertyMgr.RelationData.IsRelationShipWith(relation, b);
+    }
+
+    /// <summary>Social contacts of a with b, as the game's interactions start them, until done.</summary>
+    static void Meet(Game g, Npc a, Npc b, System.Func<bool> done)
+    {
+        for (int i = 0; i < 300 && !done(); i++)
+        {
+            a.PropertyMgr.RelationData.InteractiveToNpc(b, 1);
+            if (i % 20 == 0)
+                g.Run("frames 2");
+        }
+        Assert.True(done());
+    }
+
+    [Fact]
+    public void AManAndAWomanWhoEatAtOneTableTalkAndInALoveSeasonOneFallsForTheOther()
+    {
+        using (Game g = Game.Enter())
+        {
+            var ns = World.Instance.map.Things.GetPlayerActiveNpcs();
+            Npc woman = ns.Single(n => n.Sex == g_emNpcSex.Female), man = ns.First(n => n.Sex == g_emNpcSex.Male);
+            BuildingThing table = ThingMgr.Instance.AddBuildingThing(World.Instance.map.GetWalkableAround(woman.Key + 3, 3), "Table", woman.map, null, g_emThingDir.Down, ObnoVo.Fight.g_emFightCamp.Player, null, false);
+            table.BuildFinish(false);
+            // a season that favours love (a weather's LoveRate) makes every talk of man and woman kindle it
+            World.Instance.map.AddWorldProperty(g_emMapProperty.LoveRate, 1f);
+            // both a little hungry, a cake each: not so hungry as to eat where they stand
+            foreach (Npc n in new[] { woman, man })
+            {
+                n.Bag.AddItem(ThingMgr.Instance.AddItemThing(n.Key, "Item_Cake", World.Instance.map, 1));
+                n.Needs.AddNeedValue(g_emNeedType.Food, 25 - n.Needs.GetNeedValue(g_emNeedType.Food));
+            }
+            g.Run("click Wnd_GameMain/speed3");
+            bool together = false;
+            g.Until(() => (together |= woman.InBuilding == table && man.InBuilding == table) && !(woman.JobEngine.CurJob is JobEatFood), 1500, 10);
+            Assert.True(together);
+            Npc lover = Is(woman, "Fancy", man) ? woman : man, loved = lover == woman ? man : woman;
+            Assert.True(Is(lover, "Fancy", loved));
+            Assert.True(Is(loved, "FancyFlag", lover));
+            Assert.Contains(lover.PropertyMgr.MoodData.MoodList.Values, l => l.Any(m => m.def.Name == "FailInLove"));
+            Assert.Contains(MessageMgr.Instance.Messages, m => m.ID == 15 && m.Text.Contains(loved.GetName()));
+            Assert.Empty(Engine.Errors);
+        }
+    }
+
+    [Fact]
+    public void TwoMenWhoFallForTheSameWomanBecomeRivalsAndTheOneSheAcceptsHerLover()
+    {
+        using (Game g = Game.Enter())
+        {
+            var ns = World.Instance.map.Things.GetPlayerActiveNpcs();
+            Npc woman = ns.Single(n => n.Sex == g_emNpcSex.Female);
+            Npc a = ns.First(n => n.Sex == g_emNpcSex.Male), b = ns.Last(n => n.Sex == g_emNpcSex.Male);
+            World.Instance.map.AddWorldProperty(g_emMapProperty.LoveRate, 1f);
+            Meet(g, a, woman, () => Is(a, "Fancy", woman));
+            // the man who fancies her too becomes the rival in love of the one she is fancied by
+            Assert.False(Is(a, "RivalInlove", b));
+            Meet(g, b, woman, () => Is(b, "Fancy", woman));
+            Assert.True(Is(a, "RivalInlove", b));
+            Assert.True(Is(b, "RivalInlove", a));
+
+            // fancy contacts are confessions and jokes; a confession she can't refuse makes them lovers
+            Meet(g, a, woman, () => Is(a, "Lover", woman));
+            Assert.True(Is(woman, "Lover", a));
+            Assert.False(Is(a, "Fancy", woman));
+            Assert.False(Is(woman, "FancyFlag", a));
+            Assert.True(Is(woman, "FancyFlag", b));
+            Assert.Contains(woman.PropertyMgr.MoodData.MoodList.Values, l => l.Any(m => m.def.Name == "SocialContact15"));
+            // rivals like each other less
+            g.Run("frames 5", "click Wnd_GameMain/npcs/" + b.GetName(), "click Wnd_GameMain/ThingInfo/NpcInfoBnts/Mood", "click Wnd_NpcInfo/relnpcs/" + a.GetName(), "frames 1");
+            Assert.Contains("敌视 -15", g.Run("screen"));
+            // lovers' contacts are tender ones
+            Meet(g, a, woman, () => a.PropertyMgr.MoodData.MoodList.Values.Any(l => l.Any(m => m.def.Name == "SocialContact9")));
+            Assert.Empty(Engine.Errors);
+        }
+    }
+
+    [Fact]
+    public void AnApprenticeNeverFallsForHisMaster()
+    {
+        using (Game g = Game.Enter())
+        {
+            var ns = World.Instance.map.Things.GetPlayerActiveNpcs();
+            Npc woman = ns.Single(n => n.Sex == g_emNpcSex.Female);
+            Npc pupil = ns.First(n => n.Sex == g_emNpcSex.Male), other = ns.Last(n => n.Sex == g_emNpcSex.Male);
+            pupil.PropertyMgr.RelationData.AddRelationShip(woman, "Master");
+            World.Instance.map.AddWorldProperty(g_emMapProperty.LoveRate, 1f);
+            for (int i = 0; i < 100; i++)
+                pupil.PropertyMgr.RelationData.InteractiveToNpc(woman, 1);
+            Assert.False(Is(pupil, "Fancy", woman));
+            Meet(g, other, woman, () => Is(other, "Fancy", woman));
+        }
     }
 
     [Fact]
     public void AutoCookingQueuesMealsAtTheKitchenFourHoursBeforeTheFirstMeal()
     {
-        Play(g =>
+        using (Game g = Game.Enter())
         {
             Npc npc = MakeDisciple();
             CreateSect(g);
@@ -86,13 +173,13 @@ public class RelationsTests
             g.Run("frames 20");
             int need = Mathf.CeilToInt(World.Instance.map.Things.GetPlayerActiveNpcs().Count * 3 / 4f);
             Assert.Equal(need, kitchen.ProduceMachine.m_lisProduceList.Count(d => d.thingDef.Name == "Item_HomeFood"));
-        });
+        }
     }
 
     [Fact]
     public void IncenseAtTheRelicShrineCallsTheMasterDownToLecture()
     {
-        Play(g =>
+        using (Game g = Game.Enter())
         {
             Npc master = MakeDisciple();
             BuildingThing yitui = ThingMgr.Instance.AddBuildingThing(master.Key + 5, "YiTui", master.map, null, g_emThingDir.Down, ObnoVo.Fight.g_emFightCamp.Player, null, false);
@@ -117,13 +204,13 @@ public class RelationsTests
             Assert.True(listener.JobEngine.CurJob is JobSimpleAction);
             Assert.True(listener.PropertyMgr.Practice.TreeExp >= 100);
             Assert.Empty(Engine.Errors);
-        });
+        }
     }
 
     [Fact]
     public void ADiscipleBowsToAGoldenCoreMasterWhoBecomesHisMaster()
     {
-        Play(g =>
+        using (Game g = Game.Enter())
         {
             Npc master = MakeDisciple(0);
             Npc pupil = MakeDisciple(1);
@@ -143,13 +230,13 @@ public class RelationsTests
             g.Run("click Wnd_GameMain/npcs/" + pupil.GetName(), "click Wnd_GameMain/ThingInfo/NpcInfoBnts/Mood", "click Wnd_NpcInfo/relnpcs/" + master.GetName(), "frames 1");
             Assert.Contains("敬重 +10", g.Run("screen"));
             Assert.Empty(Engine.Errors);
-        });
+        }
     }
 
     [Fact]
     public void AMasterTeachesHisApprenticeAManualOnceHeHasInsightForIt()
     {
-        Play(g =>
+        using (Game g = Game.Enter())
         {
             Npc master = MakeDisciple(0);
             Npc pupil = MakeDisciple(1);
@@ -159,15 +246,17 @@ public class RelationsTests
             // a manual he learned long ago
             EsotericaMgr.Instance.GetSysEsoterica("Eso_Base1");
             master.PropertyMgr.Practice.EsotericaList.Add("Eso_Base1");
+            // paused, so he stays on the cell clicked
+            g.Run("click Wnd_GameMain/pause");
             g.Run("click Wnd_GameMain/npcs/" + master.GetName(), "click Wnd_GameMain/ThingInfo/cmdbnts/传授",
-                "mouse " + pupil.Pos.x + " " + pupil.Pos.y, "press", "release");
+                "mouse " + At(pupil), "press", "release");
             // without half the insight the manual needs it can't be picked
             g.Run("click Wnd_SelectCommon/list/0", "click Wnd_SelectCommon/ok");
             Assert.Null(master.CheckCommandSingle("TeachHim", false));
             g.Run("click Wnd_SelectCommon/frame/n5");
             pupil.PropertyMgr.Practice.AddTreeExp(600, false);
             g.Run("click Wnd_GameMain/npcs/" + master.GetName(), "click Wnd_GameMain/ThingInfo/cmdbnts/传授",
-                "mouse " + pupil.Pos.x + " " + pupil.Pos.y, "press", "release");
+                "mouse " + At(pupil), "press", "release");
             Assert.Contains("0 \"吐纳心得\"", g.Run("screen"));
             g.Run("click Wnd_SelectCommon/list/0", "click Wnd_SelectCommon/ok", "click Wnd_Message/ok", "click Wnd_GameMain/speed3");
             Assert.NotNull(master.CheckCommandSingle("TeachHim", false));
@@ -177,12 +266,12 @@ public class RelationsTests
             Assert.Equal(100f, pupil.PropertyMgr.Practice.TreeExp, 1);
             Assert.Null(master.CheckCommandSingle("TeachHim", false));
             Assert.Empty(Engine.Errors);
-        });
+        }
     }
     [Fact]
     public void AMemberExpelledFromTheSectTreeLeavesAsAJoiner()
     {
-        Play(g =>
+        using (Game g = Game.Enter())
         {
             MakeDisciple();
             Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[1];
@@ -196,6 +285,6 @@ public class RelationsTests
             FairyGUI.GComponent tree = (FairyGUI.GComponent)Wnd_School.Instance.contentPane.GetChild("n46");
             Assert.DoesNotContain(Enumerable.Range(0, tree.numChildren), i => tree.GetChildAt(i).text == npc.GetName());
             Assert.Empty(Engine.Errors);
-        });
+        }
     }
 }

@@ -6,23 +6,6 @@ using Xunit;
 /// <summary>The sect, its halls and time plan, the world map, esoterica, relations and the tutorial.</summary>
 public class SectTests
 {
-    /// <summary>Plays a new game and goes back to the menu at the end, which drops the game's windows.</summary>
-    static void Play(System.Action<Game> body)
-    {
-        using (Game g = new Game())
-        {
-            try
-            {
-                g.Run("frames 2", "click Wnd_MainMenu/newgame", "frames 30", "click Wnd_NpcGentrate/entergame", "frames 3", "click Wnd_Message/ok", "frames 5");
-                body(g);
-            }
-            finally
-            {
-                GameWatch.Instance.Back2Menu();
-            }
-        }
-    }
-
     /// <summary>The first disciple, as a worker becomes one once he has chosen his gong.</summary>
     static Npc MakeDisciple()
     {
@@ -40,7 +23,7 @@ public class SectTests
     [Fact]
     public void ASectIsFoundedThroughItsWindowAndAHallGetsAMaster()
     {
-        Play(g =>
+        using (Game g = Game.Enter())
         {
             g.Run("click Wnd_GameMain/school");
             Assert.False(((FairyGUI.GButton)Wnd_School.Instance.contentPane.GetChild("create")).enabled);
@@ -85,13 +68,13 @@ public class SectTests
             g.Run("click Wnd_School/n133//n159", "click Wnd_Message/ok", "frames 2");
             Assert.Empty(SchoolMgr.Instance.Tangs);
             Assert.Empty(Engine.Errors);
-        });
+        }
     }
 
     [Fact]
     public void ASectNameWithAForbiddenWordIsRefused()
     {
-        Play(g =>
+        using (Game g = Game.Enter())
         {
             MakeDisciple();
             GameUlt.SensitiveWords.Add("魔头");
@@ -105,13 +88,13 @@ public class SectTests
             {
                 GameUlt.SensitiveWords.Remove("魔头");
             }
-        });
+        }
     }
 
     [Fact]
     public void AClickOnAnHourOfTheTimePlanMovesItToTheNextPlan()
     {
-        Play(g =>
+        using (Game g = Game.Enter())
         {
             Assert.Equal(g_emTimePlanning.None, SchoolMgr.Instance.TimePlanning[10]);
             g.Run("click Wnd_GameMain/npcwork", "click Wnd_NpcWork/n24/list/10");
@@ -120,13 +103,13 @@ public class SectTests
             // practice wraps round to nothing
             g.Run("click Wnd_NpcWork/n24/list/5");
             Assert.Equal(g_emTimePlanning.None, SchoolMgr.Instance.TimePlanning[5]);
-        });
+        }
     }
 
     [Fact]
     public void ADiscipleSentToExploreMeetsAStoryAndComesBack()
     {
-        Play(g =>
+        using (Game g = Game.Enter())
         {
             Npc npc = MakeDisciple();
             CreateSect(g);
@@ -149,13 +132,13 @@ public class SectTests
             Assert.False(npc.IsHide);
             Assert.Equal(1, PlacesMgr.Instance.GetPlaceData("Place_Mountain").ArrivedCount);
             Assert.Equal(1, SchoolMgr.Instance.GetSchoolData(g_emSchoolData.Explore));
-        });
+        }
     }
 
     [Fact]
     public void AnExplorerCalledBackOnTheWayOutTurnsRound()
     {
-        Play(g =>
+        using (Game g = Game.Enter())
         {
             Npc npc = MakeDisciple();
             CreateSect(g);
@@ -171,13 +154,13 @@ public class SectTests
             Assert.Equal(data.NeedTime - gone, data.StageP, 2);
             // on the way back he can't be called again
             Assert.False(PlacesMgr.Instance.CallBackNpc(npc));
-        });
+        }
     }
 
     [Fact]
     public void ADiscipleEquipsAnEsotericaAndLearnsItInTheSkillTree()
     {
-        Play(g =>
+        using (Game g = Game.Enter())
         {
             Npc npc = MakeDisciple();
             // a manual found on the map, a few steps from him
@@ -198,13 +181,13 @@ public class SectTests
             Assert.Null(npc.GetEquip(g_emEquipType.Tool1));
             Assert.False(book.IsValid);
             Assert.Equal(1, npc.PropertyMgr.Practice.GetDaoHang());
-        });
+        }
     }
 
     [Fact]
     public void ARandomEsotericaIsNamedFromItsTemplateAndCountsAsFoundOnceLearned()
     {
-        Play(g =>
+        using (Game g = Game.Enter())
         {
             Npc npc = MakeDisciple();
             ItemThing book = ThingMgr.Instance.AddEsotericaItem(npc.Key, 1, World.Instance.map);
@@ -217,13 +200,13 @@ public class SectTests
             EsotericaMgr.Instance.EsotericaFinish(npc, data.Name, true, false);
             Assert.True(data.Learned);
             Assert.Equal(1, SchoolMgr.Instance.GetSchoolData(g_emSchoolData.FoundEsoterica));
-        });
+        }
     }
 
     [Fact]
     public void TheMembersFavourTowardsANewSectMasterShowsInHisRelationPanel()
     {
-        Play(g =>
+        using (Game g = Game.Enter())
         {
             Npc master = MakeDisciple();
             Npc other = World.Instance.map.Things.GetPlayerActiveNpcs().First(n => n != master);
@@ -231,11 +214,10 @@ public class SectTests
             g.Run("click Wnd_School/n136", "click Wnd_SelectNpc/list/" + master.ID, "click Wnd_SelectNpc/ok", "click Wnd_School/frame/n5");
             g.Run("click Wnd_GameMain/npcs/" + other.GetName(), "click Wnd_GameMain/ThingInfo/NpcInfoBnts/Mood", "click Wnd_NpcInfo/relnpcs/" + master.GetName(), "frames 1");
             string s = g.Run("screen");
-            System.IO.File.WriteAllText("/tmp/sect/rel.txt", s);
             Assert.Contains("拥戴掌门 +5", s);
             NpcRelation.NpcRelationData data = other.PropertyMgr.RelationData.GetRelationData(master);
             Assert.Contains("\"" + data.Value + "\"", s);
-        });
+        }
     }
 
     [Fact]
@@ -243,20 +225,13 @@ public class SectTests
     {
         using (Game g = new Game())
         {
-            try
-            {
-                g.Run("frames 2", "click Wnd_MainMenu/challenge1", "frames 30", "click Wnd_NpcGentrate/entergame", "frames 3", "click Wnd_Message/ok", "frames 40");
-                Assert.True(GameMain.Instance.CloseAutoSave);
-                Assert.Contains("[color=#ff0000]床铺风水[/color]出了问题", g.Run("screen"));
-                g.Run("click Wnd_Teach/ok", "frames 2");
-                Assert.Contains("所谓风水", g.Run("screen"));
-                g.Run("click Wnd_Teach/ok", "frames 2", "click Wnd_Teach/ok", "frames 2", "click Wnd_Teach/ok", "frames 2");
-                Assert.False(Wnd_Teach.Instance.isShowing);
-            }
-            finally
-            {
-                GameWatch.Instance.Back2Menu();
-            }
+            g.Run("frames 2", "click Wnd_MainMenu/challenge1", "frames 30", "click Wnd_NpcGentrate/entergame", "frames 3", "click Wnd_Message/ok", "frames 40");
+            Assert.True(GameMain.Instance.CloseAutoSave);
+            Assert.Contains("[color=#ff0000]床铺风水[/color]出了问题", g.Run("screen"));
+            g.Run("click Wnd_Teach/ok", "frames 2");
+            Assert.Contains("所谓风水", g.Run("screen"));
+            g.Run("click Wnd_Teach/ok", "frames 2", "click Wnd_Teach/ok", "frames 2", "click Wnd_Teach/ok", "frames 2");
+            Assert.False(Wnd_Teach.Instance.isShowing);
         }
     }
 
@@ -265,30 +240,23 @@ public class SectTests
     {
         using (Game g = new Game())
         {
-            try
-            {
-                g.Run("frames 2", "click Wnd_MainMenu/teach", "frames 30");
-                Assert.True(Wnd_TeachMash.Instance.isShowing);
-                Assert.True(TeachExMgr.Instance.InputLocked);
-                Assert.True(UILogicMgr.Instance.NoClick);
-                g.Run("click Wnd_NpcGentrate/PropertyPanel/n48");
-                Assert.Contains("新人模式下不能改变角色，请直接开始游戏。", g.Run("screen"));
-                g.Run("click Wnd_Message/ok", "click Wnd_NpcGentrate/entergame", "frames 3");
-                Assert.False(Wnd_TeachMash.Instance.isShowing);
-                Assert.False(TeachExMgr.Instance.InputLocked);
-                Assert.False(UILogicMgr.Instance.NoClick);
-                Assert.Equal(0, UILogicMode_Select.Instance.JustThing);
-                Assert.Contains("张青山", g.Run("screen"));
+            g.Run("frames 2", "click Wnd_MainMenu/teach", "frames 30");
+            Assert.True(Wnd_TeachMash.Instance.isShowing);
+            Assert.True(TeachExMgr.Instance.InputLocked);
+            Assert.True(UILogicMgr.Instance.NoClick);
+            g.Run("click Wnd_NpcGentrate/PropertyPanel/n48");
+            Assert.Contains("新人模式下不能改变角色，请直接开始游戏。", g.Run("screen"));
+            g.Run("click Wnd_Message/ok", "click Wnd_NpcGentrate/entergame", "frames 3");
+            Assert.False(Wnd_TeachMash.Instance.isShowing);
+            Assert.False(TeachExMgr.Instance.InputLocked);
+            Assert.False(UILogicMgr.Instance.NoClick);
+            Assert.Equal(0, UILogicMode_Select.Instance.JustThing);
+            Assert.Contains("张青山", g.Run("screen"));
 
-                // founding the sect is one of the beginner's tasks
-                MakeDisciple();
-                CreateSect(g);
-                Assert.True(TeachMgr.Instance.IsFinished((int)eTeachTask.OpenInfo));
-            }
-            finally
-            {
-                GameWatch.Instance.Back2Menu();
-            }
+            // founding the sect is one of the beginner's tasks
+            MakeDisciple();
+            CreateSect(g);
+            Assert.True(TeachMgr.Instance.IsFinished((int)eTeachTask.OpenInfo));
         }
     }
 }

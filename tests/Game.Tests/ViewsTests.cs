@@ -10,9 +10,8 @@ public class ViewsTests
     [Fact]
     public void ADisciplesViewFollowsHisMovesAndTheCameraFollowsHimOnceSelected()
     {
-        using (Game g = new Game())
+        using (Game g = Game.Enter())
         {
-            g.Run("click Wnd_MainMenu/newgame", "frames 30", "click Wnd_NpcGentrate/entergame", "click Wnd_Message/ok", "frames 10");
             Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
             // his view comes from the "Npc" prefab, with a body built of its parts on a skeleton
             Assert.Equal(npc.ID, npc.view.ID);
@@ -58,9 +57,8 @@ public class ViewsTests
         GlobleDataMgr.Instance.SetInt("CameraEffect", 2);
         try
         {
-            using (Game g = new Game())
+            using (Game g = Game.Enter())
             {
-                g.Run("click Wnd_MainMenu/newgame", "frames 30", "click Wnd_NpcGentrate/entergame", "click Wnd_Message/ok", "frames 2");
                 Assert.True(MapCamera.Instance.Lutify.enabled);
                 Assert.Equal("Cold", MapCamera.Instance.Lutify.LookupTexture.name);
                 MapCamera.Instance.ChangeCameraEffect(0);
@@ -84,6 +82,9 @@ public class ViewsTests
             Assert.IsType<GMyLoader>(icon);
             Assert.StartsWith("res/Sprs/ui/icon_skill_", icon.url);
             Assert.NotNull(icon.texture);
+            // an item's icon is its def's picture
+            icon.url = "thing://2,Item_Water,";
+            Assert.NotNull(icon.texture);
             // a thing that is not defined shows nothing
             icon.url = "thing://2,NoSuchThing,";
             Assert.Null(icon.texture);
@@ -105,6 +106,20 @@ public class ViewsTests
             Assert.Equal(left, string.Join(",", Enumerable.Range(0, root.childCount).Select(i => root.GetChild(i).name).Where(n => n.StartsWith("base_"))));
             // only the one that merges the parts draws them with one renderer on the root
             Assert.Equal(scene == "NpcViewTestBH", root.GetComponent<SkinnedMeshRenderer>() != null);
+            Assert.Empty(Engine.Errors);
+        }
+    }
+
+    [Fact]
+    public void TheBodyTestSceneDressesALadyInTheLadyParts()
+    {
+        using (Game g = new Game("NpcViewTestBH"))
+        {
+            new GameObject("lady").AddComponent<NpcViewTestBH>().Sex = ObnoVo.g_emNpcSex.Female;
+            g.Run("frames 60");
+            Transform root = Object.FindObjectsOfType(typeof(SkinnedMeshRenderer)).Cast<SkinnedMeshRenderer>().Select(r => r.transform).Single(t => t.Find("lady001_body(Clone)") != null);
+            Assert.NotNull(root.Find("lady001_1_clothes(Clone)"));
+            Assert.NotNull(root.Find("lady_hair001(Clone)"));
             Assert.Empty(Engine.Errors);
         }
     }
@@ -176,9 +191,8 @@ public class ViewsTests
     [Fact]
     public void TheMapsViewComponentsHoldWhatTheGameSet()
     {
-        using (Game g = new Game())
+        using (Game g = Game.Enter())
         {
-            g.Run("click Wnd_MainMenu/newgame", "frames 30", "click Wnd_NpcGentrate/entergame", "click Wnd_Message/ok", "frames 2");
             int size = World.Instance.map.Size;
             // the ling layer covers the whole map, filled, and starts hidden
             CreativeSpore.SuperTilemapEditor.Tilemap ling = MapRender.Instance.LingShow.GetComponent<CreativeSpore.SuperTilemapEditor.Tilemap>();

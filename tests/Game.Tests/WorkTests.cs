@@ -6,22 +6,9 @@ using Xunit;
 /// <summary>The disciples' work: commands made by the world or the player, done through their jobs.</summary>
 public class WorkTests
 {
-    static Game Enter()
-    {
-        Game g = new Game();
-        g.Run("frames 2", "click Wnd_MainMenu/newgame", "frames 35", "click Wnd_NpcGentrate/entergame", "frames 2", "click Wnd_Message/ok", "frames 2");
-        return g;
-    }
-
     static Npc[] Disciples()
     {
         return ThingMgr.Instance.GetThingList(g_emThingType.Npc).Cast<Npc>().Where(n => n.IsPlayerThing && n.Race.RaceType == g_emNpcRaceType.Wisdom).ToArray();
-    }
-
-    static void Until(Game g, Func<bool> done, int max)
-    {
-        for (int n = 0; n < max && !done(); n += 100)
-            g.Run("frames 100");
     }
 
     static BuildingThing Built(Npc npc, string def, string mat, int skip)
@@ -41,14 +28,14 @@ public class WorkTests
     [Fact]
     public void ADamagedWallIsRepaired()
     {
-        using (Game g = Enter())
+        using (Game g = Game.Enter())
         {
             Npc npc = Disciples().First(n => n.JobEngine.CheckBehaviourEnable(g_emBehaviourWorkKind.Build));
             BuildingThing wall = Built(npc, "Wall", "Item_GrayRock", 2);
             wall.ReduceDamage(wall.MaxHp / 2);
             Assert.NotNull(wall.CheckCommandSingle("FixBuilding", false));
             bool fixing = false;
-            Until(g, () => { fixing |= npc.JobEngine.IsInJob("JobFixBuilding"); return wall.Hp >= wall.MaxHp; }, 3000);
+            g.Until(() => { fixing |= npc.JobEngine.IsInJob("JobFixBuilding"); return wall.Hp >= wall.MaxHp; }, 3000);
             Assert.True(fixing);
             Assert.Equal(wall.MaxHp, wall.Hp);
             Assert.Null(wall.CheckCommandSingle("FixBuilding", false));
@@ -58,7 +45,7 @@ public class WorkTests
     [Fact]
     public void DustOnTheFloorIsSweptAway()
     {
-        using (Game g = Enter())
+        using (Game g = Game.Enter())
         {
             Npc npc = Disciples().First(n => n.JobEngine.CheckBehaviourEnable(g_emBehaviourWorkKind.Clean));
             int key = GridMgr.Inst.GetNeighbor(npc.Key).Where(k => npc.CheckKeyStayOK(k)).Skip(1).First();
@@ -66,7 +53,7 @@ public class WorkTests
             Thing dust = npc.map.Things.GetThingsAtGrid(key).First(t => t.def != null && t.def.Name == "Dust");
             Assert.NotNull(dust.CheckCommandSingle("CleanFloor", false));
             bool sweeping = false;
-            Until(g, () => { sweeping |= npc.JobEngine.IsInJob("JobCleanFloor"); return !dust.IsValid; }, 3000);
+            g.Until(() => { sweeping |= npc.JobEngine.IsInJob("JobCleanFloor"); return !dust.IsValid; }, 3000);
             Assert.True(sweeping);
             Assert.False(dust.IsValid);
         }
@@ -75,7 +62,7 @@ public class WorkTests
     [Fact]
     public void AnInnerDiscipleMeltsAnItemIntoSpiritStones()
     {
-        using (Game g = Enter())
+        using (Game g = Game.Enter())
         {
             Npc npc = Disciples()[0];
             npc.ChangeRank(g_emNpcRank.Disciple, true, false, true);
@@ -90,7 +77,7 @@ public class WorkTests
             Assert.Contains("\"熔炼\"", g.Run("screen"));
             g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/熔炼");
             Assert.NotNull(rock.CheckCommandSingle("Melting", false));
-            Until(g, () => !rock.IsValid, 3000);
+            g.Until(() => !rock.IsValid, 3000);
             Assert.False(rock.IsValid);
             Assert.Equal(3, ThingMgr.Instance.GetThingList(g_emThingType.Item).Where(i => i.def.Name == "Item_LingStone").Sum(i => ((ItemThing)i).Count));
         }
@@ -99,7 +86,7 @@ public class WorkTests
     [Fact]
     public void AFireStruckByLightningIsPutOut()
     {
-        using (Game g = Enter())
+        using (Game g = Game.Enter())
         {
             Npc npc = Disciples().First(n => n.JobEngine.CheckBehaviourEnable(g_emBehaviourWorkKind.OutFire));
             Thing tree = ThingMgr.Instance.GetThingList(g_emThingType.Plant).OrderBy(p => GridMgr.Inst.sqrDistance(p.Key, npc.Key)).First();
@@ -107,7 +94,7 @@ public class WorkTests
             Assert.True(npc.map.Spread.GetSpreadPower(tree.Key, g_emSpreadKind.Fire) > 0);
             Assert.NotNull(CommandMgr.Instance.FindCommand("OutFire", npc.Key, 10000, npc));
             bool fighting = false;
-            Until(g, () => { fighting |= ThingMgr.Instance.GetThingList(g_emThingType.Npc).Any(n => ((Npc)n).JobEngine.IsInJob("JobOutFire")); return npc.map.Spread.GetSpreadCount(g_emSpreadKind.Fire) == 0; }, 3000);
+            g.Until(() => { fighting |= ThingMgr.Instance.GetThingList(g_emThingType.Npc).Any(n => ((Npc)n).JobEngine.IsInJob("JobOutFire")); return npc.map.Spread.GetSpreadCount(g_emSpreadKind.Fire) == 0; }, 3000);
             Assert.True(fighting);
             Assert.Equal(0, npc.map.Spread.GetSpreadCount(g_emSpreadKind.Fire));
             Assert.Null(CommandMgr.Instance.FindCommand("OutFire", npc.Key, 10000, npc));
@@ -117,7 +104,7 @@ public class WorkTests
     [Fact]
     public void TheRungAlarmBellGathersTheDisciples()
     {
-        using (Game g = Enter())
+        using (Game g = Game.Enter())
         {
             Npc[] ns = Disciples();
             BuildingThing bell = Built(ns[0], "Alarmbell", "Item_GrayRock", 2);
@@ -128,7 +115,7 @@ public class WorkTests
             g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/敲钟");
             Assert.NotNull(bell.CheckCommandSingle("AlarmbellAction", false));
             bool rung = false;
-            Until(g, () => { rung |= ns.Any(n => n.JobEngine.IsInJob("JobSimpleAction")); return bell.CheckCommandSingle("Alarmbell", false) != null; }, 2000);
+            g.Until(() => { rung |= ns.Any(n => n.JobEngine.IsInJob("JobSimpleAction")); return bell.CheckCommandSingle("Alarmbell", false) != null; }, 2000);
             Assert.True(rung);
             Assert.Null(bell.CheckCommandSingle("AlarmbellAction", false));
             g.Run("frames 300");
@@ -136,7 +123,7 @@ public class WorkTests
             // Pressed again: the bell stops and the disciples go back to their lives.
             g.Run("mouse " + x + ".5 " + y + ".5", "press", "release", "frames 1", "click Wnd_GameMain/ThingInfo/cmdbnts/取消敲钟");
             Assert.Null(bell.CheckCommandSingle("Alarmbell"));
-            Until(g, () => !ns.Any(n => n.JobEngine.IsInJob("JobFaceIdle")), 900);
+            g.Until(() => !ns.Any(n => n.JobEngine.IsInJob("JobFaceIdle")), 900);
             Assert.DoesNotContain(ns, n => n.JobEngine.IsInJob("JobFaceIdle"));
         }
     }
@@ -144,7 +131,7 @@ public class WorkTests
     [Fact]
     public void AFallenEnemyIsSearchedAndHisToolDropped()
     {
-        using (Game g = Enter())
+        using (Game g = Game.Enter())
         {
             Npc[] ns = Disciples();
             int key = GridMgr.Inst.GetAroundGrid(ns[1].Key, 3).Where(k => ns[1].CheckKeyStayOK(k) && GridMgr.Inst.sqrDistance(k, ns[1].Key) > 1 && !ns[1].map.Things.GetThingsAtGrid(k).Any()).First();
@@ -163,7 +150,7 @@ public class WorkTests
             g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/搜索");
             Assert.NotNull(foe.CheckCommandSingle("Seach"));
             bool searching = false;
-            Until(g, () => { searching |= ns.Any(n => n.JobEngine.IsInJob("JobSeachNpc")); return pick.AtG; }, 3000);
+            g.Until(() => { searching |= ns.Any(n => n.JobEngine.IsInJob("JobSeachNpc")); return pick.AtG; }, 3000);
             Assert.True(searching);
             Assert.True(pick.AtG);
             Assert.Null(foe.Equip.FindTool("Item_SysPickaxe"));
@@ -174,7 +161,7 @@ public class WorkTests
     [Fact]
     public void AHuntedRabbitIsKilledAndButchered()
     {
-        using (Game g = Enter())
+        using (Game g = Game.Enter())
         {
             Npc[] ns = Disciples();
             Npc hunter = ns.First(n => n.JobEngine.CheckBehaviourEnable(g_emBehaviourWorkKind.Hunting));
@@ -186,7 +173,7 @@ public class WorkTests
             g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/狩猎");
             Assert.NotNull(rabbit.CheckCommandSingle("Hunting"));
             bool hunting = false;
-            Until(g, () => { hunting |= hunter.JobEngine.IsInJob("JobHunting"); return ThingMgr.Instance.GetThingList(g_emThingType.Item).Any(i => i.def.Name == "Item_Meat"); }, 4000);
+            g.Until(() => { hunting |= hunter.JobEngine.IsInJob("JobHunting"); return ThingMgr.Instance.GetThingList(g_emThingType.Item).Any(i => i.def.Name == "Item_Meat"); }, 4000);
             Assert.True(hunting);
             Assert.True(rabbit.IsDeath);
             Assert.True(ThingMgr.Instance.GetThingList(g_emThingType.Item).Any(i => i.def.Name == "Item_Meat"));
@@ -196,7 +183,7 @@ public class WorkTests
     [Fact]
     public void ADeadRabbitIsSlaughteredForItsMeat()
     {
-        using (Game g = Enter())
+        using (Game g = Game.Enter())
         {
             Npc[] ns = Disciples();
             Npc rabbit = Rabbit(ns[1]);
@@ -210,7 +197,7 @@ public class WorkTests
             Assert.Contains("\"屠宰\"", g.Run("screen"));
             g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/屠宰");
             bool butchering = false;
-            Until(g, () => { butchering |= ns.Any(n => n.JobEngine.IsInJob("JobSlaughter")); return !rabbit.IsValid || rabbit.CheckCommandSingle("Slaughter") == null; }, 3000);
+            g.Until(() => { butchering |= ns.Any(n => n.JobEngine.IsInJob("JobSlaughter")); return !rabbit.IsValid || rabbit.CheckCommandSingle("Slaughter") == null; }, 3000);
             Assert.True(butchering);
             Assert.True(ThingMgr.Instance.GetThingList(g_emThingType.Item).Where(i => i.def.Name == "Item_Meat").Sum(i => ((ItemThing)i).Count) > 0);
         }
@@ -219,13 +206,13 @@ public class WorkTests
     [Fact]
     public void AHungryRabbitEatsTheBerriesLyingNear()
     {
-        using (Game g = Enter())
+        using (Game g = Game.Enter())
         {
             Npc rabbit = Rabbit(Disciples()[0]);
             ItemThing berries = rabbit.map.DropItems("Item_Berry", null, 5, rabbit.Key)[0];
             rabbit.Needs.AddNeedValue(g_emNeedType.Food, -80);
             float before = rabbit.Needs.GetNeedValue(g_emNeedType.Food);
-            Until(g, () => rabbit.Needs.GetNeedValue(g_emNeedType.Food) > before + 15, 2000);
+            g.Until(() => rabbit.Needs.GetNeedValue(g_emNeedType.Food) > before + 15, 2000);
             Assert.True(rabbit.Needs.GetNeedValue(g_emNeedType.Food) > before + 15);
             Assert.True(!berries.IsValid || berries.Count < 5);
         }
@@ -234,15 +221,16 @@ public class WorkTests
     [Fact]
     public void ATiredRabbitSleeps()
     {
-        using (Game g = Enter())
+        using (Game g = Game.Enter())
         {
             Npc rabbit = Rabbit(Disciples()[0]);
             rabbit.Needs.AddNeedValue(g_emNeedType.Rest, -80);
             float before = rabbit.Needs.GetNeedValue(g_emNeedType.Rest);
             bool slept = false;
-            Until(g, () => { slept |= rabbit.JobEngine.IsInJob("JobTakeRest"); return rabbit.Needs.GetNeedValue(g_emNeedType.Rest) > before + 5; }, 2000);
+            g.Until(() => { slept |= rabbit.JobEngine.IsInJob("JobTakeRest"); return rabbit.Needs.GetNeedValue(g_emNeedType.Rest) > before + 5; }, 2000);
             Assert.True(slept);
             Assert.True(rabbit.Needs.GetNeedValue(g_emNeedType.Rest) > before + 5);
+            Assert.True(UnityEngine.Engine.Errors.Count == 0, Game.Errors());
         }
     }
 }

@@ -195,16 +195,31 @@ namespace ObnoVo.Fight
         /// </summary>
         public Thing FindNextTarget()
         {
+            return FindTarget(Mathf.Max(WarningRange, FightDefine.FIGHTSKILL_ATTACKRANGE));
+        }
+
+        /// <summary>
+        /// 敌方的进攻：等待(AttackWait)过后，进攻者在进攻时间内找全图最近的敌人，其余只在警戒范围内找
+        /// </summary>
+        public Thing FindAttackTarget()
+        {
+            if (Camp != g_emFightCamp.Enemy || IsFighting || AttackWait > 0 || RunAway > 0)
+                return null;
+            return FindTarget(IsAttacker && AttackTime > 0 ? float.MaxValue : WarningRange);
+        }
+
+        private Thing FindTarget(float range)
+        {
             if (BindThing == null)
                 return null;
             Thing best = null;
             float bestd = float.MaxValue;
-            float range = Mathf.Max(WarningRange, FightDefine.FIGHTSKILL_ATTACKRANGE);
             foreach (var camp in EnemyCamps())
             {
                 foreach (FightBody fb in FightMgr.Instance.GetFightBodyByRadius(camp, BindThing.ViewPos, range))
                 {
-                    if (fb == this || !fb.FB_IsVaild(Npc))
+                    // 倒地的人不再自动当作目标，要杀须另下令
+                    if (fb == this || !fb.FB_IsVaild(Npc) || fb.Npc != null && fb.Npc.HealthState != g_emNpcHealthState.Normal && fb.Npc.HealthState != g_emNpcHealthState.Demon)
                         continue;
                     float d = (fb.BindThing.Pos - BindThing.Pos).sqrMagnitude;
                     if (d < bestd)
@@ -275,13 +290,19 @@ namespace ObnoVo.Fight
             return t;
         }
 
+        /// <summary>
+        /// 被打：记下打手；有阵营的人没在战斗就还手
+        /// </summary>
         public void OnBeReduceDamage(Thing from)
         {
             if (from != null && from != BindThing)
             {
-                if (from is Npc)
+                Npc npc = Npc, fromnpc = from as Npc;
+                if (fromnpc != null)
                     LastHit = from.ID;
-                if (Target == null)
+                if (npc != null && fromnpc != null && !IsFighting && Camp != g_emFightCamp.None && npc.CanDoAction && npc.CheckEnemyVaild(fromnpc))
+                    npc.FightWith(from);
+                else if (Target == null)
                     SetTarget(from);
             }
         }
