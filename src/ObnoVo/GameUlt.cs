@@ -19,9 +19,9 @@ namespace ObnoVo
 		private const BindingFlags AllInstance = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
 		/// <summary>
-		/// Fills every field or property of child that is left unset (null, int.MinValue or
-		/// float.MinValue) with the parent's value, except the names in ignore; nested defs set
-		/// on both are merged the same way. Returns child.
+		/// Fills every field or property of child that is left unset (null, int.MinValue, also as an
+		/// enum, or float.MinValue) with the parent's value, except the names in ignore; nested defs set
+		/// on both are merged the same way, and dictionaries take the parent's missing keys. Returns child.
 		/// </summary>
 		public static T InheritClass<T>(T child, T parent, ICollection<string> ignore = null)
 		{
@@ -44,6 +44,14 @@ namespace ObnoVo
 					f.SetValue(child, pv);
 				else if (IsNestedDef(f.FieldType) && pv != null && cv != pv)
 					Inherit(cv, pv, null);
+				else if (cv is System.Collections.IDictionary cd && pv is System.Collections.IDictionary pd && cv != pv)
+				{
+					foreach (System.Collections.DictionaryEntry e in pd)
+					{
+						if (!cd.Contains(e.Key))
+							cd[e.Key] = e.Value;
+					}
+				}
 			}
 			foreach (PropertyInfo p in shared.GetProperties(BindingFlags.Instance | BindingFlags.Public))
 			{
@@ -67,6 +75,8 @@ namespace ObnoVo
 				return (int)v == int.MinValue;
 			if (v is float)
 				return (float)v == float.MinValue;
+			if (v is Enum)
+				return Convert.ToInt64(v) == int.MinValue;
 			return false;
 		}
 

@@ -12,7 +12,7 @@ namespace ObnoVo
         [XmlAttribute] public string Name;
         [XmlAttribute] public string Parent;
 
-        public g_emNpcRaceType RaceType;
+        public g_emNpcRaceType RaceType = (g_emNpcRaceType)int.MinValue;
         public string DisplayName = null;
         public string MaleName = null;
         public string FemaleName = null;
@@ -41,6 +41,7 @@ namespace ObnoVo
 
         public static RaceDef _Base = new RaceDef()
         {
+            RaceType = g_emNpcRaceType.None,
             DisplayName = TFMgr.Get("人"),
             MaleName = TFMgr.Get("男"),
             FemaleName = TFMgr.Get("女"),

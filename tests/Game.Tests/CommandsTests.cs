@@ -85,7 +85,7 @@ public class CommandsTests
             g.Run("click Wnd_GameMain/npcs/" + npc.GetName(), "frames 1");
             g.Run("click Wnd_GameMain/ThingInfo/magicbnts/安神", "frames 1");
             Assert.Equal(g_emUILogicMode.MagicCommand, UILogicMgr.Instance.GetCurMode().Mode);
-            g.Run("mouse " + other.view.transform.position.x + " " + other.view.transform.position.y, "press", "release", "frames 2");
+            ClickOn(g, other);
             Assert.NotNull(npc.CheckCommandSingle("MagicNormal", false));
             g.Until(() => npc.CheckCommandSingle("MagicNormal", false) == null, 3000, 50);
             output.WriteLine(Game.Errors());
@@ -134,6 +134,38 @@ public class CommandsTests
         }
     }
 
+    /// <summary>The disciple ascends through the breakthrough button; his relic is left selected, with the given incense.</summary>
+    static BuildingThing Ascend(Game g, Npc npc, float incense = 0)
+    {
+        // An inner disciple at the last neck, ascension, who has stayed once already.
+        npc.ChangeRank(g_emNpcRank.Disciple);
+        NpcPractice pr = npc.PropertyMgr.Practice;
+        pr.GongName = "Gong_Base";
+        pr.StageIndex = 4;
+        pr.TouchNeck = true;
+        pr.GodCount = 1;
+        int at = Free(npc, 1);
+        g.Run("click Wnd_GameMain/npcs/" + npc.GetName(), "frames 1");
+        g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/突破", "frames 1", "click Wnd_BrokenNeck/n223", "frames 1");
+        Assert.Equal(g_emUILogicMode.IndividualCommand, UILogicMgr.Instance.GetCurMode().Mode);
+        Click(g, at);
+        g.Run("click Wnd_Message/ok", "frames 1");
+        Assert.IsType<JobBrokenNeck>(npc.JobEngine.CurJob);
+        g.Until(() => npc.IsGod, 6000, 100);
+        Assert.False(npc.AtG);
+        BuildingThing relic = (BuildingThing)World.Instance.map.Things.GetThingAtGrid(at, g_emThingType.Building);
+        Assert.Equal(npc.ID, ((BuildingHelperYiTui)relic.Helper).NpcID);
+        relic.Incense = incense;
+        g.Run("key Escape", "frames 1");
+        Click(g, at);
+        return relic;
+    }
+
+    static void ClickOn(Game g, Npc t)
+    {
+        g.Run("mouse " + t.view.transform.position.x + " " + t.view.transform.position.y, "press", "release", "frames 2");
+    }
+
     [Fact]
     public void AscensionLeavesARelicWhoseFounderComesDownToLecture()
     {
@@ -141,26 +173,7 @@ public class CommandsTests
         {
             List<Npc> ns = World.Instance.map.Things.GetPlayerActiveNpcs();
             Npc npc = ns[0];
-            // An inner disciple at the last neck, ascension, who has stayed once already.
-            npc.ChangeRank(g_emNpcRank.Disciple);
-            NpcPractice pr = npc.PropertyMgr.Practice;
-            pr.GongName = "Gong_Base";
-            pr.StageIndex = 4;
-            pr.TouchNeck = true;
-            pr.GodCount = 1;
-            int at = Free(npc, 1);
-            g.Run("click Wnd_GameMain/npcs/" + npc.GetName(), "frames 1");
-            g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/突破", "frames 1", "click Wnd_BrokenNeck/n223", "frames 1");
-            Assert.Equal(g_emUILogicMode.IndividualCommand, UILogicMgr.Instance.GetCurMode().Mode);
-            Click(g, at);
-            g.Run("click Wnd_Message/ok", "frames 1");
-            Assert.IsType<JobBrokenNeck>(npc.JobEngine.CurJob);
-            g.Until(() => npc.IsGod, 6000, 100);
-            Assert.False(npc.AtG);
-            BuildingThing relic = (BuildingThing)World.Instance.map.Things.GetThingAtGrid(at, g_emThingType.Building);
-            Assert.Equal(npc.ID, ((BuildingHelperYiTui)relic.Helper).NpcID);
-            g.Run("key Escape", "frames 1");
-            Click(g, at);
+            BuildingThing relic = Ascend(g, npc);
             g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/祭祀", "frames 1", "click Wnd_BuildingProduce/list/香", "frames 1");
             World.Instance.map.DropItems("Item_RoughWoodBlock", null, 2, Free(ns[1], 0));
             g.Until(() => relic.Incense > 0, 3000, 50);
@@ -173,6 +186,71 @@ public class CommandsTests
             Assert.Equal(place, npc.Key);
             Assert.IsType<JobJiangdao>(npc.JobEngine.CurJob);
             Assert.Equal(3.5f, relic.Incense);
+            Assert.Equal("", Game.Errors());
+        }
+    }
+
+    [Fact]
+    public void RelicGuandingGivesAnInnerDiscipleInsightAndCuiTiRebuildsABody()
+    {
+        using (Game g = Game.Enter())
+        {
+            List<Npc> ns = World.Instance.map.Things.GetPlayerActiveNpcs();
+            Npc pupil = ns[1], outer = ns[2];
+            BuildingThing relic = Ascend(g, ns[0], 34);
+            outer.SetPostion(Free(pupil, 2));
+            pupil.ChangeRank(g_emNpcRank.Disciple);
+            pupil.PropertyMgr.Practice.GongName = "Gong_Base";
+            float exp = pupil.PropertyMgr.Practice.TreeExp;
+            g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/灌顶", "frames 1");
+            ClickOn(g, outer);
+            Assert.Equal(34, relic.Incense);
+            ClickOn(g, pupil);
+            Assert.Equal(25, relic.Incense);
+            Assert.Equal(exp + 50000, pupil.PropertyMgr.Practice.TreeExp);
+
+            outer.PropertyMgr.BodyData.CutPart("LeftArm");
+            Assert.NotEmpty(outer.PropertyMgr.BodyData.RemovedParts);
+            NpcBaseProperty gifts = outer.PropertyMgr.BaseData;
+            float[] was = new float[5];
+            for (g_emNpcBasePropertyType k = g_emNpcBasePropertyType.Perception; k <= g_emNpcBasePropertyType.Luck; k++)
+                was[(int)k] = gifts.GetValue(k);
+            g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/淬体", "frames 1");
+            ClickOn(g, outer);
+            Assert.Equal(0, relic.Incense);
+            Assert.Empty(outer.PropertyMgr.BodyData.RemovedParts);
+            // Each gains 70% of what a roll of 6..9 exceeds it by, rounded down.
+            for (g_emNpcBasePropertyType k = g_emNpcBasePropertyType.Perception; k <= g_emNpcBasePropertyType.Luck; k++)
+            {
+                float v = was[(int)k];
+                Assert.InRange(gifts.GetValue(k) - v, Mathf.Floor(Mathf.Max(6 - v, 0) * 0.7f), Mathf.Floor(Mathf.Max(9 - v, 0) * 0.7f));
+            }
+            Assert.Equal("", Game.Errors());
+        }
+    }
+
+    [Fact]
+    public void RelicKaiGuangRaisesAnItemThenGiftAndShelterSpendIncenseAtOnce()
+    {
+        using (Game g = Game.Enter())
+        {
+            List<Npc> ns = World.Instance.map.Things.GetPlayerActiveNpcs();
+            BuildingThing relic = Ascend(g, ns[0], 59);
+            ItemThing axe = World.Instance.map.DropItems("Item_SysAxe", null, 1, Free(ns[1], 1))[0];
+            int rate = axe.Rate;
+            g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/开光", "frames 1");
+            Click(g, axe.Key);
+            Assert.Equal(34, relic.Incense);
+            Assert.InRange(axe.Rate, rate + 1, 12);
+
+            World.Instance.Weather.BeginWeather("Weather_Rain", false, 0, true);
+            g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/赐器", "frames 1");
+            ItemThing gift = (ItemThing)ThingMgr.Instance.GetThingList(g_emThingType.Item).Single(t => t.def.Name == "Item_ZuShiZhiCi");
+            Assert.StartsWith(ns[0].GetName(), gift.GetName());
+            Assert.Equal(9, relic.Incense);
+            g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/庇护", "frames 2");
+            Assert.Equal(0, relic.Incense);
+            Assert.Equal(new[] { "ZuShiBiHu" }, World.Instance.Weather.Weathers.Select(w => w.Name));
             Assert.Equal("", Game.Errors());
         }
     }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using FairyGUI;
 using ObnoVo;
 using ObnoVo.Fight;
@@ -403,6 +404,44 @@ public class FightTests
             Assert.True(eating);
             Assert.False(food.IsValid);
             Assert.True(npc.Needs.GetNeedValue(g_emNeedType.Practice) > 50);
+        }
+    }
+
+    [Fact]
+    public void TheGodBeastAnEventBringsHasTheBasePropertiesItsParentRaceGivesIt()
+    {
+        using (Game g = Game.Enter())
+        {
+            Assert.True(GameEventMgr.Instance.TriggerEvent(9008));
+            Npc beast = World.Instance.map.Things.GetActiveNpcs().Find(n => n.Race.Name == "GodMonster");
+            Assert.Equal("Wolf", beast.Race.Parent);
+            Assert.Equal(g_emNpcRaceType.Animal, beast.Race.RaceType);
+            Assert.Equal(4f, beast.PropertyMgr.GetProperty("MoveSpeed", false));
+            Assert.Equal(10f, beast.PropertyMgr.GetProperty("VisionRadius", false));
+            Assert.Equal(500f, beast.MaxAge);
+            Assert.True(beast.Age < beast.MaxAge);
+        }
+    }
+
+    static float Score(Npc n)
+    {
+        NpcPropertyMgr p = n.PropertyMgr;
+        return p.Perception + p.Physique + p.Charisma + p.Intelligence + p.Luck + (50f - n.Age) / 2f;
+    }
+
+    [Fact]
+    public void AStrongerAttackBringsMoreOrStrongerRaidersOfTheAttackingSchool()
+    {
+        using (Game g = Game.Enter())
+        {
+            Map map = World.Instance.map;
+            Assert.True(map.AddEnemyAtSide("Human", g_emThingDir.Left, 0, g_emNpcRichLable.Normal, 60, 300, 0, 7));
+            List<Npc> weak = map.Things.GetActiveNpcs().FindAll(n => n.Camp == g_emFightCamp.Enemy);
+            Assert.Equal(3, weak.Count);
+            Assert.All(weak, n => Assert.Equal(7, n.GetSchoolID()));
+            Assert.True(map.AddEnemyAtSide("Human", g_emThingDir.Left, 10, g_emNpcRichLable.Normal, 60, 100, 0, 0));
+            Npc strong = map.Things.GetActiveNpcs().Find(n => n.Camp == g_emFightCamp.Enemy && !weak.Contains(n));
+            Assert.True(Score(strong) > weak.Max(Score));
         }
     }
 }

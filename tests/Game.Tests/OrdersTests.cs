@@ -32,6 +32,16 @@ public class OrdersTests
         return new[] { At(from), "press", At(to), "release", "frames 2" };
     }
 
+    /// <summary>Paints a zone of the kind at the index in the zone menu, w by h grids from the key; gives the zone named so there.</summary>
+    static AreaBase PaintZone(Game g, int kind, string name, int key, int w, int h)
+    {
+        int[] p = GridMgr.Inst.Key2P(key);
+        g.Run("click Wnd_GameMain/area", "click Wnd_SelectCommon/list/" + kind, "click Wnd_SelectCommon/ok", "frames 1");
+        g.Run(Drag(key, GridMgr.Inst.P2Key(p[0] + w - 1, p[1] + h - 1)));
+        g.Run("key Escape", "frames 1");
+        return AreaMgr.Instance.CheckArea(key, name);
+    }
+
     /// <summary>An empty, walkable grid that is dx, dy from the key, searched outwards.</summary>
     static int FreeNear(int key, int dx, int dy, int w = 1, int h = 1)
     {
@@ -173,10 +183,7 @@ public class OrdersTests
             Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
             int key = FreeNear(npc.Key, 2, 2, 3, 3);
             int[] p = GridMgr.Inst.Key2P(key);
-            g.Run("click Wnd_GameMain/area", "click Wnd_SelectCommon/list/0", "click Wnd_SelectCommon/ok", "frames 1");
-            g.Run(Drag(key, GridMgr.Inst.P2Key(p[0] + 2, p[1] + 2)));
-            g.Run("key Escape", "frames 1");
-            AreaBase area = AreaMgr.Instance.CheckArea(key, "Storage");
+            AreaBase area = PaintZone(g, 0, "Storage", key, 3, 3);
             Assert.NotNull(area);
             Assert.Same(area, AreaMgr.Instance.CheckArea(GridMgr.Inst.P2Key(p[0] + 2, p[1] + 2), "Storage"));
             g.Run(Click(GridMgr.Inst.P2Key(p[0] + 1, p[1] + 1)));
@@ -199,11 +206,7 @@ public class OrdersTests
         {
             Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
             int key = FreeNear(npc.Key, 2, 2, 2, 2);
-            int[] p = GridMgr.Inst.Key2P(key);
-            g.Run("click Wnd_GameMain/area", "click Wnd_SelectCommon/list/0", "click Wnd_SelectCommon/ok", "frames 1");
-            g.Run(Drag(key, GridMgr.Inst.P2Key(p[0] + 1, p[1] + 1)));
-            g.Run("key Escape", "frames 1");
-            AreaStorage area = (AreaStorage)AreaMgr.Instance.CheckArea(key, "Storage");
+            AreaStorage area = (AreaStorage)PaintZone(g, 0, "Storage", key, 2, 2);
             ItemThing wood = World.Instance.map.DropItems("Item_RoughWoodBlock", null, 5, FreeNear(npc.Key, -4, -2))[0];
             g.Until(() => wood.SpaceThing != null, 3000, 50);
             Assert.Same(area, wood.SpaceThing.ParentArea);
@@ -214,10 +217,7 @@ public class OrdersTests
             g.Run("click Wnd_StorageArea/frame/n5", "click Wnd_GameMain/ThingInfo/cmdbnts/重新整理", "frames 1");
             Assert.Null(wood.SpaceThing);
             int other = FreeNear(npc.Key, -6, 3, 2, 1);
-            g.Run("click Wnd_GameMain/area", "click Wnd_SelectCommon/list/0", "click Wnd_SelectCommon/ok", "frames 1");
-            g.Run(Drag(other, GridMgr.Inst.GetGrid(other, g_emGridDir.Right, false)));
-            g.Run("key Escape", "frames 1");
-            AreaBase b = AreaMgr.Instance.CheckArea(other, "Storage");
+            AreaBase b = PaintZone(g, 0, "Storage", other, 2, 1);
             g.Until(() => wood.SpaceThing != null, 3000, 50);
             output.WriteLine(Game.Errors());
             Assert.Same(b, wood.SpaceThing.ParentArea);
@@ -237,11 +237,7 @@ public class OrdersTests
             for (int i = 0; i < 2; i++)
             {
                 int key = FreeNear(npc.Key, 2, 2 + 3 * i, 2, 2);
-                int[] p = GridMgr.Inst.Key2P(key);
-                g.Run("click Wnd_GameMain/area", "click Wnd_SelectCommon/list/2", "click Wnd_SelectCommon/ok", "frames 1");
-                g.Run(Drag(key, GridMgr.Inst.P2Key(p[0] + 1, p[1] + 1)));
-                g.Run("key Escape", "frames 1");
-                zones[i] = (AreaTang)AreaMgr.Instance.CheckArea(key, "Tang");
+                zones[i] = (AreaTang)PaintZone(g, 2, "Tang", key, 2, 2);
                 Assert.Equal(4, zones[i].m_lisGrids.Count);
                 g.Run(Click(key));
                 Assert.Equal(g_emSelectThingSort.TangSpace, UILogicMode_Select.Instance.CurSelectType);
@@ -430,11 +426,7 @@ public class OrdersTests
         {
             Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
             int key = FreeNear(npc.Key, 2, 2, 2, 2);
-            int[] p = GridMgr.Inst.Key2P(key);
-            g.Run("click Wnd_GameMain/area", "click Wnd_SelectCommon/list/1", "click Wnd_SelectCommon/ok", "frames 1");
-            g.Run(Drag(key, GridMgr.Inst.P2Key(p[0] + 1, p[1] + 1)));
-            g.Run("key Escape", "frames 1");
-            AreaPlant area = AreaMgr.Instance.CheckArea(key, "Plant") as AreaPlant;
+            AreaPlant area = PaintZone(g, 1, "Plant", key, 2, 2) as AreaPlant;
             Assert.NotNull(area);
             g.Run(Click(key));
             g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/种植物", "frames 1", "click Wnd_SelectThing/list/Plant_Healroot", "frames 1");
