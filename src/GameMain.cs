@@ -131,6 +131,11 @@ public class GameMain : MonoBehaviour
         {
             Challenge.Step(dt);
         }
+        // A key pressed this frame goes to the panels that answer hotkeys.
+        if (Input.anyKeyDown)
+        {
+            EventMgr.Instance.EventTrigger(g_emEvent.HotKey);
+        }
         // F1 opens and closes the GM menu.
         if (Input.GetKeyDown(KeyCode.F1))
         {

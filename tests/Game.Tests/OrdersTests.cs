@@ -91,6 +91,18 @@ public class OrdersTests
     }
 
     [Fact]
+    public void AHotkeyOpensTheSelectedDisciplesInfoTab()
+    {
+        using (Game g = Game.Enter("click Wnd_GameMain/npcs/#0", "frames 1"))
+        {
+            Assert.DoesNotContain("Wnd_NpcInfo", g.Run("screen"));
+            string s = g.Run("key H", "frames 1", "screen");
+            Assert.Contains("Wnd_NpcInfo", s);
+            Assert.Contains("PropertyPanel {Mode=0}", s);
+        }
+    }
+
+    [Fact]
     public void BuildBedIsPlacedBuiltAndShown()
     {
         using (Game g = Game.Enter())
