@@ -218,6 +218,10 @@ namespace ObnoVo
 				Helper = (BuildingHelper)Activator.CreateInstance(Type.GetType("ObnoVo." + def.Building.Helper));
 				Helper.Init(this);
 			}
+			if (def.Building.NoFengshui <= 0)
+			{
+				SchoolMgr.Instance.SetUnitFengshui(ID, FengShui);
+			}
 		}
 
 		public void DoDismantle()
@@ -555,6 +559,7 @@ namespace ObnoVo
 			{
 				Bag.RemoveBeg();
 			}
+			SchoolMgr.Instance.RemoveUnitFengshui(ID);
 		}
 
 		protected override void OnGetSaveData(SL_Thing rs)

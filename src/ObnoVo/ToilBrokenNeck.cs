@@ -90,7 +90,15 @@ namespace ObnoVo
 		{
 			if (m_bDid)
 			{
-				npc.PropertyMgr.Practice.BrokenNeck(false);
+				NpcPractice p = npc.PropertyMgr.Practice;
+				bool core = Kind == g_emGongBottleNeckType.Gold;
+				int daohang = p.DaoHang;
+				p.BrokenNeck(false);
+				if (core && p.DaoHang > daohang)
+				{
+					p.GoldLing = gold;
+					p.GoldLevel = (int)GameDefine.GetValueByMap(GameDefine.GoldDanLevel, gold);
+				}
 			}
 		}
 

@@ -444,4 +444,36 @@ public class FightTests
             Assert.True(Score(strong) > weak.Max(Score));
         }
     }
+
+    [Fact]
+    public void AGoldenCoreBreakthroughGivesTheCoreItsGrade()
+    {
+        using (Game g = Game.Enter())
+        {
+            Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
+            NpcPractice p = npc.PropertyMgr.Practice;
+            p.AddZhuJi(NpcPractice.ZhuJiMax);
+            SchoolMgr.Instance.UnLockGong("Gong_Base", false);
+            g.Run("click Wnd_GameMain/npcs/" + npc.GetName(), "click Wnd_GameMain/ThingInfo/NpcInfoBnts/Parctice", "click Wnd_NpcInfo/PracticePanel/n149",
+                "click Wnd_SelectGongs2/list/Gong_Base", "click Wnd_SelectGongs2/ok", "frames 600");
+            p.StageIndex = 2;
+            p.StageValue = 0;
+            for (int n = 0; n < 6 && p.DaoHang == 0; n++)
+            {
+                p.AddPractice(p.CurStage.Value);
+                npc.AddLing(npc.MaxLing);
+                Assert.True(p.TouchNeck);
+                g.Run("click Wnd_GameMain/npcs/" + npc.GetName(), "click Wnd_GameMain/ThingInfo/NpcInfoBnts/Parctice", "click Wnd_NpcInfo/PracticePanel/n106/nick1/right");
+                Assert.Contains("结丹", g.Run("screen"));
+                g.Run("frames 1", "click Wnd_BrokenNeck/n145", "frames 1");
+                int[] at = GridMgr.Inst.Key2P(GridMgr.Inst.GetNeighbor(npc.Key).First(k => npc.CheckKeyStayOK(k)));
+                g.Run("mouse " + (at[0] + 0.5f) + " " + (at[1] + 0.5f), "press", "release", "frames 2", "click Wnd_Message/ok", "frames 1");
+                Assert.NotNull(npc.CheckCommandSingle("BrokenNeck", false));
+                g.Until(() => !p.TouchNeck, 6000, 30);
+            }
+            Assert.InRange(p.GoldLevel, 1, 9);
+            Assert.True(p.GoldLing > 0);
+            Assert.Contains(p.GoldLevel.Num2BigString() + "品", g.Run("click Wnd_GameMain/npcs/" + npc.GetName(), "click Wnd_GameMain/ThingInfo/NpcInfoBnts/Parctice", "screen"));
+        }
+    }
 }

@@ -259,4 +259,22 @@ public class SectTests
             Assert.True(TeachMgr.Instance.IsFinished((int)eTeachTask.OpenInfo));
         }
     }
+
+    [Fact]
+    public void AFinishedBuildingCountsInTheSectsFengshuiUntilItIsTakenDown()
+    {
+        using (Game g = Game.Enter())
+        {
+            Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
+            int key = GridMgr.Inst.GetNeighbor(npc.Key).Where(k => npc.CheckKeyStayOK(k) && (npc.map.Things.GetThingsAtGrid(k) == null || npc.map.Things.GetThingsAtGrid(k).Count == 0)).First();
+            float before = SchoolMgr.Instance.FengShuiValue;
+            BuildingThing shelf = ThingMgr.Instance.AddBuildingThing(key, "ItemShelf", npc.map, null, g_emThingDir.Down, ObnoVo.Fight.g_emFightCamp.Player);
+            Assert.Equal(before, SchoolMgr.Instance.FengShuiValue);
+            shelf.BuildFinish(false);
+            Assert.Equal(g_emFengshuiRank.Best, shelf.FengShui);
+            Assert.Equal(before + GameDefine.SchoolFengshuiConvert[(int)g_emFengshuiRank.Best], SchoolMgr.Instance.FengShuiValue);
+            shelf.DoDismantle();
+            Assert.Equal(before, SchoolMgr.Instance.FengShuiValue);
+        }
+    }
 }
