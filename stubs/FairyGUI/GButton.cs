@@ -1,4 +1,4 @@
-// Stands in for FairyGUI's GButton: title, icon, selected state (check and radio modes toggle on click) and onChanged.
+// Stands in for FairyGUI's GButton: a label (title, icon) with a selected state (check and radio modes toggle on click) and onChanged.
 using UnityEngine;
 
 namespace FairyGUI
@@ -10,47 +10,15 @@ namespace FairyGUI
         Radio
     }
 
-    public class GButton : GComponent
+    public class GButton : GLabel
     {
         public ButtonMode mode = ButtonMode.Common;
         public Color titleColor = Color.black;
-        string _title;
-        string _icon;
         bool _selected;
 
         public GButton()
         {
             onClick.ownerHandler = __click;
-        }
-
-        public string title
-        {
-            get
-            {
-                GObject t = GetChild("title");
-                return t != null ? t.text : _title;
-            }
-            set
-            {
-                _title = value;
-                GObject t = GetChild("title");
-                if (t != null)
-                    t.text = value;
-            }
-        }
-
-        public override string text { get { return title; } set { title = value; } }
-
-        public override string icon
-        {
-            get { return _icon; }
-            set
-            {
-                _icon = value;
-                GObject t = GetChild("icon");
-                if (t != null)
-                    t.icon = value;
-            }
         }
 
         public bool selected
