@@ -59,12 +59,7 @@ namespace ObnoVo
 			}
 			if (GrowProgress < 100)
 			{
-				GrowProgress = Mathf.Min(100, GrowProgress + dt / (Mathf.Max(0.01f, def.Plant.GrowTime) * World.DaySecond) * 100);
-				PlantState = g_emPlantState.Growing;
-				if (GrowProgress >= 100)
-				{
-					UpdateSize();
-				}
+				GrowUp(dt / (Mathf.Max(0.01f, def.Plant.GrowTime) * World.DaySecond) * 100);
 			}
 			else if (def.Harvest != null && def.Harvest.HarvestItems != null && def.Harvest.HarvestItems.Count > 0 && HarvestProgress < 100)
 			{
@@ -158,7 +153,7 @@ namespace ObnoVo
 		}
 
 		/// <summary>
-		/// Growth pushed on from outside (a spell), as OnStep grows it.
+		/// Growth by add percent, from time (OnStep) or a spell.
 		/// </summary>
 		public void GrowUp(float add)
 		{
