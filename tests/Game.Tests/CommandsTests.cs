@@ -94,8 +94,8 @@ public class CommandsTests
             Assert.Contains(other.PropertyMgr.MoodData.MoodList.Values, l => l.Any(m => m.def.Name == "Entertainment1"));
         }
     }
-    [Fact]
-    public void PutOnShelfButtonThenClickOnAnItemHasItCarriedThere()
+    /// <summary>A cake beside a finished shelf: the button on the first clicked, then a click on the other, has one carried there.</summary>
+    void CarryACakeToAShelf(string button, bool shelfFirst)
     {
         using (Game g = Game.Enter())
         {
@@ -103,10 +103,10 @@ public class CommandsTests
             BuildingThing shelf = ThingMgr.Instance.AddBuildingThing(Free(npc, 1), "ItemShelf", npc.map, "Item_RoughWoodBlock", g_emThingDir.Down, ObnoVo.Fight.g_emFightCamp.Player);
             shelf.BuildFinish(false);
             ItemThing cake = World.Instance.map.DropItems("Item_Cake", null, 3, Free(npc, 3))[0];
-            Click(g, shelf.Key);
-            g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/放置物品", "frames 1");
+            Click(g, shelfFirst ? shelf.Key : cake.Key);
+            g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/" + button, "frames 1");
             Assert.Equal(g_emUILogicMode.IndividualCommand, UILogicMgr.Instance.GetCurMode().Mode);
-            Click(g, cake.Key);
+            Click(g, shelfFirst ? cake.Key : shelf.Key);
             Assert.NotNull(cake.CheckCommandSingle("PutCarry", false));
             g.Until(() => shelf.Bag.m_lisItems.Count > 0, 3000, 50);
             output.WriteLine(Game.Errors());
@@ -114,24 +114,17 @@ public class CommandsTests
             Assert.Equal("Item_Cake", shelf.Bag.m_lisItems[0].def.Name);
         }
     }
+
+    [Fact]
+    public void PutOnShelfButtonThenClickOnAnItemHasItCarriedThere()
+    {
+        CarryACakeToAShelf("放置物品", true);
+    }
+
     [Fact]
     public void PlaceButtonOnAnItemThenClickOnAShelfHasOneCarriedThere()
     {
-        using (Game g = Game.Enter())
-        {
-            Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
-            BuildingThing shelf = ThingMgr.Instance.AddBuildingThing(Free(npc, 1), "ItemShelf", npc.map, "Item_RoughWoodBlock", g_emThingDir.Down, ObnoVo.Fight.g_emFightCamp.Player);
-            shelf.BuildFinish(false);
-            ItemThing cake = World.Instance.map.DropItems("Item_Cake", null, 3, Free(npc, 3))[0];
-            Click(g, cake.Key);
-            g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/放置", "frames 1");
-            Assert.Equal(g_emUILogicMode.IndividualCommand, UILogicMgr.Instance.GetCurMode().Mode);
-            Click(g, shelf.Key);
-            Assert.NotNull(cake.CheckCommandSingle("PutCarry", false));
-            g.Until(() => shelf.Bag.m_lisItems.Count > 0, 3000, 50);
-            output.WriteLine(Game.Errors());
-            Assert.Equal(1, shelf.Bag.m_lisItems.Sum(i => i.Count));
-        }
+        CarryACakeToAShelf("放置", false);
     }
 
     /// <summary>The disciple ascends through the breakthrough button; his relic is left selected, with the given incense.</summary>
