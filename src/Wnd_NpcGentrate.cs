@@ -178,7 +178,7 @@ public class Wnd_NpcGentrate : Window
 				randoming = true;
 				// randoming must be true across this call, otherwise OnNpcSlotChanged would resize
 				// the list in the middle of generation.
-				Npc newNpc = Mechine.RandomNpc(selectedIndex, true, sex, text.GetHashCode(), selectedIndex == 0, f, l, true);
+				Npc newNpc = Mechine.RandomNpc(selectedIndex, true, sex, GameUlt.SeedOf(text), selectedIndex == 0, f, l, true);
 				if (selectedIndex == 0)
 				{
 					ClearNpcSolt();
@@ -453,7 +453,7 @@ public class Wnd_NpcGentrate : Window
 				seed = seed.Replace("\n", string.Empty);
 				seed = seed.Replace("\0", string.Empty);
 				seed = seed.Replace("\t", string.Empty);
-				Npc npc = Mechine.RandomNpc(i, true, (g_emNpcSex)int.Parse(array[0]), seed.GetHashCode(), i == 0, array[1], array[2], true);
+				Npc npc = Mechine.RandomNpc(i, true, (g_emNpcSex)int.Parse(array[0]), GameUlt.SeedOf(seed), i == 0, array[1], array[2], true);
 				randoming = false;
 				if (i == 0)
 				{

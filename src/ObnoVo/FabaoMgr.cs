@@ -246,7 +246,7 @@ namespace ObnoVo
                 {
                     // The first property is seeded from the item name's hash, so the same item
                     // kind tends to get the same first property; the second one is seeded with 0.
-                    var perproty = PropertyMgr.Instance.RandomProperty(i == 0 ? oitemdef.Name.GetHashCode() : 0);
+                    var perproty = PropertyMgr.Instance.RandomProperty(i == 0 ? GameUlt.SeedOf(oitemdef.Name) : 0);
                     Owner.AddEquiptData(perproty, 0, (0.01f + Owner.GetQuality() * 0.1f) * artAdd * rateAdd 
                         * World.RandomRange(0.7f, 1.3f));
                 }

@@ -16,6 +16,18 @@ namespace ObnoVo
 		/// </summary>
 		public static List<string> SensitiveWords = new List<string>();
 
+		/// <summary>
+		/// A text's hash that is the same in every run (the runtime's string hash changes per process),
+		/// for the seeds that must give the same roll for the same text.
+		/// </summary>
+		public static int SeedOf(string text)
+		{
+			uint hash = 2166136261;
+			foreach (char c in text)
+				hash = (hash ^ c) * 16777619;
+			return (int)hash;
+		}
+
 		private const BindingFlags AllInstance = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
 		/// <summary>

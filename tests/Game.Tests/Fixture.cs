@@ -15,6 +15,8 @@ public class Game : IDisposable
     public Game(string behaviour = "TestMainMenu")
     {
         Console.SetOut(log);
+        // Each test rolls from the same start, whatever ran before it.
+        UnityEngine.Random.InitState(12345);
         Host.Start(behaviour, DataFolder());
     }
 
