@@ -176,7 +176,7 @@ public class WorkTests
             g.Until(() => { hunting |= hunter.JobEngine.IsInJob("JobHunting"); return ThingMgr.Instance.GetThingList(g_emThingType.Item).Any(i => i.def.Name == "Item_Meat"); }, 4000);
             Assert.True(hunting);
             Assert.True(rabbit.IsDeath);
-            Assert.True(ThingMgr.Instance.GetThingList(g_emThingType.Item).Any(i => i.def.Name == "Item_Meat"));
+            Assert.Contains(ThingMgr.Instance.GetThingList(g_emThingType.Item), i => i.def.Name == "Item_Meat");
         }
     }
 
