@@ -215,25 +215,6 @@ public class LifeTests
     }
 
     [Fact]
-    public void TheDiscipleToldToEatAnItemEatsIt()
-    {
-        using (Game g = Game.Enter())
-        {
-            Npc npc = Disciples()[0];
-            ItemThing cake = npc.map.DropItems("Item_Cake", null, 1, npc.Key)[0];
-            npc.Needs.AddNeedValue(g_emNeedType.Food, -40);
-            float before = npc.Needs.GetNeedValue(g_emNeedType.Food);
-            int x, y;
-            GridMgr.Inst.Key2P(cake.Key, out x, out y);
-            g.Run("click Wnd_GameMain/npcs/" + npc.Name, "click Wnd_GameMain/ThingInfo/cmdbnts/食用", "mouse " + x + ".5 " + y + ".5", "press", "release", "frames 1");
-            Assert.NotNull(npc.CheckCommandSingle("EatItem", false));
-            g.Until(() => !cake.IsValid, 1500);
-            Assert.False(cake.IsValid);
-            Assert.True(npc.Needs.GetNeedValue(g_emNeedType.Food) > before + 30);
-        }
-    }
-
-    [Fact]
     public void ADyingDiscipleIsCarriedToABed()
     {
         using (Game g = Game.Enter())

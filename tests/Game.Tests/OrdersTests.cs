@@ -370,6 +370,8 @@ public class OrdersTests
         using (Game g = Game.Enter())
         {
             Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
+            npc.Needs.AddNeedValue(g_emNeedType.Food, -40);
+            float before = npc.Needs.GetNeedValue(g_emNeedType.Food);
             g.Run("click Wnd_GameMain/npcs/" + npc.GetName(), "frames 1");
             g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/食用", "frames 1");
             Assert.Equal(g_emUILogicMode.IndividualCommand, UILogicMgr.Instance.GetCurMode().Mode);
@@ -380,6 +382,7 @@ public class OrdersTests
             g.Until(() => !cake.IsValid, 2000, 50);
             output.WriteLine(Game.Errors());
             Assert.False(cake.IsValid);
+            Assert.True(npc.Needs.GetNeedValue(g_emNeedType.Food) > before + 30);
         }
     }
 
