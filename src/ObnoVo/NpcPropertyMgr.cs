@@ -484,28 +484,25 @@ namespace ObnoVo
             else if (me.CheckHealthState(g_emNpcHealthState.Dying))
                 me.RemoveHealthState(g_emNpcHealthState.Dying);
             // Too little consciousness knocks out, too little movement fells; only on a change, so states set elsewhere stay.
-            bool coma = BaseData.GetValue(g_emNpcBasePropertyType.Consciousness) <= 0.1f;
-            if (coma != m_bComa)
-            {
-                m_bComa = coma;
-                if (coma)
-                    me.AddHealthState(g_emNpcHealthState.Coma);
-                else
-                    me.RemoveHealthState(g_emNpcHealthState.Coma);
-            }
-            bool downed = BaseData.GetValue(g_emNpcBasePropertyType.Movement) <= 0.3f;
-            if (downed != m_bDowned)
-            {
-                m_bDowned = downed;
-                if (downed)
-                    me.AddHealthState(g_emNpcHealthState.Downed);
-                else
-                    me.RemoveHealthState(g_emNpcHealthState.Downed);
-            }
+            m_bComa = FollowHealthState(g_emNpcHealthState.Coma, BaseData.GetValue(g_emNpcBasePropertyType.Consciousness) <= 0.1f, m_bComa);
+            m_bDowned = FollowHealthState(g_emNpcHealthState.Downed, BaseData.GetValue(g_emNpcBasePropertyType.Movement) <= 0.3f, m_bDowned);
             MoodData.Step(dt);
             if (racedef.RaceType == g_emNpcRaceType.Wisdom)
                 RelationData.Step(dt);
             Practice.Step(dt);
+        }
+
+        /// <summary>Adds or removes the health state when its condition changes; returns the condition.</summary>
+        private bool FollowHealthState(g_emNpcHealthState state, bool on, bool was)
+        {
+            if (on != was)
+            {
+                if (on)
+                    me.AddHealthState(state);
+                else
+                    me.RemoveHealthState(state);
+            }
+            return on;
         }
 
         /// <summary>
