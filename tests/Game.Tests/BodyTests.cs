@@ -6,11 +6,6 @@ using Xunit;
 /// <summary>The disciples' bodies and minds: moods, modifiers, elixirs, breakage, corpses and health states.</summary>
 public class BodyTests
 {
-    static Npc[] Disciples()
-    {
-        return ThingMgr.Instance.GetThingList(g_emThingType.Npc).Cast<Npc>().ToArray();
-    }
-
     /// <summary>The caster's spell button, then a click on the target.</summary>
     static void Cast(Game g, Npc caster, string magic, Npc target)
     {
@@ -36,7 +31,7 @@ public class BodyTests
     {
         using (Game g = Game.Enter())
         {
-            Npc npc = Disciples()[0];
+            Npc npc = Game.Disciples()[0];
             NpcMoodMgr moods = npc.PropertyMgr.MoodData;
             npc.Needs.AddNeedValue(g_emNeedType.Food, -80);
             npc.Needs.AddNeedValue(g_emNeedType.Food, -15);
@@ -59,7 +54,7 @@ public class BodyTests
     {
         using (Game g = Game.Enter())
         {
-            Npc npc = Disciples()[0];
+            Npc npc = Game.Disciples()[0];
             ItemThing dan = ThingMgr.Instance.AddItemThing(0, "Item_Dan_JingYuan", npc.map);
             npc.map.DropItem(dan, npc.Key);
             ItemThing lax = ThingMgr.Instance.AddItemThing(0, "Item_Dan_Laxative", npc.map);
@@ -85,7 +80,7 @@ public class BodyTests
     {
         using (Game g = Game.Enter())
         {
-            Npc npc = Disciples()[0];
+            Npc npc = Game.Disciples()[0];
             ItemThing hat = ThingMgr.Instance.AddItemThing(0, "Item_Hat", npc.map);
             npc.Equip.EquipItem(hat, g_emEquipType.Hat);
             Assert.Same(hat, npc.Equip.GetEquip(g_emEquipType.Hat));
@@ -106,7 +101,7 @@ public class BodyTests
     {
         using (Game g = Game.Enter())
         {
-            Npc[] ns = Disciples();
+            Npc[] ns = Game.Disciples();
             foreach (Npc n in ns)
                 n.PropertyMgr.BodyData.Kill("x");
             Assert.All(ns, n => Assert.True(n.IsDeath));
@@ -134,7 +129,7 @@ public class BodyTests
     {
         using (Game g = Game.Enter())
         {
-            Npc npc = Disciples()[0];
+            Npc npc = Game.Disciples()[0];
             npc.PropertyMgr.BodyData.AddDamage("Torso", "Fracture", 1);
             npc.AddMood("RelationDeath", "x");
             ItemThing dan = ThingMgr.Instance.AddItemThing(0, "Item_Dan_Reborn", npc.map);
@@ -154,7 +149,7 @@ public class BodyTests
     {
         using (Game g = Game.Enter())
         {
-            Npc npc = Disciples()[0];
+            Npc npc = Game.Disciples()[0];
             string[] parts = { "LeftLeg", "RightLeg", "Torso", "Head" };
             int n = 0;
             for (; n < 12 && !npc.CheckHealthState(g_emNpcHealthState.Downed); n++)
@@ -180,7 +175,7 @@ public class BodyTests
     {
         using (Game g = Game.Enter())
         {
-            Npc npc = Disciples()[0];
+            Npc npc = Game.Disciples()[0];
             NpcPropertyMgr pm = npc.PropertyMgr;
             foreach (string f in new[] { "Strong", "Weak", "Lazy" })
                 pm.RemoveFeature(f);
@@ -211,7 +206,7 @@ public class BodyTests
     {
         using (Game g = Game.Enter())
         {
-            Npc[] ns = Disciples();
+            Npc[] ns = Game.Disciples();
             Npc master = ns[0], outer = ns[1];
             master.PropertyMgr.Practice.Up2Disciple();
             master.PropertyMgr.Practice.AddMagic("Huoren");
@@ -268,7 +263,7 @@ public class BodyTests
     {
         using (Game g = Game.Enter())
         {
-            Npc master = Disciples()[0];
+            Npc master = Game.Disciples()[0];
             master.PropertyMgr.Practice.Up2Disciple();
             BuildingThing yitui = ThingMgr.Instance.AddBuildingThing(master.Key + 5, "YiTui", master.map, null, g_emThingDir.Down, ObnoVo.Fight.g_emFightCamp.Player, null, false);
             yitui.BuildFinish(false);
@@ -294,7 +289,7 @@ public class BodyTests
     {
         using (Game g = Game.Enter())
         {
-            Npc[] ns = Disciples();
+            Npc[] ns = Game.Disciples();
             ns[0].PropertyMgr.Practice.Up2Disciple();
             NpcMoodMgr moods = ns[0].PropertyMgr.MoodData;
             ns[0].Needs.AddNeedValue(g_emNeedType.Practice, -1000);

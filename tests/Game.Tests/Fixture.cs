@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Runtime.CompilerServices;
+using ObnoVo;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -53,6 +55,37 @@ public class Game : IDisposable
     {
         for (int n = 0; n < max && !done(); n += step)
             Run("frames " + step);
+    }
+
+    /// <summary>Clicks the thing on the map and then its command button, which must be shown.</summary>
+    public void Order(Thing t, string button)
+    {
+        int x, y;
+        GridMgr.Inst.Key2P(t.Key, out x, out y);
+        Run("mouse " + x + ".5 " + y + ".5", "press", "release", "frames 1");
+        Assert.Contains("\"" + button + "\"", Run("screen"));
+        Run("click Wnd_GameMain/ThingInfo/cmdbnts/" + button);
+    }
+
+    /// <summary>Every NPC on the map.</summary>
+    public static Npc[] Disciples()
+    {
+        return ThingMgr.Instance.GetThingList(g_emThingType.Npc).Cast<Npc>().ToArray();
+    }
+
+    /// <summary>The i-th active disciple, as a worker becomes one once he has chosen his gong.</summary>
+    public static Npc MakeDisciple(int i = 0)
+    {
+        Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[i];
+        npc.PropertyMgr.Practice.PreGongName = "Gong_Base";
+        npc.PropertyMgr.Practice.Up2Disciple();
+        return npc;
+    }
+
+    /// <summary>Founds the sect 青云派 through the sect window.</summary>
+    public void CreateSect()
+    {
+        Run("click Wnd_GameMain/school", "click Wnd_School/create", "text Wnd_Message/input 青云", "text Wnd_Message/input2 派", "click Wnd_Message/ok", "frames 2");
     }
 
     /// <summary>The exceptions caught in frames so far.</summary>

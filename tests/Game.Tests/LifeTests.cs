@@ -6,25 +6,9 @@ using Xunit;
 /// <summary>The disciples' life: needs met through their jobs, and the work orders' results.</summary>
 public class LifeTests
 {
-    static Npc[] Disciples()
-    {
-        return ThingMgr.Instance.GetThingList(g_emThingType.Npc).Cast<Npc>().ToArray();
-    }
-
     static Thing Nearest(Npc npc, Func<Thing, bool> which)
     {
         return ThingMgr.Instance.GetThingList(g_emThingType.Plant).Where(which).OrderBy(p => GridMgr.Inst.sqrDistance(p.Key, npc.Key)).First();
-    }
-
-    /// <summary>Clicks the thing on the map and then its command button.</summary>
-    static void Order(Game g, Thing t, string button)
-    {
-        int x, y;
-        GridMgr.Inst.Key2P(t.Key, out x, out y);
-        g.Run("mouse " + x + ".5 " + y + ".5", "press", "release", "frames 1");
-        string sc = g.Run("screen");
-        Assert.Contains("\"" + button + "\"", sc);
-        g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/" + button);
     }
 
     static bool HasMood(Npc npc, string group)
@@ -42,8 +26,8 @@ public class LifeTests
     {
         using (Game g = Game.Enter())
         {
-            Npc npc = Disciples()[0];
-            Order(g, Nearest(npc, p => p.def.Name == "Plant_Berry" && ((PlantThing)p).HarvestProgress >= 100), "收获");
+            Npc npc = Game.Disciples()[0];
+            g.Order(Nearest(npc, p => p.def.Name == "Plant_Berry" && ((PlantThing)p).HarvestProgress >= 100), "收获");
             npc.Needs.AddNeedValue(g_emNeedType.Food, -80);
             Assert.Equal(3, npc.Needs.GetNeedLevel(g_emNeedType.Food));
             Assert.True(HasMood(npc, "Hungry"));
@@ -61,7 +45,7 @@ public class LifeTests
     {
         using (Game g = Game.Enter())
         {
-            Npc[] ns = Disciples();
+            Npc[] ns = Game.Disciples();
             foreach (string need in new[] { "EatFood", "DrinkWater", "TakeRest", "GetFun", "PracticeFood" })
             {
                 Assert.NotNull(ns[0].CheckCommandSingle(need, false));
@@ -86,11 +70,11 @@ public class LifeTests
     {
         using (Game g = Game.Enter())
         {
-            Npc npc = Disciples()[0];
+            Npc npc = Game.Disciples()[0];
             Thing rock = Nearest(npc, p => p.def.Name == "RockBrown");
             Thing tree = Nearest(npc, p => p.def.Name == "Plant_Tree" && ((PlantThing)p).GrowProgress >= 100);
-            Order(g, rock, "开采");
-            Order(g, tree, "砍伐");
+            g.Order(rock, "开采");
+            g.Order(tree, "砍伐");
             g.Run("click Wnd_GameMain/speed3");
             g.Until(() => !rock.IsValid && ((PlantThing)tree).PlantState == g_emPlantState.HarvestedDie, 6000);
             Assert.False(rock.IsValid);
@@ -112,7 +96,7 @@ public class LifeTests
     {
         using (Game g = Game.Enter())
         {
-            Npc npc = Disciples().First(n => n.JobEngine.CheckBehaviourEnable(g_emBehaviourWorkKind.Plant));
+            Npc npc = Game.Disciples().First(n => n.JobEngine.CheckBehaviourEnable(g_emBehaviourWorkKind.Plant));
             AreaPlant zone = (AreaPlant)AreaMgr.Instance.CreateArea("Plant", npc.Key, npc.map);
             zone.PlantName = "Plant_Berry";
             int[] keys = GridMgr.Inst.GetNeighbor(npc.Key).Where(k => npc.CheckKeyStayOK(k)).Take(2).ToArray();
@@ -132,7 +116,7 @@ public class LifeTests
     {
         using (Game g = Game.Enter())
         {
-            Npc[] ns = Disciples();
+            Npc[] ns = Game.Disciples();
             Npc hurt = ns.First(n => !n.JobEngine.CheckBehaviourEnable(g_emBehaviourWorkKind.Treat));
             NpcBodyData.NpcDamage ill = hurt.PropertyMgr.BodyData.AddDamage("TheWholeBody", "Diarrhea", 1);
             g.Run("frames 30");
@@ -150,7 +134,7 @@ public class LifeTests
     {
         using (Game g = Game.Enter())
         {
-            Npc npc = Disciples()[0];
+            Npc npc = Game.Disciples()[0];
             npc.map.DropItems("Item_RoughWoodBlock", null, 20, npc.Key);
             int key = GridMgr.Inst.GetNeighbor(npc.Key).Where(k => npc.CheckKeyStayOK(k)).Skip(2).First();
             // What the build mode does when the player places a wall.
@@ -168,10 +152,10 @@ public class LifeTests
     {
         using (Game g = Game.Enter())
         {
-            Npc miner = Disciples().First(n => n.JobEngine.CheckBehaviourEnable(g_emBehaviourWorkKind.Mine));
+            Npc miner = Game.Disciples().First(n => n.JobEngine.CheckBehaviourEnable(g_emBehaviourWorkKind.Mine));
             ItemThing pick = miner.map.DropItems("Item_SysPickaxe", null, 1, miner.Key)[0];
             Thing rock = Nearest(miner, p => p.def.Name == "RockBrown");
-            Order(g, rock, "开采");
+            g.Order(rock, "开采");
             bool equipped = false;
             g.Until(() => { equipped |= miner.JobEngine.IsInJob("JobEquipItem"); return miner.JobEngine.IsInJob("JobMine"); }, 2000);
             Assert.True(equipped);
@@ -185,7 +169,7 @@ public class LifeTests
     {
         using (Game g = Game.Enter())
         {
-            Npc npc = Disciples()[0];
+            Npc npc = Game.Disciples()[0];
             npc.PropertyMgr.BodyData.AddDamage("Heart", "Fracture", 1);
             npc.PropertyMgr.BodyData.AddDamage("Heart", "Wound", 1);
             g.Run("frames 30");
@@ -200,7 +184,7 @@ public class LifeTests
     {
         using (Game g = Game.Enter())
         {
-            Npc npc = Disciples()[0];
+            Npc npc = Game.Disciples()[0];
             npc.ChangeRank(g_emNpcRank.Disciple, true, false, true);
             g.Until(() => npc.JobEngine.IsInJob("JobPractice"), 600);
             Assert.True(npc.JobEngine.IsInJob("JobPractice"));
@@ -219,7 +203,7 @@ public class LifeTests
     {
         using (Game g = Game.Enter())
         {
-            Npc[] ns = Disciples();
+            Npc[] ns = Game.Disciples();
             int key = GridMgr.Inst.GetNeighbor(ns[1].Key).Where(k => ns[1].CheckKeyStayOK(k)).Skip(1).First();
             BuildingThing bed = ThingMgr.Instance.AddBuildingThing(key, "Bed", ns[1].map, "Item_RoughWoodBlock", g_emThingDir.Down, ObnoVo.Fight.g_emFightCamp.Player);
             bed.BuildFinish(false);
@@ -240,7 +224,7 @@ public class LifeTests
     {
         using (Game g = Game.Enter())
         {
-            Npc[] ns = Disciples();
+            Npc[] ns = Game.Disciples();
             int key = GridMgr.Inst.GetNeighbor(ns[1].Key).Where(k => ns[1].CheckKeyStayOK(k)).Skip(1).First();
             BuildingThing tomb = ThingMgr.Instance.AddBuildingThing(key, "Tomb", ns[1].map, "Item_GrayRock", g_emThingDir.Down, ObnoVo.Fight.g_emFightCamp.Player);
             tomb.BuildFinish(false);
@@ -248,7 +232,7 @@ public class LifeTests
             ns[0].PropertyMgr.BodyData.AddDamage("Heart", "Wound", 1);
             g.Run("frames 30");
             Assert.True(ns[0].IsCorpse);
-            Order(g, ns[0], "埋葬");
+            g.Order(ns[0], "埋葬");
             int x, y;
             GridMgr.Inst.Key2P(tomb.Key, out x, out y);
             g.Run("mouse " + x + ".5 " + y + ".5", "press", "release", "frames 1");
@@ -264,11 +248,11 @@ public class LifeTests
     {
         using (Game g = Game.Enter())
         {
-            Npc npc = Disciples().First(n => n.JobEngine.CheckBehaviourEnable(g_emBehaviourWorkKind.Build));
+            Npc npc = Game.Disciples().First(n => n.JobEngine.CheckBehaviourEnable(g_emBehaviourWorkKind.Build));
             int key = GridMgr.Inst.GetNeighbor(npc.Key).Where(k => npc.CheckKeyStayOK(k)).Skip(2).First();
             BuildingThing wall = ThingMgr.Instance.AddBuildingThing(key, "Wall", npc.map, "Item_GrayRock", g_emThingDir.Down, ObnoVo.Fight.g_emFightCamp.Player);
             wall.BuildFinish(false);
-            Order(g, wall, "拆除");
+            g.Order(wall, "拆除");
             g.Until(() => !wall.IsValid, 3000);
             Assert.False(wall.IsValid);
             Assert.Equal(2, Count("Item_GrayRock"));
@@ -280,7 +264,7 @@ public class LifeTests
     {
         using (Game g = Game.Enter())
         {
-            Npc[] ns = Disciples();
+            Npc[] ns = Game.Disciples();
             ns[1].map.DropItems("Item_Cake", null, 2, ns[1].Key);
             ns[0].PropertyMgr.BodyData.AddDamage("Heart", "Fracture", 1);
             ns[0].Needs.AddNeedValue(g_emNeedType.Food, -80);

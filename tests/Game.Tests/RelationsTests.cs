@@ -6,19 +6,6 @@ using Xunit;
 /// <summary>Relations between the people (talks, favour) and the sect's own chores (auto-cooking).</summary>
 public class RelationsTests
 {
-    static Npc MakeDisciple(int i = 0)
-    {
-        Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[i];
-        npc.PropertyMgr.Practice.PreGongName = "Gong_Base";
-        npc.PropertyMgr.Practice.Up2Disciple();
-        return npc;
-    }
-
-    static void CreateSect(Game g)
-    {
-        g.Run("click Wnd_GameMain/school", "click Wnd_School/create", "text Wnd_Message/input 青云", "text Wnd_Message/input2 派", "click Wnd_Message/ok", "frames 2");
-    }
-
     [Fact]
     public void TwoIdleMenWhoMeetTalkTogetherAndTheirFavourChanges()
     {
@@ -154,8 +141,8 @@ public class RelationsTests
     {
         using (Game g = Game.Enter())
         {
-            Npc npc = MakeDisciple();
-            CreateSect(g);
+            Npc npc = Game.MakeDisciple();
+            g.CreateSect();
             g.Run("screen");
             g.Run("click Wnd_School/n32", "click Wnd_School/frame/n5");
             Assert.True(SchoolMgr.Instance.AutoCook);
@@ -181,7 +168,7 @@ public class RelationsTests
     {
         using (Game g = Game.Enter())
         {
-            Npc master = MakeDisciple();
+            Npc master = Game.MakeDisciple();
             BuildingThing yitui = ThingMgr.Instance.AddBuildingThing(master.Key + 5, "YiTui", master.map, null, g_emThingDir.Down, ObnoVo.Fight.g_emFightCamp.Player, null, false);
             yitui.BuildFinish(false);
             // the relic of a master whose spirit has left the world
@@ -197,7 +184,7 @@ public class RelationsTests
             Assert.Equal(11f, yitui.Incense);
             Assert.NotNull(master.CheckCommandSingle("SimpleAction", false));
             // a disciple comes to listen and gains insight
-            Npc listener = MakeDisciple(1);
+            Npc listener = Game.MakeDisciple(1);
             g.Run("click Wnd_GameMain/speed3");
             for (int i = 0; i < 30 && listener.PropertyMgr.Practice.TreeExp < 100; i++)
                 g.Run("frames 50");
@@ -212,8 +199,8 @@ public class RelationsTests
     {
         using (Game g = Game.Enter())
         {
-            Npc master = MakeDisciple(0);
-            Npc pupil = MakeDisciple(1);
+            Npc master = Game.MakeDisciple(0);
+            Npc pupil = Game.MakeDisciple(1);
             g.Run("click Wnd_GameMain/npcs/" + pupil.GetName(), "click Wnd_GameMain/ThingInfo/cmdbnts/拜师");
             FairyGUI.GComponent list = (FairyGUI.GComponent)Wnd_SelectNpc.Instance.contentPane.GetChild("list");
             Assert.Null(list.GetChild(master.ID.ToString()));
@@ -238,8 +225,8 @@ public class RelationsTests
     {
         using (Game g = Game.Enter())
         {
-            Npc master = MakeDisciple(0);
-            Npc pupil = MakeDisciple(1);
+            Npc master = Game.MakeDisciple(0);
+            Npc pupil = Game.MakeDisciple(1);
             master.PropertyMgr.Practice.StageIndex = 2;
             pupil.PropertyMgr.Practice.Apprentice(master);
             master.PropertyMgr.Practice.ReceiveApprentice(pupil);
@@ -273,9 +260,9 @@ public class RelationsTests
     {
         using (Game g = Game.Enter())
         {
-            MakeDisciple();
+            Game.MakeDisciple();
             Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[1];
-            CreateSect(g);
+            g.CreateSect();
             g.Run("click Wnd_School/n46/" + npc.GetName() + "/n11");
             Assert.Contains("要将" + npc.GetName() + "驱逐出门派么", g.Run("screen"));
             g.Run("click Wnd_Message/ok", "frames 2");

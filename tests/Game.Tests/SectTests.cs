@@ -6,20 +6,6 @@ using Xunit;
 /// <summary>The sect, its halls and time plan, the world map, esoterica, relations and the tutorial.</summary>
 public class SectTests
 {
-    /// <summary>The first disciple, as a worker becomes one once he has chosen his gong.</summary>
-    static Npc MakeDisciple()
-    {
-        Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
-        npc.PropertyMgr.Practice.PreGongName = "Gong_Base";
-        npc.PropertyMgr.Practice.Up2Disciple();
-        return npc;
-    }
-
-    static void CreateSect(Game g)
-    {
-        g.Run("click Wnd_GameMain/school", "click Wnd_School/create", "text Wnd_Message/input 青云", "text Wnd_Message/input2 派", "click Wnd_Message/ok", "frames 2");
-    }
-
     [Fact]
     public void ASectIsFoundedThroughItsWindowAndAHallGetsAMaster()
     {
@@ -28,8 +14,8 @@ public class SectTests
             g.Run("click Wnd_GameMain/school");
             Assert.False(((FairyGUI.GButton)Wnd_School.Instance.contentPane.GetChild("create")).enabled);
             g.Run("click Wnd_School/frame/n5");
-            Npc npc = MakeDisciple();
-            CreateSect(g);
+            Npc npc = Game.MakeDisciple();
+            g.CreateSect();
             Assert.True(SchoolMgr.Instance.Created);
             Assert.Equal("青云派", SchoolMgr.Instance.Name);
             Assert.Contains("frame \"青云派\"", g.Run("screen"));
@@ -76,7 +62,7 @@ public class SectTests
     {
         using (Game g = Game.Enter())
         {
-            MakeDisciple();
+            Game.MakeDisciple();
             GameUlt.SensitiveWords.Add("魔头");
             try
             {
@@ -111,8 +97,8 @@ public class SectTests
     {
         using (Game g = Game.Enter())
         {
-            Npc npc = MakeDisciple();
-            CreateSect(g);
+            Npc npc = Game.MakeDisciple();
+            g.CreateSect();
             g.Run("click Wnd_School/frame/n5", "click Wnd_GameMain/world", "click Wnd_World/map/");
             Assert.Contains("name \"青云山\"", g.Run("screen"));
             g.Run("click Wnd_World/exp", "click Wnd_SelectNpc/list/" + npc.ID, "click Wnd_SelectNpc/ok", "click Wnd_World/close", "click Wnd_GameMain/speed3");
@@ -140,8 +126,8 @@ public class SectTests
     {
         using (Game g = Game.Enter())
         {
-            Npc npc = MakeDisciple();
-            CreateSect(g);
+            Npc npc = Game.MakeDisciple();
+            g.CreateSect();
             g.Run("click Wnd_School/frame/n5", "click Wnd_GameMain/world", "click Wnd_World/map/", "click Wnd_World/exp", "click Wnd_SelectNpc/list/" + npc.ID, "click Wnd_SelectNpc/ok", "click Wnd_World/close", "click Wnd_GameMain/speed3");
             for (int i = 0; i < 20 && PlacesMgr.Instance.MapExplors.Count == 0; i++)
                 g.Run("frames 50");
@@ -162,7 +148,7 @@ public class SectTests
     {
         using (Game g = Game.Enter())
         {
-            Npc npc = MakeDisciple();
+            Npc npc = Game.MakeDisciple();
             // a manual found on the map, a few steps from him
             ItemThing book = ThingMgr.Instance.AddSysEsotericaItem(World.Instance.map.GetWalkableAround(GridMgr.Inst.P2Key((int)npc.Pos.x + 6, (int)npc.Pos.y), 3), "Eso_Base1", World.Instance.map);
             g.Run("mouse " + book.Pos.x + " " + book.Pos.y, "press", "release", "click Wnd_GameMain/ThingInfo/cmdbnts/装备给与", "click Wnd_SelectNpc/list/" + npc.ID, "click Wnd_SelectNpc/ok", "click Wnd_GameMain/speed3");
@@ -189,7 +175,7 @@ public class SectTests
     {
         using (Game g = Game.Enter())
         {
-            Npc npc = MakeDisciple();
+            Npc npc = Game.MakeDisciple();
             ItemThing book = ThingMgr.Instance.AddEsotericaItem(npc.Key, 1, World.Instance.map);
             EsotericaData data = EsotericaMgr.Instance.GetEsoterica(book.EsotericaID);
             EsoteriacDef tmp = EsotericaMgr.Instance.GetEsotericaTemplate(data.TID);
@@ -208,9 +194,9 @@ public class SectTests
     {
         using (Game g = Game.Enter())
         {
-            Npc master = MakeDisciple();
+            Npc master = Game.MakeDisciple();
             Npc other = World.Instance.map.Things.GetPlayerActiveNpcs().First(n => n != master);
-            CreateSect(g);
+            g.CreateSect();
             g.Run("click Wnd_School/n136", "click Wnd_SelectNpc/list/" + master.ID, "click Wnd_SelectNpc/ok", "click Wnd_School/frame/n5");
             g.Run("click Wnd_GameMain/npcs/" + other.GetName(), "click Wnd_GameMain/ThingInfo/NpcInfoBnts/Mood", "click Wnd_NpcInfo/relnpcs/" + master.GetName(), "frames 1");
             string s = g.Run("screen");
@@ -254,8 +240,8 @@ public class SectTests
             Assert.Contains("张青山", g.Run("screen"));
 
             // founding the sect is one of the beginner's tasks
-            MakeDisciple();
-            CreateSect(g);
+            Game.MakeDisciple();
+            g.CreateSect();
             Assert.True(TeachMgr.Instance.IsFinished((int)eTeachTask.OpenInfo));
         }
     }

@@ -71,11 +71,7 @@ public class WorkTests
             int key = GridMgr.Inst.GetNeighbor(npc.Key).Where(k => npc.CheckKeyStayOK(k) && !npc.map.Things.GetThingsAtGrid(k).Any()).First();
             ItemThing rock = npc.map.DropItems("Item_GrayRock", null, 1, key)[0];
             rock.AddLing(1500, false);
-            int x, y;
-            GridMgr.Inst.Key2P(rock.Key, out x, out y);
-            g.Run("mouse " + x + ".5 " + y + ".5", "press", "release", "frames 1");
-            Assert.Contains("\"熔炼\"", g.Run("screen"));
-            g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/熔炼");
+            g.Order(rock, "熔炼");
             Assert.NotNull(rock.CheckCommandSingle("Melting", false));
             g.Until(() => !rock.IsValid, 3000);
             Assert.False(rock.IsValid);
@@ -108,11 +104,7 @@ public class WorkTests
         {
             Npc[] ns = Disciples();
             BuildingThing bell = Built(ns[0], "Alarmbell", "Item_GrayRock", 2);
-            int x, y;
-            GridMgr.Inst.Key2P(bell.Key, out x, out y);
-            g.Run("mouse " + x + ".5 " + y + ".5", "press", "release", "frames 1");
-            Assert.Contains("\"敲钟\"", g.Run("screen"));
-            g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/敲钟");
+            g.Order(bell, "敲钟");
             Assert.NotNull(bell.CheckCommandSingle("AlarmbellAction", false));
             bool rung = false;
             g.Until(() => { rung |= ns.Any(n => n.JobEngine.IsInJob("JobSimpleAction")); return bell.CheckCommandSingle("Alarmbell", false) != null; }, 2000);
@@ -121,7 +113,7 @@ public class WorkTests
             g.Run("frames 300");
             Assert.True(ns.Count(n => n.JobEngine.IsInJob("JobFaceIdle") && GridMgr.Inst.sqrDistance(n.Key, bell.Key) <= 4) >= 2);
             // Pressed again: the bell stops and the disciples go back to their lives.
-            g.Run("mouse " + x + ".5 " + y + ".5", "press", "release", "frames 1", "click Wnd_GameMain/ThingInfo/cmdbnts/取消敲钟");
+            g.Order(bell, "取消敲钟");
             Assert.Null(bell.CheckCommandSingle("Alarmbell"));
             g.Until(() => !ns.Any(n => n.JobEngine.IsInJob("JobFaceIdle")), 900);
             Assert.DoesNotContain(ns, n => n.JobEngine.IsInJob("JobFaceIdle"));
@@ -143,11 +135,7 @@ public class WorkTests
             foe.PropertyMgr.BodyData.AddDamage("Heart", "Wound", 1);
             g.Run("frames 30");
             Assert.True(foe.IsDeath);
-            int x, y;
-            GridMgr.Inst.Key2P(foe.Key, out x, out y);
-            g.Run("mouse " + x + ".5 " + y + ".5", "press", "release", "frames 1");
-            Assert.Contains("\"搜索\"", g.Run("screen"));
-            g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/搜索");
+            g.Order(foe, "搜索");
             Assert.NotNull(foe.CheckCommandSingle("Seach"));
             bool searching = false;
             g.Until(() => { searching |= ns.Any(n => n.JobEngine.IsInJob("JobSeachNpc")); return pick.AtG; }, 3000);
@@ -166,11 +154,7 @@ public class WorkTests
             Npc[] ns = Disciples();
             Npc hunter = ns.First(n => n.JobEngine.CheckBehaviourEnable(g_emBehaviourWorkKind.Hunting));
             Npc rabbit = Rabbit(hunter);
-            int x, y;
-            GridMgr.Inst.Key2P(rabbit.Key, out x, out y);
-            g.Run("mouse " + x + ".5 " + y + ".5", "press", "release", "frames 1");
-            Assert.Contains("\"狩猎\"", g.Run("screen"));
-            g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/狩猎");
+            g.Order(rabbit, "狩猎");
             Assert.NotNull(rabbit.CheckCommandSingle("Hunting"));
             bool hunting = false;
             g.Until(() => { hunting |= hunter.JobEngine.IsInJob("JobHunting"); return ThingMgr.Instance.GetThingList(g_emThingType.Item).Any(i => i.def.Name == "Item_Meat"); }, 4000);
@@ -191,11 +175,7 @@ public class WorkTests
             rabbit.PropertyMgr.BodyData.AddDamage("Heart", "Wound", 1);
             g.Run("frames 30");
             Assert.True(rabbit.IsDeath);
-            int x, y;
-            GridMgr.Inst.Key2P(rabbit.Key, out x, out y);
-            g.Run("mouse " + x + ".5 " + y + ".5", "press", "release", "frames 1");
-            Assert.Contains("\"屠宰\"", g.Run("screen"));
-            g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/屠宰");
+            g.Order(rabbit, "屠宰");
             bool butchering = false;
             g.Until(() => { butchering |= ns.Any(n => n.JobEngine.IsInJob("JobSlaughter")); return !rabbit.IsValid || rabbit.CheckCommandSingle("Slaughter") == null; }, 3000);
             Assert.True(butchering);
