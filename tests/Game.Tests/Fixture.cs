@@ -20,6 +20,9 @@ public class Game : IDisposable
         // Each test rolls from the same start, whatever ran before it.
         UnityEngine.Random.InitState(12345);
         Host.Start(behaviour, DataFolder());
+        // A first run shows the update notice over the menu, where it blocks clicks on the map; each
+        // test closes it as the player does (the notice's own test shows it again).
+        Run("click Wnd_Update/frame/n5");
     }
 
     /// <summary>The repository's data/ folder, found from this file's place whatever the build's output folder.</summary>

@@ -137,11 +137,11 @@ public class SaveLoadTests
     [Fact]
     public void EachNewDaySavesTheGameAsAutoSaveWhichTheMenuLoads()
     {
-        string path = SaveFile("AutoSave");
-        byte[] old = File.Exists(path) ? File.ReadAllBytes(path) : null;
-        try
+        using (Game g = new Game())
         {
-            using (Game g = new Game())
+            string path = SaveFile("AutoSave");
+            byte[] old = File.Exists(path) ? File.ReadAllBytes(path) : null;
+            try
             {
                 NewGame(g);
                 DateTime start = DateTime.Now;
@@ -154,26 +154,26 @@ public class SaveLoadTests
                 Assert.Equal(2, World.Instance.DayCount);
                 Assert.Contains("time \"" + day, g.Run("screen"));
             }
-        }
-        finally
-        {
-            if (old != null)
-                File.WriteAllBytes(path, old);
-            else
-                File.Delete(path);
+            finally
+            {
+                if (old != null)
+                    File.WriteAllBytes(path, old);
+                else
+                    File.Delete(path);
+            }
         }
     }
 
     [Fact]
     public void ABugReportIsWrittenWithASaveAndTheUpdateNoticeShowsOnce()
     {
-        string dir = GFileUtil.LocateFile("BugReport");
-        string[] before = Directory.Exists(dir) ? Directory.GetFiles(dir) : new string[0];
-        string report = null;
-        int gotIt = 0;
-        try
+        using (Game g = new Game())
         {
-            using (Game g = new Game())
+            string dir = GFileUtil.LocateFile("BugReport");
+            string[] before = Directory.Exists(dir) ? Directory.GetFiles(dir) : new string[0];
+            string report = null;
+            int gotIt = 0;
+            try
             {
                 gotIt = GlobleDataMgr.Instance.GetInt("UpdateGotIt");
                 GlobleDataMgr.Instance.SetInt("UpdateGotIt", 0);
@@ -198,16 +198,16 @@ public class SaveLoadTests
                 Assert.Contains("newgame", s);
                 Assert.DoesNotContain("Wnd_Update", s);
             }
-        }
-        finally
-        {
-            GlobleDataMgr.Instance.SetInt("UpdateGotIt", gotIt);
-            if (report != null)
+            finally
             {
-                Delete("BugReport " + Path.GetFileNameWithoutExtension(report));
-                File.Delete(report);
-                if (before.Length == 0)
-                    Directory.Delete(dir);
+                GlobleDataMgr.Instance.SetInt("UpdateGotIt", gotIt);
+                if (report != null)
+                {
+                    Delete("BugReport " + Path.GetFileNameWithoutExtension(report));
+                    File.Delete(report);
+                    if (before.Length == 0)
+                        Directory.Delete(dir);
+                }
             }
         }
     }
