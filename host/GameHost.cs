@@ -66,16 +66,25 @@ public class GameHost
         return null;
     }
 
-    /// <summary>Clicks the FairyGUI object at PATH (a disabled one takes no click), or else the OnGUI button with that label; runs one frame.</summary>
+    /// <summary>Clicks the FairyGUI object at PATH (a hidden or disabled one takes no click), or else the OnGUI button with that label; runs one frame.</summary>
     public bool Click(string path)
     {
         GObject o = Find(path);
-        if (o != null && o.enabled)
+        if (o != null && o.enabled && Shown(o))
             o.onClick.Call();
         else
             Engine.ClickGUI(path);
         Engine.Frame();
         return o != null;
+    }
+
+    /// <summary>Whether the object and each of its parents are visible.</summary>
+    static bool Shown(GObject o)
+    {
+        for (; o != null; o = o.parent)
+            if (!o.visible)
+                return false;
+        return true;
     }
 
     /// <summary>Types VALUE into the input at PATH; a character that the input's restrict pattern refuses is not taken.</summary>

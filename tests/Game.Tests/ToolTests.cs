@@ -1,4 +1,5 @@
 using System.Text;
+using ObnoVo;
 using Xunit;
 
 public class ToolTests
@@ -33,4 +34,19 @@ public class ToolTests
             Assert.Contains("0 to 1 :师父 -1,2", g.Log);
         }
     }
+
+    [Fact]
+    public void AHiddenButtonTakesNoClick()
+    {
+        using (Game g = Game.Enter())
+        {
+            SchoolMgr.Instance.UnLockGong("Gong_Base", false);
+            // the promotion button stays hidden until the worker's foundation is full
+            g.Run("click Wnd_GameMain/npcs/#0", "key X", "frames 1", "click Wnd_NpcInfo/PracticePanel/n149");
+            string screen = g.Run("screen");
+            Assert.Contains("\"0/25000\"", screen);
+            Assert.DoesNotContain("Wnd_SelectGongs2", screen);
+        }
+    }
+
 }
