@@ -66,7 +66,8 @@ public class GameHost
         return null;
     }
 
-    /// <summary>Clicks the FairyGUI object at PATH (a hidden or disabled one takes no click), or else the OnGUI button with that label; runs one frame.</summary>
+    /// <summary>Clicks the FairyGUI object at PATH (a hidden or disabled one takes no click), or else the OnGUI button with that label; runs one frame.
+    /// False when neither was found.</summary>
     public bool Click(string path)
     {
         GObject o = Find(path);
@@ -75,7 +76,7 @@ public class GameHost
         else
             Engine.ClickGUI(path);
         Engine.Frame();
-        return o != null;
+        return o != null || Engine.GUILabels.Contains("[" + path + "]");
     }
 
     /// <summary>Whether the object and each of its parents are visible.</summary>

@@ -49,4 +49,16 @@ public class ToolTests
         }
     }
 
+    [Fact]
+    public void WegameTestsButtonsGetTheAchievementCallbackAndTheFiltersAnswer()
+    {
+        using (Game g = new Game("WegameTest"))
+        {
+            Assert.Equal("", g.Run("frames 1", "click 111", "click 222"));
+            Assert.Contains("kRailEventAchievementPlayerAchievementReceived", g.Log);
+            Assert.Contains("\nTrue", g.Log);
+            Assert.Equal("", Game.Errors());
+        }
+    }
+
 }
