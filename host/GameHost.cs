@@ -1,9 +1,11 @@
 // The engine's part: creates the boot scene's object, runs frames, and turns typed commands into input.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
 using FairyGUI;
+using ObnoVo;
 using UnityEngine;
 
 public class GameHost
@@ -133,6 +135,41 @@ public class GameHost
         Engine.Frame();
     }
 
+    /// <summary>The things on the game's map within R squares of grid (X, Y), one a line: name, kind, grid position and state.</summary>
+    public string Map(int x, int y, int r)
+    {
+        StringBuilder sb = new StringBuilder();
+        HashSet<Thing> seen = new HashSet<Thing>();
+        for (int j = y - r; j <= y + r && World.Instance != null; j++)
+            for (int i = x - r; i <= x + r; i++)
+            {
+                int key = GridMgr.Inst.P2Key(i, j, false);
+                if (key < 0)
+                    continue;
+                foreach (Thing t in World.Instance.map.Things.GetThingsAtGrid(key))
+                {
+                    if (t.IsHide || !seen.Add(t))
+                        continue;
+                    int tx, ty;
+                    GridMgr.Inst.Key2P(t.Key, out tx, out ty);
+                    sb.Append(t.GetName()).Append(' ').Append(t.ThingType).Append(" (").Append(tx).Append(',').Append(ty).Append(") ").Append(State(t)).Append('\n');
+                }
+            }
+        return sb.ToString();
+    }
+
+    /// <summary>What the thing's panel shows under its name: a disciple's job or health, a building's or plant's state, an item's count.</summary>
+    static string State(Thing t)
+    {
+        if (t is Npc npc)
+            return npc.JobEngine.CurJob != null ? npc.JobEngine.CurJob.GetDesc() : npc.HealthState.ToString();
+        if (t is BuildingThing b)
+            return b.BuildingState.ToString();
+        if (t is PlantThing p)
+            return p.def.Plant.Kind == g_emPlantKind.Mine || p.GrowDisable ? "" : p.PlantState.ToString();
+        return "x" + t.Count;
+    }
+
     /// <summary>The shown windows as a tree of names with their text and state, then the OnGUI labels.</summary>
     public string Screen()
     {
@@ -187,6 +224,7 @@ public class GameHost
             case "mouse": Mouse(float.Parse(a[1]), float.Parse(a[2])); break;
             case "press": Press(); break;
             case "release": Release(); break;
+            case "map": string[] yr = a[2].Split(' ', StringSplitOptions.RemoveEmptyEntries); output.Write(Map(int.Parse(a[1]), int.Parse(yr[0]), int.Parse(yr[1]))); break;
             case "screen": output.Write(Screen()); break;
             case "quit": return false;
             default: output.WriteLine("unknown command " + a[0]); break;

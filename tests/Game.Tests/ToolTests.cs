@@ -61,4 +61,18 @@ public class ToolTests
         }
     }
 
+    [Fact]
+    public void TheMapCommandListsADiscipleWhereAClickSelectsHim()
+    {
+        using (Game g = Game.Enter("click Wnd_GameMain/pause"))
+        {
+            Npc npc = Game.Disciples()[0];
+            int x, y;
+            GridMgr.Inst.Key2P(npc.Key, out x, out y);
+            Assert.Contains(npc.GetName() + " Npc (" + x + "," + y + ")", g.Run("map " + (x - 2) + " " + (y + 1) + " 3"));
+            g.Run("mouse " + x + ".5 " + y + ".5", "press", "release");
+            Assert.True(npc.IsSelected);
+        }
+    }
+
 }
