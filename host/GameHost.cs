@@ -135,6 +135,13 @@ public class GameHost
         Engine.Frame();
     }
 
+    /// <summary>Turns the mouse wheel by D (up zooms the map in).</summary>
+    public void Scroll(float d)
+    {
+        Engine.Scroll(d);
+        Engine.Frame();
+    }
+
     /// <summary>The things on the game's map within R squares of grid (X, Y), one a line: name, kind, grid position and state.</summary>
     public string Map(int x, int y, int r)
     {
@@ -224,6 +231,7 @@ public class GameHost
             case "mouse": Mouse(float.Parse(a[1]), float.Parse(a[2])); break;
             case "press": Press(); break;
             case "release": Release(); break;
+            case "scroll": Scroll(float.Parse(a[1])); break;
             case "map": string[] yr = a[2].Split(' ', StringSplitOptions.RemoveEmptyEntries); output.Write(Map(int.Parse(a[1]), int.Parse(yr[0]), int.Parse(yr[1]))); break;
             case "screen": output.Write(Screen()); break;
             case "quit": return false;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using FairyGUI;
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 namespace ObnoVo
 {
@@ -188,6 +189,10 @@ namespace ObnoVo
 		private void UpdatePointer(Vector3 pos, int key)
 		{
 			bool blocked = GRoot.inst.hasAnyPopup || GRoot.inst.hasModalWindow;
+			if (Input.mouseScrollDelta.y != 0 && UI_WorldLayer.Instance != null)
+			{
+				UI_WorldLayer.Instance.OnScroll(null, new PointerEventData(null) { scrollDelta = Input.mouseScrollDelta });
+			}
 			for (int bnt = 0; bnt < 2; bnt++)
 			{
 				if (!m_bPress && Input.GetMouseButtonDown(bnt) && !blocked && !Stage.isTouchOnUI)

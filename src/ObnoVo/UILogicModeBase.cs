@@ -43,8 +43,13 @@ namespace ObnoVo
 		{
 		}
 
+		/// <summary>
+		/// The wheel zooms the map camera within the sizes MapCamera works with (6 to 20).
+		/// </summary>
 		public virtual void OnScroll(Vector2 delta)
 		{
+			Camera camera = MapCamera.Instance.MainCamera;
+			camera.orthographicSize = Mathf.Clamp(camera.orthographicSize - delta.y, 6, 20);
 		}
 
 		public virtual void OnDestroy()

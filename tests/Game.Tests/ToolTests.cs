@@ -75,4 +75,17 @@ public class ToolTests
         }
     }
 
+    [Fact]
+    public void TheWheelZoomsTheMapCameraWithinSixToTwenty()
+    {
+        using (Game g = Game.Enter())
+        {
+            g.Run("scroll -30");
+            Assert.Equal(20f, MapCamera.Instance.MainCamera.orthographicSize);
+            g.Run("scroll 3");
+            Assert.Equal(17f, MapCamera.Instance.MainCamera.orthographicSize);
+            g.Run("scroll 30");
+            Assert.Equal(6f, MapCamera.Instance.MainCamera.orthographicSize);
+        }
+    }
 }
