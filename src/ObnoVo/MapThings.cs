@@ -101,7 +101,7 @@ namespace ObnoVo
 						at.Add(t);
 						if (npc == null && t.def != null)
 						{
-							if (t.def.ColliderKind == g_emColliderKind.NoPass && !(b != null && b.def.Building != null && b.def.Building.IsDoor > 0))
+							if (t.def.ColliderKind == g_emColliderKind.NoPass && !(b != null && b.def.Building != null && b.def.Building.IsDoor > 0) && !(t is PlantThing && ((PlantThing)t).PlantState == g_emPlantState.HarvestedDie))
 							{
 								m_setBlock.Add(k);
 							}

@@ -82,12 +82,15 @@ public class LifeTests
             Assert.Equal(g_emPlantState.HarvestedDie, ((PlantThing)tree).PlantState);
             Assert.Equal(20, Count("Item_GrayRock"));
             Assert.Equal(20, Count("Item_RoughWoodBlock"));
-            // A storage zone beside a disciple: the stone is hauled into it.
+            // A storage zone beside a disciple.
             AreaBase zone = AreaMgr.Instance.CreateArea("Storage", npc.Key, npc.map);
             foreach (int k in new[] { npc.Key }.Concat(GridMgr.Inst.GetNeighbor(npc.Key)).Where(k => npc.CheckKeyStayOK(k)))
                 zone.AddGrid(k);
-            g.Until(() => ThingMgr.Instance.GetThingList(g_emThingType.Item).Any(i => i.def.Name == "Item_GrayRock" && ((ItemThing)i).SpaceThing != null), 4000);
-            Assert.True(ThingMgr.Instance.GetThingList(g_emThingType.Item).Where(i => i.def.Name == "Item_GrayRock" && ((ItemThing)i).SpaceThing != null).Sum(i => ((ItemThing)i).Count) > 0);
+            // The stone, and the wood from the stump's grid, are hauled into it.
+            Func<string, int> stored = name => ThingMgr.Instance.GetThingList(g_emThingType.Item).Where(i => i.def.Name == name && ((ItemThing)i).SpaceThing != null).Sum(i => ((ItemThing)i).Count);
+            g.Until(() => stored("Item_GrayRock") > 0 && stored("Item_RoughWoodBlock") > 0, 4000);
+            Assert.True(stored("Item_GrayRock") > 0);
+            Assert.True(stored("Item_RoughWoodBlock") > 0);
         }
     }
 
