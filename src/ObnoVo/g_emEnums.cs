@@ -538,13 +538,13 @@ namespace ObnoVo
 
 	public enum g_emNeedType
 	{
-		Food = 0,
-		Rest = 1,
-		Demons = 2,
-		MindState = 3,
-		Practice = 4,
-		Fun = 5,
-		Water = 6
+		Food = 1,
+		Water = 2,
+		Rest = 3,
+		Fun = 4,
+		Practice = 5,
+		Demons = 6,
+		MindState = 7
 	}
 
 	public enum g_emProduceKind

@@ -36,6 +36,9 @@ public class LifeTests
             Assert.True(npc.Needs.GetNeedValue(g_emNeedType.Food) > 30);
             Assert.Equal(1, npc.Needs.GetNeedLevel(g_emNeedType.Food));
             Assert.False(HasMood(npc, "Hungry"));
+            // The needs panel's food bar shows it.
+            g.Run("click Wnd_GameMain/npcs/" + npc.GetName(), "frames 1");
+            Assert.Matches("level \"" + Math.Min(100, npc.Needs.GetNeedValue(g_emNeedType.Food)).ToString("N0") + "\"\\s+text \"食物\"", g.Run("screen"));
             Assert.True(UnityEngine.Engine.Errors.Count == 0, Game.Errors());
         }
     }
