@@ -61,7 +61,7 @@ namespace ObnoVo
 			{
 				GrowUp(dt / (Mathf.Max(0.01f, def.Plant.GrowTime) * World.DaySecond) * 100);
 			}
-			else if (def.Harvest != null && def.Harvest.HarvestItems != null && def.Harvest.HarvestItems.Count > 0 && HarvestProgress < 100)
+			else if (def.Harvest != null && def.Harvest.HarvestItems != null && def.Harvest.HarvestItems.Count > 0 && PlantState < g_emPlantState.Ripe)
 			{
 				HarvestProgress = Mathf.Min(100, HarvestProgress + dt / (Mathf.Max(0.01f, def.Plant.HarvestTime) * World.DaySecond) * 100);
 				PlantState = HarvestProgress >= 100 ? g_emPlantState.Ripe : g_emPlantState.Riping;

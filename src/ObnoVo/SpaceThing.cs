@@ -6,7 +6,7 @@ namespace ObnoVo
 	/// <summary>
 	/// One grid of a zone. In a storage zone it holds one stack kind (LockThingDef); its Lock
 	/// counts the room left, which carriers lock. In a plant zone it keeps a Plant command while
-	/// its grid lacks the zone's plant.
+	/// its grid lacks the zone's plant, and orders the harvest of the zone's ripe plant.
 	/// </summary>
 	[JsonObject(MemberSerialization.OptIn)]
 	public class SpaceThing : Thing
@@ -121,6 +121,10 @@ namespace ObnoVo
 			else if (!need && cmd != null)
 			{
 				RemoveCommand("Plant");
+			}
+			if (!need && plant != null && plant.def.Name == area.PlantName && plant.PlantState == g_emPlantState.Ripe)
+			{
+				plant.AddCommandIfNotExist("Harvest");
 			}
 		}
 	}

@@ -284,4 +284,23 @@ public class LifeTests
             Assert.Equal(1, Count("Item_Cake"));
         }
     }
+
+    [Fact]
+    public void APlantZoneHarvestsItsRipeCrop()
+    {
+        using (Game g = Game.Enter())
+        {
+            Npc npc = Game.Disciples().First(n => n.JobEngine.CheckBehaviourEnable(g_emBehaviourWorkKind.Plant));
+            // A bush the world made, its harvest grown, in a zone for its kind.
+            PlantThing bush = (PlantThing)Nearest(npc, p => p.def.Name == "Plant_Berry" && ((PlantThing)p).HarvestProgress >= 100);
+            AreaPlant zone = (AreaPlant)AreaMgr.Instance.CreateArea("Plant", bush.Key, npc.map);
+            zone.PlantName = "Plant_Berry";
+            zone.AddGrid(bush.Key);
+            bool ripe = false, harvesting = false;
+            g.Until(() => { ripe |= bush.PlantState == g_emPlantState.Ripe; harvesting |= npc.JobEngine.IsInJob("JobHarvest"); return Count("Item_Berry") > 0; }, 3000, 20);
+            Assert.True(ripe);
+            Assert.True(harvesting);
+            Assert.Equal(5, Count("Item_Berry"));
+        }
+    }
 }
