@@ -19,10 +19,10 @@ public class WorkTests
         return b;
     }
 
-    static Npc Rabbit(Npc near)
+    static Npc Animal(Npc near, string race = "Rabbit")
     {
         int key = GridMgr.Inst.GetAroundGrid(near.Key, 3).Where(k => near.CheckKeyStayOK(k) && GridMgr.Inst.sqrDistance(k, near.Key) > 1 && !near.map.Things.GetThingsAtGrid(k).Any()).First();
-        return ThingMgr.Instance.AddNpc("Rabbit", key, near.map, ObnoVo.Fight.g_emFightCamp.None);
+        return ThingMgr.Instance.AddNpc(race, key, near.map, ObnoVo.Fight.g_emFightCamp.None);
     }
 
     [Fact]
@@ -147,19 +147,19 @@ public class WorkTests
     }
 
     [Fact]
-    public void AHuntedRabbitIsKilledAndButchered()
+    public void AHuntedWolfIsKilledAndButchered()
     {
         using (Game g = Game.Enter())
         {
             Npc[] ns = Disciples();
             Npc hunter = ns.First(n => n.JobEngine.CheckBehaviourEnable(g_emBehaviourWorkKind.Hunting));
-            Npc rabbit = Rabbit(hunter);
-            g.Order(rabbit, "狩猎");
-            Assert.NotNull(rabbit.CheckCommandSingle("Hunting"));
+            Npc wolf = Animal(hunter, "Wolf");
+            g.Order(wolf, "狩猎");
+            Assert.NotNull(wolf.CheckCommandSingle("Hunting"));
             bool hunting = false;
             g.Until(() => { hunting |= hunter.JobEngine.IsInJob("JobHunting"); return ThingMgr.Instance.GetThingList(g_emThingType.Item).Any(i => i.def.Name == "Item_Meat"); }, 4000);
             Assert.True(hunting);
-            Assert.True(rabbit.IsDeath);
+            Assert.True(wolf.IsDeath);
             Assert.Contains(ThingMgr.Instance.GetThingList(g_emThingType.Item), i => i.def.Name == "Item_Meat");
         }
     }
@@ -170,7 +170,7 @@ public class WorkTests
         using (Game g = Game.Enter())
         {
             Npc[] ns = Disciples();
-            Npc rabbit = Rabbit(ns[1]);
+            Npc rabbit = Animal(ns[1]);
             rabbit.PropertyMgr.BodyData.AddDamage("Heart", "Fracture", 1);
             rabbit.PropertyMgr.BodyData.AddDamage("Heart", "Wound", 1);
             g.Run("frames 30");
@@ -188,7 +188,7 @@ public class WorkTests
     {
         using (Game g = Game.Enter())
         {
-            Npc rabbit = Rabbit(Disciples()[0]);
+            Npc rabbit = Animal(Disciples()[0]);
             ItemThing berries = rabbit.map.DropItems("Item_Berry", null, 5, rabbit.Key)[0];
             rabbit.Needs.AddNeedValue(g_emNeedType.Food, -80);
             float before = rabbit.Needs.GetNeedValue(g_emNeedType.Food);
@@ -203,7 +203,7 @@ public class WorkTests
     {
         using (Game g = Game.Enter())
         {
-            Npc rabbit = Rabbit(Disciples()[0]);
+            Npc rabbit = Animal(Disciples()[0]);
             rabbit.Needs.AddNeedValue(g_emNeedType.Rest, -80);
             float before = rabbit.Needs.GetNeedValue(g_emNeedType.Rest);
             bool slept = false;
