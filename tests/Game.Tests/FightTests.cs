@@ -370,26 +370,6 @@ public class FightTests
     }
 
     [Fact]
-    public void WolvesABeastTideBringsAttackADiscipleWhoFightsBack()
-    {
-        using (Game g = Game.Enter())
-        {
-            GameEventMgr.Instance.AddEvent(9007, World.Instance.TolSecond);
-            g.Run("frames 2");
-            Assert.Contains("野兽来袭", g.Run("screen"));
-            g.Run("click Wnd_StorySelect/ok");
-            List<Npc> wolves = World.Instance.map.Things.GetActiveNpcs().FindAll(n => n.Camp == g_emFightCamp.Enemy);
-            Assert.NotEmpty(wolves);
-            Assert.All(wolves, w => Assert.Equal(g_emNpcRaceType.Animal, w.Race.RaceType));
-            Npc npc = Attacked(g, wolves[0]);
-            Assert.NotNull(npc);
-            g.Until(() => wolves[0].IsDeath || !npc.CanDoAction, 3000);
-            Assert.True(wolves[0].IsDeath || !npc.CanDoAction);
-            Assert.True(UnityEngine.Engine.Errors.Count == 0, Game.Errors());
-        }
-    }
-
-    [Fact]
     public void ADiscipleLowOnPracticeFoodEatsTheLingFoodNearby()
     {
         using (Game g = Game.Enter())

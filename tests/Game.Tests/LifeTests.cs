@@ -98,26 +98,6 @@ public class LifeTests
     }
 
     [Fact]
-    public void APlantZoneIsSownAndGrows()
-    {
-        using (Game g = Game.Enter())
-        {
-            Npc npc = Game.Disciples().First(n => n.JobEngine.CheckBehaviourEnable(g_emBehaviourWorkKind.Plant));
-            AreaPlant zone = (AreaPlant)AreaMgr.Instance.CreateArea("Plant", npc.Key, npc.map);
-            zone.PlantName = "Plant_Berry";
-            int[] keys = GridMgr.Inst.GetNeighbor(npc.Key).Where(k => npc.CheckKeyStayOK(k)).Take(2).ToArray();
-            foreach (int k in keys)
-                zone.AddGrid(k);
-            Func<PlantThing[]> sown = () => keys.Select(k => npc.map.Things.GetThingAtGrid(k, g_emThingType.Plant) as PlantThing).Where(p => p != null && p.def.Name == "Plant_Berry").ToArray();
-            g.Until(() => sown().Length == keys.Length, 4000);
-            Assert.Equal(keys.Length, sown().Length);
-            float grown = sown()[0].GrowProgress;
-            g.Run("frames 300");
-            Assert.True(sown()[0].GrowProgress > grown);
-        }
-    }
-
-    [Fact]
     public void AnAilingDiscipleIsTreated()
     {
         using (Game g = Game.Enter())

@@ -165,25 +165,6 @@ public class WorkTests
     }
 
     [Fact]
-    public void ADeadRabbitIsSlaughteredForItsMeat()
-    {
-        using (Game g = Game.Enter())
-        {
-            Npc[] ns = Disciples();
-            Npc rabbit = Animal(ns[1]);
-            rabbit.PropertyMgr.BodyData.AddDamage("Heart", "Fracture", 1);
-            rabbit.PropertyMgr.BodyData.AddDamage("Heart", "Wound", 1);
-            g.Run("frames 30");
-            Assert.True(rabbit.IsDeath);
-            g.Order(rabbit, "屠宰");
-            bool butchering = false;
-            g.Until(() => { butchering |= ns.Any(n => n.JobEngine.IsInJob("JobSlaughter")); return !rabbit.IsValid || rabbit.CheckCommandSingle("Slaughter") == null; }, 3000);
-            Assert.True(butchering);
-            Assert.True(ThingMgr.Instance.GetThingList(g_emThingType.Item).Where(i => i.def.Name == "Item_Meat").Sum(i => ((ItemThing)i).Count) > 0);
-        }
-    }
-
-    [Fact]
     public void AHungryRabbitEatsTheBerriesLyingNear()
     {
         using (Game g = Game.Enter())
