@@ -449,14 +449,14 @@ public class OrdersTests
             PlantThing sown = null;
             g.Until(() => (sown = ThingMgr.Instance.GetThingList(g_emThingType.Plant).Cast<PlantThing>().FirstOrDefault(t => t.def.Name == "Plant_Healroot" && AreaMgr.Instance.CheckArea(t.Key, "Plant") == area)) != null, 3000, 50);
             Assert.NotNull(sown);
-            float grown = sown.GrowProgress;
-            g.Run("frames 300");
-            Assert.True(sown.GrowProgress > grown);
             g.Run("key Escape");
             g.Run(Click(key));
             g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/删除区域", "frames 1");
             output.WriteLine(Game.Errors());
             Assert.Null(AreaMgr.Instance.CheckArea(key, "Plant"));
+            float grown = sown.GrowProgress;
+            g.Run("frames 300");
+            Assert.True(sown.GrowProgress > grown);
         }
     }
 
