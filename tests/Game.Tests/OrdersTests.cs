@@ -360,6 +360,7 @@ public class OrdersTests
             g.Until(() => (food = ThingMgr.Instance.GetThingList(g_emThingType.Item).Where(t => t.def.Name == "Item_HomeFood").Sum(t => t.Count)) > 0, 5000, 50);
             output.WriteLine(Game.Errors());
             Assert.Equal(4, food);
+            Assert.All(ThingMgr.Instance.GetThingList(g_emThingType.Item).Where(t => t.def.Name == "Item_HomeFood"), t => Assert.True(World.Instance.map.CheckGridWalkAble(t.Key)));
             Assert.Equal(1, stove.ProduceMachine.GetTaskCount());
         }
     }
