@@ -36,6 +36,9 @@ public class LifeTests
             Assert.True(npc.Needs.GetNeedValue(g_emNeedType.Food) > 30);
             Assert.Equal(1, npc.Needs.GetNeedLevel(g_emNeedType.Food));
             Assert.False(HasMood(npc, "Hungry"));
+            // The needs panel's food bar shows it.
+            g.Run("click Wnd_GameMain/npcs/" + npc.GetName(), "frames 1");
+            Assert.Matches("level \"" + Math.Min(100, npc.Needs.GetNeedValue(g_emNeedType.Food)).ToString("N0") + "\"\\s+text \"食物\"", g.Run("screen"));
             Assert.True(UnityEngine.Engine.Errors.Count == 0, Game.Errors());
         }
     }
@@ -82,32 +85,15 @@ public class LifeTests
             Assert.Equal(g_emPlantState.HarvestedDie, ((PlantThing)tree).PlantState);
             Assert.Equal(20, Count("Item_GrayRock"));
             Assert.Equal(20, Count("Item_RoughWoodBlock"));
-            // A storage zone beside a disciple: the stone is hauled into it.
+            // A storage zone beside a disciple.
             AreaBase zone = AreaMgr.Instance.CreateArea("Storage", npc.Key, npc.map);
             foreach (int k in new[] { npc.Key }.Concat(GridMgr.Inst.GetNeighbor(npc.Key)).Where(k => npc.CheckKeyStayOK(k)))
                 zone.AddGrid(k);
-            g.Until(() => ThingMgr.Instance.GetThingList(g_emThingType.Item).Any(i => i.def.Name == "Item_GrayRock" && ((ItemThing)i).SpaceThing != null), 4000);
-            Assert.True(ThingMgr.Instance.GetThingList(g_emThingType.Item).Where(i => i.def.Name == "Item_GrayRock" && ((ItemThing)i).SpaceThing != null).Sum(i => ((ItemThing)i).Count) > 0);
-        }
-    }
-
-    [Fact]
-    public void APlantZoneIsSownAndGrows()
-    {
-        using (Game g = Game.Enter())
-        {
-            Npc npc = Game.Disciples().First(n => n.JobEngine.CheckBehaviourEnable(g_emBehaviourWorkKind.Plant));
-            AreaPlant zone = (AreaPlant)AreaMgr.Instance.CreateArea("Plant", npc.Key, npc.map);
-            zone.PlantName = "Plant_Berry";
-            int[] keys = GridMgr.Inst.GetNeighbor(npc.Key).Where(k => npc.CheckKeyStayOK(k)).Take(2).ToArray();
-            foreach (int k in keys)
-                zone.AddGrid(k);
-            Func<PlantThing[]> sown = () => keys.Select(k => npc.map.Things.GetThingAtGrid(k, g_emThingType.Plant) as PlantThing).Where(p => p != null && p.def.Name == "Plant_Berry").ToArray();
-            g.Until(() => sown().Length == keys.Length, 4000);
-            Assert.Equal(keys.Length, sown().Length);
-            float grown = sown()[0].GrowProgress;
-            g.Run("frames 300");
-            Assert.True(sown()[0].GrowProgress > grown);
+            // The stone, and the wood from the stump's grid, are hauled into it.
+            Func<string, int> stored = name => ThingMgr.Instance.GetThingList(g_emThingType.Item).Where(i => i.def.Name == name && ((ItemThing)i).SpaceThing != null).Sum(i => ((ItemThing)i).Count);
+            g.Until(() => stored("Item_GrayRock") > 0 && stored("Item_RoughWoodBlock") > 0, 4000);
+            Assert.True(stored("Item_GrayRock") > 0);
+            Assert.True(stored("Item_RoughWoodBlock") > 0);
         }
     }
 
@@ -276,6 +262,25 @@ public class LifeTests
             Assert.True(fed);
             Assert.True(ns[0].Needs.GetNeedValue(g_emNeedType.Food) > before + 30);
             Assert.Equal(1, Count("Item_Cake"));
+        }
+    }
+
+    [Fact]
+    public void APlantZoneHarvestsItsRipeCrop()
+    {
+        using (Game g = Game.Enter())
+        {
+            Npc npc = Game.Disciples().First(n => n.JobEngine.CheckBehaviourEnable(g_emBehaviourWorkKind.Plant));
+            // A bush the world made, its harvest grown, in a zone for its kind.
+            PlantThing bush = (PlantThing)Nearest(npc, p => p.def.Name == "Plant_Berry" && ((PlantThing)p).HarvestProgress >= 100);
+            AreaPlant zone = (AreaPlant)AreaMgr.Instance.CreateArea("Plant", bush.Key, npc.map);
+            zone.PlantName = "Plant_Berry";
+            zone.AddGrid(bush.Key);
+            bool ripe = false, harvesting = false;
+            g.Until(() => { ripe |= bush.PlantState == g_emPlantState.Ripe; harvesting |= npc.JobEngine.IsInJob("JobHarvest"); return Count("Item_Berry") > 0; }, 3000, 20);
+            Assert.True(ripe);
+            Assert.True(harvesting);
+            Assert.Equal(5, Count("Item_Berry"));
         }
     }
 }
