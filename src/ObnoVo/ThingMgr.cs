@@ -552,6 +552,21 @@ namespace ObnoVo
 			}
 		}
 
+		/// <summary>
+		/// Called from World.Render each frame: every thing renders at the grid it stands on.
+		/// </summary>
+		public void Render(float dt)
+		{
+			foreach (var list in m_lisThings)
+			{
+				foreach (var t in list)
+				{
+					t.LastRenderKey = t.Key;
+					t.Render(dt);
+				}
+			}
+		}
+
 		#endregion
 
 		#region save

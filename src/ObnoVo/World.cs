@@ -256,6 +256,7 @@ namespace ObnoVo
 		public void Render(float dt)
 		{
 			Weather.Update(dt);
+			ThingMgr.Instance.Render(dt);
 		}
 
 		public void Destroy()

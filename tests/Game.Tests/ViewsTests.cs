@@ -213,4 +213,17 @@ public class ViewsTests
             Assert.Equal(Mathf.Lerp(1, 0, light / 45), sun.Color.a, 3);
         }
     }
+
+    [Fact]
+    public void EachFrameRendersTheDisciplesViewsWhichTurnOnTheirFogUnits()
+    {
+        using (Game g = Game.Enter())
+        {
+            Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
+            Assert.True(npc.view.fogunit.enabled);
+            // the stuck check reads where he stood when last rendered
+            g.Run("click Wnd_GameMain/speed3", "frames 60");
+            Assert.Equal(npc.Key, npc.LastRenderKey);
+        }
+    }
 }
