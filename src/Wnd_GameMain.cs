@@ -4,8 +4,8 @@ using ObnoVo;
 using ObnoVo.UI.InGame;
 
 /// <summary>
-/// The main window of a running game: the date and hour, the heads of the disciples, the speed
-/// buttons, the head message of the current mode and the info panel of the selection.
+/// The main window of a running game: the date and hour, the heads of the disciples, the messages,
+/// the speed buttons, the head message of the current mode and the info panel of the selection.
 /// </summary>
 public class Wnd_GameMain : Window
 {
@@ -102,6 +102,7 @@ public class Wnd_GameMain : Window
         EndHeadMsg();
         UpdateTime();
         UpdateNpcs();
+        UpdateMessages();
         ThingInfo.OnShow();
         // the stock tree of this world: a fresh one for each game
         UIInfo.RemoveChild(UIInfo.m_Res);
@@ -125,6 +126,7 @@ public class Wnd_GameMain : Window
         }
         UpdateTime();
         UpdateNpcs();
+        UpdateMessages();
         UpdateHuds();
         ThingInfo.OnUpdate(UnityEngine.Time.deltaTime);
         ResTree.OnUpdate(UnityEngine.Time.deltaTime);
@@ -204,6 +206,22 @@ public class Wnd_GameMain : Window
             UpdateNpcHead(head, npc);
             head.name = npc.GetName();
             MiniMap.AddNpc(npc.ID);
+        }
+    }
+
+    /// <summary>
+    /// Lists the current messages, each as its text.
+    /// </summary>
+    private void UpdateMessages()
+    {
+        UIInfo.m_msgs.RemoveChildrenToPool();
+        foreach (MessageMgr.Message msg in MessageMgr.Instance.Messages)
+        {
+            string txt = MessageMgr.Instance.GetText(msg);
+            if (txt != null)
+            {
+                UIInfo.m_msgs.AddItemFromPool().text = txt;
+            }
         }
     }
 

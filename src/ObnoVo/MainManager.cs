@@ -196,6 +196,7 @@ namespace ObnoVo
 				m.Destroy();
 			}
 			m_lisModules.Clear();
+			MessageMgr.Instance.Messages.Clear();
 			Instance = null;
 		}
 	}

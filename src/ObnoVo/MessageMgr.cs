@@ -36,6 +36,8 @@ namespace ObnoVo
 
 		public List<Message> Messages = new List<Message>();
 
+		private Dictionary<int, string> m_mapTxt;
+
 		/// <summary>
 		/// Adds a message; one with the same id and things is replaced.
 		/// </summary>
@@ -78,6 +80,26 @@ namespace ObnoVo
 		public void RemoveMessageByOther(int id, int other)
 		{
 			Messages.RemoveAll(m => m.ID == id && m.Other == other);
+		}
+
+		/// <summary>
+		/// The message's line of Settings/MessagePresetParam.txt, {0} the names of its things and {1} its
+		/// Text; null when its id has no line.
+		/// </summary>
+		public string GetText(Message msg)
+		{
+			if (m_mapTxt == null)
+				m_mapTxt = UILogicMgr.LoadTxt("Settings/MessagePresetParam.txt", "Id");
+			string txt;
+			if (!m_mapTxt.TryGetValue(msg.ID, out txt))
+				return null;
+			List<string> names = new List<string>();
+			if (msg.Things != null)
+			{
+				foreach (Thing t in msg.Things)
+					names.Add(t.GetName());
+			}
+			return string.Format(txt, string.Join("、", names.ToArray()), msg.Text);
 		}
 
 		private static bool SameThings(List<Thing> a, List<Thing> b)

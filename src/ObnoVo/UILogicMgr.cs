@@ -246,16 +246,25 @@ namespace ObnoVo
 
 		private void LoadTeacher()
 		{
-			m_mapTeacher = new Dictionary<int, string>();
-			KTabObject tab = KTabReader.Open("Settings/Teacher.txt", null, false);
+			m_mapTeacher = LoadTxt("Settings/Teacher.txt", "ID");
+		}
+
+		/// <summary>
+		/// The texts of a table (column Txt) by their ids (column idcol).
+		/// </summary>
+		public static Dictionary<int, string> LoadTxt(string path, string idcol)
+		{
+			Dictionary<int, string> map = new Dictionary<int, string>();
+			KTabObject tab = KTabReader.Open(path, null, false);
 			for (int i = 2; i <= tab.Row; i++)
 			{
-				int id = tab.GetValue<int>(i, "ID", 0);
+				int id = tab.GetValue<int>(i, idcol, 0);
 				if (id != 0)
 				{
-					m_mapTeacher[id] = TFMgr.Get(tab.GetValue<string>(i, "Txt", null));
+					map[id] = TFMgr.Get(tab.GetValue<string>(i, "Txt", null));
 				}
 			}
+			return map;
 		}
 
 		/// <summary>

@@ -226,4 +226,25 @@ public class ViewsTests
             Assert.Equal(npc.Key, npc.LastRenderKey);
         }
     }
+
+    [Fact]
+    public void TheMainWindowListsTheMessagesUntilTheCodeRemovesThem()
+    {
+        using (Game g = Game.Enter("key F1"))
+        {
+            Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
+            npc.Needs.GetNeed(g_emNeedType.Food).ChangeValue(0);
+            g.Run("frames 1");
+            Assert.Contains("\"" + npc.GetName() + "饿了\"", g.Run("screen"));
+            // early summer warns of the heat; later in the summer the warning is taken back
+            for (int i = 0; i < 100 && !g.Run("screen").Contains("\"盛夏将至，当心弟子中暑\""); i++)
+                g.Run("click Wnd_GM/roots/跳过一天", "frames 2");
+            Assert.Contains("\"盛夏将至，当心弟子中暑\"", g.Run("screen"));
+            for (int i = 0; i < 100 && g.Run("screen").Contains("盛夏将至"); i++)
+                g.Run("click Wnd_GM/roots/跳过一天", "frames 2");
+            Assert.DoesNotContain("盛夏将至", g.Run("screen"));
+            Assert.Equal(g_emSeason.Summer, World.Instance.Weather.GetSeason());
+            Assert.Contains("\"" + npc.GetName() + "饿了\"", g.Run("screen"));
+        }
+    }
 }

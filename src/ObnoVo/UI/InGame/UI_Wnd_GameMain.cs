@@ -7,6 +7,7 @@ namespace ObnoVo.UI.InGame
         public GTextField m_time;
         public GTextField m_headmsg;
         public GList m_npcs;
+        public GList m_msgs;
         public GTextField m_bntmsg0;
         public GTextField m_bntmsg1;
         public GButton m_pause;
@@ -34,6 +35,7 @@ namespace ObnoVo.UI.InGame
             AddChild(m_time = new GTextField()).name = "time";
             AddChild(m_headmsg = new GTextField()).name = "headmsg";
             AddChild(m_npcs = new GList { defaultItem = "ui://InGame/Bnt_NpcHead" }).name = "npcs";
+            AddChild(m_msgs = new GList()).name = "msgs";
             AddChild(m_bntmsg0 = new GTextField()).name = "bntmsg0";
             AddChild(m_bntmsg1 = new GTextField()).name = "bntmsg1";
             AddChild(m_pause = new GButton()).name = "pause";
