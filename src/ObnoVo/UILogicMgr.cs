@@ -73,6 +73,7 @@ namespace ObnoVo
 		private Dictionary<g_emUILogicMode, UILogicModeBase> m_mapModes = new Dictionary<g_emUILogicMode, UILogicModeBase>();
 		private UILogicModeBase m_cCurMode;
 		private Dictionary<int, string> m_mapTeacher;
+		private Dictionary<int, string> m_mapMiniHelp;
 
 		// Pointer state of the map when no world layer passes the pointer events.
 		private bool m_bPress;
@@ -237,6 +238,15 @@ namespace ObnoVo
 			}
 			ShownMiniHelps.Add(id);
 			CurMiniHelp = id;
+			if (m_mapMiniHelp == null)
+			{
+				m_mapMiniHelp = LoadTxt("Settings/MiniHelp.txt", "ID");
+			}
+			string txt;
+			if (m_mapMiniHelp.TryGetValue(id, out txt))
+			{
+				Wnd_MiniHelp.Instance.Show(txt);
+			}
 		}
 
 		public void ShowMiniHelp(g_emMiniHelpType type, bool force = false)

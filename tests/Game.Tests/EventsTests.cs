@@ -229,4 +229,25 @@ public class EventsTests
             Assert.All(defs, d => Assert.True(items.Where(t => t.def.Name == d.Name).Sum(t => t.Count) >= d.MaxStack, d.Name));
         }
     }
+
+    [Fact]
+    public void ARaidShowsItsMiniHelpOnceAndItsAttacksAreListedOnTheMainWindow()
+    {
+        using (Game g = Game.Enter())
+        {
+            // as on a first run, no mini help has been shown yet
+            UILogicMgr.Instance.ShownMiniHelps.Clear();
+            GameEventMgr.Instance.AddEvent(5001, World.Instance.TolSecond);
+            g.Run("frames 2", "click Wnd_StorySelect/ok");
+            Assert.Contains("敌人来袭", g.Run("screen"));
+            g.Run("click Wnd_MiniHelp/ok", "click Wnd_GameMain/speed3");
+            Assert.DoesNotContain("敌人来袭", g.Run("screen"));
+            g.Until(() => MessageMgr.Instance.Messages.Exists(m => m.ID == 7), 3000, 30);
+            Assert.Matches("\"\\S+遭到攻击\"", g.Run("screen"));
+            // a second raid shows no help
+            GameEventMgr.Instance.AddEvent(5001, World.Instance.TolSecond);
+            g.Run("frames 2", "click Wnd_StorySelect/ok");
+            Assert.DoesNotContain("敌人来袭", g.Run("screen"));
+        }
+    }
 }
