@@ -5,7 +5,7 @@ using UnityEngine;
 namespace ObnoVo
 {
     /// <summary>
-    /// 人物身上的modifier：按def给属性、技能、禁止工作、伤势、心情、标记加成，结束时撤销
+    /// 人物身上的modifier：按def给属性、技能、禁止工作、伤势、心情、标记、世界标记加成，结束时撤销
     /// 子类(ObnoVo.Modifier.Modifier_*)在OnEnter/OnLeave/OnStep里加自己的行为
     /// </summary>
     [JsonObject(MemberSerialization.OptIn)]
@@ -180,6 +180,13 @@ namespace ObnoVo
                         me.AddSpecialFlag(f, 1);
                     else
                         me.SubSpecialFlag(f, 1);
+                }
+            }
+            if (def.MapFlags != null)
+            {
+                foreach (var f in def.MapFlags)
+                {
+                    World.Instance.Flags[f] = World.Instance.GetFlag(f) + sign;
                 }
             }
             if (sign > 0)

@@ -55,7 +55,15 @@ public class EventsTests
     {
         using (Game g = Game.Enter("key F1"))
         {
-            World.Instance.Flags[g_emWorldFlag.Magic_Prophesy] = 1;
+            // a disciple eats the 神算丹, whose modifier sets the prophecy flag while it lasts
+            g.Run("click Wnd_GM/roots/刷道具", "click Wnd_GM/childs/Item_Dan_ShenSuan", "frames 1");
+            ItemThing dan = ThingMgr.Instance.GetThingList(g_emThingType.Item).OfType<ItemThing>().Single(t => t.def.Name == "Item_Dan_ShenSuan");
+            Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
+            g.Run("key F1", "mouse " + dan.Pos.x + " " + dan.Pos.y, "press", "release", "click Wnd_GameMain/ThingInfo/cmdbnts/食用给与",
+                "click Wnd_SelectNpc/list/" + npc.ID, "click Wnd_SelectNpc/ok", "click Wnd_GameMain/speed3");
+            g.Until(() => npc.PropertyMgr.FindModifier("Magic_Prophesy") != null, 1800, 30);
+            Assert.Equal(1, World.Instance.GetFlag(g_emWorldFlag.Magic_Prophesy));
+            g.Run("key F1");
             while (!g.Log.Contains("Weather happen"))
                 SkipDay(g);
             string screen = g.Run("screen");
@@ -63,6 +71,13 @@ public class EventsTests
             // it is due 2.1-2.9 days after the roll
             Assert.Matches("txt \"2天\\d+时可能会发生事件:.*\\[color=#D06508\\](春雨|雷雨)\\[/color\\]\"", screen);
             Assert.Contains(MessageMgr.Instance.Messages, m => m.ID == 44 && m.Text.Contains("雨"));
+            Assert.Matches("\"周天神算：2天\\d+时\\[(春雨|雷雨)\\]\"", screen);
+            // the modifier runs out and takes the flag back
+            ModifierBase prophesy = npc.PropertyMgr.FindModifier("Magic_Prophesy");
+            prophesy.KeepTime = prophesy.Duration - 1;
+            g.Run("frames 30");
+            Assert.Null(npc.PropertyMgr.FindModifier("Magic_Prophesy"));
+            Assert.Equal(0, World.Instance.GetFlag(g_emWorldFlag.Magic_Prophesy));
         }
     }
 
