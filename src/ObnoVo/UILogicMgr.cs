@@ -74,6 +74,7 @@ namespace ObnoVo
 		private Dictionary<g_emUILogicMode, UILogicModeBase> m_mapModes = new Dictionary<g_emUILogicMode, UILogicModeBase>();
 		private UILogicModeBase m_cCurMode;
 		private Dictionary<int, string> m_mapTeacher;
+		private Dictionary<int, string> m_mapMiniHelp;
 
 		// Pointer state of the map when no world layer passes the pointer events.
 		private bool m_bPress;
@@ -242,6 +243,15 @@ namespace ObnoVo
 			}
 			ShownMiniHelps.Add(id);
 			CurMiniHelp = id;
+			if (m_mapMiniHelp == null)
+			{
+				m_mapMiniHelp = LoadTxt("Settings/MiniHelp.txt", "ID");
+			}
+			string txt;
+			if (m_mapMiniHelp.TryGetValue(id, out txt))
+			{
+				Wnd_MiniHelp.Instance.Show(txt);
+			}
 		}
 
 		public void ShowMiniHelp(g_emMiniHelpType type, bool force = false)
@@ -251,16 +261,25 @@ namespace ObnoVo
 
 		private void LoadTeacher()
 		{
-			m_mapTeacher = new Dictionary<int, string>();
-			KTabObject tab = KTabReader.Open("Settings/Teacher.txt", null, false);
+			m_mapTeacher = LoadTxt("Settings/Teacher.txt", "ID");
+		}
+
+		/// <summary>
+		/// The texts of a table (column Txt) by their ids (column idcol).
+		/// </summary>
+		public static Dictionary<int, string> LoadTxt(string path, string idcol)
+		{
+			Dictionary<int, string> map = new Dictionary<int, string>();
+			KTabObject tab = KTabReader.Open(path, null, false);
 			for (int i = 2; i <= tab.Row; i++)
 			{
-				int id = tab.GetValue<int>(i, "ID", 0);
+				int id = tab.GetValue<int>(i, idcol, 0);
 				if (id != 0)
 				{
-					m_mapTeacher[id] = TFMgr.Get(tab.GetValue<string>(i, "Txt", null));
+					map[id] = TFMgr.Get(tab.GetValue<string>(i, "Txt", null));
 				}
 			}
+			return map;
 		}
 
 		/// <summary>
