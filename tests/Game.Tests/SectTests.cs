@@ -167,6 +167,14 @@ public class SectTests
             Assert.Null(npc.GetEquip(g_emEquipType.Tool1));
             Assert.False(book.IsValid);
             Assert.Equal(1, npc.PropertyMgr.Practice.GetDaoHang());
+
+            // the manual's magics come with it: he calms a fellow with the first
+            Npc other = Game.Disciples().First(n => n != npc);
+            g.Run("click Wnd_Message/ok", "click Wnd_SkillTree/frame/n5", "click Wnd_NpcInfo/frame/n5", "click Wnd_GameMain/npcs/" + npc.GetName(), "frames 1", "click Wnd_GameMain/ThingInfo/magicbnts/安神", "frames 1",
+                "mouse " + other.view.transform.position.x + " " + other.view.transform.position.y, "press", "release", "frames 2");
+            Assert.NotNull(npc.CheckCommandSingle("MagicNormal", false));
+            g.Until(() => npc.CheckCommandSingle("MagicNormal", false) == null, 1500, 50);
+            Assert.Contains(other.PropertyMgr.MoodData.MoodList.Values, l => l.Any(m => m.def.Name == "Entertainment1"));
         }
     }
 
