@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Newtonsoft.Json;
+using ObnoVo.Fight;
 using UnityEngine;
 using XLua;
 
@@ -215,6 +216,13 @@ namespace ObnoVo
 		public void PlayerReady()
 		{
 			IsStart = true;
+			// A beginner's world has the 神秘修行者 near the disciples, one lesson waiting.
+			if (NewBee)
+			{
+				Npc teacher = NpcMgr.Instance.AddNpc(NpcRandomMechine.RandomNpc("Human"), map.GetWalkableAround(map.Things.GetPlayerActiveNpcs()[0].Key), map, g_emFightCamp.Friend);
+				teacher.AddSpecialFlag(g_emNpcSpecailFlag.FLAG_ISTEACHER);
+				teacher.SetSpecialFlag(g_emNpcSpecailFlag.TeachFlag, 1);
+			}
 		}
 
 		/// <summary>

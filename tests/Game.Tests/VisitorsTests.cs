@@ -123,4 +123,20 @@ public class VisitorsTests
             Assert.Equal("", Game.Errors());
         }
     }
+
+    [Fact]
+    public void TheTeacherOfABeginnersGameGivesTheFirstLessonWhenAsked()
+    {
+        using (Game g = new Game())
+        {
+            g.Run("frames 2", "click Wnd_MainMenu/teach", "frames 35", "click Wnd_NpcGentrate/entergame", "frames 2", "click Wnd_Message/ok", "frames 3");
+            Npc t = World.Instance.map.Things.GetActiveNpcs().Single(n => n.HasSpecialFlag(g_emNpcSpecailFlag.FLAG_ISTEACHER));
+            Assert.Equal(1, t.CheckSpecialFlag(g_emNpcSpecailFlag.TeachFlag));
+            g.Order(t, "请教");
+            g.Until(() => t.CheckSpecialFlag(g_emNpcSpecailFlag.TeachFlag) < 0, 3000, 20);
+            Assert.Equal(-1, t.CheckSpecialFlag(g_emNpcSpecailFlag.TeachFlag));
+            Assert.Contains(UILogicMgr.Instance.GetTeacherData(10000), g.Run("screen"));
+            Assert.Equal("", Game.Errors());
+        }
+    }
 }
