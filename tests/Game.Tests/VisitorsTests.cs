@@ -139,4 +139,27 @@ public class VisitorsTests
             Assert.Equal("", Game.Errors());
         }
     }
+
+    [Fact]
+    public void ARaidAndAVisitorComeByTheDayAfterTheFirstCalmDays()
+    {
+        using (Game g = Game.Enter("click Wnd_GameMain/speed3"))
+        {
+            int raid = 0, visitor = 0;
+            while (World.Instance.DayCount < 25 && (raid == 0 || visitor == 0))
+            {
+                // the clock goes to the eve of the next day, where the driver rolls
+                World.Instance.TolSecond = World.Instance.DayCount * World.DaySecond - 1;
+                g.Run("frames 20", "click Wnd_StorySelect/ok");
+                var npcs = World.Instance.map.Things.GetActiveNpcs();
+                if (raid == 0 && npcs.Any(n => n.Camp == g_emFightCamp.Enemy && n.FightBody.IsAttacker))
+                    raid = World.Instance.DayCount;
+                if (visitor == 0 && npcs.Any(n => n.Camp == g_emFightCamp.Friend || n.IsVistor))
+                    visitor = World.Instance.DayCount;
+            }
+            Assert.InRange(raid, 10, 24);
+            Assert.InRange(visitor, 5, 24);
+            Assert.Equal("", Game.Errors());
+        }
+    }
 }
