@@ -257,7 +257,15 @@ namespace ObnoVo
 					items.Childs.Add(new GM_MenuData(def.Name, delegate(GM_MenuData md)
 					{
 						Map map = World.Instance.map;
-						map.DropItems(md.name, null, 1, map.RandomBronGrid(), true, true, 0f, -1f, false);
+						// A manual is written by the random machine, as the data's drops write it.
+						if (def.Item.Lable == g_emItemLable.Esoterica)
+						{
+							map.DropItem(ItemRandomMachine.RandomItem(g_emItemLable.Esoterica), map.RandomBronGrid());
+						}
+						else
+						{
+							map.DropItems(md.name, null, 1, map.RandomBronGrid(), true, true, 0f, -1f, false);
+						}
 					}));
 				}
 			}

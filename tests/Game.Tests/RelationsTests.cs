@@ -274,4 +274,33 @@ public class RelationsTests
             Assert.Empty(Engine.Errors);
         }
     }
+
+    [Fact]
+    public void AManualFromTheGMMenuIsARealOneADiscipleStudies()
+    {
+        using (Game g = Game.Enter())
+        {
+            Npc npc = Game.MakeDisciple();
+            g.Run("key F1", "click Wnd_GM/roots/刷道具", "click Wnd_GM/childs/Item_Esoterica", "frames 1", "click Wnd_GM/frame/n5");
+            ItemThing book = ThingMgr.Instance.GetThingList(g_emThingType.Item).Cast<ItemThing>().Single(t => t.def.Name == "Item_Esoterica");
+            EsotericaData data = EsotericaMgr.Instance.GetEsoterica(book.EsotericaID);
+            Assert.Equal(data.DisplayName, book.GetName());
+            g.Run("mouse " + book.Pos.x + " " + book.Pos.y, "press", "release", "click Wnd_GameMain/ThingInfo/cmdbnts/装备给与", "click Wnd_SelectNpc/list/" + npc.ID, "click Wnd_SelectNpc/ok", "click Wnd_GameMain/speed3");
+            g.Until(() => npc.GetEquip(g_emEquipType.Tool1) == book, 3000, 50);
+            // the manual's level is rolled: his realm and insight are made enough for any
+            npc.PropertyMgr.Practice.StageIndex = 3;
+            npc.PropertyMgr.Practice.DaoHang = 10;
+            npc.PropertyMgr.Practice.AddTreeExp(npc.PropertyMgr.Practice.GetTreeExpNeed(data.Difficulty));
+            g.Run("click Wnd_GameMain/npcs/" + npc.GetName(), "click Wnd_GameMain/ThingInfo/NpcInfoBnts/Parctice", "click Wnd_NpcInfo/PracticePanel/n249", "click Wnd_SkillTree/equptskill/");
+            Assert.Contains("领悟" + data.DisplayName, g.Run("screen"));
+            g.Run("click Wnd_Message/ok", "frames 2");
+            Assert.True(npc.PropertyMgr.Practice.LearnedEsoterical(book.EsotericaID));
+            Assert.False(book.IsValid);
+            // the data's event drops one too
+            g.Run("key F1", "click Wnd_GM/roots/事件", "click Wnd_GM/childs/2003", "frames 1", "click Wnd_GM/frame/n5", "click Wnd_StorySelect/ok");
+            ItemThing found = ThingMgr.Instance.GetThingList(g_emThingType.Item).Cast<ItemThing>().Single(t => t.def.Name == "Item_Esoterica" && t.IsValid);
+            Assert.NotNull(EsotericaMgr.Instance.GetEsoterica(found.EsotericaID));
+            Assert.Empty(Engine.Errors);
+        }
+    }
 }
