@@ -303,4 +303,26 @@ public class RelationsTests
             Assert.Empty(Engine.Errors);
         }
     }
+
+    [Fact]
+    public void AWorkerWhoEatsTheFoundationElixirIsMadeInner()
+    {
+        using (Game g = Game.Enter("key F1"))
+        {
+            Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
+            SchoolMgr.Instance.UnLockGong("Gong_Base", false);
+            g.Run("click Wnd_GM/roots/刷道具", "click Wnd_GM/childs/Item_Dan_ZhuJi", "frames 1", "key F1");
+            ItemThing dan = ThingMgr.Instance.GetThingList(g_emThingType.Item).Cast<ItemThing>().Single(t => t.def.Name == "Item_Dan_ZhuJi");
+            g.Run("mouse " + dan.Pos.x + " " + dan.Pos.y, "press", "release", "click Wnd_GameMain/ThingInfo/cmdbnts/食用给与",
+                "click Wnd_SelectNpc/list/" + npc.ID, "click Wnd_SelectNpc/ok", "click Wnd_GameMain/speed3");
+            g.Until(() => npc.PropertyMgr.Practice.IsZhuJi, 3000, 30);
+            Assert.False(dan.IsValid);
+            g.Run("click Wnd_GameMain/npcs/" + npc.GetName(), "click Wnd_GameMain/ThingInfo/NpcInfoBnts/Parctice", "frames 1");
+            Assert.Contains("n125 \"25000/25000\"", g.Run("screen"));
+            g.Run("click Wnd_NpcInfo/PracticePanel/n149", "click Wnd_SelectGongs2/list/Gong_Base", "click Wnd_SelectGongs2/ok");
+            g.Until(() => npc.Rank == g_emNpcRank.Disciple, 1200);
+            Assert.Equal(g_emNpcRank.Disciple, npc.Rank);
+            Assert.Empty(Engine.Errors);
+        }
+    }
 }
