@@ -123,4 +123,43 @@ public class VisitorsTests
             Assert.Equal("", Game.Errors());
         }
     }
+
+    [Fact]
+    public void TheTeacherOfABeginnersGameGivesTheFirstLessonWhenAsked()
+    {
+        using (Game g = new Game())
+        {
+            g.Run("frames 2", "click Wnd_MainMenu/teach", "frames 35", "click Wnd_NpcGentrate/entergame", "frames 2", "click Wnd_Message/ok", "frames 3");
+            Npc t = World.Instance.map.Things.GetActiveNpcs().Single(n => n.HasSpecialFlag(g_emNpcSpecailFlag.FLAG_ISTEACHER));
+            Assert.Equal(1, t.CheckSpecialFlag(g_emNpcSpecailFlag.TeachFlag));
+            g.Order(t, "请教");
+            g.Until(() => t.CheckSpecialFlag(g_emNpcSpecailFlag.TeachFlag) < 0, 3000, 20);
+            Assert.Equal(-1, t.CheckSpecialFlag(g_emNpcSpecailFlag.TeachFlag));
+            Assert.Contains(UILogicMgr.Instance.GetTeacherData(10000), g.Run("screen"));
+            Assert.Equal("", Game.Errors());
+        }
+    }
+
+    [Fact]
+    public void ARaidAndAVisitorComeByTheDayAfterTheFirstCalmDays()
+    {
+        using (Game g = Game.Enter("click Wnd_GameMain/speed3"))
+        {
+            int raid = 0, visitor = 0;
+            while (World.Instance.DayCount < 25 && (raid == 0 || visitor == 0))
+            {
+                // the clock goes to the eve of the next day, where the driver rolls
+                World.Instance.TolSecond = World.Instance.DayCount * World.DaySecond - 1;
+                g.Run("frames 20", "click Wnd_StorySelect/ok");
+                var npcs = World.Instance.map.Things.GetActiveNpcs();
+                if (raid == 0 && npcs.Any(n => n.Camp == g_emFightCamp.Enemy && n.FightBody.IsAttacker))
+                    raid = World.Instance.DayCount;
+                if (visitor == 0 && npcs.Any(n => n.Camp == g_emFightCamp.Friend || n.IsVistor))
+                    visitor = World.Instance.DayCount;
+            }
+            Assert.InRange(raid, 10, 24);
+            Assert.InRange(visitor, 5, 24);
+            Assert.Equal("", Game.Errors());
+        }
+    }
 }
