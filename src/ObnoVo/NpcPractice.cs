@@ -521,9 +521,9 @@ namespace ObnoVo
         }
 
         /// <summary>
-        /// 0已学会，负数不能学(-1互斥 -2前置未学 -3境界不够 -4道行不够)，1可以学
+        /// 0已学会，负数不能学(-1互斥 -2前置未学 -3境界不够 -4道行不够 -5参悟值不够)，1可以学
         /// </summary>
-        public int CheckTreeUnitCanLearn(string name, bool checkexp)
+        public int CheckTreeUnitCanLearn(string name, bool ignoreexp)
         {
             if (LearnedTree.Contains(name))
                 return 0;
@@ -539,7 +539,7 @@ namespace ObnoVo
             EsotericaData data = EsotericaMgr.Instance.GetSysEsoterica(unit.Esoteriac);
             if (data != null && !CheckDaoHang(data.Difficulty))
                 return -4;
-            if (checkexp && TreeExp < GetTreeExpNeed(unit))
+            if (!ignoreexp && TreeExp < GetTreeExpNeed(unit))
                 return -5;
             return 1;
         }
@@ -552,13 +552,16 @@ namespace ObnoVo
                 case -2: return TFMgr.Get("需要先参悟前置领悟");
                 case -3: return TFMgr.Get("境界不足");
                 case -4: return TFMgr.Get("道行不足");
+                case -5: return TFMgr.Get("参悟值不足");
             }
             return string.Empty;
         }
 
         public void LearnTreeNode(NpcSkillTreeDef unit, float costrate, bool msg)
         {
-            TreeExp = Mathf.Max(0, TreeExp - GetTreeExpNeed(unit) * costrate);
+            if (TreeExp < GetTreeExpNeed(unit) * costrate)
+                return;
+            TreeExp -= GetTreeExpNeed(unit) * costrate;
             LearnedTree.Add(unit.Name);
             if (!string.IsNullOrEmpty(unit.Esoteriac))
             {

@@ -79,10 +79,13 @@ public class FightTests
             Npc npc = Disciple(g, Npcs()[0]);
             Assert.Equal(g_emNpcRank.Disciple, npc.Rank);
             Assert.Equal("Gong_Base", npc.PropertyMgr.Practice.GongName);
-            npc.PropertyMgr.Practice.AddTreeExp(100000);
             g.Run("click Wnd_GameMain/npcs/" + npc.GetName(), "click Wnd_GameMain/ThingInfo/NpcInfoBnts/Parctice", "click Wnd_NpcInfo/PracticePanel/n249");
             GComponent tree = Wnd_SkillTree.Instance.contentPane.GetChild("tree") as GComponent;
             GObject node = ((tree.GetChildAt(0) as GComponent).GetChild("n144") as GComponent).GetChildAt(0);
+            node.onClick.Call();
+            Assert.False(Wnd_Message.Instance.isShowing);
+            npc.PropertyMgr.Practice.AddTreeExp(100000);
+            g.Run("frames 30");
             node.onClick.Call();
             g.Run("frames 1");
             Assert.Contains("吐纳", g.Run("screen"));
