@@ -346,6 +346,8 @@ namespace ObnoVo
                 var m = AddModifier(ModifierMgr.Instance.GetInlineDef(def.ModifierDef, name), 1f, 1);
                 m.FromExperience = name;
             }
+            if (def.NpcSlot != 0)
+                EventMgr.Instance.EventTrigger(g_emEvent.NpcSlotChanged, me, def.NpcSlot);
         }
 
         public void RemoveExperience(string name)
@@ -354,6 +356,9 @@ namespace ObnoVo
                 return;
             ExperienceList.RemoveAll(d => d.Name == name);
             RemoveModifiers(m => m.FromExperience == name);
+            NpcExperienceDef def = NpcMgr.Instance.ExperienceMgr.GetDef(name);
+            if (def.NpcSlot != 0)
+                EventMgr.Instance.EventTrigger(g_emEvent.NpcSlotChanged, me, -def.NpcSlot);
         }
         #endregion
 

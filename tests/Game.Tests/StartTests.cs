@@ -73,4 +73,22 @@ public class StartTests
             Assert.Contains(npcs, n => n.JobEngine.CurJob != null);
         }
     }
+
+    [Fact]
+    public void AnExperienceIsTakenAndTakenBackAndAClanBringsOneMoreDisciple()
+    {
+        using (Game g = new Game())
+        {
+            g.Run("click Wnd_MainMenu/newgame", "frames 40");
+            string points = Regex.Match(g.Run("screen"), "      n147 \"([^\"]*)\"").Groups[1].Value;
+            g.Run("click Wnd_NpcGentrate/PropertyPanel/n143/n149/务农");
+            Assert.Contains("\"务农\" [selected]", g.Run("screen"));
+            g.Run("click Wnd_NpcGentrate/PropertyPanel/n143/n149/务农");
+            string s = g.Run("screen");
+            Assert.DoesNotContain("\"务农\" [selected]", s);
+            Assert.Contains("      n147 \"" + points + "\"", s);
+            g.Run("click Wnd_NpcGentrate/PropertyPanel/n143/n149/族长", "click Wnd_NpcGentrate/entergame", "click Wnd_Message/ok", "frames 2");
+            Assert.Equal(4, ThingMgr.Instance.GetThingList(g_emThingType.Npc).Count);
+        }
+    }
 }

@@ -22,6 +22,7 @@ namespace ObnoVo.UI.InGame
             m_Mode = AddController("Mode", 12);
             AddChild(m_n25 = new GTextField()).name = "n25";
             AddChild(m_n48 = new GImage()).name = "n48";
+            mode = ButtonMode.Check;
         }
     }
 }
