@@ -307,7 +307,7 @@ namespace ObnoVo
 
         public float BaseAbsorbEffectGold()
         {
-            return 10000f;
+            return Mgr.GetProperty("LingAbsorbSpeed");
         }
 
         public float GoldEffectSpeed(int key)

@@ -6,8 +6,8 @@ using ObnoVo.Fight;
 namespace ObnoVo
 {
 	/// <summary>
-	/// Breaks through the bottleneck. A golden-core neck condenses the core (gold rises with the
-	/// worker's ling); a thunder or god neck calls a tribulation cloud, which charges for
+	/// Breaks through the bottleneck. A golden-core neck condenses the core (gold rises to the
+	/// chosen place's value); a thunder or god neck calls a tribulation cloud, which charges for
 	/// waitcloudMax seconds and then strikes until spent; surviving it is the breakthrough.
 	/// </summary>
 	[JsonObject(MemberSerialization = MemberSerialization.OptIn)]
@@ -76,7 +76,8 @@ namespace ObnoVo
 			}
 			if (Kind == g_emGongBottleNeckType.Gold)
 			{
-				gold += Mathf.Max(1f, npc.LingV * 0.01f) * dt * 10f;
+				NpcPractice p = npc.PropertyMgr.Practice;
+				gold = p.GoldEffectSpeed(npc.Key) * (npc.MaxLing / p.BaseAbsorbEffectGold()) * Mathf.Min(1f, unit.keeptime / 30f);
 			}
 			SetProgress(unit.keeptime / 30f);
 			if (unit.keeptime >= 30f)

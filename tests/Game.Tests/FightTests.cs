@@ -461,6 +461,7 @@ public class FightTests
                 "click Wnd_SelectGongs2/list/Gong_Base", "click Wnd_SelectGongs2/ok", "frames 600");
             p.StageIndex = 2;
             p.StageValue = 0;
+            string shown = null;
             for (int n = 0; n < 6 && p.DaoHang == 0; n++)
             {
                 p.AddPractice(p.CurStage.Value);
@@ -470,11 +471,14 @@ public class FightTests
                 Assert.Contains("结丹", g.Run("screen"));
                 g.Run("frames 1", "click Wnd_BrokenNeck/n145", "frames 1");
                 int[] at = GridMgr.Inst.Key2P(GridMgr.Inst.GetNeighbor(npc.Key).First(k => npc.CheckKeyStayOK(k)));
-                g.Run("mouse " + (at[0] + 0.5f) + " " + (at[1] + 0.5f), "press", "release", "frames 2", "click Wnd_Message/ok", "frames 1");
+                shown = g.Run("mouse " + (at[0] + 0.5f) + " " + (at[1] + 0.5f), "frames 2", "screen");
+                g.Run("press", "release", "frames 2", "click Wnd_Message/ok", "frames 1");
                 Assert.NotNull(npc.CheckCommandSingle("BrokenNeck", false));
                 g.Until(() => !p.TouchNeck, 6000, 30);
             }
             Assert.InRange(p.GoldLevel, 1, 9);
+            // the grade the window showed for the chosen place
+            Assert.Contains("n153 \"" + GameUlt.Num2Chinese(p.GoldLevel) + "品\"", shown);
             Assert.True(p.GoldLing > 0);
             Assert.Contains(p.GoldLevel.Num2BigString() + "品", g.Run("click Wnd_GameMain/npcs/" + npc.GetName(), "click Wnd_GameMain/ThingInfo/NpcInfoBnts/Parctice", "screen"));
         }
