@@ -9,6 +9,7 @@ public class Panel_TimePlan : Panel_Base
 {
     private GComponent Panel;
     private GList List;
+    private static string[] PlanNames = { "自由", "睡觉", "进食", "修炼" };
 
     public Panel_TimePlan(GComponent p)
     {
@@ -54,7 +55,7 @@ public class Panel_TimePlan : Panel_Base
         {
             GObject item = List.AddItemFromPool();
             item.name = h.ToString();
-            item.text = string.Format("{0:00} {1}", h, SchoolMgr.Instance.TimePlanning[h]);
+            item.text = string.Format("{0:00} {1}", h, TFMgr.Get(PlanNames[(int)SchoolMgr.Instance.TimePlanning[h]]));
         }
     }
 }

@@ -314,7 +314,7 @@ public class OrdersTests
             // None, Sleep, Eat, Practice: three clicks on this hour and the next
             for (int i = 0; i < 3; i++)
                 g.Run("click Wnd_NpcWork/n24/list/" + h, "click Wnd_NpcWork/n24/list/" + (h + 1));
-            Assert.Contains("\"" + h.ToString("00") + " Practice\" [selected]", g.Run("screen"));
+            Assert.Contains("\"" + h.ToString("00") + " 修炼\" [selected]", g.Run("screen"));
             g.Run("click Wnd_NpcWork/frame/n5");
             g.Until(() => npcs.Any(n => n.JobEngine.CurJob is JobBasePractice), 1500, 50);
             Npc p = npcs.First(n => n.JobEngine.CurJob is JobBasePractice);

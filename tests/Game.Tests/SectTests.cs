@@ -85,7 +85,7 @@ public class SectTests
             Assert.Equal(g_emTimePlanning.None, SchoolMgr.Instance.TimePlanning[10]);
             g.Run("click Wnd_GameMain/npcwork", "click Wnd_NpcWork/n24/list/10");
             Assert.Equal(g_emTimePlanning.Sleep, SchoolMgr.Instance.TimePlanning[10]);
-            Assert.Contains("10 \"10 Sleep\"", g.Run("screen"));
+            Assert.Contains("10 \"10 睡觉\"", g.Run("screen"));
             // practice wraps round to nothing
             g.Run("click Wnd_NpcWork/n24/list/5");
             Assert.Equal(g_emTimePlanning.None, SchoolMgr.Instance.TimePlanning[5]);
