@@ -26,7 +26,7 @@ namespace ObnoVo
 		/// <summary>
 		/// With clamp the point is pulled onto the map; without it an off-map point gives -1.
 		/// </summary>
-		public int P2Key(int x, int y, bool clamp = true)
+		public int P2Key(int x, int y, bool clamp = false)
 		{
 			if (x < 0 || y < 0 || x >= Size || y >= Size)
 			{

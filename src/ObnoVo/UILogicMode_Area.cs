@@ -119,7 +119,7 @@ namespace ObnoVo
         }
         public override void OnDragBegin(Vector3 pos, int key, int bnt)
         {
-            if (bnt != 0 || key == 0)
+            if (bnt != 0 || key <= 0)
                 return;
 
             // Resetting here makes each drag start its own zone instead of extending the one left

@@ -379,7 +379,7 @@ namespace ObnoVo
         {
             if (bnt != 0)
                 return;
-            if (key == 0)
+            if (key <= 0)
                 return;
 
             if (buildmode == g_emSelectMode.Single) //单体无须拖占区域建造

@@ -110,6 +110,9 @@ public class OrdersTests
             Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
             int key = FreeNear(npc.Key, 2, 0);
             g.Run("click Wnd_GameMain/build", "click Wnd_SelectThing/list/Bed", "frames 1");
+            // a click off the map places nothing, not even at the map's edge
+            g.Run("mouse 300.5 300.5", "press", "release", "frames 3");
+            Assert.DoesNotContain(ThingMgr.Instance.GetThingList(g_emThingType.Building), b => b.def.Name == "Bed");
             g.Run(Click(key));
             g.Run("frames 3", "key Escape", "frames 1");
             g.Run(Click(key));
@@ -152,6 +155,9 @@ public class OrdersTests
             int key = FreeNear(npc.Key, 2, 2, 4, 1);
             int[] p = GridMgr.Inst.Key2P(key);
             g.Run("click Wnd_GameMain/build", "click Wnd_SelectThing/list/Wall", "frames 1");
+            // a drag from off the map builds nothing
+            g.Run("mouse -3.5 " + (p[1] + 0.5f), "press", At(key), "release", "frames 3");
+            Assert.DoesNotContain(ThingMgr.Instance.GetThingList(g_emThingType.Building), b => b.def.Name == "Wall");
             g.Run(At(key), "press", At(GridMgr.Inst.P2Key(p[0] + 3, p[1])));
             Assert.Contains("title \"4x1\"", g.Run("screen"));
             g.Run("release", "frames 3", "key Escape", "frames 1");
