@@ -225,7 +225,7 @@ namespace ObnoVo
 		}
 
 		/// <summary>
-		/// Rooms are found again every few seconds: a region of open grids closed in by walls (buildings
+		/// Rooms are found again every few seconds: a region of open grids closed in by built walls (buildings
 		/// that make rooms) and not reaching the map edge, at most 400 grids.
 		/// </summary>
 		public void Step(float dt)
@@ -245,7 +245,7 @@ namespace ObnoVo
 			foreach (Thing t in ThingMgr.Instance.GetThingList(g_emThingType.Building))
 			{
 				BuildingThing b = t as BuildingThing;
-				if (b == null || b.map != map || b.IsVirtualBuilding || b.def.Building.CanMakeRoom <= 0)
+				if (b == null || b.map != map || b.IsVirtualBuilding || b.def.Building.CanMakeRoom <= 0 || b.BuildingState != g_emBuildingState.Working)
 				{
 					continue;
 				}

@@ -193,6 +193,7 @@ namespace ObnoVo
 			BuildValue = def.Building.BeMade.WorkToMake;
 			Hp = MaxHp;
 			ChangeState(g_emBuildingState.Working);
+			UpdateFengShui();
 			InitWorking();
 			if (def.Building.IsRoof > 0)
 			{
@@ -285,15 +286,28 @@ namespace ObnoVo
 		protected override void OnPutToGround()
 		{
 			m_cCollier = null;
+			UpdateFengShui();
+		}
+
+		/// <summary>
+		/// Rates the building by the share of its element over its grids, from the built things
+		/// around it; once it works, the sect counts the new rank.
+		/// </summary>
+		public void UpdateFengShui()
+		{
 			if (def.Building.NoFengshui <= 0 && map != null)
 			{
 				var keys = GetObstacleKeys();
 				float f = 0;
 				foreach (var k in keys)
 				{
-					f += map.GetElementPower(k, ElementKind);
+					f += map.GetElementPower(k, ElementKind, this);
 				}
 				FengShui = GameDefine.GetBuildingFengshui(f / Mathf.Max(1, keys.Count));
+				if (BuildingState == g_emBuildingState.Working)
+				{
+					SchoolMgr.Instance.SetUnitFengshui(ID, FengShui);
+				}
 			}
 		}
 

@@ -69,7 +69,7 @@ namespace ObnoVo
                         if (bd.FengShui < g_emFengshuiRank.Funny)
                             return true;
                         return false;
-                    });
+                    }, null, true);
                     if (b != null)
                         Finished();
                     break;

@@ -367,16 +367,17 @@ namespace ObnoVo
 		}
 
 		/// <summary>
-		/// Adds the element of the things within 3 grids, weighted by their spirit.
+		/// Adds the element of the things within 3 grids, weighted by their spirit; buildings count once built.
 		/// </summary>
-		public void AddElement(int key, float[] array)
+		public void AddElement(int key, float[] array, Thing except = null)
 		{
 			foreach (int k in GridMgr.Inst.GetAroundGrid(key, 3))
 			{
 				foreach (Thing t in GetThingsAtGrid(k))
 				{
 					int e = (int)t.ElementKind;
-					if (e > 0 && e < array.Length)
+					BuildingThing b = t as BuildingThing;
+					if (e > 0 && e < array.Length && t != except && (b == null || b.BuildingState == g_emBuildingState.Working))
 					{
 						array[e] += 1 + t.LingV;
 					}

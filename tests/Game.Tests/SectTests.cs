@@ -263,4 +263,53 @@ public class SectTests
             Assert.Equal(before, SchoolMgr.Instance.FengShuiValue);
         }
     }
+
+    [Fact]
+    public void TheFirstChallengeIsWonOnlyByABuiltBedWithGoodFengshuiInABuiltRoom()
+    {
+        using (Game g = new Game())
+        {
+            g.Run("frames 2", "click Wnd_MainMenu/challenge1", "frames 30", "click Wnd_NpcGentrate/entergame", "frames 3", "click Wnd_Message/ok", "frames 40");
+            g.Run("click Wnd_Teach/ok", "frames 2", "click Wnd_Teach/ok", "frames 2", "click Wnd_Teach/ok", "frames 2", "click Wnd_Teach/ok", "frames 2");
+            // walls round a 3x3 room with a gap for the door, and a bed in it, all placed as blueprints
+            Map map = World.Instance.map;
+            int[] o = PlaceRoom(g);
+            g.Run("click Wnd_GameMain/build", "click Wnd_SelectThing/list/Bed", "frames 1", At(o[0] + 2, o[1] + 2), "press", "release", "frames 2", "key Escape", "frames 150");
+            BuildingThing bed = (BuildingThing)map.Things.GetThingAtGrid(GridMgr.Inst.P2Key(o[0] + 2, o[1] + 2), g_emThingType.Building);
+            Assert.Null(bed.AtRoom);
+            // nothing built stands round the bed, so all five elements share its grid alike
+            Assert.Equal(g_emFengshuiRank.Funny, bed.FengShui);
+            Assert.False(Wnd_Teach.Instance.isShowing);
+
+            // built of wood, the wooden bed in the wooden room stands well
+            map.DropItems("Item_RoughWoodBlock", null, 100, GridMgr.Inst.P2Key(o[0] - 2, o[1]));
+            g.Run("click Wnd_GameMain/speed3");
+            g.Until(() => Wnd_Teach.Instance.isShowing, 9000);
+            Assert.Equal(g_emBuildingState.Working, bed.BuildingState);
+            Assert.NotNull(bed.AtRoom);
+            Assert.True(bed.FengShui < g_emFengshuiRank.Funny);
+            Assert.Contains("恭喜你完成挑战", g.Run("screen"));
+        }
+    }
+
+    static string At(int x, int y)
+    {
+        return "mouse " + x + ".5 " + y + ".5";
+    }
+
+    /// <summary>Places the blueprints of wooden walls round a 3x3 room with a door, on free ground beside the first disciple; gives the room's corner.</summary>
+    static int[] PlaceRoom(Game g)
+    {
+        Map map = World.Instance.map;
+        int[] p = GridMgr.Inst.Key2P(Game.Disciples()[0].Key);
+        int r = 3;
+        while (!Enumerable.Range(0, 25).All(i => map.CheckGridWalkAble(GridMgr.Inst.P2Key(p[0] + r + i % 5, p[1] + i / 5)) && map.Things.GetThingsAtGrid(GridMgr.Inst.P2Key(p[0] + r + i % 5, p[1] + i / 5)).Count == 0))
+            r++;
+        int x0 = p[0] + r, y0 = p[1];
+        g.Run("click Wnd_GameMain/build", "click Wnd_SelectThing/list/Wall", "frames 1");
+        foreach (int[] l in new[] { new[] { 0, 0, 4, 0 }, new[] { 0, 4, 1, 4 }, new[] { 3, 4, 4, 4 }, new[] { 0, 1, 0, 3 }, new[] { 4, 1, 4, 3 } })
+            g.Run(At(x0 + l[0], y0 + l[1]), "press", At(x0 + l[2], y0 + l[3]), "release", "frames 2");
+        g.Run("key Escape", "click Wnd_GameMain/build", "click Wnd_SelectThing/list/Door", "frames 1", At(x0 + 2, y0 + 4), "press", "release", "frames 2", "key Escape");
+        return new[] { x0, y0 };
+    }
 }
