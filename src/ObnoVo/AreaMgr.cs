@@ -323,6 +323,7 @@ namespace ObnoVo
 				SetDirty();
 				room.m_lisWalls.AddRange(edge);
 				room.IsConnected = room.m_lisWalls.Exists(w => doors.Contains(w));
+				room.FengshuiOut = room.m_lisWalls.FindAll(w => doors.Contains(w)).Count > 1;
 				room.UpdateRoom();
 			}
 		}

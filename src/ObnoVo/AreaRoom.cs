@@ -35,7 +35,10 @@ namespace ObnoVo
 		}
 
 		/// <summary>
-		/// Collects what stands inside and the owners of its beds, and rates its beauty.
+		/// Collects what stands inside and the owners of its beds, and rates its beauty, its layout
+		/// (the share of grids free of built feng-shui buildings) and its feng shui: the mean rank of
+		/// those buildings (Funny when none), a rank worse for a crowded or empty layout and one
+		/// worse for a leak (more than one door).
 		/// </summary>
 		public void UpdateRoom()
 		{
@@ -43,9 +46,14 @@ namespace ObnoVo
 			m_lisThingsInRoom.Clear();
 			m_lisOwner.Clear();
 			float beauty = 0;
+			int taken = 0;
 			foreach (int k in m_lisGrids)
 			{
 				beauty += map.GetBaseBeauty(k);
+				if (map.Things.GetThingsAtGrid(k).Exists(t => t is BuildingThing && t.def.Building.NoFengshui <= 0 && ((BuildingThing)t).BuildingState == g_emBuildingState.Working))
+				{
+					taken++;
+				}
 				foreach (Thing t in map.Things.GetThingsAtGrid(k))
 				{
 					if (!m_lisThingsInRoom.Contains(t))
@@ -63,8 +71,23 @@ namespace ObnoVo
 				}
 			}
 			BeautyValue = m_lisGrids.Count > 0 ? beauty / m_lisGrids.Count : 0;
-			LayoutValue = m_lisThingsInRoom.Count;
-			ImpressionValue = BeautyValue + LayoutValue / Mathf.Max(1, m_lisGrids.Count);
+			LayoutValue = 1f - taken / Mathf.Max(1f, m_lisGrids.Count);
+			ImpressionValue = BeautyValue + m_lisThingsInRoom.Count / Mathf.Max(1f, m_lisGrids.Count);
+			float fs = 0;
+			int n = 0;
+			foreach (Thing t in m_lisThingsInRoom)
+			{
+				BuildingThing b = t as BuildingThing;
+				if (b != null && b.def.Building.NoFengshui <= 0 && b.BuildingState == g_emBuildingState.Working)
+				{
+					b.UpdateFengShui();
+					fs += (int)b.FengShui;
+					n++;
+				}
+			}
+			int rank = n > 0 ? Mathf.RoundToInt(fs / n) : (int)g_emFengshuiRank.Funny;
+			rank += (GameDefine.GetValueByMap<float>(GameDefine.LayoutValueLevel, LayoutValue) > 0 ? 0 : 1) + (FengshuiOut ? 1 : 0);
+			FengShui = (g_emFengshuiRank)Mathf.Min(rank, (int)g_emFengshuiRank.Worst);
 		}
 
 		public void AddOwner(Npc npc)

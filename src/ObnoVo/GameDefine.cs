@@ -690,14 +690,18 @@ namespace ObnoVo
 			return g_emFengshuiRank.Worst;
 		}
 
+		/// <summary>
+		/// A room's layout, the share of its grids free of feng-shui buildings: good from half free,
+		/// bad when crowded or empty.
+		/// </summary>
 		public static SortedList<float, float> LayoutValueLevel = new SortedList<float, float>()
 		{
-			{ float.MinValue, -1f }, { 0f, 1f },
+			{ float.MinValue, -1f }, { 0.5f, 1f }, { 1f, -1f },
 		};
 
 		public static SortedList<float, string> LayoutValueDesc = new SortedList<float, string>()
 		{
-			{ float.MinValue, "拥挤" }, { 0f, "宽敞" },
+			{ float.MinValue, "拥挤" }, { 0.5f, "宽敞" }, { 1f, "空旷" },
 		};
 
 		public static SortedList<float, string> ImpressionValueDesc = new SortedList<float, string>()

@@ -292,6 +292,36 @@ public class SectTests
         }
     }
 
+    [Fact]
+    public void ARoomsFengshuiShowsInItsPanelAndChangesWithABuildingPutInIt()
+    {
+        using (Game g = Game.Enter())
+        {
+            Map map = World.Instance.map;
+            int[] o = PlaceRoom(g);
+            map.DropItems("Item_RoughWoodBlock", null, 100, GridMgr.Inst.P2Key(o[0] - 2, o[1]));
+            g.Run("click Wnd_GameMain/speed3");
+            g.Until(() => AreaMgr.Instance.CheckArea(GridMgr.Inst.P2Key(o[0] + 1, o[1] + 1), "Room") != null, 9000);
+            AreaRoom room = (AreaRoom)AreaMgr.Instance.CheckArea(GridMgr.Inst.P2Key(o[0] + 1, o[1] + 1), "Room");
+            // an empty room has a bad layout
+            g.Run("click Wnd_GameMain/pause", At(o[0] + 1, o[1] + 1), "press", "release", "frames 1");
+            string s = g.Run("screen");
+            Assert.Contains("Roomfengshui {Fs=" + (int)g_emFengshuiRank.Bad + "}", s);
+            Assert.Contains("n114 \"空旷\"", s);
+
+            g.Run("click Wnd_GameMain/speed3", "click Wnd_GameMain/build", "click Wnd_SelectThing/list/Bed", "frames 1", At(o[0] + 2, o[1] + 2), "press", "release", "frames 2", "key Escape");
+            BuildingThing bed = (BuildingThing)map.Things.GetThingAtGrid(GridMgr.Inst.P2Key(o[0] + 2, o[1] + 2), g_emThingType.Building);
+            g.Until(() => bed.BuildingState == g_emBuildingState.Working, 9000);
+            g.Run("frames 70", "click Wnd_GameMain/pause", At(o[0] + 1, o[1] + 1), "press", "release", "frames 1");
+            s = g.Run("screen");
+            Assert.Equal(bed.FengShui, room.FengShui);
+            Assert.NotEqual(g_emFengshuiRank.Bad, room.FengShui);
+            Assert.Contains("Roomfengshui {Fs=" + (int)room.FengShui + "}", s);
+            Assert.Contains("n114 \"宽敞\"", s);
+            Assert.Contains("床", ((FairyGUI.GComponent)Wnd_GameMain.Instance.contentPane.GetChild("ThingInfo")).GetChild("n130").tooltips);
+        }
+    }
+
     static string At(int x, int y)
     {
         return "mouse " + x + ".5 " + y + ".5";
