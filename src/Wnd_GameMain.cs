@@ -33,6 +33,7 @@ public class Wnd_GameMain : Window
     private Panel_ResTree ResTree;
     private string[] MainBntMsg = new string[2];
     private Dictionary<object, ThingHUD> Huds = new Dictionary<object, ThingHUD>();
+    private StarofDavid Five;
 
     public static Wnd_GameMain Instance { get { return UILogicMgr.GetWindow<Wnd_GameMain>(); } }
 
@@ -55,6 +56,9 @@ public class Wnd_GameMain : Window
         UIInfo.m_speed3.onClick.Add(delegate () { MainManager.Instance.Play(3f); });
         UIInfo.m_save.onClick.Add(delegate () { Wnd_Save.Instance.Show(new object[0]); });
         UIInfo.m_bug.onClick.Add(delegate () { Wnd_Bug.Instance.Show(new object[0]); });
+        // the taiji button at the top left turns the feng-shui view on and off
+        UIInfo.m_five.visible = UIInfo.m_elements.visible = false;
+        UIInfo.m_fengshui.onClick.Add(delegate () { UIInfo.m_five.visible = UIInfo.m_elements.visible = !UIInfo.m_five.visible; });
         UIInfo.m_menu.onClick.Add(delegate ()
         {
             Wnd_Message.Show(TFMgr.Get("确定要回到主菜单吗？"), 2, delegate (string rs)
@@ -126,6 +130,10 @@ public class Wnd_GameMain : Window
         UpdateTime();
         UpdateNpcs();
         UpdateHuds();
+        if (UIInfo.m_five.visible)
+        {
+            UpdateFengshui();
+        }
         ThingInfo.OnUpdate(UnityEngine.Time.deltaTime);
         ResTree.OnUpdate(UnityEngine.Time.deltaTime);
     }
@@ -180,6 +188,23 @@ public class Wnd_GameMain : Window
         {
             hud.Hide();
         }
+    }
+
+    /// <summary>
+    /// The feng-shui view: the five elements' shares at the grid under the mouse, as a pentagon in
+    /// the middle of the screen and in words.
+    /// </summary>
+    private void UpdateFengshui()
+    {
+        float[] a = World.Instance.map.GetElementProportion(UI_WorldLayer.Instance.MouseGridKey);
+        if (Five == null)
+        {
+            Five = StarofDavid.NewView(new UnityEngine.Color32(255, 142, 0, 230), 1);
+            Five.transform.localScale = UnityEngine.Vector3.one * 60;
+            UIInfo.m_five.SetNativeObject(new GoWrapper(Five.gameObject));
+        }
+        Five.UpdateData(new float[] { a[1], a[2], a[3], a[4], a[5] });
+        UIInfo.m_elements.text = string.Format(TFMgr.Get("金{0:N0}% 木{1:N0}% 水{2:N0}% 火{3:N0}% 土{4:N0}%"), a[1] * 100, a[2] * 100, a[3] * 100, a[4] * 100, a[5] * 100);
     }
 
     private void UpdateTime()

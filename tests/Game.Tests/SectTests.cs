@@ -322,6 +322,25 @@ public class SectTests
         }
     }
 
+    [Fact]
+    public void TheTaijiButtonShowsTheFiveElementsAtTheMouseSquare()
+    {
+        using (Game g = Game.Enter())
+        {
+            int[] p = GridMgr.Inst.Key2P(Game.Disciples()[0].Key);
+            BuildingThing wall = ThingMgr.Instance.AddBuildingThing(GridMgr.Inst.P2Key(p[0] + 23, p[1] + 2), "Wall", World.Instance.map, "Item_RoughWoodBlock", g_emThingDir.Down, ObnoVo.Fight.g_emFightCamp.Player);
+            wall.BuildFinish(false);
+            g.Run(At(p[0] + 23, p[1] + 1), "frames 1");
+            Assert.DoesNotContain("elements", g.Run("screen"));
+            g.Run("click Wnd_GameMain/fengshui", "frames 1");
+            Assert.Contains("elements \"金0% 木100% 水0% 火0% 土0%\"", g.Run("screen"));
+            g.Run(At(p[0] - 23, p[1] + 1), "frames 1");
+            Assert.Contains("elements \"金20% 木20% 水20% 火20% 土20%\"", g.Run("screen"));
+            g.Run("click Wnd_GameMain/fengshui", "frames 1");
+            Assert.DoesNotContain("elements", g.Run("screen"));
+        }
+    }
+
     static string At(int x, int y)
     {
         return "mouse " + x + ".5 " + y + ".5";

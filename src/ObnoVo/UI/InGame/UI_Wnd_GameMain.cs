@@ -21,6 +21,9 @@ namespace ObnoVo.UI.InGame
         public GButton m_build;
         public GButton m_area;
         public GButton m_bug;
+        public GButton m_fengshui;
+        public GGraph m_five;
+        public GTextField m_elements;
         public UI_Panel_ThingInfo m_ThingInfo;
         public UI_panel_Res m_Res;
 
@@ -48,6 +51,9 @@ namespace ObnoVo.UI.InGame
             AddChild(m_build = new GButton()).name = "build";
             AddChild(m_area = new GButton()).name = "area";
             AddChild(m_bug = new GButton()).name = "bug";
+            AddChild(m_fengshui = new GButton()).name = "fengshui";
+            AddChild(m_five = new GGraph()).name = "five";
+            AddChild(m_elements = new GTextField()).name = "elements";
             AddChild(m_ThingInfo = UI_Panel_ThingInfo.CreateInstance()).name = "ThingInfo";
             AddChild(m_Res = UI_panel_Res.CreateInstance()).name = "Res";
         }
