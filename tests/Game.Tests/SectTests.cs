@@ -271,4 +271,102 @@ public class SectTests
             Assert.Equal(before, SchoolMgr.Instance.FengShuiValue);
         }
     }
+
+    [Fact]
+    public void TheFirstChallengeIsWonOnlyByABuiltBedWithGoodFengshuiInABuiltRoom()
+    {
+        using (Game g = new Game())
+        {
+            g.Run("frames 2", "click Wnd_MainMenu/challenge1", "frames 30", "click Wnd_NpcGentrate/entergame", "frames 3", "click Wnd_Message/ok", "frames 40");
+            g.Run("click Wnd_Teach/ok", "frames 2", "click Wnd_Teach/ok", "frames 2", "click Wnd_Teach/ok", "frames 2", "click Wnd_Teach/ok", "frames 2");
+            // walls round a 3x3 room with a gap for the door, and a bed in it, all placed as blueprints
+            Map map = World.Instance.map;
+            int[] o = PlaceRoom(g);
+            g.Run("click Wnd_GameMain/build", "click Wnd_SelectThing/list/Bed", "frames 1", At(o[0] + 2, o[1] + 2), "press", "release", "frames 2", "key Escape", "frames 150");
+            BuildingThing bed = (BuildingThing)map.Things.GetThingAtGrid(GridMgr.Inst.P2Key(o[0] + 2, o[1] + 2), g_emThingType.Building);
+            Assert.Null(bed.AtRoom);
+            // nothing built stands round the bed, so all five elements share its grid alike
+            Assert.Equal(g_emFengshuiRank.Funny, bed.FengShui);
+            Assert.False(Wnd_Teach.Instance.isShowing);
+
+            // built of wood, the wooden bed in the wooden room stands well
+            map.DropItems("Item_RoughWoodBlock", null, 100, GridMgr.Inst.P2Key(o[0] - 2, o[1]));
+            g.Run("click Wnd_GameMain/speed3");
+            g.Until(() => Wnd_Teach.Instance.isShowing, 9000);
+            Assert.Equal(g_emBuildingState.Working, bed.BuildingState);
+            Assert.NotNull(bed.AtRoom);
+            Assert.True(bed.FengShui < g_emFengshuiRank.Funny);
+            Assert.Contains("恭喜你完成挑战", g.Run("screen"));
+        }
+    }
+
+    [Fact]
+    public void ARoomsFengshuiShowsInItsPanelAndChangesWithABuildingPutInIt()
+    {
+        using (Game g = Game.Enter())
+        {
+            Map map = World.Instance.map;
+            int[] o = PlaceRoom(g);
+            map.DropItems("Item_RoughWoodBlock", null, 100, GridMgr.Inst.P2Key(o[0] - 2, o[1]));
+            g.Run("click Wnd_GameMain/speed3");
+            g.Until(() => AreaMgr.Instance.CheckArea(GridMgr.Inst.P2Key(o[0] + 1, o[1] + 1), "Room") != null, 9000);
+            AreaRoom room = (AreaRoom)AreaMgr.Instance.CheckArea(GridMgr.Inst.P2Key(o[0] + 1, o[1] + 1), "Room");
+            // an empty room has a bad layout
+            g.Run("click Wnd_GameMain/pause", At(o[0] + 1, o[1] + 1), "press", "release", "frames 1");
+            string s = g.Run("screen");
+            Assert.Contains("Roomfengshui {Fs=" + (int)g_emFengshuiRank.Bad + "}", s);
+            Assert.Contains("n114 \"空旷\"", s);
+
+            g.Run("click Wnd_GameMain/speed3", "click Wnd_GameMain/build", "click Wnd_SelectThing/list/Bed", "frames 1", At(o[0] + 2, o[1] + 2), "press", "release", "frames 2", "key Escape");
+            BuildingThing bed = (BuildingThing)map.Things.GetThingAtGrid(GridMgr.Inst.P2Key(o[0] + 2, o[1] + 2), g_emThingType.Building);
+            g.Until(() => bed.BuildingState == g_emBuildingState.Working, 9000);
+            g.Run("frames 70", "click Wnd_GameMain/pause", At(o[0] + 1, o[1] + 1), "press", "release", "frames 1");
+            s = g.Run("screen");
+            Assert.Equal(bed.FengShui, room.FengShui);
+            Assert.NotEqual(g_emFengshuiRank.Bad, room.FengShui);
+            Assert.Contains("Roomfengshui {Fs=" + (int)room.FengShui + "}", s);
+            Assert.Contains("n114 \"宽敞\"", s);
+            Assert.Contains("床", ((FairyGUI.GComponent)Wnd_GameMain.Instance.contentPane.GetChild("ThingInfo")).GetChild("n130").tooltips);
+        }
+    }
+
+    [Fact]
+    public void TheTaijiButtonShowsTheFiveElementsAtTheMouseSquare()
+    {
+        using (Game g = Game.Enter())
+        {
+            int[] p = GridMgr.Inst.Key2P(Game.Disciples()[0].Key);
+            BuildingThing wall = ThingMgr.Instance.AddBuildingThing(GridMgr.Inst.P2Key(p[0] + 23, p[1] + 2), "Wall", World.Instance.map, "Item_RoughWoodBlock", g_emThingDir.Down, ObnoVo.Fight.g_emFightCamp.Player);
+            wall.BuildFinish(false);
+            g.Run(At(p[0] + 23, p[1] + 1), "frames 1");
+            Assert.DoesNotContain("elements", g.Run("screen"));
+            g.Run("click Wnd_GameMain/fengshui", "frames 1");
+            Assert.Contains("elements \"金0% 木100% 水0% 火0% 土0%\"", g.Run("screen"));
+            g.Run(At(p[0] - 23, p[1] + 1), "frames 1");
+            Assert.Contains("elements \"金20% 木20% 水20% 火20% 土20%\"", g.Run("screen"));
+            g.Run("click Wnd_GameMain/fengshui", "frames 1");
+            Assert.DoesNotContain("elements", g.Run("screen"));
+        }
+    }
+
+    static string At(int x, int y)
+    {
+        return "mouse " + x + ".5 " + y + ".5";
+    }
+
+    /// <summary>Places the blueprints of wooden walls round a 3x3 room with a door, on free ground beside the first disciple; gives the room's corner.</summary>
+    static int[] PlaceRoom(Game g)
+    {
+        Map map = World.Instance.map;
+        int[] p = GridMgr.Inst.Key2P(Game.Disciples()[0].Key);
+        int r = 3;
+        while (!Enumerable.Range(0, 25).All(i => map.CheckGridWalkAble(GridMgr.Inst.P2Key(p[0] + r + i % 5, p[1] + i / 5)) && map.Things.GetThingsAtGrid(GridMgr.Inst.P2Key(p[0] + r + i % 5, p[1] + i / 5)).Count == 0))
+            r++;
+        int x0 = p[0] + r, y0 = p[1];
+        g.Run("click Wnd_GameMain/build", "click Wnd_SelectThing/list/Wall", "frames 1");
+        foreach (int[] l in new[] { new[] { 0, 0, 4, 0 }, new[] { 0, 4, 1, 4 }, new[] { 3, 4, 4, 4 }, new[] { 0, 1, 0, 3 }, new[] { 4, 1, 4, 3 } })
+            g.Run(At(x0 + l[0], y0 + l[1]), "press", At(x0 + l[2], y0 + l[3]), "release", "frames 2");
+        g.Run("key Escape", "click Wnd_GameMain/build", "click Wnd_SelectThing/list/Door", "frames 1", At(x0 + 2, y0 + 4), "press", "release", "frames 2", "key Escape");
+        return new[] { x0, y0 };
+    }
 }
