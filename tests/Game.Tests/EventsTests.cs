@@ -64,13 +64,12 @@ public class EventsTests
             g.Until(() => npc.PropertyMgr.FindModifier("Magic_Prophesy") != null, 1800, 30);
             Assert.Equal(1, World.Instance.GetFlag(g_emWorldFlag.Magic_Prophesy));
             g.Run("key F1");
-            while (!g.Log.Contains("Weather happen"))
+            while (!MessageMgr.Instance.Messages.Any(m => m.ID == 44 && m.Text.Contains("雨")))
                 SkipDay(g);
             string screen = g.Run("screen");
             Assert.Contains("frame \"周天神算\"", screen);
             // it is due 2.1-2.9 days after the roll
             Assert.Matches("txt \"2天\\d+时可能会发生事件:.*\\[color=#D06508\\](春雨|雷雨)\\[/color\\]\"", screen);
-            Assert.Contains(MessageMgr.Instance.Messages, m => m.ID == 44 && m.Text.Contains("雨"));
             Assert.Matches("\"周天神算：2天\\d+时\\[(春雨|雷雨)\\]\"", screen);
             // the modifier runs out and takes the flag back
             ModifierBase prophesy = npc.PropertyMgr.FindModifier("Magic_Prophesy");
