@@ -636,11 +636,11 @@ namespace ObnoVo
 		/// <summary>
 		/// Tables by feng shui rank, Best to Worst.
 		/// </summary>
-		public static float[] BuildingFengshui2Q = { 0.2f, 0.1f, 0f, -0.1f, -0.2f, -0.3f };
-		public static float[] BuildingFengshui2Efficiency = { 0.3f, 0.15f, 0f, -0.1f, -0.2f, -0.3f };
-		public static float[] BuildingFengshui2Success = { 0.1f, 0.05f, 0f, -0.05f, -0.1f, -0.15f };
-		public static float[] FengShuiRefining = { 2f, 1f, 0f, -1f, -2f, -3f };
-		public static int[] SchoolFengshuiConvert = { 100, 75, 50, 25, 10, 0 };
+		public static float[] BuildingFengshui2Q = { 0f, 0.2f, 0.1f, 0f, -0.1f, -0.2f, -0.3f };
+		public static float[] BuildingFengshui2Efficiency = { 0f, 0.3f, 0.15f, 0f, -0.1f, -0.2f, -0.3f };
+		public static float[] BuildingFengshui2Success = { 0f, 0.1f, 0.05f, 0f, -0.05f, -0.1f, -0.15f };
+		public static float[] FengShuiRefining = { 0f, 2f, 1f, 0f, -1f, -2f, -3f };
+		public static int[] SchoolFengshuiConvert = { 50, 100, 75, 50, 25, 10, 0 };
 
 		public static Dictionary<g_emFengshuiRank, string> FengshuiTxts = new Dictionary<g_emFengshuiRank, string>()
 		{

@@ -635,13 +635,13 @@ namespace ObnoVo
 	/// </summary>
 	public enum g_emFengshuiRank
 	{
-		None = -1,
-		Best = 0,
-		Good = 1,
-		Funny = 2,
-		Bad = 3,
-		VeryBad = 4,
-		Worst = 5
+		None = 0,
+		Best = 1,
+		Good = 2,
+		Funny = 3,
+		Bad = 4,
+		VeryBad = 5,
+		Worst = 6
 	}
 
 	[Flags]

@@ -326,7 +326,8 @@ public class SectTests
             Assert.NotEqual(g_emFengshuiRank.Bad, room.FengShui);
             Assert.Contains("Roomfengshui {Fs=" + (int)room.FengShui + "}", s);
             Assert.Contains("n114 \"宽敞\"", s);
-            Assert.Contains("床", ((FairyGUI.GComponent)Wnd_GameMain.Instance.contentPane.GetChild("ThingInfo")).GetChild("n130").tooltips);
+            // the bed's line carries its rank's flag
+            Assert.Matches("\\+{1,3}床", ((FairyGUI.GComponent)Wnd_GameMain.Instance.contentPane.GetChild("ThingInfo")).GetChild("n130").tooltips);
         }
     }
 
