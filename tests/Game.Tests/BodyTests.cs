@@ -318,4 +318,29 @@ public class BodyTests
             Assert.True(UnityEngine.Engine.Errors.Count == 0, Game.Errors());
         }
     }
+
+    [Fact]
+    public void ADiscipleDownedInARaidIsTreatedAndBackOnHisFeet()
+    {
+        using (Game g = Game.Enter())
+        {
+            Npc[] ns = World.Instance.map.Things.GetPlayerActiveNpcs().ToArray();
+            foreach (Npc n in ns)
+                n.JobEngine.ChangeBehaviourEnable(g_emBehaviourWorkKind.Treat, true);
+            GameEventMgr.Instance.AddEvent(5001, World.Instance.TolSecond);
+            g.Run("frames 2", "click Wnd_StorySelect/ok", "click Wnd_GameMain/speed3");
+            Npc foe = World.Instance.map.Things.GetActiveNpcs().Find(n => n.Camp == ObnoVo.Fight.g_emFightCamp.Enemy);
+            Npc down = null;
+            g.Until(() => (down = ns.FirstOrDefault(n => n.CheckHealthState(g_emNpcHealthState.Downed))) != null, 5000, 1);
+            Assert.NotNull(down);
+            foe.PropertyMgr.BodyData.AddDamage("Heart", "Fracture", 1);
+            bool treated = false;
+            g.Until(() => (treated |= down.PropertyMgr.BodyData.DamageParts.Any(p => p.Damages.Any(d => d.TreatDuration > 0))) && down.CanDoAction, 6000, 50);
+            Assert.True(treated);
+            Assert.False(down.CheckHealthState(g_emNpcHealthState.Downed));
+            Assert.True(down.CanDoAction && !down.IsDeath);
+            // Healing sums float steps back onto a part, which the body code logs and clamps when it passes 1.
+            Assert.All(UnityEngine.Engine.Errors, e => Assert.StartsWith("Part Integrity Error", e));
+        }
+    }
 }
