@@ -44,7 +44,8 @@ public class FightTests
             for (int i = 0; i < 40 && !foe.IsDeath; i++)
             {
                 g.Run("frames 10");
-                Assert.True(foe.HealthValue <= hv);
+                // Wounds heal a little between the blows.
+                Assert.True(foe.HealthValue <= hv + 0.05f);
                 hv = foe.HealthValue;
             }
             Assert.True(foe.IsDeath);
