@@ -33,6 +33,7 @@ public class CommandsTests
         {
             Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
             ItemThing axe = World.Instance.map.DropItems("Item_SysAxe", null, 1, Free(npc, 1))[0];
+            float cutting = npc.GetProperty("CuttingSpeed");
             g.Run("click Wnd_GameMain/npcs/" + npc.GetName(), "frames 1");
             g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/装备道具", "frames 1");
             Assert.Equal(g_emUILogicMode.IndividualCommand, UILogicMgr.Instance.GetCurMode().Mode);
@@ -42,6 +43,8 @@ public class CommandsTests
             output.WriteLine(Game.Errors());
             Assert.Same(axe, npc.Equip.GetEquip(g_emEquipType.Tool1));
             Assert.Null(npc.CheckCommandSingle("EquipItem", false));
+            // The felling time divides by the cutting speed that the worn axe raises.
+            Assert.True(npc.GetProperty("CuttingSpeed") > cutting);
         }
     }
 
@@ -329,6 +332,22 @@ public class CommandsTests
             Assert.True(npc.LingV > ling);
             Assert.True(World.Instance.TolSecond - from >= 18);
             Assert.DoesNotContain(npc.map.Things.GetThingsAtGrid(at) ?? new List<Thing>(), t => t.ThingType == g_emThingType.None);
+        }
+    }
+
+    [Fact]
+    public void AttackButtonWithASwordWornStrikesWithTheSword()
+    {
+        using (Game g = Game.Enter())
+        {
+            List<Npc> ns = World.Instance.map.Things.GetPlayerActiveNpcs();
+            Npc npc = ns[0], foe = ns[1];
+            npc.EquipItem(World.Instance.map.DropItems("Item_Sword", null, 1, npc.Key)[0]);
+            Assert.False(npc.Equip.NoWeapon());
+            g.Run("click Wnd_GameMain/npcs/" + npc.GetName(), "click Wnd_GameMain/ThingInfo/atk", "mouse " + foe.Pos.x + " " + foe.Pos.y, "press", "release", "click Wnd_Message/ok");
+            g.Until(() => foe.PropertyMgr.BodyData.DamageParts.Any(p => p.Damages.Any(d => d.From != null && d.From.Contains("铁剑"))), 900, 10);
+            Assert.Contains(foe.PropertyMgr.BodyData.DamageParts.SelectMany(p => p.Damages), d => d.From != null && d.From.Contains("铁剑"));
+            Assert.True(UnityEngine.Engine.Errors.Count == 0, Game.Errors());
         }
     }
 }
