@@ -70,10 +70,10 @@ public class Game : IDisposable
         Run("click Wnd_GameMain/ThingInfo/cmdbnts/" + button);
     }
 
-    /// <summary>Every NPC on the map.</summary>
+    /// <summary>The player's people on the map (not its animals).</summary>
     public static Npc[] Disciples()
     {
-        return ThingMgr.Instance.GetThingList(g_emThingType.Npc).Cast<Npc>().ToArray();
+        return ThingMgr.Instance.GetThingList(g_emThingType.Npc).Cast<Npc>().Where(n => n.IsPlayerThing).ToArray();
     }
 
     /// <summary>The i-th active disciple, as a worker becomes one once he has chosen his gong.</summary>

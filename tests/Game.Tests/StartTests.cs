@@ -67,7 +67,7 @@ public class StartTests
             g.Run("frames 900");
             string s = g.Run("screen");
             Assert.Contains("09时", Hour(s));
-            Npc[] npcs = ThingMgr.Instance.GetThingList(g_emThingType.Npc).Cast<Npc>().ToArray();
+            Npc[] npcs = Game.Disciples();
             Assert.Equal(3, npcs.Length);
             Assert.All(npcs, n => Assert.Contains(n.Name, s));
             Assert.Contains(npcs, n => n.JobEngine.CurJob != null);
