@@ -46,7 +46,7 @@ namespace ObnoVo
 		}
 
 		/// <summary>
-		/// The item or plant lying on the grid.
+		/// The plant on the grid, or in a storage zone the item lying there.
 		/// </summary>
 		public Thing CurThing
 		{
@@ -57,7 +57,7 @@ namespace ObnoVo
 					return null;
 				}
 				var t = map.Things.GetThingAtGrid(Key, g_emThingType.Plant);
-				if (t == null)
+				if (t == null && !(ParentArea is AreaPlant))
 				{
 					t = map.Things.GetThingAtGrid(Key, g_emThingType.Item);
 				}

@@ -288,6 +288,10 @@ public class LifeTests
             Assert.True(ripe);
             Assert.True(harvesting);
             Assert.Equal(5, Count("Item_Berry"));
+            // the harvested bush is cut; the berries left on the zone's grid are no crop to cut
+            g.Until(() => !bush.IsValid, 1000, 20);
+            g.Run("frames 30");
+            Assert.True(UnityEngine.Engine.Errors.Count == 0, Game.Errors());
         }
     }
 }
