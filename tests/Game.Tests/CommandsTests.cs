@@ -90,11 +90,13 @@ public class CommandsTests
             Assert.Equal(g_emUILogicMode.MagicCommand, UILogicMgr.Instance.GetCurMode().Mode);
             ClickOn(g, other);
             Assert.NotNull(npc.CheckCommandSingle("MagicNormal", false));
-            g.Until(() => npc.CheckCommandSingle("MagicNormal", false) == null, 3000, 50);
+            // (as the spell lands: practice soon refills the ling, and fun soon takes the mood's place)
+            bool spent = false, calmed = false;
+            g.Until(() => { spent |= npc.LingV < ling; calmed |= other.PropertyMgr.MoodData.MoodList.Values.Any(l => l.Any(m => m.def.Name == "Entertainment1")); return npc.CheckCommandSingle("MagicNormal", false) == null; }, 3000, 10);
             output.WriteLine(Game.Errors());
             Assert.Null(npc.CheckCommandSingle("MagicNormal", false));
-            Assert.True(npc.LingV < ling);
-            Assert.Contains(other.PropertyMgr.MoodData.MoodList.Values, l => l.Any(m => m.def.Name == "Entertainment1"));
+            Assert.True(spent);
+            Assert.True(calmed);
         }
     }
     /// <summary>A cake beside a finished shelf: the button on the first clicked, then a click on the other, has one carried there.</summary>

@@ -27,8 +27,10 @@ public class EventsTests
             for (int i = 0; i < 10 && firedDay == 0; i++)
             {
                 SkipDay(g);
-                if (g.Run("screen").Contains("Wnd_StorySelect"))
+                if (System.Text.RegularExpressions.Regex.IsMatch(g.Run("screen"), "frame \"(春雨|雷雨)\""))
                     firedDay = World.Instance.DayCount;
+                else // (the days' other events, a visitor, are closed as they come)
+                    g.Run("click Wnd_StorySelect/ok");
             }
             string screen = g.Run("screen");
             // the Weather type is protected for 2 days and rolls from day 3; the event comes 2.1-2.9 days after its roll

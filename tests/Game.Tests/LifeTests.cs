@@ -143,7 +143,7 @@ public class LifeTests
             Thing rock = Nearest(miner, p => p.def.Name == "RockBrown");
             g.Order(rock, "开采");
             bool equipped = false;
-            g.Until(() => { equipped |= miner.JobEngine.IsInJob("JobEquipItem"); return miner.JobEngine.IsInJob("JobMine"); }, 2000);
+            g.Until(() => { equipped |= miner.JobEngine.IsInJob("JobEquipItem"); return miner.JobEngine.IsInJob("JobMine"); }, 2000, 10);
             Assert.True(equipped);
             Assert.Same(pick, miner.Equip.FindTool("Item_SysPickaxe"));
             Assert.False(pick.AtG);

@@ -457,6 +457,8 @@ public class OrdersTests
             g.Until(() => (sown = ThingMgr.Instance.GetThingList(g_emThingType.Plant).Cast<PlantThing>().FirstOrDefault(t => t.def.Name == "Plant_Healroot" && AreaMgr.Instance.CheckArea(t.Key, "Plant") == area)) != null, 3000, 50);
             Assert.NotNull(sown);
             g.Run("key Escape");
+            // (a plant sown on the square takes the first click; a second click there goes on to the zone)
+            g.Run(Click(key));
             g.Run(Click(key));
             g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/删除区域", "frames 1");
             output.WriteLine(Game.Errors());

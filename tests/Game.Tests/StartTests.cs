@@ -88,7 +88,7 @@ public class StartTests
             Assert.DoesNotContain("\"务农\" [selected]", s);
             Assert.Contains("      n147 \"" + points + "\"", s);
             g.Run("click Wnd_NpcGentrate/PropertyPanel/n143/n149/族长", "click Wnd_NpcGentrate/entergame", "click Wnd_Message/ok", "frames 2");
-            Assert.Equal(4, ThingMgr.Instance.GetThingList(g_emThingType.Npc).Count);
+            Assert.Equal(4, Game.Disciples().Length);
         }
     }
 }

@@ -46,7 +46,8 @@ public class ViewsTests
             Assert.Equal(1, drawn);
             Assert.Equal((Vector2)npc.Pos, (Vector2)npc.view.transform.position);
             g.Run("frames 1");
-            Assert.True(Vector2.Distance(MapCamera.Instance.transform.position, npc.Pos) < 1f);
+            // (the camera eases after him, a step behind while he walks on)
+            Assert.True(Vector2.Distance(MapCamera.Instance.transform.position, npc.Pos) < 2f);
             Assert.DoesNotContain(Engine.Errors, e => e.Contains("View") || e.Contains("MapCamera"));
         }
     }

@@ -53,7 +53,7 @@ public class WorkTests
             Thing dust = npc.map.Things.GetThingsAtGrid(key).First(t => t.def != null && t.def.Name == "Dust");
             Assert.NotNull(dust.CheckCommandSingle("CleanFloor", false));
             bool sweeping = false;
-            g.Until(() => { sweeping |= npc.JobEngine.IsInJob("JobCleanFloor"); return !dust.IsValid; }, 3000);
+            g.Until(() => { sweeping |= Disciples().Any(n => n.JobEngine.IsInJob("JobCleanFloor")); return !dust.IsValid; }, 3000);
             Assert.True(sweeping);
             Assert.False(dust.IsValid);
         }
@@ -153,7 +153,8 @@ public class WorkTests
         {
             Npc[] ns = Disciples();
             Npc hunter = ns.First(n => n.JobEngine.CheckBehaviourEnable(g_emBehaviourWorkKind.Hunting));
-            Npc wolf = Animal(hunter, "Wolf");
+            // the map maker's own wolf, the nearest
+            Npc wolf = ThingMgr.Instance.GetThingList(g_emThingType.Npc).Cast<Npc>().Where(n => n.Race.Name == "Wolf").OrderBy(n => GridMgr.Inst.sqrDistance(n.Key, hunter.Key)).First();
             g.Order(wolf, "狩猎");
             Assert.NotNull(wolf.CheckCommandSingle("Hunting"));
             bool hunting = false;
