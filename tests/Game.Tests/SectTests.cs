@@ -312,7 +312,13 @@ public class SectTests
             g.Until(() => AreaMgr.Instance.CheckArea(GridMgr.Inst.P2Key(o[0] + 1, o[1] + 1), "Room") != null, 9000);
             AreaRoom room = (AreaRoom)AreaMgr.Instance.CheckArea(GridMgr.Inst.P2Key(o[0] + 1, o[1] + 1), "Room");
             // an empty room has a bad layout
-            g.Run("click Wnd_GameMain/pause", At(o[0] + 1, o[1] + 1), "press", "release", "frames 1");
+            // the room is selected, paused, on a grid where nobody stands
+            System.Func<string> inRoom = () =>
+            {
+                int i = Enumerable.Range(0, 9).First(n => map.Things.GetThingsAtGrid(GridMgr.Inst.P2Key(o[0] + 1 + n % 3, o[1] + 1 + n / 3)).Count == 0);
+                return At(o[0] + 1 + i % 3, o[1] + 1 + i / 3);
+            };
+            g.Run("click Wnd_GameMain/pause", inRoom(), "press", "release", "frames 1");
             string s = g.Run("screen");
             Assert.Contains("Roomfengshui {Fs=" + (int)g_emFengshuiRank.Bad + "}", s);
             Assert.Contains("n114 \"空旷\"", s);
@@ -320,7 +326,8 @@ public class SectTests
             g.Run("click Wnd_GameMain/speed3", "click Wnd_GameMain/build", "click Wnd_SelectThing/list/Bed", "frames 1", At(o[0] + 2, o[1] + 2), "press", "release", "frames 2", "key Escape");
             BuildingThing bed = (BuildingThing)map.Things.GetThingAtGrid(GridMgr.Inst.P2Key(o[0] + 2, o[1] + 2), g_emThingType.Building);
             g.Until(() => bed.BuildingState == g_emBuildingState.Working, 9000);
-            g.Run("frames 70", "click Wnd_GameMain/pause", At(o[0] + 1, o[1] + 1), "press", "release", "frames 1");
+            g.Run("frames 70", "click Wnd_GameMain/pause");
+            g.Run(inRoom(), "press", "release", "frames 1");
             s = g.Run("screen");
             Assert.Equal(bed.FengShui, room.FengShui);
             Assert.NotEqual(g_emFengshuiRank.Bad, room.FengShui);
