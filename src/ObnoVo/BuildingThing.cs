@@ -192,8 +192,8 @@ namespace ObnoVo
 			Bag.DelAll();
 			BuildValue = def.Building.BeMade.WorkToMake;
 			Hp = MaxHp;
-			ChangeState(g_emBuildingState.Working);
 			UpdateFengShui();
+			ChangeState(g_emBuildingState.Working);
 			InitWorking();
 			if (def.Building.IsRoof > 0)
 			{
