@@ -50,7 +50,7 @@ namespace ObnoVo
 			foreach (int k in m_lisGrids)
 			{
 				beauty += map.GetBaseBeauty(k);
-				if (map.Things.GetThingsAtGrid(k).Exists(t => t is BuildingThing && t.def.Building.NoFengshui <= 0 && ((BuildingThing)t).BuildingState == g_emBuildingState.Working))
+				if (map.Things.GetThingsAtGrid(k).Exists(IsRated))
 				{
 					taken++;
 				}
@@ -77,9 +77,9 @@ namespace ObnoVo
 			int n = 0;
 			foreach (Thing t in m_lisThingsInRoom)
 			{
-				BuildingThing b = t as BuildingThing;
-				if (b != null && b.def.Building.NoFengshui <= 0 && b.BuildingState == g_emBuildingState.Working)
+				if (IsRated(t))
 				{
+					BuildingThing b = (BuildingThing)t;
 					b.UpdateFengShui();
 					fs += (int)b.FengShui;
 					n++;
@@ -88,6 +88,15 @@ namespace ObnoVo
 			int rank = n > 0 ? Mathf.RoundToInt(fs / n) : (int)g_emFengshuiRank.Funny;
 			rank += (GameDefine.GetValueByMap<float>(GameDefine.LayoutValueLevel, LayoutValue) > 0 ? 0 : 1) + (FengshuiOut ? 1 : 0);
 			FengShui = (g_emFengshuiRank)Mathf.Min(rank, (int)g_emFengshuiRank.Worst);
+		}
+
+		/// <summary>
+		/// A built building that takes part in feng shui.
+		/// </summary>
+		private static bool IsRated(Thing t)
+		{
+			BuildingThing b = t as BuildingThing;
+			return b != null && b.def.Building.NoFengshui <= 0 && b.BuildingState == g_emBuildingState.Working;
 		}
 
 		public void AddOwner(Npc npc)
