@@ -59,6 +59,7 @@ public class GameMain : MonoBehaviour
             obj.transform.SetParent(transform);
             Camera camera = obj.AddComponent<Camera>();
             camera.orthographic = true;
+            camera.orthographicSize = 10;
             MapCamera cam = obj.AddComponent<MapCamera>();
             cam.MainCamera = camera;
             cam.Lutify = obj.AddComponent<Lutify>();

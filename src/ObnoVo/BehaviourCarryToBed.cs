@@ -31,7 +31,7 @@ namespace ObnoVo
                 bed = npc.map.Things.FindBuilding(npc, 1000, "Sleep", 0, true, true, 0, 9999, (BuildingThing t) =>
                 {
                     return t.HaveFreeOwner() && GameDefine.CanShareThisBed(t, target) > 0 && t.CheckWorkSpace(true) > 0;
-                });
+                }, null, true);
             }
             if (bed == null)
             {

@@ -171,6 +171,21 @@ public class BodyTests
     }
 
     [Fact]
+    public void AnUntreatedBruiseHealsOnItsOwn()
+    {
+        using (Game g = Game.Enter())
+        {
+            foreach (Npc n in Game.Disciples())
+                n.JobEngine.ChangeBehaviourEnable(g_emBehaviourWorkKind.Treat, false);
+            Npc npc = Game.Disciples()[0];
+            NpcBodyData.NpcDamage bruise = npc.PropertyMgr.BodyData.AddDamage("LeftLeg", "Bruise1", 1);
+            g.Until(() => npc.PropertyMgr.BodyData.DamageParts.Count == 0, 9000);
+            Assert.Empty(npc.PropertyMgr.BodyData.DamageParts);
+            Assert.Equal(0f, bruise.TreatDuration);
+        }
+    }
+
+    [Fact]
     public void TraitsAndExperiencesChangeTheDisciplesPropertiesSkillsAndWork()
     {
         using (Game g = Game.Enter())

@@ -198,6 +198,9 @@ public class LifeTests
         {
             Npc[] ns = Game.Disciples();
             int key = GridMgr.Inst.GetNeighbor(ns[1].Key).Where(k => ns[1].CheckKeyStayOK(k)).Skip(1).First();
+            // A bed still waiting for its materials, nearer, is passed over.
+            ThingMgr.Instance.AddBuildingThing(key, "Bed", ns[1].map, "Item_RoughWoodBlock", g_emThingDir.Down, ObnoVo.Fight.g_emFightCamp.Player);
+            key = GridMgr.Inst.GetNeighbor(ns[0].Key).Where(k => ns[0].CheckKeyStayOK(k)).First();
             BuildingThing bed = ThingMgr.Instance.AddBuildingThing(key, "Bed", ns[1].map, "Item_RoughWoodBlock", g_emThingDir.Down, ObnoVo.Fight.g_emFightCamp.Player);
             bed.BuildFinish(false);
             // A heart broken to 0.9: dying, not dead.

@@ -80,10 +80,10 @@ public class ToolTests
     {
         using (Game g = Game.Enter())
         {
+            g.Run("scroll 3");
+            Assert.Equal(7f, MapCamera.Instance.MainCamera.orthographicSize);
             g.Run("scroll -30");
             Assert.Equal(20f, MapCamera.Instance.MainCamera.orthographicSize);
-            g.Run("scroll 3");
-            Assert.Equal(17f, MapCamera.Instance.MainCamera.orthographicSize);
             g.Run("scroll 30");
             Assert.Equal(6f, MapCamera.Instance.MainCamera.orthographicSize);
         }
