@@ -346,12 +346,16 @@ public class BodyTests
             g.Run("frames 2", "click Wnd_StorySelect/ok", "click Wnd_GameMain/speed3");
             Npc foe = World.Instance.map.Things.GetActiveNpcs().Find(n => n.Camp == ObnoVo.Fight.g_emFightCamp.Enemy);
             Npc down = null;
-            // (he falls on his next step once his movement is down to 0.3, and a raider's hit on a fallen
-            // man kills: the raider is stopped then)
-            g.Until(() => (down = ns.FirstOrDefault(n => !n.IsDeath && n.PropertyMgr.BaseData.GetValue(g_emNpcBasePropertyType.Movement) <= 0.3f)) != null, 5000, 1);
+            // (a raider's hit on a fallen man kills, and one near falling is near death: the raider is stopped
+            // once one is hurt, and bruises fell him)
+            g.Until(() => (down = ns.FirstOrDefault(n => !n.IsDeath && n.PropertyMgr.BaseData.GetValue(g_emNpcBasePropertyType.Movement) <= 0.6f)) != null, 5000, 1);
             Assert.NotNull(down);
             foe.PropertyMgr.BodyData.AddDamage("Heart", "Fracture", 1);
-            g.Run("frames 1");
+            for (int n = 0; n < 30 && !down.CheckHealthState(g_emNpcHealthState.Downed); n++)
+            {
+                down.PropertyMgr.BodyData.AddDamage("LeftLeg", "Bruise1", 1);
+                g.Run("frames 1");
+            }
             Assert.True(down.CheckHealthState(g_emNpcHealthState.Downed));
             bool treated = false;
             g.Until(() => (treated |= down.PropertyMgr.BodyData.DamageParts.Any(p => p.Damages.Any(d => d.TreatDuration > 0))) && down.CanDoAction, 6000, 50);
