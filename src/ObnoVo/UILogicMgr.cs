@@ -233,11 +233,11 @@ namespace ObnoVo
 		}
 
 		/// <summary>
-		/// Shows a mini help once; force shows it again.
+		/// Shows a mini help once; force shows it over an open one, which another waits for.
 		/// </summary>
 		public void ShowMiniHelp(int id, bool force = false)
 		{
-			if (ShownMiniHelps.Contains(id) && !force)
+			if (ShownMiniHelps.Contains(id) || (!force && Wnd_MiniHelp.Instance.isShowing))
 			{
 				return;
 			}
@@ -273,8 +273,8 @@ namespace ObnoVo
 			KTabObject tab = KTabReader.Open(path, null, false);
 			for (int i = 2; i <= tab.Row; i++)
 			{
-				int id = tab.GetValue<int>(i, idcol, 0);
-				if (id != 0)
+				int id = tab.GetValue<int>(i, idcol, -1);
+				if (id >= 0)
 				{
 					map[id] = TFMgr.Get(tab.GetValue<string>(i, "Txt", null));
 				}

@@ -247,12 +247,16 @@ public class EventsTests
     }
 
     [Fact]
-    public void ARaidShowsItsMiniHelpOnceAndItsAttacksAreListedOnTheMainWindow()
+    public void MiniHelpsShowOnceAndARaidsAttacksAreListedOnTheMainWindow()
     {
         using (Game g = Game.Enter())
         {
             // as on a first run, no mini help has been shown yet
             UILogicMgr.Instance.ShownMiniHelps.Clear();
+            // the selected disciple's panel asks for its help every frame
+            Assert.Contains("选中弟子", g.Run("click Wnd_GameMain/npcs/" + Game.Disciples()[0].GetName(), "frames 1", "screen"));
+            g.Run("click Wnd_MiniHelp/ok", "frames 2");
+            Assert.DoesNotContain("Wnd_MiniHelp", g.Run("screen"));
             GameEventMgr.Instance.AddEvent(5001, World.Instance.TolSecond);
             g.Run("frames 2", "click Wnd_StorySelect/ok");
             Assert.Contains("敌人来袭", g.Run("screen"));
