@@ -285,7 +285,7 @@ public class BodyTests
     }
 
     [Fact]
-    public void WantOfPracticeFoodWeighsMoreEachDayAndALowMoodBringsSlackingTillItLifts()
+    public void WantOfPracticeFoodWeighsMoreEachDayAndALowMoodIsListedAndBringsSlackingTillItLifts()
     {
         using (Game g = Game.Enter())
         {
@@ -301,12 +301,12 @@ public class BodyTests
             ns[0].Needs.AddNeedValue(g_emNeedType.Practice, 100);
             Assert.Empty(moods.MoodList["Mood_PracticeFoodScanty"]);
             Assert.Equal(0f, moods.MoodValueTol["Mood_PracticeFoodScanty"], 3);
-            // Grief sinks an outer disciple's mood below 30: he slacks once, until it is back over 45.
+            // Grief sinks an outer disciple's mood below 30: it is listed, and he slacks once, until it is back over 45.
             Npc sad = ns[1];
             foreach (string m in new[] { "BeKick", "FailInLove", "RelationDeath", "RelationDeath", "RelationDeath" })
                 sad.AddMood(m, "x");
             g.Until(() => sad.PropertyMgr.MoodData.RealMoodValue < 30, 3000, 20);
-            g.Run("frames 30");
+            Assert.Contains(sad.GetName() + "心情低落", g.Run("frames 30", "screen"));
             Assert.True(sad.HasSpecialFlag(g_emNpcSpecailFlag.FLAG_NEGATIVETIME));
             Assert.Single(sad.PropertyMgr.m_lisModifiers, m => m.DefName == "NegativeTime");
             foreach (string m in new[] { "BeKick", "FailInLove", "RelationDeath" })
