@@ -488,7 +488,7 @@ namespace ObnoVo
 		/// Tables by mind state level 0-7.
 		/// </summary>
 		public static string[] MindState2Txt = { "崩溃", "低落", "烦躁", "平静", "舒畅", "愉悦", "通达", "空明" };
-		public static float[] MindState2Demon = { 3f, 2f, 1f, 0f, -0.5f, -1f, -1.5f, -2f };
+		public static float[] MindState2Demon = { 8f, 7f, 6f, 5f, 4f, 3f, 2f, 1f };
 		public static float[] MindState2Refining = { -0.3f, -0.2f, -0.1f, 0f, 0.05f, 0.1f, 0.15f, 0.2f };
 		public static float[] MindState2RefiningRate = { 0.5f, 0.7f, 0.85f, 1f, 1.05f, 1.1f, 1.15f, 1.2f };
 		public static float[] MindState2PracticeSpeed = { 0.3f, 0.5f, 0.8f, 1f, 1.1f, 1.2f, 1.3f, 1.5f };

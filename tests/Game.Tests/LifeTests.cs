@@ -174,18 +174,13 @@ public class LifeTests
             npc.ChangeRank(g_emNpcRank.Disciple, true, false, true);
             g.Until(() => npc.JobEngine.IsInJob("JobPractice"), 600);
             Assert.True(npc.JobEngine.IsInJob("JobPractice"));
-            // Unhappy, with a troubled mind, his inner demon rises.
+            // Unhappy, his inner demon rises until it strikes.
             foreach (string mood in new[] { "BeKick", "FailInLove", "QuarrelFight", "InsultFight" })
                 npc.AddMood(mood);
-            npc.Needs.AddNeedValue(g_emNeedType.MindState, -40);
             g.Run("click Wnd_GameMain/speed3");
-            g.Until(() => npc.Needs.GetNeedValue(g_emNeedType.Demons) > 0.1f, 1000, 50);
-            Assert.True(npc.Needs.GetNeedValue(g_emNeedType.Demons) > 0.1f);
-            npc.Needs.AddNeedValue(g_emNeedType.Demons, 85);
-            Assert.NotNull(npc.CheckCommandSingle("IamDemon", false));
-            g.Run("frames 2");
+            g.Until(() => npc.CheckHealthState(g_emNpcHealthState.Demon), 20000, 10);
             Assert.StartsWith("JobDemon", npc.JobEngine.CurJob.jobdef.Name);
-            Assert.True(npc.CheckHealthState(g_emNpcHealthState.Demon));
+            Assert.Contains("心魔发作", g.Run("screen"));
             g.Until(() => !npc.CheckHealthState(g_emNpcHealthState.Demon), 3000);
             Assert.Null(npc.CheckCommandSingle("IamDemon", false));
         }
