@@ -29,7 +29,7 @@ public class SaveLoadTests
         string s = g.Run("screen");
         string time = Regex.Match(s, "time \"(\\S+ \\S+ \\S+)").Groups[1].Value;
         string heads = Regex.Match(s, "  npcs\n((?:    .*\n)*)").Groups[1].Value;
-        string work = g.Run("click Wnd_GameMain/npcwork", "screen");
+        string work = g.Run("click Wnd_GameMain/npcwork", "click Wnd_MiniHelp/ok", "screen");
         work = work.Substring(work.IndexOf("Wnd_NpcWork"));
         g.Run("click Wnd_NpcWork/frame/n5");
         return time + "\n" + heads + work;
