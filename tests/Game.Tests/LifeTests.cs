@@ -27,7 +27,8 @@ public class LifeTests
         using (Game g = Game.Enter())
         {
             Npc npc = Game.Disciples()[0];
-            g.Order(Nearest(npc, p => p.def.Name == "Plant_Berry" && ((PlantThing)p).HarvestProgress >= 100), "收获");
+            PlantThing bush = (PlantThing)Nearest(npc, p => p.def.Name == "Plant_Berry" && ((PlantThing)p).HarvestProgress >= 100);
+            g.Order(bush, "收获");
             npc.Needs.AddNeedValue(g_emNeedType.Food, -80);
             Assert.Equal(3, npc.Needs.GetNeedLevel(g_emNeedType.Food));
             Assert.True(HasMood(npc, "Hungry"));
@@ -36,6 +37,8 @@ public class LifeTests
             Assert.True(npc.Needs.GetNeedValue(g_emNeedType.Food) > 30);
             Assert.Equal(1, npc.Needs.GetNeedLevel(g_emNeedType.Food));
             Assert.False(HasMood(npc, "Hungry"));
+            // the wild bush grows its harvest again
+            Assert.Equal(g_emPlantState.Riping, bush.PlantState);
             // The needs panel's food bar shows it.
             g.Run("click Wnd_GameMain/npcs/" + npc.GetName(), "frames 1");
             Assert.Matches("level \"" + Math.Min(100, npc.Needs.GetNeedValue(g_emNeedType.Food)).ToString("N0") + "\"\\s+text \"食物\"", g.Run("screen"));
@@ -278,18 +281,19 @@ public class LifeTests
         using (Game g = Game.Enter())
         {
             Npc npc = Game.Disciples().First(n => n.JobEngine.CheckBehaviourEnable(g_emBehaviourWorkKind.Plant));
-            // A bush the world made, its harvest grown, in a zone for its kind.
-            PlantThing bush = (PlantThing)Nearest(npc, p => p.def.Name == "Plant_Berry" && ((PlantThing)p).HarvestProgress >= 100);
-            AreaPlant zone = (AreaPlant)AreaMgr.Instance.CreateArea("Plant", bush.Key, npc.map);
-            zone.PlantName = "Plant_Berry";
-            zone.AddGrid(bush.Key);
+            // A crop the world made, its harvest grown, in a zone for its kind.
+            PlantThing crop = (PlantThing)Nearest(npc, p => p.def.Name == "Plant_Healroot" && ((PlantThing)p).HarvestProgress >= 100);
+            AreaPlant zone = (AreaPlant)AreaMgr.Instance.CreateArea("Plant", crop.Key, npc.map);
+            zone.PlantName = "Plant_Healroot";
+            zone.AddGrid(crop.Key);
             bool ripe = false, harvesting = false;
-            g.Until(() => { ripe |= bush.PlantState == g_emPlantState.Ripe; harvesting |= npc.JobEngine.IsInJob("JobHarvest"); return Count("Item_Berry") > 0; }, 3000, 20);
+            g.Until(() => { ripe |= crop.PlantState == g_emPlantState.Ripe; harvesting |= npc.JobEngine.IsInJob("JobHarvest"); return Count("Item_Healroot") > 0; }, 3000, 20);
             Assert.True(ripe);
             Assert.True(harvesting);
-            Assert.Equal(5, Count("Item_Berry"));
-            // the harvested bush is cut; the berries left on the zone's grid are no crop to cut
-            g.Until(() => !bush.IsValid, 1000, 20);
+            Assert.Equal(5, Count("Item_Healroot"));
+            // the harvested crop is cut and sown again; the harvest left on the zone's grid is no crop to cut
+            g.Until(() => !crop.IsValid && zone.m_lisSpace[0].CurThing != null, 2000, 20);
+            Assert.Equal("Plant_Healroot", zone.m_lisSpace[0].CurThing.def.Name);
             g.Run("frames 30");
             Assert.True(UnityEngine.Engine.Errors.Count == 0, Game.Errors());
         }
