@@ -241,6 +241,8 @@ public class BodyTests
         {
             Assert.True(GameEventMgr.Instance.TriggerEvent(9010));
             Assert.All(World.Instance.map.Things.GetPlayerActiveNpcs(), n => Assert.IsType<ObnoVo.Modifier.Modifier_SysNewYear>(n.PropertyMgr.FindModifier("SysNewYear")));
+            // (a frame on, the roll sends the beast, an enemy, in by a side whose way out passes no disciple to fight)
+            g.Run("frames 1");
             Assert.True(GameEventMgr.Instance.TriggerEvent(9008));
             Npc beast = ThingMgr.Instance.GetThingList(g_emThingType.Npc).Cast<Npc>().Single(n => n.Race.Name == "GodMonster");
             ModifierBase m = beast.PropertyMgr.FindModifier("Sys_GodMonster");

@@ -187,9 +187,10 @@ public class EventsTests
             Assert.Null(MapStoryMgr.Instance.GetSecretByPlace("Place_Mountain"));
             World.Instance.TolSecond = World.DaySecond * 128.5f;
             g.Run("frames 2");
-            Assert.Null(MapStoryMgr.Instance.GetSecretByPlace("Place_Mountain"));
+            // (the days' events may open the place's other secret meanwhile)
+            Assert.DoesNotContain(MapStoryMgr.Instance.lisSecrets, s => s.ID == 2);
             SkipDay(g);
-            Assert.Equal(2, MapStoryMgr.Instance.GetSecretByPlace("Place_Mountain").ID);
+            Assert.Contains(MapStoryMgr.Instance.lisSecrets, s => s.ID == 2);
         }
     }
 

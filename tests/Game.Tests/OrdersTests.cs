@@ -421,7 +421,7 @@ public class OrdersTests
     {
         using (Game g = Game.Enter())
         {
-            Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs()[0];
+            Npc npc = World.Instance.map.Things.GetPlayerActiveNpcs().First(n => MapCamera.Instance.InScreen(n.Pos));
             GlobleDataMgr.Instance.SetInt("ShowNpcHud", 0);
             g.Run("frames 1");
             Assert.Contains("\"" + npc.GetName() + "\" {Mode=", g.Run("screen"));

@@ -33,16 +33,6 @@ public class RelationsTests
         }
     }
 
-    /// <summary>A new game whose third disciple the player enters by hand as a woman, the roll's two others being men.</summary>
-    static Game EnterWithAWoman()
-    {
-        Game g = new Game();
-        g.Run("frames 2", "click Wnd_MainMenu/newgame", "frames 35", "click Wnd_NpcGentrate/n67/#2", "click Wnd_NpcGentrate/PropertyPanel/n78",
-            "text Wnd_InputNpc/first 林", "text Wnd_InputNpc/last 月", "click Wnd_InputNpc/female", "click Wnd_InputNpc/ok");
-        g.Run("click Wnd_NpcGentrate/entergame", "frames 2", "click Wnd_Message/ok", "frames 3");
-        return g;
-    }
-
     /// <summary>The mouse position on the middle of the cell the npc stands on.</summary>
     static string At(Npc npc)
     {
@@ -70,7 +60,7 @@ public class RelationsTests
     [Fact]
     public void AManAndAWomanWhoEatAtOneTableTalkAndInALoveSeasonOneFallsForTheOther()
     {
-        using (Game g = EnterWithAWoman())
+        using (Game g = Game.Enter())
         {
             var ns = World.Instance.map.Things.GetPlayerActiveNpcs();
             Npc woman = ns.Single(n => n.Sex == g_emNpcSex.Female), man = ns.First(n => n.Sex == g_emNpcSex.Male);
@@ -100,7 +90,7 @@ public class RelationsTests
     [Fact]
     public void TwoMenWhoFallForTheSameWomanBecomeRivalsAndTheOneSheAcceptsHerLover()
     {
-        using (Game g = EnterWithAWoman())
+        using (Game g = Game.Enter())
         {
             var ns = World.Instance.map.Things.GetPlayerActiveNpcs();
             Npc woman = ns.Single(n => n.Sex == g_emNpcSex.Female);
@@ -132,7 +122,7 @@ public class RelationsTests
     [Fact]
     public void AnApprenticeNeverFallsForHisMaster()
     {
-        using (Game g = EnterWithAWoman())
+        using (Game g = Game.Enter())
         {
             var ns = World.Instance.map.Things.GetPlayerActiveNpcs();
             Npc woman = ns.Single(n => n.Sex == g_emNpcSex.Female);

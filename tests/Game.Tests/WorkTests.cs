@@ -156,6 +156,8 @@ public class WorkTests
             // the map maker's own wolf, the nearest
             Npc wolf = ThingMgr.Instance.GetThingList(g_emThingType.Npc).Cast<Npc>().Where(n => n.Race.Name == "Wolf").OrderBy(n => GridMgr.Inst.sqrDistance(n.Key, hunter.Key)).First();
             g.Order(wolf, "狩猎");
+            // its panel is titled with its race's name
+            Assert.Contains("n12 \"狼\"", g.Run("screen"));
             Assert.NotNull(wolf.CheckCommandSingle("Hunting"));
             bool hunting = false;
             g.Until(() => { hunting |= hunter.JobEngine.IsInJob("JobHunting"); return ThingMgr.Instance.GetThingList(g_emThingType.Item).Any(i => i.def.Name == "Item_Meat"); }, 4000);
