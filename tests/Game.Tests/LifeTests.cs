@@ -177,11 +177,10 @@ public class LifeTests
             npc.ChangeRank(g_emNpcRank.Disciple, true, false, true);
             g.Until(() => npc.JobEngine.IsInJob("JobPractice"), 600);
             Assert.True(npc.JobEngine.IsInJob("JobPractice"));
-            // Unhappy, his inner demon rises until it strikes.
-            foreach (string mood in new[] { "BeKick", "FailInLove", "QuarrelFight", "InsultFight" })
-                npc.AddMood(mood);
+            // Kept unhappy, his inner demon rises until it strikes (a chance on each rise).
+            string[] moods = { "BeKick", "FailInLove", "QuarrelFight", "InsultFight" };
             g.Run("click Wnd_GameMain/speed3");
-            g.Until(() => npc.CheckHealthState(g_emNpcHealthState.Demon), 20000, 10);
+            g.Until(() => { foreach (string m in moods) npc.AddMood(m); return npc.CheckHealthState(g_emNpcHealthState.Demon); }, 30000, 100);
             Assert.StartsWith("JobDemon", npc.JobEngine.CurJob.jobdef.Name);
             Assert.Contains("心魔发作", g.Run("screen"));
             g.Until(() => !npc.CheckHealthState(g_emNpcHealthState.Demon), 3000);
