@@ -125,7 +125,7 @@ public class VisitorsTests
     }
 
     [Fact]
-    public void TheTeacherOfABeginnersGameGivesTheFirstLessonWhenAsked()
+    public void TheTeacherOfABeginnersGameGivesTheLessonOfTheFirstStepNotYetBuilt()
     {
         using (Game g = new Game())
         {
@@ -136,6 +136,15 @@ public class VisitorsTests
             g.Until(() => t.CheckSpecialFlag(g_emNpcSpecailFlag.TeachFlag) < 0, 3000, 20);
             Assert.Equal(-1, t.CheckSpecialFlag(g_emNpcSpecailFlag.TeachFlag));
             Assert.Contains(UILogicMgr.Instance.GetTeacherData(10000), g.Run("screen"));
+            string[] steps = { "Bonfire", "MaterialWorkPlace" };
+            for (int i = 0; i < steps.Length; i++)
+            {
+                ThingMgr.Instance.AddBuildingThing(t.Key + 3 + i, steps[i], t.map, null, g_emThingDir.Down, g_emFightCamp.Player, null, false).BuildFinish(false);
+                g.Order(t, "取消请教");
+                g.Order(t, "请教");
+                g.Until(() => t.CheckSpecialFlag(g_emNpcSpecailFlag.TeachFlag) == -2 - i, 3000, 20);
+                Assert.Contains(UILogicMgr.Instance.GetTeacherData(10001 + i), g.Run("screen"));
+            }
             Assert.Equal("", Game.Errors());
         }
     }
