@@ -26,6 +26,15 @@ namespace ObnoVo
                     }
                     if (npc.PropertyMgr.Practice.PracticeMode == g_emPracticeBehaviourKind.Skill)
                     {
+                        return JobMgr.Instance.CreateJob("JobFeelEsoterica", null);
+                    }
+                    if (npc.PropertyMgr.Practice.PracticeMode == g_emPracticeBehaviourKind.Quiet)
+                    {
+                        return JobMgr.Instance.CreateJob("JobFree", null);
+                    }
+                    // At a neck the stage can't rise, so he practises his skills instead.
+                    if (npc.PropertyMgr.Practice.TouchNeck)
+                    {
                         return JobMgr.Instance.CreateJob("JobPracticeSkill", null);
                     }
                     return JobMgr.Instance.CreateJob("JobPractice", null, false);

@@ -346,6 +346,10 @@ namespace ObnoVo
                     }
                 }
             }
+            if (type == g_emEquipType.Esoterica && item == null)
+            {
+                item = FindTool("Item_Esoterica");
+            }
             return item;
         }
 

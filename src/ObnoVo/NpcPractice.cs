@@ -668,6 +668,7 @@ namespace ObnoVo
             if (cur < data.Exp)
                 return false;
             LearnEsoterica(data.Name, true);
+            npc.Equip.UnEquipItem(item);
             return true;
         }
 

@@ -270,14 +270,17 @@ public class FightTests
             for (int i = 0; i < 40 && p.StageValue == 0; i++)
                 g.Run("frames 60");
             Assert.Equal("JobPractice", Job(npc));
+            Assert.True(p.StageValue > 0);
+            // at the stage's neck he practises his skills instead
+            p.AddPractice(p.CurStage.Value);
             float stage = p.StageValue, tree = p.TreeExp;
-            Assert.True(stage > 0);
-            modes.GetChildAt((int)g_emPracticeBehaviourKind.Skill).onClick.Call();
-            for (int i = 0; i < 40 && p.TreeExp == tree; i++)
-                g.Run("frames 60");
+            g.Until(() => p.TreeExp > tree, 6000, 60);
             Assert.Equal("JobPracticeSkill", Job(npc));
             Assert.True(p.TreeExp > tree);
             Assert.Equal(stage, p.StageValue);
+            modes.GetChildAt((int)g_emPracticeBehaviourKind.Quiet).onClick.Call();
+            g.Until(() => Job(npc) == "JobFree", 600, 30);
+            Assert.Equal(g_emPracticeBehaviourKind.Quiet, p.BehaviourKind);
         }
     }
 

@@ -149,11 +149,7 @@ public class SectTests
         using (Game g = Game.Enter())
         {
             Npc npc = Game.MakeDisciple();
-            // a manual found on the map, a few steps from him
-            ItemThing book = ThingMgr.Instance.AddSysEsotericaItem(World.Instance.map.GetWalkableAround(GridMgr.Inst.P2Key((int)npc.Pos.x + 6, (int)npc.Pos.y), 3), "Eso_Base1", World.Instance.map);
-            g.Run("mouse " + book.Pos.x + " " + book.Pos.y, "press", "release", "click Wnd_GameMain/ThingInfo/cmdbnts/装备给与", "click Wnd_SelectNpc/list/" + npc.ID, "click Wnd_SelectNpc/ok", "click Wnd_GameMain/speed3");
-            for (int i = 0; i < 30 && npc.GetEquip(g_emEquipType.Tool1) != book; i++)
-                g.Run("frames 50");
+            ItemThing book = GiveManual(g, npc);
             Assert.Equal(book, npc.GetEquip(g_emEquipType.Tool1));
 
             // without enough insight the manual can't be learned yet
@@ -355,6 +351,34 @@ public class SectTests
             g.Run("click Wnd_GameMain/fengshui", "frames 1");
             Assert.DoesNotContain("elements", g.Run("screen"));
         }
+    }
+
+    [Fact]
+    public void ADiscipleInTheSkillModeStudiesHisManualUntilHeLearnsIt()
+    {
+        using (Game g = Game.Enter())
+        {
+            Npc npc = Game.MakeDisciple();
+            GiveManual(g, npc);
+            g.Run("click Wnd_GameMain/npcs/" + npc.GetName(), "click Wnd_GameMain/ThingInfo/n47/#2");
+            g.Until(() => npc.JobEngine.CurJob is JobFeelEsoterica, 600, 30);
+            Assert.Contains("(参悟秘籍)", g.Run("screen"));
+            g.Until(() => npc.PropertyMgr.Practice.LearnedEsoterical("Eso_Base1"), 30000);
+            Assert.Contains(npc.GetName() + "习得[吐纳心得]", g.Run("screen"));
+            // the learned manual is put down, and with none left he practises on his own
+            g.Run("click Wnd_Message/ok", "frames 60");
+            Assert.Null(npc.GetEquip(g_emEquipType.Tool1));
+            Assert.Equal(g_emPracticeBehaviourKind.None, npc.PropertyMgr.Practice.PracticeMode);
+        }
+    }
+
+    /// <summary>Has the manual Eso_Base1, found on the map a few steps from him, given to him to equip; gives the manual.</summary>
+    static ItemThing GiveManual(Game g, Npc npc)
+    {
+        ItemThing book = ThingMgr.Instance.AddSysEsotericaItem(World.Instance.map.GetWalkableAround(GridMgr.Inst.P2Key((int)npc.Pos.x + 6, (int)npc.Pos.y), 3), "Eso_Base1", World.Instance.map);
+        g.Run("mouse " + book.Pos.x + " " + book.Pos.y, "press", "release", "click Wnd_GameMain/ThingInfo/cmdbnts/装备给与", "click Wnd_SelectNpc/list/" + npc.ID, "click Wnd_SelectNpc/ok", "click Wnd_GameMain/speed3");
+        g.Until(() => npc.GetEquip(g_emEquipType.Tool1) == book, 1500, 50);
+        return book;
     }
 
     static string At(int x, int y)
