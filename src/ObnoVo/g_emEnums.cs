@@ -913,6 +913,7 @@ namespace ObnoVo
 	public enum g_emGongStageLevel
 	{
 		None = 0,
+		ZhuJi = 1,
 		Dan1 = 2,
 		Dan2 = 3,
 		God = 4,
