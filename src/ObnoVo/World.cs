@@ -206,7 +206,6 @@ namespace ObnoVo
 			TolSecond = hour / 24f * DaySecond;
 			YearDayBegin = yearday;
 			m_nLastDay = DayCount;
-			Weather.Init(map);
 			Weather.ChangeDay();
 		}
 
