@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using FairyGUI;
 using ObnoVo;
 using ObnoVo.UI.InGame;
@@ -8,6 +9,8 @@ using ObnoVo.UI.InGame;
 public class Wnd_MiniHelp : Window
 {
     private UI_Wnd_MiniHelp UIInfo;
+    /// <summary>The helps that wait for this one to be closed.</summary>
+    public List<int> Waiting = new List<int>();
 
     public static Wnd_MiniHelp Instance { get { return UILogicMgr.GetWindow<Wnd_MiniHelp>(); } }
 
@@ -22,6 +25,15 @@ public class Wnd_MiniHelp : Window
     {
         UIInfo = UI_Wnd_MiniHelp.CreateInstance();
         contentPane = UIInfo;
-        UIInfo.m_ok.onClick.Add(delegate () { Hide(); });
+        UIInfo.m_ok.onClick.Add(delegate ()
+        {
+            Hide();
+            if (Waiting.Count > 0)
+            {
+                int id = Waiting[0];
+                Waiting.RemoveAt(0);
+                UILogicMgr.Instance.ShowMiniHelp(id);
+            }
+        });
     }
 }

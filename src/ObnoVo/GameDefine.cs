@@ -494,18 +494,18 @@ namespace ObnoVo
 		public static float[] MindState2PracticeSpeed = { 0.3f, 0.5f, 0.8f, 1f, 1.1f, 1.2f, 1.3f, 1.5f };
 
 		/// <summary>
-		/// By level, then by practice behaviour (None, Practice, Skill, Quiet); positive raises the mind state.
+		/// By level, then by practice behaviour (None, Practice, Quiet, Skill); positive raises the mind state.
 		/// </summary>
 		public static float[][] MindStateChangeSpeeds =
 		{
-			new float[] { 0.02f, 0.01f, 0.01f, 0.06f },
-			new float[] { 0.01f, 0f, 0f, 0.05f },
-			new float[] { 0.01f, -0.01f, 0f, 0.04f },
-			new float[] { 0f, -0.01f, -0.01f, 0.03f },
-			new float[] { 0f, -0.02f, -0.01f, 0.02f },
-			new float[] { -0.01f, -0.02f, -0.02f, 0.01f },
-			new float[] { -0.01f, -0.03f, -0.02f, 0.01f },
-			new float[] { -0.02f, -0.03f, -0.03f, 0f },
+			new float[] { 0.02f, 0.01f, 0.06f, 0.01f },
+			new float[] { 0.01f, 0f, 0.05f, 0f },
+			new float[] { 0.01f, -0.01f, 0.04f, 0f },
+			new float[] { 0f, -0.01f, 0.03f, -0.01f },
+			new float[] { 0f, -0.02f, 0.02f, -0.01f },
+			new float[] { -0.01f, -0.02f, 0.01f, -0.02f },
+			new float[] { -0.01f, -0.03f, 0.01f, -0.02f },
+			new float[] { -0.02f, -0.03f, 0f, -0.03f },
 		};
 
 		/// <summary>

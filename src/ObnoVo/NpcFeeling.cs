@@ -1,7 +1,7 @@
 namespace ObnoVo
 {
     /// <summary>
-    /// 人物对环境的感受：每隔一段时间按所处温度给出冷、热的心情
+    /// 人物对环境的感受：每隔一段时间按所处温度给出冷、热的心情，超出耐受范围时更重
     /// </summary>
     public class NpcFeeling
     {
@@ -24,7 +24,15 @@ namespace ObnoVo
             if (!me.AtG || me.IsDeath || me.map == null || me.Race.RaceType != g_emNpcRaceType.Wisdom)
                 return;
             float temperature = me.map.GetTemperature(me.Key);
-            if (temperature < me.GetProperty("ComfyTMin"))
+            if (temperature < me.GetProperty("ToleranceTMin"))
+            {
+                me.AddMood("FeelFreezing", string.Empty);
+            }
+            else if (temperature > me.GetProperty("ToleranceTMax"))
+            {
+                me.AddMood("FeelScorching", string.Empty);
+            }
+            else if (temperature < me.GetProperty("ComfyTMin"))
             {
                 me.AddMood("FeelCold", string.Empty);
             }

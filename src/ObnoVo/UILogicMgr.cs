@@ -233,13 +233,25 @@ namespace ObnoVo
 		}
 
 		/// <summary>
-		/// Shows a mini help once; force shows it over an open one, which another waits for.
+		/// Shows a mini help once; one asked for while another is open waits until that is closed,
+		/// and force shows it over the open one, which then waits.
 		/// </summary>
 		public void ShowMiniHelp(int id, bool force = false)
 		{
-			if (ShownMiniHelps.Contains(id) || (!force && Wnd_MiniHelp.Instance.isShowing))
+			List<int> waiting = Wnd_MiniHelp.Instance.Waiting;
+			if (ShownMiniHelps.Contains(id) || waiting.Contains(id))
 			{
 				return;
+			}
+			if (Wnd_MiniHelp.Instance.isShowing)
+			{
+				if (!force)
+				{
+					waiting.Add(id);
+					return;
+				}
+				ShownMiniHelps.Remove(CurMiniHelp);
+				waiting.Insert(0, CurMiniHelp);
 			}
 			ShownMiniHelps.Add(id);
 			CurMiniHelp = id;

@@ -924,8 +924,8 @@ namespace ObnoVo
 	{
 		None = 0,
 		Practice = 1,
-		Skill = 2,
-		Quiet = 3
+		Quiet = 2,
+		Skill = 3
 	}
 
 	public enum g_emPracticeResourceType

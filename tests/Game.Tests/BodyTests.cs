@@ -337,6 +337,25 @@ public class BodyTests
     }
 
     [Fact]
+    public void AWinterNightOutdoorsPastTheProtectedYearIsBeyondBearingAndItsHelpWaitsForTheOpenOne()
+    {
+        using (Game g = Game.Enter())
+        {
+            // the small hours of mid-winter in the second year
+            World.Instance.TolSecond = (75 - World.Instance.YearDayBegin) * World.DaySecond + 50;
+            Npc npc = Game.Disciples()[0];
+            g.Until(() => HasMood(npc, "FeelFreezing"), 900, 30);
+            Assert.True(World.Instance.map.GetTemperature(npc.Key) < npc.GetProperty("ToleranceTMin"));
+            g.FirstRunHelps();
+            string screen = g.Run("click Wnd_GameMain/npcs/" + npc.GetName(), "frames 1", "click Wnd_GameMain/ThingInfo/NpcInfoBnts/Mood", "frames 1", "screen");
+            Assert.Contains("\"严寒难耐-25\"", screen);
+            Assert.Contains("选中弟子", screen);
+            Assert.Contains("弟子觉得太冷或太热了", g.Run("click Wnd_MiniHelp/ok", "frames 1", "screen"));
+            Assert.DoesNotContain("Wnd_MiniHelp", g.Run("click Wnd_MiniHelp/ok", "frames 30", "screen"));
+        }
+    }
+
+    [Fact]
     public void ADiscipleDownedInARaidIsTreatedAndBackOnHisFeet()
     {
         using (Game g = Game.Enter())

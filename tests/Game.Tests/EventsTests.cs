@@ -252,16 +252,21 @@ public class EventsTests
     {
         using (Game g = Game.Enter())
         {
-            // as on a first run, no mini help has been shown yet
-            UILogicMgr.Instance.ShownMiniHelps.Clear();
-            // the selected disciple's panel asks for its help every frame
+            g.FirstRunHelps();
+            int x, y;
+            GridMgr.Inst.Key2P(ThingMgr.Instance.GetThingList(g_emThingType.Plant).First().Key, out x, out y);
+            g.Run("mouse " + x + ".5 " + y + ".5", "press", "release", "frames 1");
+            Assert.Contains("选中物品", g.Run("screen"));
+            // the selected disciple's help is shown over the plant's, which comes back once it is closed
             Assert.Contains("选中弟子", g.Run("click Wnd_GameMain/npcs/" + Game.Disciples()[0].GetName(), "frames 1", "screen"));
-            g.Run("click Wnd_MiniHelp/ok", "frames 2");
-            Assert.DoesNotContain("Wnd_MiniHelp", g.Run("screen"));
+            Assert.Contains("选中物品", g.Run("click Wnd_MiniHelp/ok", "frames 1", "screen"));
+            // the raid's help waits for the open one
             GameEventMgr.Instance.AddEvent(5001, World.Instance.TolSecond);
             g.Run("frames 2", "click Wnd_StorySelect/ok");
-            Assert.Contains("敌人来袭", g.Run("screen"));
+            Assert.DoesNotContain("敌人来袭", g.Run("screen"));
+            Assert.Contains("敌人来袭", g.Run("click Wnd_MiniHelp/ok", "frames 1", "screen"));
             g.Run("click Wnd_MiniHelp/ok", "click Wnd_GameMain/speed3");
+            Assert.DoesNotContain("Wnd_MiniHelp", g.Run("screen"));
             Assert.DoesNotContain("敌人来袭", g.Run("screen"));
             g.Until(() => MessageMgr.Instance.Messages.Exists(m => m.ID == 7), 3000, 30);
             Assert.Matches("\"\\S+遭到攻击\"", g.Run("screen"));

@@ -278,9 +278,13 @@ public class FightTests
             Assert.Equal("JobPracticeSkill", Job(npc));
             Assert.True(p.TreeExp > tree);
             Assert.Equal(stage, p.StageValue);
-            modes.GetChildAt((int)g_emPracticeBehaviourKind.Quiet).onClick.Call();
+            // the third button, [心境], calms his mind
+            modes.GetChildAt(2).onClick.Call();
             g.Until(() => Job(npc) == "JobFree", 600, 30);
             Assert.Equal(g_emPracticeBehaviourKind.Quiet, p.BehaviourKind);
+            float mind = npc.Needs.GetNeed(g_emNeedType.MindState).Value;
+            g.Run("frames 300");
+            Assert.True(npc.Needs.GetNeed(g_emNeedType.MindState).Value > mind);
         }
     }
 

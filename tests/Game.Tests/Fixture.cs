@@ -85,6 +85,14 @@ public class Game : IDisposable
         return npc;
     }
 
+    /// <summary>As on a first run: the mini helps left open or waiting are closed, and none counts as shown.</summary>
+    public void FirstRunHelps()
+    {
+        while (Wnd_MiniHelp.Instance.isShowing)
+            Run("click Wnd_MiniHelp/ok");
+        UILogicMgr.Instance.ShownMiniHelps.Clear();
+    }
+
     /// <summary>Founds the sect 青云派 through the sect window.</summary>
     public void CreateSect()
     {

@@ -360,7 +360,7 @@ public class SectTests
         {
             Npc npc = Game.MakeDisciple();
             GiveManual(g, npc);
-            g.Run("click Wnd_GameMain/npcs/" + npc.GetName(), "click Wnd_GameMain/ThingInfo/n47/#2");
+            g.Run("click Wnd_GameMain/npcs/" + npc.GetName(), "click Wnd_GameMain/ThingInfo/n47/#3");
             g.Until(() => npc.JobEngine.CurJob is JobFeelEsoterica, 600, 30);
             Assert.Contains("(参悟秘籍)", g.Run("screen"));
             g.Until(() => npc.PropertyMgr.Practice.LearnedEsoterical("Eso_Base1"), 30000);
