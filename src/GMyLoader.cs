@@ -230,20 +230,20 @@ public class GMyLoader : GLoader
 				}
 
 				//检验替换TileID
-				if (def.Building.BeMade.InheritStuffTileID > 0 && stuffdef != null)
+				if (def.Building != null && def.Building.BeMade.InheritStuffTileID > 0 && stuffdef != null)
 				{
 					tileid = stuffdef.Item.BeMaterial.BuildingTileIDWhenBeMain;
 				}
 
 				string sdfstr = "Sprites/Sprites-UIStuff";
 				if (string.IsNullOrEmpty(stuffname)
-				  || (def.TileID != 0 && def.Building.BeMade.InheritStuffTileID == 0 && def.Building.IsFloor <= 0))
+				  || (def.TileID != 0 && (def.Building == null || (def.Building.BeMade.InheritStuffTileID == 0 && def.Building.IsFloor <= 0))))
 				{
 					sdfstr = null;
 				}
 
 				Tileset ts = MapRender.Instance.GetTilemap(g_emTileMapType.PlantBuilding).Tileset;
-				if (def.Building.IsFloor > 0)
+				if (def.Building != null && def.Building.IsFloor > 0)
 				{
 					c = c * 0.5f; //地板颜色一般很浅
 				}
