@@ -55,9 +55,9 @@ namespace ObnoVo
 		}
 		/// <summary>
 		/// Clones a task without going through the menu, so MenuId and StuffDef are not carried
-		/// over; Making uses this only when the menu is empty.
+		/// over; it is used only when the menu is empty.
 		/// </summary>
-		public BuildingProduceData AddTask(BuildingProduceData old)
+		public BuildingProduceData AddTask(BuildingProduceData old, int top = -1)
 		{
 			BuildingProduceData d = new BuildingProduceData();
 			d.thingDef = old.thingDef;
@@ -65,7 +65,7 @@ namespace ObnoVo
 			d.Count = old.Count;
 			d.Maker = old.Maker;
 			d.Param = old.Param;
-			AddProduce(d);
+			AddProduce(d, top);
 			return d;
 		}
 		/// <summary>
@@ -93,9 +93,9 @@ namespace ObnoVo
 			return m_lisProduceList[index];
 		}
 		/// <summary>
-		/// Rebuilds every queued task from its menu entry so material requests are issued again.
-		/// Tasks are removed without unlocking held items, and only MenuId, StuffDef and Loop
-		/// survive; progress is lost.
+		/// Rebuilds every queued task from its menu entry (a plain clone when the menu is empty) so
+		/// material requests are issued again. Tasks are removed and their held items unlocked; Loop
+		/// is kept and progress is lost.
 		/// </summary>
 		public void UpdateAfterMove()
 		{
@@ -103,12 +103,12 @@ namespace ObnoVo
 			for (int i = 0; i < tmp.Count; i++)
 			{
 				// Always removes the head, since each removal shifts the list down.
-				RemoveTask(0, false);
+				RemoveTask(0);
 			}
 			for (int i = 0; i < tmp.Count; i++)
 			{
 				var t = tmp[i];
-				var d = AddTask(t.MenuId,-1,t.StuffDef);
+				var d = this.m_lisProduceMenu.Count == 0 ? AddTask(t) : AddTask(t.MenuId,-1,t.StuffDef);
 				d.Loop = t.Loop;
 			}
 
@@ -255,8 +255,8 @@ namespace ObnoVo
 		}
 		/// <summary>
 		/// Moves a task to the head. If the current head has already started (progress or requests
-		/// active), it is cancelled and re-added at position 1 from its menu entry, so its progress
-		/// is discarded but its Loop count is kept.
+		/// active), it is cancelled and re-added at position 1 from its menu entry (a plain clone when
+		/// the menu is empty), so its progress is discarded but its Loop count is kept.
 		/// </summary>
 		public void UpTask(int index)
 		{
@@ -276,7 +276,7 @@ namespace ObnoVo
 				var d1 = m_lisProduceList[0];
 				RemoveTask(0);
 				this.m_lisProduceList.Insert(0, d);
-				var d2 = AddTask(d1.MenuId, 1,d1.StuffDef);
+				var d2 = this.m_lisProduceMenu.Count == 0 ? AddTask(d1, 1) : AddTask(d1.MenuId, 1,d1.StuffDef);
 				d2.Loop = d1.Loop;
 			}
 		}
