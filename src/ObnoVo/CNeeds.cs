@@ -637,7 +637,7 @@ namespace ObnoVo
                 // ling. The remainder carries over, so a drop of 25 grants two steps and keeps 5.
                 offset += old - value;
                 float step = 10f;
-                if (offset >= step)
+                while (offset >= step)
                 {
                     offset -= step;
                     npc.PropertyMgr.ModifierProperty("NpcLingMaxValue", 0f, 0f, 0.1f * npc.GetProperty("DeepPracticeSpeedSpecialCoefficient"), 0f);
@@ -698,11 +698,11 @@ namespace ObnoVo
 
         protected override void OnValueChange(float value, float old)
         {
-            // Moods are updated only when the integer part of the value changes, which avoids
-            // re-adding them on every small step.
-            if ((int)value == (int)old)
+            // Moods are updated only when the integer part of the value changes or the value
+            // crosses 0.01, which avoids re-adding them on every small step.
+            if ((int)value == (int)old && (value < 0.01) == (old < 0.01))
                 return;
-            if (value >= 0 && value < 0.01)
+            if (value < 0.01)
             {
                 npc.AddMood("Entertainment1");
             }
