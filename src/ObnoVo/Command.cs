@@ -376,7 +376,8 @@ namespace ObnoVo
         }
         public void UnLockAllByOwner(Thing t)
         {
-            m_cLock.UnLockAllByOwner(t);
+            // UnLock finds nothing left in m_cLock, so it only drops the same count from the mirror.
+            UnLock(t, m_cLock.UnLockAllByOwner(t));
         }
         //debug!
         public void DebugFix(ILockUnit owener)
