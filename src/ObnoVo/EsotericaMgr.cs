@@ -226,7 +226,7 @@ namespace ObnoVo
 			float rate = 1;
 			// The rate only scales Value for Property, SkillExp and FiveBase. Example: Value 10
 			// gives 20 on Born, 5 on Contrary and 10 otherwise.
-			if (esoterica.Element > g_emElementKind.PHYSICS)        // 为了过滤战技和丹方
+			if (esoterica.Element > g_emElementKind.PHYSICS && npc.PropertyMgr.Practice != null)        // 为了过滤战技和丹方
 			{
 				var relation = GameDefine.CheckElementRelation(esoterica.Element, npc.PropertyMgr.Practice.Gong.ElementKind);
 				if (relation == g_emElementRelation.Born)
@@ -276,10 +276,10 @@ namespace ObnoVo
 						npc.FightBody.AddSkill(esoterica.SValue);          // 使用的战技名称
 						break;
 					case g_emEsotericaUnitKind.Dan:
-						npc.PropertyMgr.Practice.LearnDanFormulas(esoterica.Name);
+						if (npc.PropertyMgr.Practice != null) npc.PropertyMgr.Practice.LearnDanFormulas(esoterica.Name);
 						break;
 					case g_emEsotericaUnitKind.Spell:
-						npc.PropertyMgr.Practice.LearnSpell(esoterica.Name);
+						if (npc.PropertyMgr.Practice != null) npc.PropertyMgr.Practice.LearnSpell(esoterica.Name);
 						break;
 
 				}
@@ -306,7 +306,7 @@ namespace ObnoVo
 					}
 				}
 				// 丹方
-				if (trueTmp.Dans != null)
+				if (trueTmp.Dans != null && npc.PropertyMgr.Practice != null)
 				{
 					foreach (var item in trueTmp.Dans)
 					{
@@ -339,7 +339,7 @@ namespace ObnoVo
 					}
 				}
 				//地煞七十二功法（是属性方法长出的技）
-				if (trueTmp.Magics != null)
+				if (trueTmp.Magics != null && npc.PropertyMgr.Practice != null)
 				{
 					foreach (var item in trueTmp.Magics)
 					{
@@ -347,7 +347,7 @@ namespace ObnoVo
 					}
 				}
 				//训兽秘术（天赋技）
-				if (trueTmp.Spells != null)
+				if (trueTmp.Spells != null && npc.PropertyMgr.Practice != null)
 				{
 					foreach (var item in trueTmp.Spells)
 					{
