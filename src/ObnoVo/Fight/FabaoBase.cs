@@ -871,9 +871,9 @@ namespace ObnoVo.Fight
         {
             if (Target == null || !Target.FB_IsVaild(OwnerNpc, Target.FB_ID != (OwnerNpc == null ? 0 : OwnerNpc.KillNpc)))
             {
-                // Target is cleared directly here, bypassing SetTarget, so the lock count on the
-                // old target is not decremented.
-                Target = null;
+                // Target is cleared through SetTarget, so the lock count on the old target is
+                // decremented.
+                SetTarget(null);
                 return true;
             }
 
