@@ -1320,7 +1320,7 @@ public class Panel_ThingInfo : Panel_Base
 
                             p.onClick.Clear();
 
-                            float cost = skilldef.LingCost * npc.GetProperty("NpcFight_SpellLingCostAddP");
+                            float cost = skilldef.LingCost * (1 + npc.GetProperty("NpcFight_SpellLingCostAddP"));
 
                             // Clickable only when the cooldown is over, the lingqi covers the
                             // modified cost, and the skill is neither queued nor being cast.

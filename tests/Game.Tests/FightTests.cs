@@ -244,6 +244,8 @@ public class FightTests
             g.Run("click Wnd_GameMain/npcs/" + npc.GetName(), "click Wnd_GameMain/ThingInfo/atk", "mouse " + foe.Pos.x + " " + foe.Pos.y, "press", "release", "click Wnd_Message/ok", "frames 5");
             Assert.True(npc.FightBody.IsFighting);
             float ling = npc.LingV;
+            GObject fire = ((Wnd_GameMain.Instance.contentPane.GetChild("ThingInfo") as GComponent).GetChild("magicbnts") as GComponent).GetChildren().First(b => b.text == "火球术");
+            Assert.Contains("消耗灵气：50点\n施法间隔：5.0秒", fire.tooltips);
             g.Run("click Wnd_GameMain/ThingInfo/magicbnts/火球术");
             Assert.Equal("FireBall", npc.FightBody.WaitCast.Skill);
             for (int i = 0; i < 40 && npc.FightBody.Skills["FireBall"] < 0; i++)

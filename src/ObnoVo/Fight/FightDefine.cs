@@ -140,8 +140,8 @@ namespace ObnoVo.Fight
         }
 
         /// <summary>
-        /// Builds tooltip text. With an npc, cost and cooldown are multiplied by the raw property
-        /// here, while GetSkillCD uses 1 + property, so the two can differ.
+        /// Builds tooltip text. With an npc, cost and cooldown are multiplied by 1 + property
+        /// here, as GetSkillCD does.
         /// </summary>
         public static String GetSkillDesc(String name, Npc npc = null)
         {
@@ -149,7 +149,7 @@ namespace ObnoVo.Fight
             FightSkillDef def = FightMgr.Instance.SkillTemplate.GetDef(name);
             SelectHelper helper = SelectHelpers[def.SelectType];
             // Format slots are reordered: {4} camp, {3} target type, {1} cost, {2} interval.
-            desc = String.Format(TFMgr.Get("{0}\n目标阵营：{4}\n目标类型：{3}\n消耗灵气：{1:N0}点\n施法间隔：{2:F1}秒\n"), def.DisplayName, npc == null ? def.LingCost : def.LingCost * npc.GetProperty("NpcFight_SpellLingCostAddP"), npc == null ? def.CD : def.CD * npc.GetProperty("NpcFight_SpellCoolDownAddP"), helper.Desc, (def.TargetCamp != g_emFightSkillTargetTeam.Friendly ? TFMgr.Get("敌方") : TFMgr.Get("友方")));
+            desc = String.Format(TFMgr.Get("{0}\n目标阵营：{4}\n目标类型：{3}\n消耗灵气：{1:N0}点\n施法间隔：{2:F1}秒\n"), def.DisplayName, npc == null ? def.LingCost : def.LingCost * (1 + npc.GetProperty("NpcFight_SpellLingCostAddP")), npc == null ? def.CD : def.CD * (1 + npc.GetProperty("NpcFight_SpellCoolDownAddP")), helper.Desc, (def.TargetCamp != g_emFightSkillTargetTeam.Friendly ? TFMgr.Get("敌方") : TFMgr.Get("友方")));
             if (def.Radius > 0)
                 desc += String.Format(TFMgr.Get("作用半径：{0:F1}米\n"), def.Radius);
 
