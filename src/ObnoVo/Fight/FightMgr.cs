@@ -352,9 +352,9 @@ namespace ObnoVo.Fight
                     GameDefine.RandomDamage(Target.BindThing as Npc, GetFightDamages_Element(skilldef.Element), 1f, String.Format(TFMgr.Get("{0}释放的{1}"), npc.GetName(), skilldef.DisplayName));
                 }
 
-                // Huo spells on a grounded target start a fire at its cell 20% of the time. The
-                // cast to Npc assumes the target is an npc.
-                if (skilldef.Element == g_emElementKind.Huo && !(Target.BindThing as Npc).IsFlying)
+                // Huo spells on a grounded target start a fire at its cell 20% of the time. A
+                // target that is not an npc counts as grounded.
+                if (skilldef.Element == g_emElementKind.Huo && !(Target.BindThing is Npc && (Target.BindThing as Npc).IsFlying))
                 {
                     if (World.RandomRate(0.2f) && npc != null)
                     {
