@@ -105,6 +105,28 @@ namespace ObnoVo
 			{
 				Data.EventData = new Dictionary<int, EventSaveData>();
 			}
+			WeightAddtion.Clear();
+			foreach (WeightModifier weightModifier in Data.WeightModifiers)
+			{
+				if (weightModifier == null)
+				{
+					continue;
+				}
+				foreach (int id in weightModifier.IDs)
+				{
+					float value = 0f;
+					WeightAddtion.TryGetValue(id, out value);
+					value += weightModifier.Value;
+					if (value == 0f)
+					{
+						WeightAddtion.Remove(id);
+					}
+					else
+					{
+						WeightAddtion[id] = value;
+					}
+				}
+			}
 			return base.Load(data);
 		}
 
