@@ -117,6 +117,8 @@ namespace ObnoVo {
             if (string.IsNullOrEmpty(itemname))
                 return null;
             ThingDef itemdef = ThingMgr.Instance.GetDef(g_emThingType.Item, itemname);
+            if (itemdef == null)
+                return null;
             // The stack size is capped by the def; a count above MaxStack is cut down silently.
             count = Mathf.Min(count, itemdef.MaxStack);
             ItemThing item = ThingMgr.Instance.AddItemThing(0, itemname, World.Instance.map, count);
