@@ -245,8 +245,8 @@ namespace ObnoVo
                     // then Rate 12.
                     cthing.YouPower = 12 - cthing.Rate;
                     cthing.Rate = 12;
-                    Quality = 2;
-                    m_nBeauty = 200;
+                    cthing.Quality = 2;
+                    cthing.m_nBeauty = 200;
                     if (cthing.View != null && cthing.Rate >= 3)
                     {
                         cthing.View.ShowItemRay(GameDefine.GetRateColor(cthing.Rate));
@@ -850,7 +850,7 @@ namespace ObnoVo
             cthing.AddLing(LingV * count / Count);
 
             //copy dur
-            cthing.Hp = MaxHp;
+            cthing.Hp = Hp;
 
 
             //change this

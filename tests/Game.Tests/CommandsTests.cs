@@ -254,6 +254,24 @@ public class CommandsTests
     }
 
     [Fact]
+    public void RelicKaiGuangOnAStackRaisesEveryPiece()
+    {
+        using (Game g = Game.Enter())
+        {
+            List<Npc> ns = World.Instance.map.Things.GetPlayerActiveNpcs();
+            Ascend(g, ns[0], 25);
+            ItemThing cakes = World.Instance.map.DropItems("Item_Cake", null, 3, Free(ns[1], 1))[0];
+            g.Run("click Wnd_GameMain/ThingInfo/cmdbnts/开光", "frames 1");
+            Click(g, cakes.Key);
+            List<ItemThing> all = ThingMgr.Instance.GetThingList(g_emThingType.Item).OfType<ItemThing>().Where(t => t.def.Name == "Item_Cake").ToList();
+            Assert.Equal(3, all.Sum(t => t.Count));
+            Assert.All(all, t => Assert.Equal(12, t.Rate));
+            Assert.All(all, t => Assert.Equal(2f, t.GetQuality()));
+            Assert.Equal("", Game.Errors());
+        }
+    }
+
+    [Fact]
     public void RefineDanButtonThenClickOnAFurnaceHasThePillsMade()
     {
         using (Game g = Game.Enter())
