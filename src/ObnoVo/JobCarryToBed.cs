@@ -48,8 +48,7 @@ namespace ObnoVo
 					toillist.Add(new ToilLockWorkSpace(tomb, tombkey, true));
 				}
 				toillist.Add(new ToilPickUpNpc(null, true));
-				// tomb.ID is read here even though the null checks above allow a null tomb.
-				toillist.Add(new ToilDo("_OnToilDo", 0, null, null) { P1 = ExParam.Create(tombkey), P2 = ExParam.Create(tomb.ID) });
+				toillist.Add(new ToilDo("_OnToilDo", 0, null, null) { P1 = ExParam.Create(tombkey), P2 = ExParam.Create(tomb != null ? tomb.ID : 0) });
 			}
 			else
 			{
@@ -69,8 +68,10 @@ namespace ObnoVo
 			{
 				int tombkey = data.P1.Get<int>();
 				BuildingThing tomb = ThingMgr.Instance.FindThingByID(data.P2.Get<int>()) as BuildingThing;
-
-				snpc.JumpInBuilding(tomb, tombkey, true);
+				if (tomb != null)
+				{
+					snpc.JumpInBuilding(tomb, tombkey, true);
+				}
 			}
 			snpc.JobEngine.BeginJob(JobMgr.Instance.CreateJob("JobMoveToBed"));
 		}
