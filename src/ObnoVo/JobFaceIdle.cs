@@ -162,13 +162,12 @@ namespace ObnoVo
         {
             base.OnToilBegin(toil);
 
-            // Target is dereferenced here, so the Idle toil must not begin with a null Target
-            // while a view exists.
+            // Facing is refreshed only when a Target is set; with no Target the facing is left as is.
             if (toil.Flag == "Idle")
             {
                 Idling = true;
                 //刷新面朝方向
-                if (Worker.view != null)
+                if (Worker.view != null && Target != null)
                 {
                     Worker.view.Face2Pos(Target.ViewPos, true);
                 }
