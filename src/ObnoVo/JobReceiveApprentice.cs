@@ -63,6 +63,11 @@ namespace ObnoVo
                     return;
                 }
                 var target = ThingMgr.Instance.FindThingByID(TargetID) as Npc;
+                if (target == null)
+                {
+                    CMD.FinishCommand();
+                    return;
+                }
                 target.PropertyMgr.Practice.Apprentice(Worker);
                 Worker.PropertyMgr.Practice.ReceiveApprentice(target);
                 CMD.FinishCommand();
