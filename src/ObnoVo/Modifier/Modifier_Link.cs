@@ -60,14 +60,16 @@ namespace ObnoVo.Modifier
                 return npc;
             }
 
+            Npc last = lin;
             Modifier_Link m = lin.PropertyMgr.FindModifier("SysNewYearLink") as Modifier_Link;
 
             while(m != null && m.GetLink() != null)
             {
-                m = m.GetLink().PropertyMgr.FindModifier("SysNewYearLink") as Modifier_Link;
+                last = m.GetLink();
+                m = last.PropertyMgr.FindModifier("SysNewYearLink") as Modifier_Link;
             }
 
-            return m.Mgr.me;
+            return m == null ? last : m.Mgr.me;
         }
 
         protected override void OnEnter()
