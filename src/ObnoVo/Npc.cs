@@ -581,9 +581,9 @@ namespace ObnoVo
             {
                 return false;
             }
-            // Drops happen only for a living NPC on the ground. Otherwise the award items are
+            // Drops happen only for an NPC on the ground. Otherwise the award items are
             // deleted, and false is returned.
-            if (AtG && !IsDeath)
+            if (AtG)
             {
                 foreach (int i in AwardItems)
                 {
@@ -3599,13 +3599,13 @@ namespace ObnoVo
             {
 
                 // The worker count is reduced only for workers without the work-broken flag,
-                // matching ChangeRank, which does not count broken workers. Every other case
-                // reduces the disciple count.
+                // matching ChangeRank, which does not count broken workers. Disciples reduce
+                // the disciple count.
                 if (Rank == g_emNpcRank.Worker && !HasSpecialFlag(g_emNpcSpecailFlag.WorkBroken))
                 {
                     SchoolMgr.Instance.AddSchoolData(g_emSchoolData.NumWorker, -1);
                 }
-                else
+                else if (Rank == g_emNpcRank.Disciple)
                 {
                     SchoolMgr.Instance.AddSchoolData(g_emSchoolData.NumDisciple, -1);
                 }
