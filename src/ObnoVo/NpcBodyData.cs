@@ -62,7 +62,7 @@ namespace ObnoVo
 
             /// <summary>
             /// Cleared when the damage leaves the body, so stale references held elsewhere can tell
-            /// it is gone. RemoveDamage(int) ignores entries where this is false.
+            /// it is gone. RemoveDamage ignores entries where this is false.
             /// </summary>
             [JsonProperty]
             public bool IsVaild = true;
@@ -554,7 +554,11 @@ namespace ObnoVo
                 this.Mgr.me.AddSpecialFlag(g_emNpcSpecailFlag.FLAG_MAGICDAMAGE, 1);
             }
             npcDamage.ID = this.sDamageID++;
-            this.m_DamageID[npcDamage.ID] = npcDamage;
+            // A damage that cut its own part was dropped with the part and is not registered.
+            if (npcDamage.IsVaild)
+            {
+                this.m_DamageID[npcDamage.ID] = npcDamage;
+            }
             EventMgr.Instance.EventTrigger(g_emEvent.NpcHealthChanged, this.Mgr.me);
             if (Mgr.me.HasSpecialFlag(g_emNpcSpecailFlag.FLAG_EXPLORESTAY) && PlacesMgr.Instance.CallBackNpc(Mgr.me))
             {
@@ -636,10 +640,15 @@ namespace ObnoVo
 
         /// <summary>
         /// Undoes exactly what AddDamage applied: pain by lastpvalue and integrity by lastuvalue.
-        /// The part must still hold the damage, which the asserts check.
+        /// The part must still hold the damage, which the asserts check. A damage no longer valid
+        /// was already undone when its part was removed, and is left alone.
         /// </summary>
         public void RemoveDamage(NpcDamage damage)
         {
+            if (!damage.IsVaild)
+            {
+                return;
+            }
             NpcBodyPart part = damage.Part;
             GException.G_Assert(part != null);
             GException.G_Assert(part.Damages.Contains(damage));
@@ -749,9 +758,14 @@ namespace ObnoVo
             float recoveryPower = this.Mgr.me.GetProperty("RecoveryPower");
             float magicRecoveryAdd = this.Mgr.me.GetProperty("MagicDamageRecoveryPowerAddV");
             bool needTreat = false;
-            for (int i = 0; i < this.DamageParts.Count; i++)
+            NpcBodyPart[] stepParts = this.DamageParts.ToArray();
+            for (int i = 0; i < stepParts.Length; i++)
             {
-                NpcBodyPart part = this.DamageParts[i];
+                NpcBodyPart part = stepParts[i];
+                if (!this.DamageParts.Contains(part))
+                {
+                    continue;
+                }
                 float partDamage = 0f;
                 // Removals and transitions are collected during the scan and applied afterwards.
                 // RemoveDamage and AddDamage change part.Damages, which is being iterated here.
@@ -762,6 +776,11 @@ namespace ObnoVo
                 {
                     float power = recoveryPower;
                     NpcDamage damage = part.Damages[j];
+                    // A damage left invalid by a part cut earlier in this scan is gone already.
+                    if (!damage.IsVaild)
+                    {
+                        continue;
+                    }
                     partDamage += damage.GetValue();
                     if (damage.TreatDuration > 0f)
                     {
@@ -856,9 +875,13 @@ namespace ObnoVo
                 }
                 for (int l = 0; l < this.lisAddP.Count; l++)
                 {
-                    // These AddDamage calls assume the stage name resolves and the part still
-                    // accepts damage. A null return would throw on the next line.
+                    // These AddDamage calls assume the stage name resolves. When the part no
+                    // longer accepts damage, AddDamage returns null and the stage change is dropped.
                     NpcDamage prevDamage = this.AddDamage(part, this.lisAddP[l].name, 1f, false, false, 0f, 0f);
+                    if (prevDamage == null)
+                    {
+                        continue;
+                    }
                     prevDamage.From = this.lisAddP[l].from;
                     if (prevDamage.def.TreatConstant > 0f)
                     {
@@ -870,6 +893,10 @@ namespace ObnoVo
                 for (int m = 0; m < this.lisAddN.Count; m++)
                 {
                     NpcDamage nextDamage = this.AddDamage(part, this.lisAddN[m].name, 0f, false, false, 0f, 0f);
+                    if (nextDamage == null)
+                    {
+                        continue;
+                    }
                     nextDamage.From = this.lisAddN[m].from;
                     if (nextDamage.def.TreatConstant > 0f)
                     {
@@ -1350,9 +1377,10 @@ namespace ObnoVo
         }
 
         /// <summary>
-        /// Clears the pain and magic flag for every damage on the part, then removes the part's
-        /// whole remaining function (v 0 means its current integrity) before setting integrity to
-        /// 0. In the other order, EffectPartFunction would return early.
+        /// Clears the pain and magic flag for every damage on the part and drops the damages from
+        /// the body (invalid and unregistered), then removes the part's whole remaining function
+        /// (v 0 means its current integrity) before setting integrity to 0. In the other order,
+        /// EffectPartFunction would return early.
         /// </summary>
         private void RemovePart(NpcBodyPart part)
         {
@@ -1370,6 +1398,8 @@ namespace ObnoVo
                 {
                     this.Mgr.me.SubSpecialFlag(g_emNpcSpecailFlag.FLAG_MAGICDAMAGE, 1);
                 }
+                damage.IsVaild = false;
+                this.m_DamageID.Remove(damage.ID);
             }
             this.EffectPartFunction(part, 0f);
             part.Integrity = 0f;

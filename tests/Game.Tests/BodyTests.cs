@@ -182,6 +182,12 @@ public class BodyTests
             g.Until(() => npc.PropertyMgr.BodyData.DamageParts.Count == 0, 9000);
             Assert.Empty(npc.PropertyMgr.BodyData.DamageParts);
             Assert.Equal(0f, bruise.TreatDuration);
+            // A part healed in a tick still leaves the next damaged part counted in health.
+            npc.PropertyMgr.BodyData.AddDamage("LeftLeg", "Bruise1", 0);
+            npc.PropertyMgr.BodyData.AddDamage("RightTibia", "Fracture", 1);
+            g.Run("frames 1");
+            Assert.Single(npc.PropertyMgr.BodyData.DamageParts);
+            Assert.True(npc.HealthValue < 1);
         }
     }
 
