@@ -557,10 +557,10 @@ public class NpcMgr : IManagerModule
                 }
                 else
                 {
-                    m_mapMoodDefs[_rt.Name] = _rt;
                     // A replaced mood is removed by reference before being re-added. It goes back
                     // into the random list only if the new definition still has HappenChance > 0.
-                    m_lisRandomMoods.Remove(_rt);
+                    m_lisRandomMoods.Remove(m_mapMoodDefs[_rt.Name]);
+                    m_mapMoodDefs[_rt.Name] = _rt;
                 }
                 if (_rt.HappenChance > 0)
                 {
@@ -977,7 +977,8 @@ public class NpcMgr : IManagerModule
             {
                 foreach (string rn in rdef.BanRelation)
                 {
-                    if (npc2.PropertyMgr.RelationData.m_mapRelationShips.ContainsKey(rn))
+                    List<Npc> banned = npc2.PropertyMgr.RelationData.GetRelationShipNpcs(rn);
+                    if (banned != null && banned.Count > 0)
                     {
                         //already has a spercial relation       
                         satisified = true;
