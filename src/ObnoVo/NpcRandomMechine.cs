@@ -110,7 +110,7 @@ namespace ObnoVo
 						{
 							ReincarnateData npcReincarnate = NpcMgr.Instance.GetReincarnateDataByID(npc.Reaincarnate);
 							string relationName = null;
-							if (npcReincarnate.Relations.TryGetValue(other.Reaincarnate, out relationName))
+							if (npcReincarnate.Relations != null && npcReincarnate.Relations.TryGetValue(other.Reaincarnate, out relationName))
 							{
 								npc.PropertyMgr.RelationData.AddRelationShip(other, relationName);
 								continue;
@@ -181,7 +181,7 @@ namespace ObnoVo
 					if (first.IsValid)
 					{
 						Npc second = list[k];
-						if (second.IsValid)
+						if (second.IsValid && second != first)
 						{
 							first.PropertyMgr.RelationData.RemoveRelationShip(second, "RivalInlove");
 							List<Npc> fancyNpcs = first.PropertyMgr.RelationData.GetRelationShipNpcs("Fancy");
