@@ -183,6 +183,7 @@ namespace ObnoVo
         public void AfterLoad(ObnoVo.SaveLoad.SL_NpcPropertyMgr data)
         {
             lastupdate = World.Instance.TolSecond;
+            lastrealupdate = lastupdate;
             if (this.Mgr.me.Race.RaceType != g_emNpcRaceType.Wisdom) return;
             var rdata = data.RelationData;
             if (rdata != null)
@@ -634,6 +635,12 @@ namespace ObnoVo
             }
         }
 
+        private bool HasRelationShipNpcs(string r)
+        {
+            List<Npc> lst;
+            return m_mapRelationShips.TryGetValue(r, out lst) && lst != null && lst.Count > 0;
+        }
+
         public List<string> GetRelationShip(Npc npc)
         {
             List<string> list = null;
@@ -708,6 +715,7 @@ namespace ObnoVo
         }
 
         float lastupdate;
+        float lastrealupdate;
         public void Step(float dt)
         {
             if (!Mgr.me.IsPlayerThing) return;
@@ -717,7 +725,8 @@ namespace ObnoVo
             // Runs at most once per game second. dt is widened to the real gap since the last run,
             // so the rate-based drift below stays proportional to elapsed time even when calls are
             // skipped.
-            dt = World.Instance.TolSecond - lastupdate;
+            dt = World.Instance.TolSecond - lastrealupdate;
+            lastrealupdate = World.Instance.TolSecond;
             // A random 0 to 1 second is added to the stamp so that many characters created in the
             // same frame do not all update on the same tick.
             lastupdate = World.Instance.TolSecond + World.RandomRange(0f, 1f);
@@ -1020,7 +1029,7 @@ namespace ObnoVo
                 //告白提高概率
                 float failinloveRate = Mathf.Lerp(0f, 0.0005f, (float)level / 3 * 1f) + World.Instance.map.GetWorldProperty(g_emMapProperty.LoveRate);
                 failinloveRate += him.PropertyMgr.Charisma * 0.001f;
-                if(m_mapRelationShips.ContainsKey("Fancy") || m_mapRelationShips.ContainsKey("Spouse") || m_mapRelationShips.ContainsKey("Lover"))
+                if(HasRelationShipNpcs("Fancy") || HasRelationShipNpcs("Spouse") || HasRelationShipNpcs("Lover"))
                 {
                     failinloveRate /= 1000f;
                 }
