@@ -47,8 +47,11 @@ namespace ObnoVo
             if (targetid > 0) target = ThingMgr.Instance.FindThingByID(targetid) as Npc;
             magic = PracticeMgr.Instance.GetMagicDef(Job.CMD.WorkParam3 as string);
 
-            target.WantSee = Job.CMD as CommandCanSeeBase;
-            target.WantSee.Caster = npc;
+            if (target != null)
+            {
+                target.WantSee = Job.CMD as CommandCanSeeBase;
+                target.WantSee.Caster = npc;
+            }
         }
 
         public override string ToilAnimation
@@ -87,6 +90,13 @@ namespace ObnoVo
             npc.AddSpecialFlag(g_emNpcSpecailFlag.FLAG_NOCOMMUNICATE, 1);
             npc.AddSpecialFlag(g_emNpcSpecailFlag.LostEye, 2);
 
+            // A self-cast doesn't set FLAG_MAGICING. OnLeaveToil uses the same check when removing
+            // it.
+            if (target != npc)
+            {
+                target.AddSpecialFlag(g_emNpcSpecailFlag.FLAG_MAGICING, 1);
+            }
+
             // If any one cost can't be paid, the toil ends with m_bDid false and nothing is
             // deducted. Remaining lifespan is MaxAge minus Age, so CostAge is checked against the
             // years left, not against MaxAge.
@@ -116,13 +126,6 @@ namespace ObnoVo
             // clears both, and OnAfterLoad sets them again because they aren't saved.
             target.WantSee = Job.CMD as CommandCanSeeBase;
             target.WantSee.Caster = npc;
-
-            // A self-cast doesn't set FLAG_MAGICING. OnLeaveToil uses the same check when removing
-            // it.
-            if (target != npc)
-            {
-                target.AddSpecialFlag(g_emNpcSpecailFlag.FLAG_MAGICING, 1);
-            }
 
             // 施法动作
             if (magic != null && !string.IsNullOrEmpty(magic.Ani))
@@ -639,15 +642,15 @@ namespace ObnoVo
 
         protected override void OnLeaveToil(KStateQUnit unit)
         {
-            // This undoes the bonus added in OnEnterToil by the same param, so the two must stay
-            // paired. The target is used here before the null check below.
-            if (Job.CMD.def.Param == 5)
-            {
-                target.PropertyMgr.ModifierProperty("MagicDamageRecoveryPowerAddV", -param);
-            }
-
             if (target != null)
             {
+                // This undoes the bonus added in OnEnterToil by the same param, so the two must
+                // stay paired.
+                if (Job.CMD.def.Param == 5)
+                {
+                    target.PropertyMgr.ModifierProperty("MagicDamageRecoveryPowerAddV", -param);
+                }
+
                 target.SubSpecialFlag(g_emNpcSpecailFlag.FLAG_NONEED, 1);
                 if (target != npc)
                 {
