@@ -44,16 +44,22 @@ namespace ObnoVo
         }
         protected override void OnEnterToil(KStateQUnit unit)
         {
-            npc.view.Face2Pos(plant.ViewPos);
+            if (plant != null)
+                npc.view.Face2Pos(plant.ViewPos);
         }
         protected override void OnStepToil(float dt, KStateQUnit unit)
         {
+            if (plant == null)
+            {
+                unit.IsFinished = true;
+                return;
+            }
             // needtime equals HarvestWork over efficiency times speed. For example, 30 work at 1.5
             // × 2 takes 10 seconds. A zero divisor makes it infinite, so the step never finishes.
             float needtime = plant.def.Harvest.HarvestWork / (npc.GetWorkEfficiency(Job) * npc.GetProperty("PlantHarvestSpeed"));
             SetProgress(unit.keeptime / needtime);
-            // If the plant disappears, the step still finishes as succeeded. The harvest is
-            // skipped, but the experience code still reads plant.
+            // If the plant becomes invalid, the step still finishes as succeeded. The harvest is
+            // skipped, but the experience is still given.
             if (unit.keeptime >= needtime || plant == null || plant.IsValid == false)
             {
                 unit.IsFinished = true;
@@ -85,7 +91,7 @@ namespace ObnoVo
 
         public override string GetDesc()
         {
-            return string.Format(TFMgr.Get("收获:{0}"), plant.GetName());
+            return string.Format(TFMgr.Get("收获:{0}"), plant != null ? plant.GetName() : "");
         }
 
         public override string GetToilKey()
