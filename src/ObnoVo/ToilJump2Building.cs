@@ -68,7 +68,7 @@ namespace ObnoVo
             }
             if (State == g_emJobToilState.Runing || State == g_emJobToilState.Succeeded)
             {
-                if (!jumpout && m_bDid == true)
+                if (!jumpout)
                 {
                     Job.EventJobFinish += (job, state) =>
                     {
