@@ -43,6 +43,8 @@ namespace ObnoVo
             {
                 buildname = LastBuildName;
                 StuffDef = LastStuff;
+                MoveBuilding = null;
+                MoveBuildingItem = null;
                 if (string.IsNullOrEmpty(buildname))
                 {
                     UILogicMgr.Instance.ChangeMode(g_emUILogicMode.Select);
