@@ -56,7 +56,7 @@ namespace ObnoVo
         /// </summary>
         g_emNpcSpecailFlag flag = g_emNpcSpecailFlag.None;
         /// <summary>
-        /// Only assigned when a magic command arrives with more than three arguments. It is written
+        /// Taken from objs[4] when a magic command arrives with more than three arguments, else null. It is written
         /// into WorkParam3 of the commands issued.
         /// </summary>
         string magicname;
@@ -81,6 +81,7 @@ namespace ObnoVo
             base.OnModeEnter(objs);
             SelectThing = true;
             flag = g_emNpcSpecailFlag.None;
+            magicname = null;
             SelectMode = g_emMagicSelectMode.Click;
             CheckFog = true;
             CheckMapVaild = true;
@@ -372,7 +373,7 @@ namespace ObnoVo
                         var npci = collider.GetComponentInParent<NpcView>().npc;
 
                         //可选中的npc
-                        if (npci.def.SelectAble > 0)
+                        if (npci != null && npci.def.SelectAble > 0)
                         {
                             thing = npci;
                             vaildTarget = CheckThing(key, thing);
