@@ -106,7 +106,7 @@ namespace ObnoVo
                         Npc t = hit.GetComponentInParent<NpcView>().npc;
                         // The click applies only to NPCs that are selectable and not flagged as
                         // unselectable. The hover preview in OnModeStep does not test the flag.
-                        if (t.def.SelectAble > 0 && !t.HasSpecialFlag(g_emNpcSpecailFlag.FLAG_CANTSELECT))
+                        if (t != null && t.def.SelectAble > 0 && !t.HasSpecialFlag(g_emNpcSpecailFlag.FLAG_CANTSELECT))
                             if (DoCheckThing(key, t))
                             {
                                 applied = true;
@@ -172,7 +172,7 @@ namespace ObnoVo
                     if (hit != null)
                     {
                         Npc n = hit.GetComponentInParent<NpcView>().npc;
-                        if (n.def.SelectAble > 0)
+                        if (n != null && n.def.SelectAble > 0)
                         {
                             thing = n;
                             check = CheckThing(key, thing);
@@ -347,7 +347,7 @@ namespace ObnoVo
                     // are dropped. Otherwise every passing cell key is sent.
                     if (thingslist.Count > 0)
                         DidApply(thingslist, true);
-                    else
+                    else if (applied)
                         DidApply(targetlist, false);
                     // If nothing passed, the mode stays active so the player can drag again.
                     OnApplyFinish(applied);
