@@ -134,7 +134,7 @@ namespace ObnoVo
                     {
                         //对于npc，得用触发器上的碰撞器。
                         Npc n = hit.GetComponentInParent<NpcView>().npc;
-                        if (n.FightBody.IsAttacker && n.def.SelectAble > 0 && !n.HasSpecialFlag(g_emNpcSpecailFlag.FLAG_CANTSELECT))
+                        if (n != null && n.FightBody.IsAttacker && n.def.SelectAble > 0 && !n.HasSpecialFlag(g_emNpcSpecailFlag.FLAG_CANTSELECT))
                         {
                             SelectThings.Add(n);
 
@@ -356,7 +356,7 @@ namespace ObnoVo
                                     {
                                         if (one.def.SelectAble > 0)
                                         {
-                                            SelectThings.Add(building[0]);
+                                            SelectThings.Add(one);
 
                                             // Virtual buildings are reported as Building, but r
                                             // records VBuilding so the next click resumes cycling
@@ -610,7 +610,7 @@ namespace ObnoVo
                     Npc n = one.GetComponentInParent<NpcView>().npc;
 
                     //只能选可控制的玩家基地里的npc
-                    if (n.IsPlayerThing && !n.IsPuppet && !n.IsCorpse && !n.IsZombie)
+                    if (n != null && n.IsPlayerThing && !n.IsPuppet && !n.IsCorpse && !n.IsZombie)
                     {
                         // The old selection is cleared only if at least one NPC qualifies. A drag
                         // over empty ground keeps the current selection.
