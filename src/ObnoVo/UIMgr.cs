@@ -162,12 +162,13 @@ namespace ObnoVo
         {
             string szName = cLoadState.szName;
 
-            // A repeated request for a name already pending replaces its arguments and drops its
-            // queue slot, without reloading or re-queueing. The resource already requested still
-            // arrives, but the name no longer has a queue entry.
+            // A repeated request for a name already pending replaces its arguments and moves its
+            // queue slot to the end, without reloading. The resource already requested still
+            // arrives and is parked until the name reaches the head of the queue.
             if (m_dictLoadState.ContainsKey(szName))
             {
                 m_lstUILoadQueue.Remove(szName);
+                m_lstUILoadQueue.Add(szName);
                 m_dictLoadState[szName] = cLoadState;
             }
             else
