@@ -301,9 +301,9 @@ namespace ObnoVo
                         else
                         {
                             var def = EsotericaMgr.Instance.GetEsotericaTemplate(data.TID);
-                            // This value is not clamped, unlike the manual lists, so StarLevel is
-                            // used here directly as the level controller index.
-                            bnt.m_Level.selectedIndex = def.StarLevel;
+                            // Star level is clamped, as in the manual lists, to match the
+                            // three-frame level controller.
+                            bnt.m_Level.selectedIndex = Mathf.Clamp(def.StarLevel, 0, 2);
                             bnt.m_icon.url = def.GetIcon();
                         }
                     }
