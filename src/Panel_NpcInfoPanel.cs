@@ -113,10 +113,10 @@ public class Panel_NpcInfoPanel : Panel_Base
             progress.visible = true;
             Vector2 skillValue = npc.PropertyMgr.SkillData.GetSkillEvaluate(type);
             NpcSkillData.NpcSkillUnit skillUnit = npc.PropertyMgr.SkillData.GetSkill(type);
-            // A skill the character lacks keeps its bar visible but also keeps whatever value,
-            // text and tooltip the bar held from the last character shown.
+            // A skill the character lacks has its bar hidden.
             if (skillUnit == null)
             {
+                progress.visible = false;
                 continue;
             }
             // y is the bar value and x the level; both are drawn on a fixed 0..50 scale, so a
