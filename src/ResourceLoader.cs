@@ -388,10 +388,9 @@ public class ResourceLoader : MonoBehaviour
                         if (Up == 0)
                         {
                             var texture = Renderer.sharedMaterial.mainTexture as Texture2D;
-                            // Each dimension is raised to at least 32. For example, a 16×64 source
-                            // gives a 32×64 texture.
-                            Texture2D newTexture = new Texture2D(Mathf.Max(32, texture.width), Mathf.Max(32, texture.height), texture.format, false);
-                            Graphics.CopyTexture(texture, newTexture);
+                            // The copy has the source's size and holds only its top mip level.
+                            Texture2D newTexture = new Texture2D(texture.width, texture.height, texture.format, false);
+                            Graphics.CopyTexture(texture, 0, 0, newTexture, 0, 0);
                             newTexture.Apply();
 
                             dmat.mainTexture = newTexture;
@@ -399,7 +398,7 @@ public class ResourceLoader : MonoBehaviour
                         var maskTexture = Renderer.sharedMaterial.GetTexture("_MaskTex") as Texture2D;
                         if (maskTexture != null)
                         {
-                            Texture2D newMaskTexture = new Texture2D(Mathf.Max(32, maskTexture.width), Mathf.Max(32, maskTexture.height));
+                            Texture2D newMaskTexture = new Texture2D(maskTexture.width, maskTexture.height);
 
                             UpMaskColor = maskTexture.GetPixels();
                             {
@@ -417,9 +416,9 @@ public class ResourceLoader : MonoBehaviour
                                     UpMaskColor[i].b = c.b * a + (1 - a) * c1.b;
                                     UpMaskColor[i].a = 0;
                                 }
-                                // SetPixels only fills the texture. Nothing here calls Apply, so
-                                // the pixels are not uploaded by this code.
+                                // SetPixels fills the texture and Apply uploads the pixels.
                                 newMaskTexture.SetPixels(UpMaskColor);
+                                newMaskTexture.Apply();
                             }
                             dmat.SetTexture("_MaskTex", newMaskTexture);
                         }
@@ -446,15 +445,15 @@ public class ResourceLoader : MonoBehaviour
                         {
                             umat = new Material(Renderer.sharedMaterial);
                             var texture = Renderer.sharedMaterial.mainTexture as Texture2D;
-                            Texture2D newTexture = new Texture2D(Mathf.Max(32, texture.width), Mathf.Max(32, texture.height), texture.format, false);
-                            Graphics.CopyTexture(texture, newTexture);
+                            Texture2D newTexture = new Texture2D(texture.width, texture.height, texture.format, false);
+                            Graphics.CopyTexture(texture, 0, 0, newTexture, 0, 0);
                             newTexture.Apply();
                             umat.mainTexture = newTexture;
 
                             var maskTexture = Renderer.sharedMaterial.GetTexture("_MaskTex") as Texture2D;
                             if (maskTexture != null)
                             {
-                                Texture2D newMaskTexture = new Texture2D(Mathf.Max(32, maskTexture.width), Mathf.Max(32, maskTexture.height));
+                                Texture2D newMaskTexture = new Texture2D(maskTexture.width, maskTexture.height);
 
                                 DownMaskColor = maskTexture.GetPixels();
                                 {
@@ -469,6 +468,7 @@ public class ResourceLoader : MonoBehaviour
                                         DownMaskColor[i].a = 0;
                                     }
                                     newMaskTexture.SetPixels(DownMaskColor);
+                                    newMaskTexture.Apply();
                                 }
                                 umat.SetTexture("_MaskTex", newMaskTexture);
                             }
@@ -500,7 +500,7 @@ public class ResourceLoader : MonoBehaviour
                 var maskTexture = brender.sharedMaterial.GetTexture("_MaskTex") as Texture2D;
                 if (maskTexture != null)
                 {
-                    Texture2D newMaskTexture = new Texture2D(Mathf.Max(32, maskTexture.width), Mathf.Max(32, maskTexture.height));
+                    Texture2D newMaskTexture = new Texture2D(maskTexture.width, maskTexture.height);
 
                     BodyMaskColor = maskTexture.GetPixels();
                     {
@@ -515,6 +515,7 @@ public class ResourceLoader : MonoBehaviour
                             BodyMaskColor[i].a = 0;
                         }
                         newMaskTexture.SetPixels(BodyMaskColor);
+                        newMaskTexture.Apply();
                     }
                     bmat.SetTexture("_MaskTex", newMaskTexture);
                 }
@@ -590,9 +591,12 @@ public class ResourceLoader : MonoBehaviour
             if (combie)
             {
                 // Combine builds the merged renderer with its own material, so the per-part
-                // materials are destroyed afterwards.
+                // materials and the textures made for them are destroyed afterwards.
                 Combine(root.transform);
 
+                DestroyGeneratedTextures(umat, true);
+                DestroyGeneratedTextures(dmat, Up == 0);
+                DestroyGeneratedTextures(bmat, false);
                 UnityEngine.Object.Destroy(umat);
                 UnityEngine.Object.Destroy(dmat);
                 UnityEngine.Object.Destroy(bmat);
@@ -601,6 +605,23 @@ public class ResourceLoader : MonoBehaviour
             CallBack(root);
 
             yield break;
+        }
+
+        private static void DestroyGeneratedTextures(Material mat, bool withMain)
+        {
+            if (mat == null)
+            {
+                return;
+            }
+            if (withMain && mat.mainTexture != null)
+            {
+                UnityEngine.Object.Destroy(mat.mainTexture);
+            }
+            Texture mask = mat.GetTexture("_MaskTex");
+            if (mask != null)
+            {
+                UnityEngine.Object.Destroy(mask);
+            }
         }
 
         //替换部件

@@ -313,5 +313,11 @@ namespace UnityEngine
         {
             if (src is Texture2D s && dst is Texture2D d && s.width == d.width && s.height == d.height) d.SetPixels(s.GetPixels());
         }
+
+        /// <summary>Copies the top level of one texture to another of the same size; the stand-in holds no other level.</summary>
+        public static void CopyTexture(Texture src, int srcElement, int srcMip, Texture dst, int dstElement, int dstMip)
+        {
+            CopyTexture(src, dst);
+        }
     }
 }
