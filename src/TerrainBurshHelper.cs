@@ -10,6 +10,8 @@ public class TerrainBurshHelper : MonoBehaviour
     Tilemap map;
     public Texture2D mask;
     public static Texture2D colormask;
+    static int colormaskUsers;
+    bool usesColormask;
     public Texture2D[] brushs;
 
     public bool DrawColorMask;
@@ -29,21 +31,28 @@ public class TerrainBurshHelper : MonoBehaviour
         map.IsBurshMode = true;
         map.RecalculateMapBounds();
         mask = new Texture2D(MapSize * mapMask, MapSize * mapMask, TextureFormat.RGBA32, false);
-        // The colour mask is static and shared; only the first instance creates it and fills the
+        // The colour mask is static and shared; only the first instance creates it and fills its
         // initial values.
-        if(colormask==null)
+        if (!usesColormask)
+        {
+            usesColormask = true;
+            colormaskUsers++;
+        }
+        bool fillColor = colormask == null;
+        if(fillColor)
         {
             
             colormask = new Texture2D(MapSize * mapMask, MapSize * mapMask, TextureFormat.RGBA32, false);
+        }
             for (int j = 0; j < mask.width; j++)
             {
                 for (int i = 0; i < mask.height; i++)
                 {
                     mask.SetPixel(j,i,new Color(1f,0,0,1f));
-                    colormask.SetPixel(j,i,new Color(0,0,0, 1f));
+                    if (fillColor)
+                        colormask.SetPixel(j,i,new Color(0,0,0, 1f));
                 }
             }
-        }
        
         map.Material.SetTexture("_ControlMask", mask);
         map.Material.SetTexture("_ColorMask", colormask);
@@ -51,9 +60,17 @@ public class TerrainBurshHelper : MonoBehaviour
 
     private void OnDestroy()
     {
-        // Destroying the shared colour mask and clearing it lets the next Init create a fresh one.
-        Destroy(colormask);
-        colormask = null;
+        // The last instance using the shared colour mask destroys and clears it, so the next Init
+        // creates a fresh one.
+        if (usesColormask)
+        {
+            usesColormask = false;
+            if (--colormaskUsers == 0)
+            {
+                Destroy(colormask);
+                colormask = null;
+            }
+        }
     }
 
     public void SetSnowTex(Texture tex)
