@@ -16,6 +16,7 @@ public class TestLine : MonoBehaviour
 
         // A 16384-square texture, to compare with the maximum logged above.
         Texture2D tex = new Texture2D(1024 * 16,1024*16);
+        DestroyImmediate(tex);
 
 
     }
