@@ -17,9 +17,6 @@ public static class UIObject
 		// Operator precedence applies ?? to the joined string, so a null szExt simply adds
 		// nothing.
 		instantiate.name = original.name + szExt ?? string.Empty;
-        // The copy takes the original's parent and local transform, overriding any parent or
-        // position passed to Instantiate.
-        SetInstantiateObjTransform(original.transform, instantiate.transform);
         // Event senders and name registration must be rebuilt on the copy; otherwise lookups and
         // events will not reach it.
         BaseEventCreater.CreateAll(instantiate);
@@ -54,18 +51,20 @@ public static class UIObject
 	public static T Instantiate<T>(T original, string szExt) where T : UnityEngine.Component
 	{
 		T nTransform = GameObject.Instantiate<T>(original);
+		// With no parent or position given, the copy takes the original's parent and local transform.
+		SetInstantiateObjTransform(original.transform, nTransform.transform);
 		OnGameObjectInstantiateFinish(original.gameObject, nTransform.gameObject, szExt);
 		return nTransform;
 	}
 	
 
 	/// <summary>
-	/// The parent argument is not passed to Instantiate; the copy still ends up under the
-	/// original's parent.
+	/// The parent argument is passed to Instantiate; the copy ends up under the given
+	/// parent.
 	/// </summary>
 	public static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation, Transform parent, string szExt)
 	{
-		GameObject nGameObject = GameObject.Instantiate<GameObject>( original, position, rotation);
+		GameObject nGameObject = GameObject.Instantiate<GameObject>( original, position, rotation, parent);
 		OnGameObjectInstantiateFinish(original, nGameObject, szExt);
 		return nGameObject;
 	}
@@ -78,6 +77,8 @@ public static class UIObject
 	public static GameObject Instantiate(GameObject original, string szExt)
 	{
 		GameObject nGameObject = GameObject.Instantiate<GameObject>(original);
+		// With no parent or position given, the copy takes the original's parent and local transform.
+		SetInstantiateObjTransform(original.transform, nGameObject.transform);
 		OnGameObjectInstantiateFinish(original, nGameObject, szExt);
 		return nGameObject;
 	}
