@@ -100,10 +100,9 @@ public class Wnd_NpcWork : Window
                 entry.m_Die.selectedIndex = 0;
             }
 
-            // Pooled rows keep their combo items and handler, so the option list and the onChanged
-            // hook are added only the first time a row is built; later reuse only resets value and
-            // data.
-            if (entry.m_n17.items.Length == 0)
+            // Pooled rows keep their combo handler, so the onChanged hook is added only the first
+            // time a row is built; the option list is rebuilt for the current worker on each refresh.
+            bool firstUse = entry.m_n17.items.Length == 0;
             {
                 // Slot 0 is "none" with value "0", then Treat, then every kind from Cooking up to
                 // 15 that this worker has a setting for.
@@ -113,8 +112,7 @@ public class Wnd_NpcWork : Window
                 names.Add(GameDefine.GetWorkName(g_emBehaviourWorkKind.Treat));
                 vals.Add(((int)g_emBehaviourWorkKind.Treat).ToString());
                 
-                // Because the options are built once per pooled row, they reflect whichever worker
-                // first used that row.
+                // The options are rebuilt on every refresh, so they reflect the worker now in this row.
                 for (g_emBehaviourWorkKind w = g_emBehaviourWorkKind.Cooking; (int)w < 16; w++)
                 {
                     if (!npc.JobEngine.BehaviouSetting.ContainsKey(w)) continue;
@@ -124,7 +122,7 @@ public class Wnd_NpcWork : Window
                 
                 entry.m_n17.items =names.ToArray();
                 entry.m_n17.values = vals.ToArray();
-                entry.m_n17.onChanged.Add(__clickVIP);
+                if (firstUse) entry.m_n17.onChanged.Add(__clickVIP);
             }
             // The combo value must match one of the stored value strings, e.g. a Treat priority
             // shows Treat's enum int.
