@@ -167,7 +167,7 @@ public class Wnd_ThingHUD : Window
                     {
                         UIInfo.m_Progress.visible = false;
                     }
-                    visible = false;
+                    visible = true;
                 }
                 else
                 {
