@@ -158,11 +158,11 @@ public class Wnd_World : Window
                 // Level maps to the PlaceKind page, clamped to 0..3.
                 bnt.m_PlaceKind.selectedIndex = Mathf.Clamp(def.Level - 1, 0, 3);
                 // Flipping mirrors the icon, then moves it right by the sprite width so it stays
-                // within the button; this reads sprIcon without checking it is non-null.
+                // within the button; without a sprite the button width is used instead.
                 if (def.Flipping > 0)
                 {
                     bnt.m_icon.scaleX = -1;
-                    bnt.m_icon.x = sprIcon.rect.width;
+                    bnt.m_icon.x = sprIcon != null ? sprIcon.rect.width : bnt.width;
                 }
                     
             }
