@@ -46,8 +46,8 @@ public class GMyUBB : UBBParserOld
     public static GMyUBB inst = new GMyUBB();
 
     /// <summary>
-    /// Each name here is registered to onTag_Lable and must also have an entry in aag below. A name
-    /// that is registered but has no aag entry triggers the assert and fails the parse.
+    /// Each name here is registered to onTag_Lable and must also have an entry in tagCaseNumbers below. A name
+    /// that is registered but has no tagCaseNumbers entry triggers the assert and fails the parse.
     /// </summary>
     private List<string> NormalLable = new List<string>
     {
@@ -197,7 +197,7 @@ public class GMyUBB : UBBParserOld
     /// Maps a tag name to its case number in the switch below. It is static and built lazily on
     /// first use, so it is shared by every instance.
     /// </summary>
-    private static Dictionary<string, int> aag;
+    private static Dictionary<string, int> tagCaseNumbers;
 
     protected string onTag_Lable(string tagName, bool end, string attr)
     {
@@ -208,7 +208,7 @@ public class GMyUBB : UBBParserOld
             return null;
         }
 
-        int num;
+        int caseNumber;
         // Closing tags produce no text.
         if (end)
         {
@@ -217,7 +217,7 @@ public class GMyUBB : UBBParserOld
 
         try
         {
-            int num2;
+            int sexFilter;
             if (tagName == null)
             {
                 GException.G_Assert(false, tagName);
@@ -227,7 +227,7 @@ public class GMyUBB : UBBParserOld
 
             // The numbers here must match the case labels below. Changing one without the other
             // sends a tag to the wrong branch.
-            if (aag == null)
+            if (tagCaseNumbers == null)
             {
                 var dictionary = new Dictionary<string, int>(41);
                 dictionary.Add("set", 0);
@@ -272,12 +272,12 @@ public class GMyUBB : UBBParserOld
                 dictionary.Add("desc_action", 39);
                 dictionary.Add("obj_action", 40);
 
-                aag = dictionary;
+                tagCaseNumbers = dictionary;
             }
 
-            if (aag.TryGetValue(tagName, out num))
+            if (tagCaseNumbers.TryGetValue(tagName, out caseNumber))
             {
-                switch (num)
+                switch (caseNumber)
                 {
                     // set takes the form "n,tag". It parses the tag in a fresh context and stores
                     // the result under key n, and it outputs nothing itself. Example:
@@ -707,10 +707,10 @@ public class GMyUBB : UBBParserOld
                     }
                     case 25:
                     {
-                        num2 = 0;
+                        sexFilter = 0;
                         if (!string.IsNullOrEmpty(attr))
                         {
-                            num2 = int.Parse(attr);
+                            sexFilter = int.Parse(attr);
                         }
 
                         // Attribute 0 accepts any other Wisdom-race NPC. 1 accepts only the
@@ -720,11 +720,11 @@ public class GMyUBB : UBBParserOld
                         {
                             if (n != me && n.Race.RaceType == g_emNpcRaceType.Wisdom)
                             {
-                                if (num2 != 0)
+                                if (sexFilter != 0)
                                 {
-                                    if (num2 != 1 || n.Sex == me.Sex)
+                                    if (sexFilter != 1 || n.Sex == me.Sex)
                                     {
-                                        return num2 == 2 && n.Sex == me.Sex;
+                                        return sexFilter == 2 && n.Sex == me.Sex;
                                     }
                                 }
 
@@ -746,10 +746,10 @@ public class GMyUBB : UBBParserOld
                     }
                     case 26:
                     {
-                        num2 = 0;
+                        sexFilter = 0;
                         if (!string.IsNullOrEmpty(attr))
                         {
-                            num2 = int.Parse(attr);
+                            sexFilter = int.Parse(attr);
                         }
 
                         var npc = me.map.Things.RandomNpc(n =>
@@ -758,11 +758,11 @@ public class GMyUBB : UBBParserOld
                             // IsPlayerThing is true.
                             if (n != me && n.Race.RaceType == g_emNpcRaceType.Wisdom && n.IsPlayerThing)
                             {
-                                if (num2 != 0)
+                                if (sexFilter != 0)
                                 {
-                                    if (num2 != 1 || n.Sex == me.Sex)
+                                    if (sexFilter != 1 || n.Sex == me.Sex)
                                     {
-                                        return num2 == 2 && n.Sex == me.Sex;
+                                        return sexFilter == 2 && n.Sex == me.Sex;
                                     }
                                 }
 
@@ -803,16 +803,16 @@ public class GMyUBB : UBBParserOld
                     }
                     case 29:
                     {
-                        var num3 = me.PropertyMgr.Practice.GetRandomLearnedEsoterica();
+                        var esotericaId = me.PropertyMgr.Practice.GetRandomLearnedEsoterica();
                         // An empty key means no esoterica has been learned, which fails the
                         // sentence.
-                        if (string.IsNullOrEmpty(num3))
+                        if (string.IsNullOrEmpty(esotericaId))
                         {
                             failed = true;
                             return null;
                         }
 
-                        var see = EsotericaMgr.Instance.GetEsoterica(num3);
+                        var see = EsotericaMgr.Instance.GetEsoterica(esotericaId);
                         return "<font color=OBJCOLOR>《" + see.DisplayName + "》</font>";
                     }
                     case 30:
@@ -921,7 +921,7 @@ public class GMyUBB : UBBParserOld
                     }
                     case 38:
                     {
-                        var indexxx = new List<Thing>();
+                        var nearThings = new List<Thing>();
                         // Gathers things in grid cells around me with radius 6. Returning true
                         // from the callback lets the search go on to every cell.
                         GridMgr.Inst.DoAroundKey(me.Key, 6, (index, node) =>
@@ -939,20 +939,20 @@ public class GMyUBB : UBBParserOld
                                         continue;
                                     }
 
-                                    indexxx.Add(thing);
+                                    nearThings.Add(thing);
                                 }
                             }
 
                             return true;
                         });
         
-                        if (indexxx.Count == 0)
+                        if (nearThings.Count == 0)
                         {
                             failed = true;
                             return null;
                         }
 
-                        return "<font color=OBJCOLOR>" + indexxx[UnityEngine.Random.Range(0, indexxx.Count)].GetName() +
+                        return "<font color=OBJCOLOR>" + nearThings[UnityEngine.Random.Range(0, nearThings.Count)].GetName() +
                                "</font>";
                     }
                     case 39:
@@ -997,7 +997,7 @@ public class GMyUBB : UBBParserOld
                     }
                 }
             }
-            // Reached only for a registered tag that has no aag entry or no case.
+            // Reached only for a registered tag that has no tagCaseNumbers entry or no case.
             GException.G_Assert(false, tagName);
             failed = true;
             return null;
