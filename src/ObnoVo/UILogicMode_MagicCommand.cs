@@ -48,7 +48,7 @@ namespace ObnoVo
             //专属器  一个法术对应的类型
             MagicClass = PracticeMgr.Instance.GetMagicClass(magicname);
 
-            // Each clicked or dragged key is checked with bab.CheckKeyVaild before any target test
+            // Each clicked or dragged key is checked with CurMap.CheckKeyVaild before any target test
             // runs.
             CheckMapVaild = true;
 
@@ -78,7 +78,7 @@ namespace ObnoVo
             if (IsDraging || bnt != 0)
                 return;
 
-            if (CheckMapVaild && !bab.CheckKeyVaild(key))
+            if (CheckMapVaild && !CurMap.CheckKeyVaild(key))
                 return;
 
             bool applied = false;
@@ -116,7 +116,7 @@ namespace ObnoVo
                 }
                 else
                 {
-                    Thing t = bab.Things.GetThingAtGrid(key, GetThingType());
+                    Thing t = CurMap.Things.GetThingAtGrid(key, GetThingType());
                     if (t != null && t.IsValid)
                         if (DoCheckThing(key, t))
                         {
@@ -307,7 +307,7 @@ namespace ObnoVo
                     {
                         int k = grids[i];
 
-                        if (CheckMapVaild && !bab.CheckKeyVaild(k))
+                        if (CheckMapVaild && !CurMap.CheckKeyVaild(k))
                             continue;
 
                         if (SelectThing)
@@ -323,7 +323,7 @@ namespace ObnoVo
                             }
                             else
                             {
-                                Thing t = bab.Things.GetThingAtGrid(k, GetThingType());
+                                Thing t = CurMap.Things.GetThingAtGrid(k, GetThingType());
                                 if (t != null && t.IsValid)
                                     if (DoCheckThing(k, t))
                                     {

@@ -9,7 +9,7 @@ namespace ObnoVo
 	/// </summary>
 	public abstract class UILogicMode_SelectThingsBase : UILogicModeBase
 	{
-		protected Map bab;
+		protected Map CurMap;
 		protected bool SelectThing;
 		protected g_emMagicSelectMode SelectMode;
 		protected bool CheckFog;
@@ -22,7 +22,7 @@ namespace ObnoVo
 
 		public override void OnModeEnter(params object[] objs)
 		{
-			bab = World.Instance.map;
+			CurMap = World.Instance.map;
 			SelectThing = true;
 			SelectMode = g_emMagicSelectMode.Area;
 			CheckFog = false;
@@ -62,7 +62,7 @@ namespace ObnoVo
 		/// </summary>
 		protected bool DoCheckThing(int key, Thing t)
 		{
-			if (CheckFog && bab.IsInDark(key))
+			if (CheckFog && CurMap.IsInDark(key))
 			{
 				return false;
 			}
@@ -71,7 +71,7 @@ namespace ObnoVo
 
 		private bool ApplyKey(int key)
 		{
-			if (CheckMapVaild && !bab.CheckKeyVaild(key))
+			if (CheckMapVaild && !CurMap.CheckKeyVaild(key))
 			{
 				return false;
 			}
@@ -81,7 +81,7 @@ namespace ObnoVo
 				g_emThingType type = GetThingType();
 				if (type != g_emThingType.None)
 				{
-					t = bab.Things.GetThingAtGrid(key, type);
+					t = CurMap.Things.GetThingAtGrid(key, type);
 					if (t == null || !t.IsValid)
 					{
 						return false;
