@@ -169,13 +169,13 @@ public class Panel_NpcInfoPanel : Panel_Base
         // potential in the last slot.
         float[] vs = new float[6];
         int v;
-        float asd;
+        float baseValue;
         // The casts assume the first five g_emNpcBasePropertyType values are 0 to 4 in chart
         // order.
         for(v=0;v<5;v++)
         {
-            asd = npc.PropertyMgr.BaseData.GetValue((g_emNpcBasePropertyType)v);
-            vs[v] = asd / 10;
+            baseValue = npc.PropertyMgr.BaseData.GetValue((g_emNpcBasePropertyType)v);
+            vs[v] = baseValue / 10;
         }
         // Potential 4 gives 4 * 15 / 100 = 0.6; the tooltip uses this unclamped value, while the
         // chart value is clamped to 1 further down.
