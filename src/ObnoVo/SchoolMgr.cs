@@ -657,15 +657,15 @@ namespace ObnoVo
 		{
 			if (WorldMgr.Instance.IsLoading)
 				return;
-			int oous = this.UnLockLevel;
+			int oldLevel = this.UnLockLevel;
 			this.UnLockScore += score;
-			int uous = (int)GameDefine.GetValueByMap(GameDefine.UnLockScore2Level, this.UnLockScore);
+			int newLevel = (int)GameDefine.GetValueByMap(GameDefine.UnLockScore2Level, this.UnLockScore);
 			// Level-up events fire only when the mapped level rises. No updates are made while a
 			// save is loading.
-			if(oous < uous)
+			if(oldLevel < newLevel)
             {
-				GameEventMgr.Instance.TriggerEvent(GameDefine.UnLockLevel2Event[uous], null, null);
-				UnLockLevel = uous;
+				GameEventMgr.Instance.TriggerEvent(GameDefine.UnLockLevel2Event[newLevel], null, null);
+				UnLockLevel = newLevel;
 				Wnd_GameMain.Instance.UpdateCMDS();
 				Wnd_GameMain.Instance.CancelSelect();
             }
