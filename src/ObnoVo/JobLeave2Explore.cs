@@ -34,51 +34,51 @@ namespace ObnoVo
 		protected override List<ToilBase> GetToilList()
 		{
 			List<ToilBase> list = new List<ToilBase>();
-			int num = 0;
+			int targetKey = 0;
 			// Picks an edge offset between 30% and 60% of the grid size, e.g. 60 to 120 on a 200
 			// grid.
-			int num2 = World.RandomRange((int)((float)GridMgr.Inst.Size * 0.3f), (int)((float)GridMgr.Inst.Size * 0.6f));
-			int num3 = World.RandomRange(0, 4);
+			int edgeOffset = World.RandomRange((int)((float)GridMgr.Inst.Size * 0.3f), (int)((float)GridMgr.Inst.Size * 0.6f));
+			int firstSide = World.RandomRange(0, 4);
 			for (int i = 0; i < 4; i++)
 			{
-				int num4 = num3 + i;
-				if (num4 >= 4)
+				int side = firstSide + i;
+				if (side >= 4)
 				{
-					// Wraps by 3 rather than 4, so index 0 is reached only when num3 is 0. Only
+					// Wraps by 3 rather than 4, so index 0 is reached only when firstSide is 0. Only
 					// the last loop result is used.
-					num4 -= 3;
+					side -= 3;
 				}
-				int num5 = 0;
-				switch (num4)
+				int edgeKey = 0;
+				switch (side)
 				{
 				case 0:
-					num5 = GridMgr.Inst.P2Key(0, num2 + i, false);
+					edgeKey = GridMgr.Inst.P2Key(0, edgeOffset + i, false);
 					break;
 				case 1:
-					num5 = GridMgr.Inst.P2Key(GridMgr.Inst.Size - 1, num2 + i, false);
+					edgeKey = GridMgr.Inst.P2Key(GridMgr.Inst.Size - 1, edgeOffset + i, false);
 					break;
 				case 2:
-					num5 = GridMgr.Inst.P2Key(num2 + i, 0, false);
+					edgeKey = GridMgr.Inst.P2Key(edgeOffset + i, 0, false);
 					break;
 				case 3:
-					num5 = GridMgr.Inst.P2Key(num2 + i, GridMgr.Inst.Size - 1, false);
+					edgeKey = GridMgr.Inst.P2Key(edgeOffset + i, GridMgr.Inst.Size - 1, false);
 					break;
 				}
-				num = num5;
+				targetKey = edgeKey;
 			}
-			if (num > 0)
+			if (targetKey > 0)
 			{
 				// Searches up to 25 around the edge grid for one the worker can reach, and the
 				// first reachable grid wins.
-				GridMgr.Inst.DoAroundKey(num, 25, (int index, int node) => {
+				GridMgr.Inst.DoAroundKey(targetKey, 25, (int index, int node) => {
 					if (this.Worker.map.CheckPath(this.Worker, node, g_emPathEndMode.OnPos, false, false) > 0)
 					{
-						num = node;
+						targetKey = node;
 						return false;
 					}
 					return true;
 				});
-				ToilGoto toilGoto = ToilGoto.GotoGrid(num, g_emPathEndMode.OnPos, null);
+				ToilGoto toilGoto = ToilGoto.GotoGrid(targetKey, g_emPathEndMode.OnPos, null);
 				// justfly is set on this edge move and on the return move below.
 				toilGoto.justfly = true;
 				toilGoto.SetFlag("Leave");
