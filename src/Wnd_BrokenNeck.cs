@@ -50,22 +50,22 @@ public class Wnd_BrokenNeck : Window
 	/// </summary>
 	private int GetPlusFlag(float v, float b, float offset)
 	{
-		int num = 0;
-		int num2 = 1;
+		int steps = 0;
+		int sign = 1;
 		if (v >= b)
 		{
 			v -= b;
-			num = Mathf.Clamp(Mathf.CeilToInt(v / offset), 0, 5);
+			steps = Mathf.Clamp(Mathf.CeilToInt(v / offset), 0, 5);
 		}
 		else
 		{
 			v = b - v;
-			num = Mathf.Clamp(Mathf.CeilToInt(v / offset), 0, 5);
-			num2 = -1;
+			steps = Mathf.Clamp(Mathf.CeilToInt(v / offset), 0, 5);
+			sign = -1;
 		}
 		// The sign is applied after clamping, so values far below the baseline bottom out at 0 and
 		// values far above top out at 10.
-		return num * num2 + 5;
+		return steps * sign + 5;
 	}
 
 	protected override void OnUpdate()
@@ -438,33 +438,33 @@ public class Wnd_BrokenNeck : Window
 		{
 			return;
 		}
-		bool flag = true;
+		bool enough = true;
 		string text = string.Empty;
 		if (neck.Kind == g_emGongBottleNeckType.Chance || neck.Kind == g_emGongBottleNeckType.Gold)
 		{
 			// Ling must be at 99% of max. For example, max 10000 requires 9900.
-			string text2 = string.Format("{0}:{1:N0}\n", GameDefine.PracticeResourcTxts[g_emPracticeResourceType.Ling], npc.MaxLing * 0.99f);
+			string lingLine = string.Format("{0}:{1:N0}\n", GameDefine.PracticeResourcTxts[g_emPracticeResourceType.Ling], npc.MaxLing * 0.99f);
 			if (!npc.PropertyMgr.Practice.CheckResource(g_emPracticeResourceType.Ling, npc.MaxLing * 0.99f))
 			{
-				flag = false;
-				text2 = $"<font color=#FF0000>{text2}</font>";
+				enough = false;
+				lingLine = $"<font color=#FF0000>{lingLine}</font>";
 			}
-			text += text2;
+			text += lingLine;
 		}
 		if (neck.ResourceCost != null)
 		{
 			foreach (GongStageNeck.BottleNeckCost item in neck.ResourceCost)
 			{
-				string text3 = $"{GameDefine.PracticeResourcTxts[item.kind]}:{item.value}\n";
+				string costLine = $"{GameDefine.PracticeResourcTxts[item.kind]}:{item.value}\n";
 				if (!npc.PropertyMgr.Practice.CheckResource(item.kind, item.value))
 				{
-					flag = false;
-					text3 = $"<font color=#FF0000>{text3}</font>";
+					enough = false;
+					costLine = $"<font color=#FF0000>{costLine}</font>";
 				}
-				text += text3;
+				text += costLine;
 			}
 		}
-		// flag turns false on any unmet cost, and unmet lines are drawn in red.
+		// enough turns false on any unmet cost, and unmet lines are drawn in red.
 		UIInfo.m_NeedRes.visible = !string.IsNullOrEmpty(text);
 		UIInfo.m_rescost.text = text;
 		text = string.Empty;
@@ -473,7 +473,7 @@ public class Wnd_BrokenNeck : Window
 		{
 			foreach (ItemCostData item2 in neck.ItemCost)
 			{
-				string text4 = $"{GameDefine.GetItemCostDataName(item2)}x{item2.count}\n";
+				string itemLine = $"{GameDefine.GetItemCostDataName(item2)}x{item2.count}\n";
 				UI_Lable_icon_text uI_Lable_icon_text = UIInfo.m_itemcost.AddItemFromPool() as UI_Lable_icon_text;
 				uI_Lable_icon_text.m_Mode.selectedIndex = 0;
 				int quality;
@@ -482,9 +482,9 @@ public class Wnd_BrokenNeck : Window
 				if (npc.Bag.FindItem(item2.name, 1, out quality, freeze: false, item2.tag, item2.minlevel, item2.maxlevel) == null && npc.map.Things.FindItems(npc, 9999, item2.count, item2.name, 0, item2.tag, item2.minlevel, item2.maxlevel, null) == null)
 				{
 					uI_Lable_icon_text.m_Mode.selectedIndex = 1;
-					flag = false;
+					enough = false;
 				}
-				uI_Lable_icon_text.title = text4;
+				uI_Lable_icon_text.title = itemLine;
 				ThingDef def = ThingMgr.Instance.GetDef(g_emThingType.Item, item2.name);
 				uI_Lable_icon_text.icon = def.GetTexPath(0);
 				uI_Lable_icon_text.m_icon.color = def.Color;
@@ -494,7 +494,7 @@ public class Wnd_BrokenNeck : Window
 		UIInfo.m_NeedItem.visible = (UIInfo.m_itemcost.numItems > 0);
 		// text is empty at this point, so this clears the list's own text.
 		UIInfo.m_itemcost.text = text;
-		UIInfo.m_n145.enabled = (flag && npc.CanDoMagic());
+		UIInfo.m_n145.enabled = (enough && npc.CanDoMagic());
 		UIInfo.m_n223.enabled = UIInfo.m_n145.enabled;
 	}
 
