@@ -330,17 +330,17 @@ public class Panel_ResTree : Panel_Base
             return;
         }
         int[] itemData = World.Instance.Warehouse.GetItemData(name);
-        int num = 0;
-        int num2 = 0;
+        int count = 0;
+        int needed = 0;
         if (itemData != null)
         {
-            num = itemData[0];
-            num2 = itemData[1];
+            count = itemData[0];
+            needed = itemData[1];
         }
         // Shown as the stock count followed by "(-n)" when the second value is positive, e.g. 5
         // and 8 give "5(-8)", drawn in red because 5 < 8.
-        string text = string.Format("{0}{1}", num, (num2 <= 0) ? string.Empty : string.Format("(-{0})", num2));
-        if (num < num2)
+        string text = string.Format("{0}{1}", count, (needed <= 0) ? string.Empty : string.Format("(-{0})", needed));
+        if (count < needed)
         {
             text = GameDefine.BindUBBColor(Color.red, text);
         }
