@@ -188,20 +188,20 @@ public class Panel_NpcPropertyPanel : Panel_Base
 	{
 		// The previous npc is kept so the experience animation only plays when the lead state
 		// changes, or on the first call when it is null.
-		Npc npc = this.npc;
+		Npc previous = this.npc;
 		this.npc = n;
 		this.Panel.m_n32.text = this.npc.Name;
-		float num = ((float)Screen.width * 1f) / ((float)Screen.height);
+		float aspect = ((float)Screen.width * 1f) / ((float)Screen.height);
 		// Aspect ratios above 2.1 (e.g. 2560/1080 ≈ 2.37) force state 2 whatever the lead flag is.
-		this.Panel.m_VIP.selectedIndex = ((!(num > 2.1f)) ? ((!this.npc.IsLead) ? 0 : 1) : 2);
-		if (npc == null || npc.IsLead)
+		this.Panel.m_VIP.selectedIndex = ((!(aspect > 2.1f)) ? ((!this.npc.IsLead) ? 0 : 1) : 2);
+		if (previous == null || previous.IsLead)
 		{
 			if (!this.npc.IsLead)
 			{
 				this.PlayExpAni(true);
 			}
 		}
-		if (npc == null || !npc.IsLead)
+		if (previous == null || !previous.IsLead)
 		{
 			if (this.npc.IsLead)
 			{
@@ -219,19 +219,19 @@ public class Panel_NpcPropertyPanel : Panel_Base
 			(this.npc.Rank != g_emNpcRank.Disciple) ? "?" : Mathf.FloorToInt(this.npc.MaxAge).ToString()
 		});
 
-		float[] array = new float[6];
+		float[] chartValues = new float[6];
 		this.Panel.m_n32.color = ((!this.npc.ComeNpc) ? GameUlt.HtmlString2Color("#F0ECBD") : GameUlt.HtmlString2Color("#9e6404"));
 		for (int i = 0; i < 5; i++)
 		{
 			float value = this.npc.PropertyMgr.BaseData.GetValue((g_emNpcBasePropertyType)i, null);
 			// Base properties are scaled by 1/10 for the star chart, so a value of 7 plots as 0.7.
-			array[i] = value / 10f;
+			chartValues[i] = value / 10f;
 		}
 		// Potential becomes a fraction: potential 2 gives 30 and 0.3 on the chart, shown in the
 		// tooltip as 30% by the P format.
-		float num2 = this.npc.PropertyMgr.Practice.Potential * 15f;
-		array[5] = num2 / 100f;
-		UI_TxtFive[] array2 = new UI_TxtFive[]
+		float potential = this.npc.PropertyMgr.Practice.Potential * 15f;
+		chartValues[5] = potential / 100f;
+		UI_TxtFive[] labels = new UI_TxtFive[]
 		{
 			this.Panel.m_n80.m_n91,
 			this.Panel.m_n80.m_n92,
@@ -242,13 +242,13 @@ public class Panel_NpcPropertyPanel : Panel_Base
 		};
 		// The last slot is potential, not a base property, so the loop stops one short and slot 5
 		// is filled separately.
-		for (int j = 0; j < array2.Length - 1; j++)
+		for (int j = 0; j < labels.Length - 1; j++)
 		{
 			g_emNpcBasePropertyType basetype = (g_emNpcBasePropertyType)j;
-			float value2 = this.npc.PropertyMgr.BaseData.GetValue(basetype, null);
-			array2[j].tooltips = string.Format("{1}:{2:F2}\n{0}", GameDefine.BasePDesc[j], GameDefine.GetBasePropertyName(basetype), value2);
+			float value = this.npc.PropertyMgr.BaseData.GetValue(basetype, null);
+			labels[j].tooltips = string.Format("{1}:{2:F2}\n{0}", GameDefine.BasePDesc[j], GameDefine.GetBasePropertyName(basetype), value);
 		}
-		array2[5].tooltips = string.Format("{1}:{2:P}\n{0}", GameDefine.BasePDesc[5], TFMgr.Get("潜力"), array[5]);
+		labels[5].tooltips = string.Format("{1}:{2:P}\n{0}", GameDefine.BasePDesc[5], TFMgr.Get("潜力"), chartValues[5]);
 		// The star view is built once and reused; later calls only push new data into it.
 		if (this.SoDObj == null)
 		{
@@ -258,7 +258,7 @@ public class Panel_NpcPropertyPanel : Panel_Base
 			GoWrapper visual = new GoWrapper(this.SoDObj.gameObject);
 			this.Panel.m_n80.m_FiveBase.asGraph.SetNativeObject(visual);
 		}
-		this.SoDObj.UpdateData(array, null);
+		this.SoDObj.UpdateData(chartValues, null);
 		if (this.npc.PropertyMgr.BackStory[0] != null)
 		{
 			this.Panel.m_n18.text = this.npc.PropertyMgr.BackStory[0].Name;
