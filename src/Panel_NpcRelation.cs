@@ -100,22 +100,22 @@ public class Panel_NpcRelation : Panel_Base
     private string GetTip(FairyGUI.GObject gobj, object obj)
 	{
 		List<object> list = obj as List<object>;
-		string text = string.Empty;
-		foreach (object obj2 in list)
+		string tip = string.Empty;
+		foreach (object item in list)
 		{
-			NpcRelation.NpcRelationData.FavourLable favourLable = (NpcRelation.NpcRelationData.FavourLable)obj2;
+			NpcRelation.NpcRelationData.FavourLable favourLable = (NpcRelation.NpcRelationData.FavourLable)item;
 			NpcRelation.NpcRelationData relationData = this.npc.PropertyMgr.RelationData.GetRelationData(this.him);
 			NpcFavourDef def = favourLable.def;
 			NpcFavourDef realDef = def.GetRealDef(relationData.Value);
-			string text2 = GameDefine.GetFixedStory(this.npc, realDef.Desc, this.him, favourLable.ExTxt, null);
+			string line = GameDefine.GetFixedStory(this.npc, realDef.Desc, this.him, favourLable.ExTxt, null);
 			if (def.Duration > 0f)
 			{
 				// Duration is multiplied by 600 before subtracting KeepTime to give the time left.
-				text2 += string.Format(TFMgr.Get("\n剩余:{0}"), GameDefine.Time2String(def.Duration * 600f - favourLable.KeepTime, false));
+				line += string.Format(TFMgr.Get("\n剩余:{0}"), GameDefine.Time2String(def.Duration * 600f - favourLable.KeepTime, false));
 			}
-			text = text + text2 + "\n--\n";
+			tip = tip + line + "\n--\n";
 		}
-		return text;
+		return tip;
 	}
 
     public override void OnShow(object[] objs = null)
