@@ -49,9 +49,9 @@ namespace ObnoVo
             data.MoodData = moodData;
             moodData.RValue = RealMoodValue;
             moodData.CValue = m_fMoodValue;
-            foreach (var sko in MoodList)
+            foreach (var group in MoodList)
             {
-                foreach (var item in sko.Value)
+                foreach (var item in group.Value)
                 {
                     moodData.Moods.Add(item);
                 }
@@ -114,11 +114,11 @@ namespace ObnoVo
                 return null;
             // A feature's MoodBranch replaces the mood name, and the replacement is resolved
             // recursively. Branches that lead back into each other would recurse without end.
-            foreach (var skp in Mgr.FeatureList)
+            foreach (var feature in Mgr.FeatureList)
             {
-                if (skp.MoodBranch != null)
+                if (feature.MoodBranch != null)
                 {
-                    var val = skp.MoodBranch.Find(d => d.Old == name);
+                    var val = feature.MoodBranch.Find(d => d.Old == name);
                     if (val != null)
                         return AddMood(val.New, ex);
                 }
