@@ -383,63 +383,63 @@ namespace ObnoVo
 			{
 				return;
 			}
-			int num = 1;
+			int draws = 1;
 			// Triple is only tried after double fails, so its real chance is (1 - DoubleRate) *
 			// TripleRate.
 			if (World.RandomRate(eventDriverDef.DoubleRate))
 			{
-				num = 2;
+				draws = 2;
 			}
 			else if (World.RandomRate(eventDriverDef.TripleRate))
 			{
-				num = 3;
+				draws = 3;
 			}
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < draws; i++)
 			{
 				string name = string.Empty;
 				Data.LastTryDay = dayCount;
-				Dictionary<string, float> dictionary = new Dictionary<string, float>();
+				Dictionary<string, float> weights = new Dictionary<string, float>();
 				// The empty name stands for "no event"; BlankWeight is its share of the weighted
 				// draw.
-				dictionary.Add(string.Empty, eventDriverDef.BlankWeight);
-				float num2 = eventDriverDef.BlankWeight;
-				List<string> list = new List<string>();
+				weights.Add(string.Empty, eventDriverDef.BlankWeight);
+				float totalWeight = eventDriverDef.BlankWeight;
+				List<string> overdue = new List<string>();
 				foreach (EventDriverTypeData type in eventDriverDef.Types)
 				{
 					if (type.ProtectTime > (uint)dayCount || SchoolMgr.Instance.UnLockLevel < type.UnLockLevel)
 					{
 						continue;
 					}
-					int num3 = Data.GetLastHappen(type.Name);
+					int lastHappenDay = Data.GetLastHappen(type.Name);
 					// An event type that never happened counts its interval from ProtectTime, so
 					// it cannot be forced right after protection ends.
-					num3 = Mathf.Max(num3, (int)type.ProtectTime);
-					if (dayCount - num3 >= type.IntervalMin)
+					lastHappenDay = Mathf.Max(lastHappenDay, (int)type.ProtectTime);
+					if (dayCount - lastHappenDay >= type.IntervalMin)
 					{
 						// Types overdue past IntervalMax are picked uniformly ahead of the
 						// weighted draw.
-						if (dayCount - num3 >= type.IntervalMax)
+						if (dayCount - lastHappenDay >= type.IntervalMax)
 						{
-							list.Add(type.Name);
+							overdue.Add(type.Name);
 						}
-						dictionary.Add(type.Name, type.Weight);
-						num2 += type.Weight;
+						weights.Add(type.Name, type.Weight);
+						totalWeight += type.Weight;
 					}
 				}
-				if (list.Count > 0)
+				if (overdue.Count > 0)
 				{
-					name = list[World.RandomRange(0, list.Count)];
+					name = overdue[World.RandomRange(0, overdue.Count)];
 				}
 				if (string.IsNullOrEmpty(name))
 				{
 					// Example: blank 5 and one type of weight 5 give total 10; a roll of 7 passes
 					// the running sum of 5 and stops at 10, picking the type.
-					float num4 = World.RandomRange(0f, num2);
-					float num5 = 0f;
-					foreach (KeyValuePair<string, float> item in dictionary)
+					float roll = World.RandomRange(0f, totalWeight);
+					float runningWeight = 0f;
+					foreach (KeyValuePair<string, float> item in weights)
 					{
-						num5 += item.Value;
-						if (num5 >= num4)
+						runningWeight += item.Value;
+						if (runningWeight >= roll)
 						{
 							name = item.Key;
 							break;
@@ -449,22 +449,22 @@ namespace ObnoVo
 				if (!string.IsNullOrEmpty(name))
 				{
 					KLog.Dbg(name + " happen " + dayCount);
-					int num6 = RandomEvent(name);
-					if (num6 >= 0)
+					int eventId = RandomEvent(name);
+					if (eventId >= 0)
 					{
 						// Fires 2.1 to 2.9 in-game hours away, which is 1260 to 1740 seconds.
-						float num7 = (World.RandomRange(0.1f, 0.9f) + 2f) * 600f;
-						EventData eventData = AddEvent(num6, (float)World.Instance.TolSecond + num7);
+						float delay = (World.RandomRange(0.1f, 0.9f) + 2f) * 600f;
+						EventData eventData = AddEvent(eventId, (float)World.Instance.TolSecond + delay);
 						if (eventData != null && World.Instance.GetFlag(g_emWorldFlag.Magic_Prophesy) > 0)
 						{
-							Wnd_StorySelect.Select(TFMgr.Get("周天神算"), string.Format(TFMgr.Get("{0}可能会发生事件:\n[color=#D06508]{1}[/color]"), GameUlt.Second2String(num7), eventData.Name));
+							Wnd_StorySelect.Select(TFMgr.Get("周天神算"), string.Format(TFMgr.Get("{0}可能会发生事件:\n[color=#D06508]{1}[/color]"), GameUlt.Second2String(delay), eventData.Name));
 							if (!MessageMgr.UseOldMessage)
 							{
-								MessageMgr.Instance.AddMessage(44, null, string.Format("{0}[{1}]", GameUlt.Second2String(num7), eventData.Name));
+								MessageMgr.Instance.AddMessage(44, null, string.Format("{0}[{1}]", GameUlt.Second2String(delay), eventData.Name));
 							}
 							else
 							{
-								MsgMgr.Instance.AddMsg(57, null, string.Format("{0}[{1}]", GameUlt.Second2String(num7), eventData.Name));
+								MsgMgr.Instance.AddMsg(57, null, string.Format("{0}[{1}]", GameUlt.Second2String(delay), eventData.Name));
 							}
 						}
 					}
@@ -477,24 +477,24 @@ namespace ObnoVo
 
 		public EventData AddEvent(int id, float t, EventSaveData sdata = null)
 		{
-			int num = 0;
+			int saveDataId = 0;
 			if (sdata != null)
 			{
 				Dictionary<int, EventSaveData> eventData = Data.EventData;
 				SL_EVENTDRIVER data = Data;
 				// Save-data IDs count up from 1, so 0 in an entry means it has no save data.
 				eventData.Add(++data.EventDataID, sdata);
-				num = Data.EventDataID;
+				saveDataId = Data.EventDataID;
 			}
-			float[] array = new float[3] { id, t, num };
-			Data.Events.Add(array);
+			float[] entry = new float[3] { id, t, saveDataId };
+			Data.Events.Add(entry);
 			// The queue is kept sorted by due time; Step only looks at the earliest due entry.
 			Data.Events.Sort(delegate(float[] vs1, float[] vs2)
 			{
 				return vs1[1].CompareTo(vs2[1]);
 			});
 			EventData result = m_mapEvents[id];
-			KLog.Dbg(string.Format("after{0} happen {1}", array[1] - (float)World.Instance.TolSecond, result.Name));
+			KLog.Dbg(string.Format("after{0} happen {1}", entry[1] - (float)World.Instance.TolSecond, result.Name));
 			return result;
 		}
 
@@ -576,12 +576,12 @@ namespace ObnoVo
 					// failed Check returns false without calling Enter.
 					if (eventClass.Check(eventData))
 					{
-						bool num = eventClass.Enter(eventData, eventSaveData);
-						if (num && eventData.Poptip)
+						bool entered = eventClass.Enter(eventData, eventSaveData);
+						if (entered && eventData.Poptip)
 						{
 							Wnd_StorySelect.Select(eventData.Name, GameDefine.GetFixedStory(npc, eventData.Desc, null, txt), cb);
 						}
-						return num;
+						return entered;
 					}
 					return false;
 				}
@@ -619,18 +619,18 @@ namespace ObnoVo
 			lisremove.Clear();
 			for (int i = 0; i < Data.Events.Count; i++)
 			{
-				float[] array = Data.Events[i];
-				if (World.Instance.TolSecond < array[1])
+				float[] entry = Data.Events[i];
+				if (World.Instance.TolSecond < entry[1])
 				{
 					continue;
 				}
-				EventData eventData = m_mapEvents[(int)array[0]];
+				EventData eventData = m_mapEvents[(int)entry[0]];
 				string kind = eventData.Kind;
 				// A failed event is redrawn from its kind up to 5 times; a redraw of -1 just fails
 				// again. The entry is removed whatever the outcome.
-				for (int num = 5; !TriggerEvent((int)array[0], null, null, null, false, (array.Length <= 2) ? 0 : ((int)array[2])) && num > 0 && !string.IsNullOrEmpty(kind); num--)
+				for (int retries = 5; !TriggerEvent((int)entry[0], null, null, null, false, (entry.Length <= 2) ? 0 : ((int)entry[2])) && retries > 0 && !string.IsNullOrEmpty(kind); retries--)
 				{
-					array[0] = RandomEvent(kind);
+					entry[0] = RandomEvent(kind);
 				}
 				Data.Events.RemoveAt(i);
 				// At most one event fires per Step.
