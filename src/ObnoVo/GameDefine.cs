@@ -427,7 +427,7 @@ namespace ObnoVo
 		public static Dictionary<g_emGongStageLevel, string> GongStageLevelTxt = new Dictionary<g_emGongStageLevel, string>()
 		{
 			{ g_emGongStageLevel.None, "炼气" },
-			{ (g_emGongStageLevel)1, "筑基" },
+			{ g_emGongStageLevel.ZhuJi, "筑基" },
 			{ g_emGongStageLevel.Dan1, "金丹" },
 			{ g_emGongStageLevel.Dan2, "元婴" },
 			{ g_emGongStageLevel.God, "化神" },
