@@ -27,7 +27,7 @@ public class Wnd_NpcWork : Window
         // Header columns are built from kinds OutFire up to 16, skipping the same four hidden
         // kinds as each worker row, so header child N and checkbox child N name the same work
         // kind; the hover highlight relies on this.
-        for (g_emBehaviourWorkKind index = g_emBehaviourWorkKind.OutFire; (int)index < 17; index++)
+        for (g_emBehaviourWorkKind index = g_emBehaviourWorkKind.OutFire; index < g_emBehaviourWorkKind.Count; index++)
         {
 
             #region 隐变量
@@ -113,7 +113,7 @@ public class Wnd_NpcWork : Window
                 vals.Add(((int)g_emBehaviourWorkKind.Treat).ToString());
                 
                 // The options are rebuilt on every refresh, so they reflect the worker now in this row.
-                for (g_emBehaviourWorkKind w = g_emBehaviourWorkKind.Cooking; (int)w < 16; w++)
+                for (g_emBehaviourWorkKind w = g_emBehaviourWorkKind.Cooking; w < g_emBehaviourWorkKind.Xiulian; w++)
                 {
                     if (!npc.JobEngine.BehaviouSetting.ContainsKey(w)) continue;
                     names.Add(GameDefine.GetWorkName(w));
@@ -135,7 +135,7 @@ public class Wnd_NpcWork : Window
 
             Dictionary<g_emBehaviourWorkKind, int> dictionary = npc.JobEngine.BehaviouSetting;
 
-            for (g_emBehaviourWorkKind tag = g_emBehaviourWorkKind.OutFire; (int)tag < 17; tag++)
+            for (g_emBehaviourWorkKind tag = g_emBehaviourWorkKind.OutFire; tag < g_emBehaviourWorkKind.Count; tag++)
             {
             
                 #region 隐变量
