@@ -76,7 +76,7 @@ public class Wnd_NpcGentrate : Window
 	private void UpdateNpcsMaxSkillScore()
 	{
 		NpcsMaxSkillScore.Clear();
-		for (g_emNpcSkillType skillType = g_emNpcSkillType.Fight; (int)skillType <= 12; skillType++)
+		for (g_emNpcSkillType skillType = g_emNpcSkillType.Fight; skillType <= g_emNpcSkillType.Entertain; skillType++)
 		{
 			float maxScore = 0f;
 			Npc[] npcs = Mechine.npcs;
