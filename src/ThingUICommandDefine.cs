@@ -95,10 +95,10 @@ public class ThingUICommandDefine
                     IsVaild = (Thing t, AreaBase a) =>
                     {
                         var buildt = t as BuildingThing;
-                        // The state is compared as a plain int. States 1 through 5 count as not
+                        // The state is compared by enum order. States 1 through 5 count as not
                         // yet built; 6 and up are checked by the ownership and production buttons
                         // below.
-                        return (int)buildt.BuildingState>=1 && (int)buildt.BuildingState<6;
+                        return buildt.BuildingState>=g_emBuildingState.Marking && buildt.BuildingState<g_emBuildingState.WaitMove;
                     },
                     Act = (Thing t, AreaBase a) =>
                     {
@@ -118,7 +118,7 @@ public class ThingUICommandDefine
                         BuildingThing buildt = (BuildingThing)t;
                         // The button appears on any finished building tagged "Practice". Beds are
                         // also handled in Act, through def.Building.IsBed.
-                        return (int)buildt.BuildingState>=6 && t.TagData.CheckTag("Practice")>0;
+                        return buildt.BuildingState>=g_emBuildingState.WaitMove && t.TagData.CheckTag("Practice")>0;
                     },
                     Act = (Thing t, AreaBase a) =>
                     {
