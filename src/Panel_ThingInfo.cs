@@ -1452,7 +1452,7 @@ public class Panel_ThingInfo : Panel_Base
             }
             BuildingThing building = thing as BuildingThing;
 
-            desc += string.Format("\n[color=#{1}]{2}{0}[/color]", building.GetName(), (int)building.FengShui > 3 ? "FF0000" : "009900", FlagTxt[(int)building.FengShui]);
+            desc += string.Format("\n[color=#{1}]{2}{0}[/color]", building.GetName(), building.FengShui > g_emFengshuiRank.Funny ? "FF0000" : "009900", FlagTxt[(int)building.FengShui]);
         }
 
         return desc;
