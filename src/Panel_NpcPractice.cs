@@ -371,8 +371,8 @@ public class Panel_NpcPractice : Panel_Base
         {
             // Foundation progress is measured against a fixed 25000. Example: a value of 12500
             // shows 50 on the bar and "12500/25000".
-            Panel.m_zhuji.value = (practice.ZhuJiValue / 25000) * 100;
-            Panel.m_n125.text = string.Format("{0:0}/{1}", practice.ZhuJiValue, 25000);
+            Panel.m_zhuji.value = (practice.ZhuJiValue / NpcPractice.ZhuJiMax) * 100;
+            Panel.m_n125.text = string.Format("{0:0}/{1}", practice.ZhuJiValue, NpcPractice.ZhuJiMax);
             Panel.m_n149.visible = npc.PropertyMgr.Practice.IsZhuJi;
             Panel.m_n149.enabled = !npc.PropertyMgr.Practice.IsWaitReceive() && npc.CanDoAction;
 

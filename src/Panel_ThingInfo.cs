@@ -1913,8 +1913,8 @@ public class Panel_ThingInfo : Panel_Base
                     Panel.m_zhuji.visible = true;
 
                     // 25000 is used as the foundation maximum for both the bar and the tooltip.
-                    Panel.m_zhuji.value = (npc.PropertyMgr.Practice.ZhuJiValue / 25000f) * 100;
-                    Panel.m_zhuji.tooltips = string.Format(TFMgr.Get("筑基值:{0:F0}/{1:F0} ({2:F0}%)"), npc.PropertyMgr.Practice.ZhuJiValue,25000, Panel.m_zhuji.value);
+                    Panel.m_zhuji.value = (npc.PropertyMgr.Practice.ZhuJiValue / NpcPractice.ZhuJiMax) * 100;
+                    Panel.m_zhuji.tooltips = string.Format(TFMgr.Get("筑基值:{0:F0}/{1:F0} ({2:F0}%)"), npc.PropertyMgr.Practice.ZhuJiValue,NpcPractice.ZhuJiMax, Panel.m_zhuji.value);
                 }
                 else {
                     Panel.m_zhuji.visible = false;
