@@ -881,7 +881,7 @@ namespace ObnoVo
             if (rotdata != null)
             {
                 // Rot delay is kept in time units, 600 per day; 2 days gives 1200.
-                RotStartDay = rotdata.DaysToRotStart * 600;
+                RotStartDay = rotdata.DaysToRotStart * World.DaySecond;
             }
 
             // Stats are inherited only for newly made items; loaded items keep their saved values.

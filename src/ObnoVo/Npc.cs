@@ -423,7 +423,7 @@ namespace ObnoVo
                     {
                         // The duration scales with the days served, clamped to 14 to 84 days. At
                         // 600 seconds per day, 30 days give 18000 seconds.
-                        b.Duration = Mathf.Clamp(world.DayCount - TangMasterData[0], 14, 84) * 600;
+                        b.Duration = Mathf.Clamp(world.DayCount - TangMasterData[0], 14, 84) * World.DaySecond;
                     }
                     TangMasterData[0] = 0;
                     TangMasterData[1] = 0;

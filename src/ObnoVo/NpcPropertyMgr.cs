@@ -479,7 +479,7 @@ namespace ObnoVo
                 return;
             if (me.world != null && me.world.Weather != null && me.world.Weather.YearLength > 0)
             {
-                Age += dt / (600f * me.world.Weather.YearLength);
+                Age += dt / (World.DaySecond * me.world.Weather.YearLength);
             }
             BodyData.Step(dt);
             if (me.IsDeath)

@@ -866,7 +866,7 @@ namespace ObnoVo
 							}
 							ModifierBase mindex = cmaster.AddModifier("Modifier_Sys_ZangMenDebuff_Old", 1, false, cmaster.MasterData[1]);
 							if (mindex != null)
-								mindex.Duration = UnityEngine.Mathf.Clamp(World.Instance.DayCount - cmaster.MasterData[0], 14, 7 * 12) * 600;
+								mindex.Duration = UnityEngine.Mathf.Clamp(World.Instance.DayCount - cmaster.MasterData[0], 14, 7 * 12) * World.DaySecond;
 							cmaster.MasterData[0] = 0;
 							cmaster.MasterData[1] = 0;							
 						}

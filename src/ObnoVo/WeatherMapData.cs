@@ -213,7 +213,7 @@ namespace ObnoVo
             if(dt >= AutumnStart && dt < WinterStart)
             {
                 //-秋季0 - 1过渡着色
-                float v = (world.YearSecond - AutumnStart * 600f) / (biomde.Seasons.Autumn.Length * 600f);
+                float v = (world.YearSecond - AutumnStart * World.DaySecond) / (biomde.Seasons.Autumn.Length * World.DaySecond);
                 return v;
             }
 
@@ -227,7 +227,7 @@ namespace ObnoVo
             //-秋季0 - 1过渡着色
             if(t == g_emSeason.Autumn)
             {
-                float v = (world.YearSecond - AutumnStart * 600f) / (biomde.Seasons.Autumn.Length * 600f);
+                float v = (world.YearSecond - AutumnStart * World.DaySecond) / (biomde.Seasons.Autumn.Length * World.DaySecond);
                 // Leaves fade from full to none across autumn, as 1 - v.
                 RenderPool.Instance.SetPlantLeaf((1-v),true);
             }
@@ -237,7 +237,7 @@ namespace ObnoVo
             {
                 // Sprouting completes in the first 20% of spring and is clamped at 1 for the rest
                 // of it.
-                float v = (world.YearSecond - SpringStart * 600f) / (biomde.Seasons.Spring.Length * 600f * 0.2f);
+                float v = (world.YearSecond - SpringStart * World.DaySecond) / (biomde.Seasons.Spring.Length * World.DaySecond * 0.2f);
                 v = Mathf.Clamp01(v);
                 RenderPool.Instance.SetPlantLeaf(v,false);
             }
