@@ -452,7 +452,7 @@ namespace ObnoVo
 					int eventId = RandomEvent(name);
 					if (eventId >= 0)
 					{
-						// Fires 2.1 to 2.9 in-game hours away, which is 1260 to 1740 seconds.
+						// Fires 2.1 to 2.9 days away, which is 1260 to 1740 seconds.
 						float delay = (World.RandomRange(0.1f, 0.9f) + 2f) * World.DaySecond;
 						EventData eventData = AddEvent(eventId, (float)World.Instance.TolSecond + delay);
 						if (eventData != null && World.Instance.GetFlag(g_emWorldFlag.Magic_Prophesy) > 0)

@@ -749,7 +749,7 @@ namespace ObnoVo
                         var v = it.Value[i];
                         if (v == null) continue;
                         v.KeepTime += dt;
-                        // Duration is in game minutes of 600 seconds each. For example, Duration 2
+                        // Duration is in days of 600 seconds each. For example, Duration 2
                         // expires after a KeepTime of 1200 seconds. Duration 0 means the modifier
                         // never expires.
                         if (v.def.Duration > 0 && v.KeepTime >= v.def.Duration * 600)
@@ -1229,8 +1229,8 @@ namespace ObnoVo
                 data.nexttime = him.world.TolSecond + World.RandomRange(0, 100);
                 return;
             }
-            // The cooldown in game minutes is 0.02 + 0.1667 × (1 − K) multiplied by a random 0.5
-            // to 1.5, then converted at 600 seconds per minute. For example, K 0.5 at a factor of
+            // The cooldown in days is 0.02 + 0.1667 × (1 − K) multiplied by a random 0.5
+            // to 1.5, then converted at 600 seconds per day. For example, K 0.5 at a factor of
             // 1 gives about 62 seconds.
             float time = (0.02f + 0.1667f * (1 - GetRelationK(him))) * World.RandomRange(0.5f, 1.5f);
             data.nexttime = him.world.TolSecond + time * 600;
