@@ -605,7 +605,7 @@ namespace ObnoVo
 				List<g_emNpcSkillType> skillTypes = new List<g_emNpcSkillType>();
 				// Skill types 0 to 12 are the general skills that can be loved and levelled. Fabao
 				// up to 15 are handled separately below.
-				for (int j = 0; j <= 12; j++)
+				for (int j = 0; j <= (int)g_emNpcSkillType.Entertain; j++)
 				{
 					NpcSkillData.NpcSkillUnit skill = skillData.GetSkill((g_emNpcSkillType)j);
 					if (skill != null)
@@ -650,7 +650,7 @@ namespace ObnoVo
 					}
 				}
 				g_emNpcSkillType cultivationSkill = g_emNpcSkillType.Fabao;
-				while ((int)cultivationSkill <= 15)
+				while (cultivationSkill <= g_emNpcSkillType.Barrier)
 				{
 					// Each cultivation skill independently has a 30% chance of being loved. Of
 					// those, 35% get the stronger level 2.
@@ -727,7 +727,7 @@ namespace ObnoVo
 					// Starting experience is a random part of up to 80% of the skill's maximum.
 					skill2.Exp = World.RandomRange(0f, skill2.MaxExp * 0.8f);
 				}
-				for (g_emNpcSkillType baseSkill = g_emNpcSkillType.Fabao; (int)baseSkill < 16; baseSkill = (g_emNpcSkillType)((int)baseSkill + 1))
+				for (g_emNpcSkillType baseSkill = g_emNpcSkillType.Fabao; baseSkill < g_emNpcSkillType.Count; baseSkill++)
 				{
 					skillData.AddSkillBaseLevel(baseSkill, 0, false);
 				}
