@@ -60,7 +60,7 @@ public class FaBao : MonoBehaviour
         }
         TargetAng = Mathf.Atan2(dir.y, dir.x) * Mathf.Rad2Deg - 90;
         this.transform.rotation = Quaternion.Slerp(this.transform.rotation, Quaternion.Euler(0, 0, TargetAng), 2.0f * dt);
-        transform.position += (Quaternion)transform.rotation * Vector2.up * MoveSpeed * dt;
+        transform.position += transform.rotation * Vector2.up * MoveSpeed * dt;
 
         return false;
     }
@@ -81,7 +81,7 @@ public class FaBao : MonoBehaviour
 
         rot += Random.Range(-30.0f, 30.0f);
         transform.rotation = Quaternion.Euler(0, 0, rot);
-        knocktarget = transform.position + (Quaternion)transform.rotation * Vector2.up * 10.0f;
+        knocktarget = transform.position + transform.rotation * Vector2.up * 10.0f;
         knockrot = 2000.0f;
         State = emFaBaoState.KnockBack;
     }
@@ -164,7 +164,7 @@ public class FaBao : MonoBehaviour
         if(move)
         {
             transform.rotation = Quaternion.RotateTowards(transform.rotation, Quaternion.Euler(0, 0, TargetAng), RotSpeed * Time.deltaTime);
-            transform.position += (Quaternion)transform.rotation * Vector2.up * MoveSpeed * Time.deltaTime;
+            transform.position += transform.rotation * Vector2.up * MoveSpeed * Time.deltaTime;
         }
     }
 

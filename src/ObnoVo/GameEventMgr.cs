@@ -454,7 +454,7 @@ namespace ObnoVo
 					{
 						// Fires 2.1 to 2.9 days away, which is 1260 to 1740 seconds.
 						float delay = (World.RandomRange(0.1f, 0.9f) + 2f) * World.DaySecond;
-						EventData eventData = AddEvent(eventId, (float)World.Instance.TolSecond + delay);
+						EventData eventData = AddEvent(eventId, World.Instance.TolSecond + delay);
 						if (eventData != null && World.Instance.GetFlag(g_emWorldFlag.Magic_Prophesy) > 0)
 						{
 							Wnd_StorySelect.Select(TFMgr.Get("周天神算"), string.Format(TFMgr.Get("{0}可能会发生事件:\n[color=#D06508]{1}[/color]"), GameUlt.Second2String(delay), eventData.Name));
@@ -494,7 +494,7 @@ namespace ObnoVo
 				return vs1[1].CompareTo(vs2[1]);
 			});
 			EventData result = m_mapEvents[id];
-			KLog.Dbg(string.Format("after{0} happen {1}", entry[1] - (float)World.Instance.TolSecond, result.Name));
+			KLog.Dbg(string.Format("after{0} happen {1}", entry[1] - World.Instance.TolSecond, result.Name));
 			return result;
 		}
 
@@ -527,7 +527,7 @@ namespace ObnoVo
 				{
 					IDs = ids,
 					Value = value,
-					EndTime = (float)World.Instance.TolSecond + keeptime
+					EndTime = World.Instance.TolSecond + keeptime
 				});
 			}
 		}

@@ -47,7 +47,7 @@ namespace ObnoVo
             // using a free work space.
             if ((int)CMD.WorkParam0 <= 2)
             {
-                wbt = (BuildingThing)Worker.map.Things.FindBuilding(Worker, 100, "PutThing", 0, true, true);
+                wbt = Worker.map.Things.FindBuilding(Worker, 100, "PutThing", 0, true, true);
                 if (wbt != null)
                 {
                     wbn = wbt.CheckWorkSpace(false);

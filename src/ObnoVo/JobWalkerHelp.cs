@@ -141,7 +141,7 @@ namespace ObnoVo
                         {
                             si = 1;
                         }
-                        float succeed = (float)Worker.GetProperty("SocialContactBaseSuccess") * p.PropertyMgr.MoodData.RealMoodValue / si;
+                        float succeed = Worker.GetProperty("SocialContactBaseSuccess") * p.PropertyMgr.MoodData.RealMoodValue / si;
                         if (World.RandomRate(succeed))
                         {
 

@@ -995,7 +995,7 @@ namespace ObnoVo.Fight
             else
             {
                 //打到了目标,击退对方目标
-                var dir = (Vector3)(Target.FB_TargetPos - Pos).normalized;
+                var dir = (Target.FB_TargetPos - Pos).normalized;
                 if (dditem)
                 {
                     KnockBack(dir, 2f, 0, 5);
@@ -1056,7 +1056,7 @@ namespace ObnoVo.Fight
 
             float kbf = 1f;
             GameWatch.Instance.PlaySound(Pos, "Sound/Fight/fabao" +World.RandomRange(1,4));
-            var dir = (Vector3)(Pos - fabao.FB_TargetPos).normalized;
+            var dir = (Pos - fabao.FB_TargetPos).normalized;
             dir = Quaternion.Euler(0, 0, World.RandomRange(-10f, 10f)) * dir;
             // Push distance is the attacker's knockback bonus minus this treasure's resistance,
             // floored at 0 and capped at 3 below. Example: 1 + 1.5 bonus - 0.5 resistance = 2,
