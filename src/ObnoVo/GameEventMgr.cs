@@ -480,10 +480,8 @@ namespace ObnoVo
 			int saveDataId = 0;
 			if (sdata != null)
 			{
-				Dictionary<int, EventSaveData> eventData = Data.EventData;
-				SL_EVENTDRIVER data = Data;
 				// Save-data IDs count up from 1, so 0 in an entry means it has no save data.
-				eventData.Add(++data.EventDataID, sdata);
+				Data.EventData.Add(++Data.EventDataID, sdata);
 				saveDataId = Data.EventDataID;
 			}
 			float[] entry = new float[3] { id, t, saveDataId };

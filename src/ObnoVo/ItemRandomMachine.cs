@@ -35,8 +35,7 @@ namespace ObnoVo {
             {
                 name = PracticeMgr.Instance.RandomSpellName();
             }
-            var rfu = PracticeMgr.Instance.RandomSpellItem(null, name, World.RandomRange(0.1f, 0.4f));
-            return rfu;
+            return PracticeMgr.Instance.RandomSpellItem(null, name, World.RandomRange(0.1f, 0.4f));
         }
 
         /// <summary>
