@@ -12,7 +12,7 @@ namespace ObnoVo
         /// </summary>
         public override JobBase Check(Npc npc, int seachr = 50, bool tryfind = false)
         {
-            //借宿NPC不接温泉和装饰的简单行动 #20324
+            //借宿NPC不接温泉和装饰的简单行动
             if( npc.IsVistor ) return null;
 
             JobBase result = null;

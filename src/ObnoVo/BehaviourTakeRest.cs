@@ -23,7 +23,7 @@ namespace ObnoVo
                 return result;
             }
 
-            //如果玩家是弟子 非急凝练神念 则打坐   #20686
+            //如果玩家是弟子 非急凝练神念 则打坐
             if ( npc.IsPlayerThing && npc.Rank == g_emNpcRank.Disciple && npc.PropertyMgr.Practice.PracticeMode != g_emPracticeBehaviourKind.Quiet
                 && npc.Needs.GetNeedLevel(g_emNeedType.MindState) > 2 && !World.RandomRate(0.1f) )
             {

@@ -16,7 +16,7 @@ namespace ObnoVo
             // to an NPC.
             Func<Command, bool> check = (Command c) =>
             {
-                //已绑定目标NPC的帮助行为需要在原NPC附近帮 #23586
+                //已绑定目标NPC的帮助行为需要在原NPC附近帮
                 CommandWalkerHelp walkerHelp = c as CommandWalkerHelp;
                 return World.Instance.TolSecond - c.CreateTime >= 60 || walkerHelp.BindNpc > 0;
             };

@@ -10,7 +10,7 @@ namespace ObnoVo
 
         public override JobBase Check(Npc npc, int seachr = 50, bool tryfind = false)
         {
-            //借宿NPC不接放琴或报警 #26060
+            //借宿NPC不接放琴或报警
             if( npc.IsVistor ) return null;
 
             JobBase result = null;
