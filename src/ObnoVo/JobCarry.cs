@@ -263,8 +263,8 @@ namespace ObnoVo
 
 		protected override bool OnCheckFaildCondition()
 		{
-			Thing theork = CMD.WorkParam1 as Thing;
-			if (theork == null || !theork.IsValid)
+			Thing Whatwork = CMD.WorkParam1 as Thing;
+			if (Whatwork == null || !Whatwork.IsValid)
 			{
 				return false;
 			}
