@@ -111,7 +111,7 @@ public class Panel_NpcRelation : Panel_Base
 			if (def.Duration > 0f)
 			{
 				// Duration is multiplied by 600 before subtracting KeepTime to give the time left.
-				line += string.Format(TFMgr.Get("\n剩余:{0}"), GameDefine.Time2String(def.Duration * 600f - favourLable.KeepTime, false));
+				line += string.Format(TFMgr.Get("\n剩余:{0}"), GameDefine.Time2String(def.Duration * World.DaySecond - favourLable.KeepTime, false));
 			}
 			tip = tip + line + "\n--\n";
 		}

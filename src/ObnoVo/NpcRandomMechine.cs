@@ -665,7 +665,7 @@ namespace ObnoVo
 							skillData.AddSkillLove(cultivationSkill, 1, false);
 						}
 					}
-					cultivationSkill = (g_emNpcSkillType)((int)cultivationSkill + 1);
+					cultivationSkill++;
 				}
 				int propertyBonusCount = World.RandomRange(0, 6);
 				for (int m = 0; m < propertyBonusCount; m++)

@@ -752,7 +752,7 @@ namespace ObnoVo
                         // Duration is in days of 600 seconds each. For example, Duration 2
                         // expires after a KeepTime of 1200 seconds. Duration 0 means the modifier
                         // never expires.
-                        if (v.def.Duration > 0 && v.KeepTime >= v.def.Duration * 600)
+                        if (v.def.Duration > 0 && v.KeepTime >= v.def.Duration * World.DaySecond)
                         {
                             lisRemove.Add(v);
                             continue;
@@ -1233,7 +1233,7 @@ namespace ObnoVo
             // to 1.5, then converted at 600 seconds per day. For example, K 0.5 at a factor of
             // 1 gives about 62 seconds.
             float time = (0.02f + 0.1667f * (1 - GetRelationK(him))) * World.RandomRange(0.5f, 1.5f);
-            data.nexttime = him.world.TolSecond + time * 600;
+            data.nexttime = him.world.TolSecond + time * World.DaySecond;
 
             string moodid = string.Empty;
             string moodid2 = string.Empty;

@@ -746,17 +746,17 @@ namespace ObnoVo
 				{
 					GameEventMgr.Instance.TriggerEvent(10022, null, sd.Name);
 					// The follow-up event is scheduled 1.1 to 1.9 times 600 seconds later.
-					GameEventMgr.Instance.AddEvent(10021, World.Instance.TolSecond + (World.RandomRange(0.1f, 0.9f) + 1) * 600, new GameEventMgr.EventSaveData { txt = sd.Name, param1 = sd.ID });
+					GameEventMgr.Instance.AddEvent(10021, World.Instance.TolSecond + (World.RandomRange(0.1f, 0.9f) + 1) * World.DaySecond, new GameEventMgr.EventSaveData { txt = sd.Name, param1 = sd.ID });
 				}
 				else if (SchoolRelation[id] <= -500)
 				{
 					GameEventMgr.Instance.TriggerEvent(10022, null, sd.Name);
-					GameEventMgr.Instance.AddEvent(10020, World.Instance.TolSecond + (World.RandomRange(0.1f, 0.9f) + 1) * 600, new GameEventMgr.EventSaveData { txt = sd.Name, param1 = sd.ID });
+					GameEventMgr.Instance.AddEvent(10020, World.Instance.TolSecond + (World.RandomRange(0.1f, 0.9f) + 1) * World.DaySecond, new GameEventMgr.EventSaveData { txt = sd.Name, param1 = sd.ID });
 				}
 				else if (SchoolRelation[id] <= -200)
 				{
 					GameEventMgr.Instance.TriggerEvent(10022, null, sd.Name);
-					GameEventMgr.Instance.AddEvent(10019, World.Instance.TolSecond + (World.RandomRange(0.1f, 0.9f) + 1) * 600, new GameEventMgr.EventSaveData { txt = sd.Name, param1 = sd.ID });
+					GameEventMgr.Instance.AddEvent(10019, World.Instance.TolSecond + (World.RandomRange(0.1f, 0.9f) + 1) * World.DaySecond, new GameEventMgr.EventSaveData { txt = sd.Name, param1 = sd.ID });
 				}
 			}
 			EventMgr.Instance.EventTrigger(g_emEvent.UpdateSchool);

@@ -663,7 +663,7 @@ namespace ObnoVo
 
             // Unbound weather lasts a random number of days times 600 seconds; bound weather gets
             // 1e8 so it ends only when its thing does.
-            Weathers.Add(new WeatherData(){Bind = bind,Name = name,EndTime = bind <= 0  ? World.Instance.TolSecond + World.RandomRange(def.DurationMin,def.DurationMax)*600 : 1e8f,Kind = kind});
+            Weathers.Add(new WeatherData(){Bind = bind,Name = name,EndTime = bind <= 0  ? World.Instance.TolSecond + World.RandomRange(def.DurationMin,def.DurationMax)*World.DaySecond : 1e8f,Kind = kind});
             UpdateShow();
             EventMgr.Instance.EventTrigger(g_emEvent.WeatherUpdate);
 
