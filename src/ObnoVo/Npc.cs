@@ -2252,10 +2252,11 @@ namespace ObnoVo
             if (ItemInHand != null)
             {
                 // Picking up more of the same item merges it into the hand stack, and the picked
-                // thing is removed. SubCount with a negative number adds.
+                // thing is removed. The hand stack's Carry keeps its count, as the picked share is
+                // booked on its own command.
                 if (item != null && ItemInHand.def == item.def)
                 {
-                    ItemInHand.SubCount(-item.Count);
+                    ItemInHand.ChangeCount(ItemInHand.Count + item.Count, false);
                     ThingMgr.Instance.RemoveThing(item);
 
                     view.ChangeItemInHand(ItemInHand.def);

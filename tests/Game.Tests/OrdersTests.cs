@@ -214,6 +214,13 @@ public class OrdersTests
             g.Until(() => AreaMgr.Instance.CheckArea(wood.Key, "Storage") != null, 3000, 50);
             output.WriteLine(Game.Errors());
             Assert.Same(area, AreaMgr.Instance.CheckArea(wood.Key, "Storage"));
+            // Two stacks carried in one trip are stored with no haul left on them.
+            int rock = FreeNear(npc.Key, -6, 2);
+            World.Instance.map.DropItems("Item_GrayRock", null, 60, rock);
+            World.Instance.map.DropItems("Item_GrayRock", null, 60, GridMgr.Inst.GetNeighbor(rock).First(k => npc.CheckKeyStayOK(k)));
+            System.Func<List<ItemThing>> stored = () => ThingMgr.Instance.GetThingList(g_emThingType.Item).OfType<ItemThing>().Where(i => i.def.Name == "Item_GrayRock" && i.SpaceThing != null).ToList();
+            g.Until(() => stored().Sum(i => i.Count) == 120, 3000, 50);
+            Assert.All(stored(), i => Assert.Null(i.CheckCommandSingle("Carry", false)));
         }
     }
 
