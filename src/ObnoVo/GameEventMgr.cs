@@ -114,17 +114,7 @@ namespace ObnoVo
 				}
 				foreach (int id in weightModifier.IDs)
 				{
-					float value = 0f;
-					WeightAddtion.TryGetValue(id, out value);
-					value += weightModifier.Value;
-					if (value == 0f)
-					{
-						WeightAddtion.Remove(id);
-					}
-					else
-					{
-						WeightAddtion[id] = value;
-					}
+					AddWeight(id, weightModifier.Value);
 				}
 			}
 			return base.Load(data);
@@ -496,6 +486,22 @@ namespace ObnoVo
 			return result;
 		}
 
+		private void AddWeight(int id, float value)
+		{
+			if (!WeightAddtion.ContainsKey(id))
+			{
+				WeightAddtion[id] = value;
+			}
+			else
+			{
+				WeightAddtion[id] += value;
+			}
+			if (WeightAddtion[id] == 0f)
+			{
+				WeightAddtion.Remove(id);
+			}
+		}
+
 		public void SetWeightModifier(List<int> ids, float value, float keeptime, bool remove = false)
 		{
 			if (remove)
@@ -506,18 +512,7 @@ namespace ObnoVo
 			foreach (int id in ids)
 			{
 				EventData eventData = m_mapEvents[id];
-				if (!WeightAddtion.ContainsKey(id))
-				{
-					WeightAddtion[id] = value;
-				}
-				else
-				{
-					WeightAddtion[id] += value;
-				}
-				if (WeightAddtion[id] == 0f)
-				{
-					WeightAddtion.Remove(id);
-				}
+				AddWeight(id, value);
 			}
 			if (!remove)
 			{
