@@ -977,8 +977,7 @@ public class NpcMgr : IManagerModule
             {
                 foreach (string rn in rdef.BanRelation)
                 {
-                    List<Npc> banned = npc2.PropertyMgr.RelationData.GetRelationShipNpcs(rn);
-                    if (banned != null && banned.Count > 0)
+                    if (npc2.PropertyMgr.RelationData.HasRelationShipNpcs(rn))
                     {
                         //already has a spercial relation       
                         satisified = true;

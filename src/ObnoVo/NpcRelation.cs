@@ -635,7 +635,7 @@ namespace ObnoVo
             }
         }
 
-        private bool HasRelationShipNpcs(string r)
+        public bool HasRelationShipNpcs(string r)
         {
             List<Npc> lst;
             return m_mapRelationShips.TryGetValue(r, out lst) && lst != null && lst.Count > 0;
