@@ -442,9 +442,8 @@ namespace ObnoVo
             int rate = oitem.Rate + rateadd;
             if (rate >= 12)
             {
-                World.RandomRate(godrate);
+                rate = World.RandomRate(godrate) ? 12 : 11;
             }
-            rate = 12;
             InitFabao(rate, oitem.def, oitem.StuffDef == null ? null : oitem.StuffDef.Name, oitem.GetName(), kind, Qualityadd, oitem.GetEquptMod(), oitem.ElementKind);
             Fabao.OName = oitem.GetName();
         }

@@ -148,6 +148,8 @@ public class FightTests
             Assert.True(refining);
             Assert.NotNull(fa);
             Assert.Equal(g_emItemLable.FightFabao, fa.def.Item.Lable);
+            // a gray rock makes a low treasure; the top rate needs a source near it and a lucky roll
+            Assert.True(fa.Rate < 12);
 
             g.Run("click Wnd_GameMain/npcs/" + npc.GetName(), "click Wnd_GameMain/ThingInfo/cmdbnts/装备道具", "mouse " + fa.Pos.x + " " + fa.Pos.y, "press", "release");
             for (int i = 0; i < 10 && npc.Equip.GetEquip(g_emEquipType.AtkFabao) != fa; i++)
