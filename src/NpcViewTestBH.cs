@@ -225,12 +225,12 @@ public class NpcViewTestBH : MonoBehaviour
         if (combine)
         {
             Combine(root.transform);
-        }
 
-        Destroy(umat);
-        Destroy(dmat);
-        Destroy(bmat);
-        Destroy(hmat);
+            Destroy(umat);
+            Destroy(dmat);
+            Destroy(bmat);
+            Destroy(hmat);
+        }
     }
 
     /// <summary>

@@ -116,11 +116,15 @@ public class ViewsTests
     {
         using (Game g = new Game("NpcViewTestBH"))
         {
-            new GameObject("lady").AddComponent<NpcViewTestBH>().Sex = ObnoVo.g_emNpcSex.Female;
+            NpcViewTestBH lady = new GameObject("lady").AddComponent<NpcViewTestBH>();
+            lady.Sex = ObnoVo.g_emNpcSex.Female;
+            // not merged, each part draws with its own material
+            lady.combine = false;
             g.Run("frames 60");
-            Transform root = Object.FindObjectsOfType(typeof(SkinnedMeshRenderer)).Cast<SkinnedMeshRenderer>().Select(r => r.transform).Single(t => t.Find("lady001_body(Clone)") != null);
+            Transform root = Object.FindObjectsOfType(typeof(SkinnedMeshRenderer)).Cast<SkinnedMeshRenderer>().Select(r => r.transform.parent).First(t => t != null && t.Find("lady001_body(Clone)") != null);
             Assert.NotNull(root.Find("lady001_1_clothes(Clone)"));
             Assert.NotNull(root.Find("lady_hair001(Clone)"));
+            Assert.All(new[] { "lady001_body(Clone)", "lady001_1_clothes(Clone)", "lady_hair001(Clone)" }, n => Assert.True(root.Find(n).GetComponent<SkinnedMeshRenderer>().sharedMaterial != null));
             Assert.Empty(Engine.Errors);
         }
     }
