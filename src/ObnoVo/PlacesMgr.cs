@@ -121,8 +121,8 @@ public class PlacesMgr : IManagerModule
     }
 
     /// <summary>
-    /// A place with no children counts as fully unlocked. A child without PlaceData makes child
-    /// null here.
+    /// A place with no children counts as fully unlocked. A child without PlaceData counts as
+    /// locked.
     /// </summary>
     public bool CheckChildAllUnlock(string name)
     {
@@ -131,7 +131,7 @@ public class PlacesMgr : IManagerModule
         foreach (var item in p.Children)
         {
             PlaceData child = GetPlaceData(item);
-            if (!child.UnLock)
+            if (child == null || !child.UnLock)
             {
                 return false;
             }
@@ -490,8 +490,8 @@ public class PlacesMgr : IManagerModule
                         }
                         if (data.IsStay)
                         {
-                            // A small positive value makes the on-the-way story fire on the first
-                            // return step.
+                            // A small positive value makes the place story fire on the first
+                            // step of the stay.
                             data.Story = 0.01f;
                         }
                     }
@@ -507,7 +507,7 @@ public class PlacesMgr : IManagerModule
                             npc.AddSpecialFlag(g_emNpcSpecailFlag.FLAG_EXPLORESTAY);
                         }
                         if (t != null) { t.SetProgress(0); }
-                        data.Story = 0;
+                        data.Story -= dt;
                         if (data.Story <= 0)
                         {
                             TriggerStory(data.Place, data.NpcID);

@@ -121,14 +121,37 @@ public class SectTests
         }
     }
 
+    /// <summary>A new disciple of a new sect, sent by the world map's button to the mountain, at full speed.</summary>
+    static Npc SendToTheMountain(Game g, string button)
+    {
+        Npc npc = Game.MakeDisciple();
+        g.CreateSect();
+        g.Run("click Wnd_School/frame/n5", "click Wnd_GameMain/world", "click Wnd_World/map/", "click Wnd_World/" + button, "click Wnd_SelectNpc/list/" + npc.ID, "click Wnd_SelectNpc/ok", "click Wnd_World/close", "click Wnd_GameMain/speed3");
+        return npc;
+    }
+
+    [Fact]
+    public void ADiscipleSentToStayMeetsOnePlaceStoryThere()
+    {
+        using (Game g = Game.Enter())
+        {
+            SendToTheMountain(g, "stay");
+            for (int i = 0; i < 300 && (PlacesMgr.Instance.MapExplors.Count == 0 || PlacesMgr.Instance.MapExplors[0].Stage < 2); i++)
+                g.Run("frames 10");
+            Assert.Equal(2, PlacesMgr.Instance.MapExplors.Single().Stage);
+            int stories = 0;
+            for (; stories < 10 && Wnd_StorySelect.Instance != null && Wnd_StorySelect.Instance.isShowing; stories++)
+                g.Run("click Wnd_StorySelect/list/#0", "frames 1");
+            Assert.Equal(1, stories);
+        }
+    }
+
     [Fact]
     public void AnExplorerCalledBackOnTheWayOutTurnsRound()
     {
         using (Game g = Game.Enter())
         {
-            Npc npc = Game.MakeDisciple();
-            g.CreateSect();
-            g.Run("click Wnd_School/frame/n5", "click Wnd_GameMain/world", "click Wnd_World/map/", "click Wnd_World/exp", "click Wnd_SelectNpc/list/" + npc.ID, "click Wnd_SelectNpc/ok", "click Wnd_World/close", "click Wnd_GameMain/speed3");
+            Npc npc = SendToTheMountain(g, "exp");
             for (int i = 0; i < 20 && PlacesMgr.Instance.MapExplors.Count == 0; i++)
                 g.Run("frames 50");
             g.Run("frames 300");
