@@ -412,7 +412,7 @@ namespace ObnoVo
             {
                 // Repath when a followed target has moved since the last sample, or when the next
                 // grid is blocked.
-                if ((follow && targetThing.Key != lastkey) || npc.world.map.CheckGridWalkAble(next, FogFind) == false)
+                if ((follow && targetThing != null && targetThing.Key != lastkey) || npc.world.map.CheckGridWalkAble(next, FogFind) == false)
                 {
                     if (FindPath() == false)
                     {
@@ -423,7 +423,7 @@ namespace ObnoVo
                 }
             }
             //如果是追随
-            if (follow && npc.world.TolSecond - lastfollow > 0.1f)
+            if (follow && targetThing != null && npc.world.TolSecond - lastfollow > 0.1f)
             {
                 lastkey = targetThing.Key;
                 lastfollow = npc.world.TolSecond;

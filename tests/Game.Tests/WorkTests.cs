@@ -147,6 +147,23 @@ public class WorkTests
     }
 
     [Fact]
+    public void OneCalledOverStopsWhenTheCallerIsGone()
+    {
+        using (Game g = Game.Enter())
+        {
+            Npc npc = Disciples()[0];
+            Npc wolf = ThingMgr.Instance.GetThingList(g_emThingType.Npc).Cast<Npc>().Where(n => n.Race.Name == "Wolf").OrderBy(n => GridMgr.Inst.sqrDistance(n.Key, npc.Key)).First();
+            // as ToilFaceIdle calls him over to face the wolf
+            npc.JobEngine.BeginJobImmediately(JobMgr.Instance.CreateJob("JobFaceIdle", null, wolf, 10f, "面向"));
+            g.Run("frames 10");
+            Assert.IsType<ToilGoto>(npc.JobEngine.CurJob.GetCurToil());
+            ThingMgr.Instance.RemoveThing(wolf);
+            g.Run("frames 10");
+            Assert.Empty(UnityEngine.Engine.Errors);
+        }
+    }
+
+    [Fact]
     public void AHuntedWolfIsKilledAndButchered()
     {
         using (Game g = Game.Enter())
