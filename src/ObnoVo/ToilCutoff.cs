@@ -28,7 +28,7 @@ namespace ObnoVo
         {
 			get
 			{
-				if (npc.Equip.FindTool("Item_SysAxe") != null)
+				if (this.plant != null && npc.Equip.FindTool("Item_SysAxe") != null)
 				{
 					if (plant.def.Plant.Kind == g_emPlantKind.HighPlant && plant.PlantState != g_emPlantState.HarvestedDie)
 					{
@@ -60,7 +60,7 @@ namespace ObnoVo
         protected override void OnAfterLoad(SL_Toil data)
         {
 			plant = ThingMgr.Instance.FindThingByID(data.nP1) as PlantThing;
-			if (State == g_emJobToilState.Runing)
+			if (State == g_emJobToilState.Runing && plant != null)
 			{
 				// The axe in hand is visual state and is not saved, so it is restored for a step
 				// that was running with a standing tree.
@@ -146,7 +146,7 @@ namespace ObnoVo
             }
             if (plant != null && plant.IsValid)
             {
-				if (this.plant.def.Plant.Kind == g_emPlantKind.HighPlant && this.plant.PlantState != g_emPlantState.HarvestedDie)
+				if (this.plant.View != null && this.plant.def.Plant.Kind == g_emPlantKind.HighPlant && this.plant.PlantState != g_emPlantState.HarvestedDie)
 				{
 					this.plant.View.CutEnd();
 				}
